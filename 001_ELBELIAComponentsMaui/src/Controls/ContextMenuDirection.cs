@@ -1,0 +1,3 @@
+namespace ELBELIA.Components.Maui.Controls;
+
+public enum ContextMenuDirection { LEFT, RIGHT, TOP, BOTTOM }

@@ -1,0 +1,7 @@
+namespace ELBELIA.Components.Maui.Controls;
+
+public interface IRubberBand
+{
+    void OnRubberBandIsVisibleChanged(bool bIsVisible);
+    void OnRubberBandChange(Rect selectionBounds);
+}

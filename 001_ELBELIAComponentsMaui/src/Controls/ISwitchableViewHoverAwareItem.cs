@@ -1,0 +1,6 @@
+namespace ELBELIA.Components.Maui.Controls;
+
+public interface ISwitchableViewHoverAwareItem
+{
+    void SetPointerHover(bool bIsHovering);
+}

@@ -1,0 +1,9 @@
+using ELBELIA.Debug;
+
+namespace ELBELIA.Components.Maui.Controls;
+
+public enum SwitchableViewType
+{
+    TILE,
+    LIST
+}

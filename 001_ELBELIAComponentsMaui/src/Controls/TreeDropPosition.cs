@@ -1,0 +1,9 @@
+namespace ELBELIA.Components.Maui.Controls;
+
+public enum TreeDropPosition
+{
+    None,
+    Before,
+    After,
+    Inside
+}

@@ -1,0 +1,33 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+
+namespace ELBELIA.Debug
+{
+    public class HMDebug
+    {
+        public delegate bool OnVerify([DoesNotReturnIf(false)] bool condition, string pMessage = "", string pDetailMessage = "", [CallerFilePath] string fileName = "", [CallerLineNumber] uint line = 0, [CallerArgumentExpression(nameof(condition))] string conditionExpression = "");
+
+        private static OnVerify? s_pOnVerify;
+
+        public static void Initialize(OnVerify onVerify)
+        {
+            s_pOnVerify = onVerify;
+        }
+
+        public static void Uninitialize()
+        {
+            s_pOnVerify = null;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool Verify([DoesNotReturnIf(false)] bool condition, string pMessage = "", string pDetailMessage = "", [CallerFilePath] string fileName = "", [CallerLineNumber] uint line = 0, [CallerArgumentExpression(nameof(condition))] string conditionExpression = "")
+        {
+            if (s_pOnVerify == null)
+            {
+                return condition;
+            }
+
+            return s_pOnVerify(condition, pMessage, pDetailMessage, fileName, line, conditionExpression);
+        }
+    }
+}

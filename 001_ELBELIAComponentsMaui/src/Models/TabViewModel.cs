@@ -1,0 +1,31 @@
+using Microsoft.Maui.Controls;
+using Microsoft.UI.Xaml;
+
+namespace ELBELIA.Components.Maui.Models;
+
+public class TabViewModel : BindableObject
+{
+    public ContentView pTabView;
+
+    public static readonly BindableProperty NameProperty = BindableProperty.Create("Name", typeof(string), typeof(TabViewModel), defaultValue: string.Empty);
+
+    public TabViewModel(string name, ContentView pContentView)
+    {
+        Name = name;
+        pTabView = pContentView;
+    }
+
+    /// <summary>
+    /// Name
+    /// </summary>
+    public string Name
+    {
+        get
+        {
+            Debug.HMDebug.Verify(GetValue(NameProperty) is string);
+            return (string)GetValue(NameProperty);
+        }
+
+        set { SetValue(NameProperty, value); }
+    }
+}

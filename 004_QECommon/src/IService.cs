@@ -1,0 +1,2 @@
+using QECommon;
+using QERC;

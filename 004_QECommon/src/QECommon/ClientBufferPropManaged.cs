@@ -1,0 +1,219 @@
+using System;
+using System.Runtime.CompilerServices;
+using QECommon.IPC;
+using QECommon.Method;
+
+namespace QECommon
+{
+    //托管类型
+    public class ClientBufferPropManaged<_ValueType, _Property> where _ValueType : struct
+    {
+        public class BaseClient
+        {
+            private readonly FuncClientBufferManaged<_ValueType, _Property>.Client m_FuncClientBuffer;
+
+            protected BaseClient(UInt16 SetMsgID,
+                UInt16 GetMsgID,
+                UInt16 GetRespMsgID, 
+                UInt16 SubscribeMsgID,
+                UInt16 UnsubscribeMsgID,
+                UInt16 NotifyMsgID)
+            {
+                m_FuncClientBuffer =
+                    new FuncClientBufferManaged<_ValueType, _Property>.Client(SetMsgID, GetMsgID, GetRespMsgID,
+                        SubscribeMsgID, UnsubscribeMsgID, NotifyMsgID);
+            }
+
+            ~BaseClient()
+            {
+
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public _ValueType Get()
+            {
+                return m_FuncClientBuffer.Get();
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Set(ClientIPC ipc, in _ValueType value)
+            {
+                m_FuncClientBuffer.Set(ipc, in value);
+            }
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public bool GetSync(ClientIPC ipc, ref _ValueType value,UInt32 timeout)
+            {
+                return m_FuncClientBuffer.GetSync(ipc, ref value, timeout);
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public bool Subscribe(ClientIPC ipc, IPropListened<_Property, _ValueType> listener)
+            {
+                return m_FuncClientBuffer.Subscribe(ipc, listener);
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Unsubscribe(ClientIPC ipc)
+            {
+                m_FuncClientBuffer.Unsubscribe(ipc);
+            }
+        }
+
+        public class BaseService
+        {
+            private readonly FuncClientBufferManaged<_ValueType, _Property>.Service m_FuncClientBuffer;
+            private readonly FuncServiceN<_ValueType, _Property>.Service m_FuncServiceN;
+
+            protected BaseService(UInt16 SetMsgID,
+                UInt16 GetMsgID,
+                UInt16 GetRespMsgID,
+                UInt16 SubscribeMsgID,
+                UInt16 UnsubscribeMsgID,
+                UInt16 NotifyMsgID)
+            {
+                m_FuncClientBuffer =
+                    new FuncClientBufferManaged<_ValueType, _Property>.Service(SetMsgID, GetMsgID, GetRespMsgID,
+                        SubscribeMsgID, UnsubscribeMsgID, NotifyMsgID);
+                m_FuncServiceN = new FuncServiceN<_ValueType, _Property>.Service();
+
+                m_FuncServiceN.BindSet(m_FuncClientBuffer.Set);
+            }
+
+            ~BaseService()
+            {
+                m_FuncServiceN.UnbindSet();
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public _ValueType Get()
+            {
+                return m_FuncClientBuffer.Get();
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Register(ServiceIPC ipc, SetResp<_ValueType>? pListener = null, SetResp<_ValueType>? pClientListener = null,
+                in _ValueType defaultValue = default)
+            {
+                m_FuncClientBuffer.Register(ipc, pListener, pClientListener, in defaultValue);
+
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Unregister(ServiceIPC ipc)
+            {
+                m_FuncClientBuffer.Unregister(ipc);
+            }
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Notify(in _ValueType value)
+            {
+                //启动notify
+                m_FuncServiceN.Notify(value);
+            }
+        }
+    }
+
+    public class ClientBufferPropUnmanaged<_ValueType, _Property> where _ValueType : unmanaged
+    {
+        public class BaseClient
+        {
+            private readonly FuncClientBufferUnmanaged<_ValueType, _Property>.Client m_FuncClientBuffer;
+
+            protected BaseClient(UInt16 SetMsgID,
+                UInt16 GetMsgID,
+                UInt16 GetRespMsgID, 
+                UInt16 SubscribeMsgID,
+                UInt16 UnsubscribeMsgID,
+                UInt16 NotifyMsgID)
+            {
+                m_FuncClientBuffer =
+                    new FuncClientBufferUnmanaged<_ValueType, _Property>.Client(SetMsgID, GetMsgID, GetRespMsgID,
+                        SubscribeMsgID, UnsubscribeMsgID, NotifyMsgID);
+            }
+
+            ~BaseClient()
+            {
+
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public _ValueType Get()
+            {
+                return m_FuncClientBuffer.Get();
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Set(ClientIPC ipc, in _ValueType value)
+            {
+                m_FuncClientBuffer.Set(ipc, in value);
+            }
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public bool GetSync(ClientIPC ipc, ref _ValueType value,UInt32 timeout)
+            {
+                return m_FuncClientBuffer.GetSync(ipc, ref value, timeout);
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public bool Subscribe(ClientIPC ipc, IPropListened<_Property, _ValueType> listener)
+            {
+                return m_FuncClientBuffer.Subscribe(ipc, listener);
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Unsubscribe(ClientIPC ipc)
+            {
+                m_FuncClientBuffer.Unsubscribe(ipc);
+            }
+        }
+
+        public class BaseService
+        {
+            private readonly FuncClientBufferUnmanaged<_ValueType, _Property>.Service m_FuncClientBuffer;
+            private readonly FuncServiceN<_ValueType, _Property>.Service m_FuncServiceN;
+            protected BaseService(UInt16 SetMsgID,
+                UInt16 GetMsgID,
+                UInt16 GetRespMsgID,
+                UInt16 SubscribeMsgID,
+                UInt16 UnsubscribeMsgID,
+                UInt16 NotifyMsgID)
+            {
+                m_FuncClientBuffer =
+                    new FuncClientBufferUnmanaged<_ValueType, _Property>.Service(SetMsgID, GetMsgID, GetRespMsgID,
+                        SubscribeMsgID, UnsubscribeMsgID, NotifyMsgID);
+                m_FuncServiceN=new FuncServiceN<_ValueType, _Property>.Service();
+                
+                m_FuncServiceN.BindSet(m_FuncClientBuffer.Set);
+            }
+
+            ~BaseService()
+            {
+                m_FuncServiceN.UnbindSet();
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public _ValueType Get()
+            {
+                return m_FuncClientBuffer.Get();
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Register(ServiceIPC ipc, SetResp<_ValueType>? pListener = null, SetResp<_ValueType>? pClientListener = null,
+                in _ValueType defaultValue = default)
+            {
+                m_FuncClientBuffer.Register(ipc, pListener, pClientListener, in defaultValue);
+
+            }
+
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Unregister(ServiceIPC ipc)
+            {
+                m_FuncClientBuffer.Unregister(ipc);
+            }
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            public void Notify(in _ValueType value)
+            {
+                //启动notify
+                m_FuncServiceN.Notify(in value);
+            }
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace QECommon.Feature;
+
+public class AESurroundWithHeartbeatFeature : AESpatialWithHeadTrackingFeature
+{
+}

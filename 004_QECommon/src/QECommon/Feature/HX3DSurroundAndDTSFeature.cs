@@ -1,0 +1,5 @@
+namespace QECommon.Feature;
+
+public class HX3DSurroundAndDTSFeature : HX3DAndDTSWithHeadTrackingFeature
+{
+}

@@ -1,0 +1,7 @@
+namespace QECommon.Feature
+{
+    internal class OSCQ950Feature : OSCProductFeature
+    {
+
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Runtime.InteropServices;
+using QESDK;
+
+namespace QEFile
+{
+    public struct DEVICE_CALLBACKS
+    {
+        public OnDataRead OnDataRead;
+    }
+
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+    public unsafe delegate void OnDataRead(IntPtr context, UInt32 dataLength, IntPtr data);
+    
+}

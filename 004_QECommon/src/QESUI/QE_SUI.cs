@@ -1,0 +1,4 @@
+namespace QESUI
+{
+    public delegate string OnDynamicTextUpdate(string textBoxText, TextBoxTextMapper textMapper);
+}

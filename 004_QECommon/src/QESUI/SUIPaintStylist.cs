@@ -1,0 +1,176 @@
+namespace QESUI
+{
+    public class SUIPaintStylist : SUIPlacer
+    {
+        public bool Create( SUIWindow window )
+        {
+            QEDebug.QE.Verify( window.Handle != System.IntPtr.Zero );
+            QEDebug.QE.Verify( m_hPlacer == System.IntPtr.Zero );
+
+            m_hPlacer = API.QESUICreatePaintStylist( window.Handle, Attach() );
+
+            if( m_hPlacer == System.IntPtr.Zero )
+            {
+                m_GCHandle.Free();
+                return false;
+            }
+
+            return true;
+        }
+        public bool Create<_Class, _State, _EnterParam>( SUIClass<_Class>.SUIState<_State, _EnterParam> state ) where _Class : SUIClass<_Class>, new() where _State : SUIClass<_Class>.SUIState<_State, _EnterParam>, new() where _EnterParam : struct
+        {
+            QEDebug.QE.Verify( state.m_hState != System.IntPtr.Zero );
+            QEDebug.QE.Verify( m_hPlacer == System.IntPtr.Zero );
+
+            m_hPlacer = API.QESUICreatePaintStylistWithinState( state.m_hState, Attach() );
+
+            if( m_hPlacer == System.IntPtr.Zero )
+            {
+                m_GCHandle.Free();
+                return false;
+            }
+
+            return true;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void BindStrokeWidth( in ANIMATION_UINT32 animation )
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            QEDebug.QE.Verify( API.QESUIBindPaintStylistStrokeWidth( m_hPlacer, animation ) != API.HM_FALSE );
+        }
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void BindStrokeWidthM( in MULTI_ANIMATION_UINT32 animation )
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            QEDebug.QE.Verify( API.QESUIBindPaintStylistStrokeWidth( m_hPlacer, animation ) != API.HM_FALSE );
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void BindStroke( in ANIMATION_COLOR animation )
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            QEDebug.QE.Verify( API.QESUIBindPaintStylistStroke( m_hPlacer, animation ) != API.HM_FALSE );
+        }
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void BindStrokeM( in MULTI_ANIMATION_COLOR animation )
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            QEDebug.QE.Verify( API.QESUIBindPaintStylistStroke( m_hPlacer, animation ) != API.HM_FALSE );
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void BindFillColor( in ANIMATION_COLOR animation )
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            QEDebug.QE.Verify( API.QESUIBindPaintStylistFillColor( m_hPlacer, animation ) != API.HM_FALSE );
+        }
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void BindFillColorM( in MULTI_ANIMATION_COLOR animation )
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            QEDebug.QE.Verify( API.QESUIBindPaintStylistFillColor( m_hPlacer, animation ) != API.HM_FALSE );
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public void SetClassResource<_Class>( SUIClass<_Class> pObject ) where _Class : SUIClass<_Class>, new()
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+            if( pObject != null )
+            {
+                QEDebug.QE.Verify( pObject.m_hObject != System.IntPtr.Zero );
+                QEDebug.QE.Verify( API.QESUISetPaintStylistResource( m_hPlacer, pObject.GetGraphResource().m_hResource ) != API.HM_FALSE );
+            }
+            else
+            {
+                QEDebug.QE.Verify( API.QESUISetPaintStylistResource( m_hPlacer, System.IntPtr.Zero ) != API.HM_FALSE );
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
+        public _Class GetClassResource<_Class>() where _Class : SUIClass<_Class>, new()
+        {
+            QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+
+            System.IntPtr hSUIGraphRes = API.QESUIGetPaintStylistResource( m_hPlacer );
+            if( hSUIGraphRes == System.IntPtr.Zero )
+            {
+                return default( _Class );
+            }
+            else
+            {
+                System.IntPtr hObject = API.QESUIGetClassFromGraphRes( hSUIGraphRes );
+                QEDebug.QE.Verify( hObject != System.IntPtr.Zero );
+                return QECommon.ClassConvert.IntPtrToClass<_Class>( API.QESUIGetObjectContext( hObject ) );
+            }
+        }
+
+        public SUIGraphRes Resource
+        {
+            set
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                if( value != null )
+                {
+                    QEDebug.QE.Verify( value.m_hResource != System.IntPtr.Zero );
+                    QEDebug.QE.Verify( API.QESUISetPaintStylistResource( m_hPlacer, value.m_hResource ) != API.HM_FALSE );
+                }
+                else
+                {
+                    QEDebug.QE.Verify( API.QESUISetPaintStylistResource( m_hPlacer, System.IntPtr.Zero ) != API.HM_FALSE );
+                }
+            }
+            get
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                System.IntPtr hSUIGraphRes = API.QESUIGetPaintStylistResource( m_hPlacer );
+                if( hSUIGraphRes == System.IntPtr.Zero )
+                {
+                    return null;
+                }
+
+                return QECommon.ClassConvert.IntPtrToClass<SUIGraphRes>( hSUIGraphRes ); ;
+            }
+        }
+
+        public uint StrokeWidth
+        {
+            set
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                QEDebug.QE.Verify( API.QESUISetPaintStylistStrokeWidth( m_hPlacer, value ) != API.HM_FALSE );
+            }
+            get
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                return API.QESUIGetPaintStylistStrokeWidth( m_hPlacer );
+            }
+        }
+
+        public SUICOLOR Stroke
+        {
+            set
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                QEDebug.QE.Verify( API.QESUISetPaintStylistStroke( m_hPlacer, value ) != API.HM_FALSE );
+            }
+            get
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                return API.QESUIGetPaintStylistStroke( m_hPlacer );
+            }
+        }
+        public SUICOLOR FillColor
+        {
+            set
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                QEDebug.QE.Verify( API.QESUISetPaintStylistFillColor( m_hPlacer, value ) != API.HM_FALSE );
+            }
+            get
+            {
+                QEDebug.QE.Verify( m_hPlacer != System.IntPtr.Zero );
+                return API.QESUIGetPaintStylistFillColor( m_hPlacer );
+            }
+        }
+    }
+}

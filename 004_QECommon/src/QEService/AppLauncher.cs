@@ -1,0 +1,32 @@
+using QECommon;
+using QEDebug;
+using QEMISC;
+
+namespace QEService
+{
+    public static class AppLauncher
+    {
+        public static Action? AppLaunched;
+
+        public static bool LaunchApp( string[] args, bool bShow )
+        {
+            return Launch( System.IO.Path.Combine( UtilPath.GetCurrentProcessFolder(), "QuantumEngine.exe" ), args, bShow );
+        }
+
+        public static bool Launch( string path, string[] args, bool bShow )
+        {
+            string strArgs = string.Empty;
+            foreach ( string arg in args )
+            {
+                strArgs += '\"' + arg + "\" ";
+            }
+            if ( strArgs.Length > 0 )
+            {
+                strArgs = strArgs.Remove( strArgs.Length - 1 );
+            }
+            bool bSuccess = ProcessLauncher.Launch( path, strArgs, bShow );
+            Log.Info( $"[Launch] Path={path}, Args={strArgs}, Show={bShow}, Ret={bSuccess}" );
+            return bSuccess;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using QECommon;
+
+namespace QEService.Feature
+{
+}

@@ -1,0 +1,7 @@
+using QEMISC;
+using QERC;
+using System.IO.Compression;
+
+namespace QEService
+{
+}

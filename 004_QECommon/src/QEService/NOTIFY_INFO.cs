@@ -1,0 +1,13 @@
+using QEFeature;
+using QEMISC;
+using System.Timers;
+
+namespace QEService
+{
+    public struct NOTIFY_INFO
+    {
+        public Timer NotifyTimer;
+        public int ID;
+        public object Sender;
+    }
+}

@@ -1,0 +1,21 @@
+using QECommon;
+using QEFeature;
+using QESUI;
+using System.Collections.Concurrent;
+
+namespace QEService
+{
+    public enum BinaryEncodeType
+    {
+        ENCODE_NONE,
+        ENCODE_QFP,
+    }
+
+    public enum ProfileSwitchError
+    {
+        PROFILE_ACTIVED,
+        PROFILE_NOT_FOUND,
+        PROFILE_INVALID_ID,
+        PROFILE_NOT_READY,
+    }
+}

@@ -1,0 +1,8 @@
+#region
+
+
+#endregion
+
+namespace QuantumOSC.Features;
+
+public sealed partial class SteamStrategy;
