@@ -1,6 +1,7 @@
 #define QE_DEBUG_L1
 
 using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 

@@ -25,18 +25,6 @@ namespace QEIPC
         public OnServiceMessage OnServiceMessage;
     }
 
-    public interface IClientConnectionListener
-    {
-        void OnClientConnected(String id, String info);
-        void OnClientDisconnected(String id, String info);
-    }
-
-    public interface IServiceConnectionListened
-    {
-        void OnServiceConnected();
-        void OnServiceDisconnected();
-    }
-    
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
     public unsafe delegate void OnClientConnected(IntPtr context, [MarshalAs(UnmanagedType.LPWStr)] String id, [MarshalAs(UnmanagedType.LPWStr)] String info);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using QEDebug;
 using QECommon;
-using QEExt;
 using static QEMISC.API;
 
 namespace QEMISC

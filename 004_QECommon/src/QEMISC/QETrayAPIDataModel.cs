@@ -1,4 +1,3 @@
-using JetBrains.Annotations;
 using System;
 using System.Runtime.InteropServices;
 using System.Security.Policy;
