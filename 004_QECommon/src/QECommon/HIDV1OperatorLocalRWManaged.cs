@@ -1,4 +1,3 @@
-using QEUtilities;
 
 namespace QECommon {
 	public class HIDV1OperatorLocalRWManaged<_ValueType,_Property>

@@ -1,4 +1,3 @@
-using QEUtilities;
 
 namespace QECommon {
 	public class HIDV1OperatorLocalRWUnmanaged<_ValueType,_Property>

@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using USBHubCommon.hid;
-using static QECommon.QECommonUtils;
 namespace QECommon
 {
     public class HIDV1OperatorRNManaged<_ValueType,_Property> 

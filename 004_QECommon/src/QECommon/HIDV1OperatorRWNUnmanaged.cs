@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using QuantumServer;
-using static QuantumServer.QuantumServerUtils;
-using USBHubCommon.hid;
-using static QECommon.QECommonUtils;
 namespace QECommon
 {
     public class HIDV1OperatorRWNUnmanaged<_ValueType,_Property> 

@@ -1,4 +1,3 @@
-using QEUtilities;
 
 namespace QECommon {
 	public class HIDV1OperatorRWUnmanaged<_ValueType,_Property>

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 
-using static QECommon.HIDEvent;
 
 namespace QECommon;
 

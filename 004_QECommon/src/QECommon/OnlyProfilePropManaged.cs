@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using QECommon.IPC;
-using QECommon.Method;
 
 namespace QECommon
 {

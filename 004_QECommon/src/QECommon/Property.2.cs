@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Timers;
-using QECommon.BindGenerator.Unmanaged;
 using QEDebug;
 using QEIPC;
 using Timer = System.Timers.Timer;

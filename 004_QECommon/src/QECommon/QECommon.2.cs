@@ -1,10 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Text.Json.Serialization;
 using QECommon;
-using QELib.Cache.IPC;
-using static QECommon.DefaultSetting;
-using static QECommon.RegisterDefined;
-using static QECommon.QuantumDefined;
 
 namespace QECommon;
 

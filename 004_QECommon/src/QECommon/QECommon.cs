@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
-using System_.Extensions;
-using Google.Protobuf.WellKnownTypes;
 using QEIPC;
-using QEProtobuf.Json;
 
 
 

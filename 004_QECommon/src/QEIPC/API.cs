@@ -13,7 +13,7 @@ namespace QEIPC
         public uint MsgID;
         public uint Length;
 
-        public IPC_MSG(ushort msgID)
+        public IPC_MSG(uint msgID)
         {
             MsgID = msgID;
             Length = (uint)Marshal.SizeOf<IPC_MSG>();
