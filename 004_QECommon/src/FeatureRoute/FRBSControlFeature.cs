@@ -5,7 +5,7 @@ using System.Text;
 using QECommon;
 using QEDebug;
 using QEService;
-using QEService.FRBSSoftwareProviderFeature;
+using static QEService.FRBSSoftwareProviderFeature;
 using System.Timers;
 
 namespace FeatureRoute

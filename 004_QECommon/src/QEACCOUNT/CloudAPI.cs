@@ -10,7 +10,6 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using static QECommon.QERemoteConfig;
 
 namespace QEACCOUNT
 {

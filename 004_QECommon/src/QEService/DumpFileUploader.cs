@@ -14,7 +14,6 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using QECommon;
-using QECommon.CrashDumpInfoProp;
 using QECommon.UtilEncrypt;
 using QEDebug;
 

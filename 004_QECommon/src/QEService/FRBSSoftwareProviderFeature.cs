@@ -1,15 +1,12 @@
 using FeatureRoute;
-using FeatureRoute.FRBSControlFeature;
+using static FeatureRoute.FRBSControlFeature;
 using MessagePack;
-using Newtonsoft.Json;
 using QECommon;
-using QECommon.Action;
 using QECommon.Feature;
 using QEDebug;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using static QEService.Common.AdbControl.AdbCommand;
 
 namespace QEService
 {

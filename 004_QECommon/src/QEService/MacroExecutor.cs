@@ -1,7 +1,7 @@
 using QECommon;
 using QEDebug;
 using QEIPC;
-using QECommon.Macro.QuantumControlMacroFeature;
+using static QECommon.Macro.QuantumControlMacroFeature;
 
 // === OSC-macros  ===
 namespace QEService

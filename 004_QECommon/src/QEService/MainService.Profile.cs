@@ -1,7 +1,5 @@
 using Microsoft.Win32;
-using QEChangeService;
 using QECommon;
-using QEFeature;
 using System.IO.Compression;
 using System.Text.Json;
 using System.Threading.Channels;

@@ -1,5 +1,4 @@
 using QECommon;
-using QEFeature;
 using QEMISC;
 using System;
 using System.Collections.Concurrent;

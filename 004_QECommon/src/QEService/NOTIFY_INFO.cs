@@ -1,4 +1,3 @@
-using QEFeature;
 using QEMISC;
 using System.Timers;
 

@@ -1,22 +1,20 @@
 using QECommon;
 using QECommon.FOTA;
-using QEDebug = QECommon.Debug;
 using QEService.Feature;
-using QEService.Feature.AudioFeature;
-using QEService.Feature.TalvitraSPECV2CaptureEqFeature;
-using QEService.Feature.MicrophoneFeature.Gain;
-using QEService.Feature.MicrophoneFeature.SignalStrength;
-using QEService.Feature.MicrophoneFeature.State.ReadWrite;
-using QEService.Feature.MicrophoneFeature.VoiceSetting;
-using QEService.Feature.MiscFeature;
-using QEService.Feature.MiscFeature.Brightness;
-using QEService.Feature.MiscFeature.FactoryReset;
-using QEService.Feature.MiscFeature.FirmwareVersion;
-using QEService.Feature.MiscFeature.NoiseSuppression;
-using QEService.Feature.PowerFeature;
-using QEService.Feature.PowerFeature.AutoPowerOff;
-using QEService.Feature.PowerFeature.Battery;
-using QEService.Feature.RemoteControlFeature;
+using static QEService.Feature.AudioFeature;
+using static QEService.Feature.TalvitraSPECV2CaptureEqFeature;
+using static QEService.Feature.MicrophoneFeature.Gain;
+using static QEService.Feature.MicrophoneFeature.SignalStrength;
+using static QEService.Feature.MicrophoneFeature.State.ReadWrite;
+using static QEService.Feature.MicrophoneFeature.VoiceSetting;
+using static QEService.Feature.MiscFeature;
+using static QEService.Feature.MiscFeature.Brightness;
+using static QEService.Feature.MiscFeature.FactoryReset;
+using static QEService.Feature.MiscFeature.FirmwareVersion;
+using static QEService.Feature.MiscFeature.NoiseSuppression;
+using static QEService.Feature.PowerFeature;
+using static QEService.Feature.PowerFeature.AutoPowerOff;
+using static QEService.Feature.PowerFeature.Battery;
 
 namespace QEService
 {

@@ -1,13 +1,11 @@
 using QEService.Feature;
-using QEService.Feature.AudioFeature;
-using QEService.Feature.MiscFeature;
-using QEService.Feature.SpatialSoundFeature;
-using QEService.Message;
+using static QEService.Feature.AudioFeature;
+using static QEService.Feature.MiscFeature;
+using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
 
 using QECommon;
 using QESE;
-using QEService.Message.Responser;
 using System.Reflection.Metadata;
 
 namespace QEService

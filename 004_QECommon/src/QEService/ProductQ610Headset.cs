@@ -1,8 +1,7 @@
 using QECommon;
-using QEProductLibrarySource;
 using QEQFP;
-using QEService.Feature.PowerFeature.Battery;
-using QEService.Feature.MiscFeature;
+using static QEService.Feature.PowerFeature.Battery;
+using static QEService.Feature.MiscFeature;
 using QEService.Platform.Windows;
 using System;
 using System.Collections.Generic;

@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
 
-using QECommon.Util;
 using QEDebug;
 using QECommon;
 using QECommon.FOTA;
-using QECommon.HID;
 using QECommon.Feature;
 using QEService.Feature;
 using QEService.Platform.Windows;

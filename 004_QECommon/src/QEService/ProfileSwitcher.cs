@@ -1,5 +1,4 @@
 using QECommon;
-using QEFeature;
 using QESUI;
 using System.Collections.Concurrent;
 

@@ -8,14 +8,14 @@ using QECommon.Feature;
 using QESE;
 
 using QEService.Feature;
-using QEService.Feature.MiscFeature;
-using QEService.Feature.PowerFeature;
-using QEService.Feature.TelinkEqFeature;
-using QEService.Feature.MicrophoneFeature.Gain;
-using QEService.Feature.QuantumCaptureEqFeature;
-using QEService.Feature.AudioFeature;
-using QEService.Feature.Nanoleaf.NanoleafCrossControlFeature;
-using QEService.Feature.SpatialSoundFeature;
+using static QEService.Feature.MiscFeature;
+using static QEService.Feature.PowerFeature;
+using static QEService.Feature.TelinkEqFeature;
+using static QEService.Feature.MicrophoneFeature.Gain;
+using static QEService.Feature.QuantumCaptureEqFeature;
+using static QEService.Feature.AudioFeature;
+using static QEService.Feature.Nanoleaf.NanoleafCrossControlFeature;
+using static QEService.Feature.SpatialSoundFeature;
 
 using QEService.Platform;
 using QEService.Platform.Windows;

@@ -1,11 +1,9 @@
 using QECommon;
 using QESE;
 using QEService.Feature;
-using QEService.Feature.AudioFeature;
-using QEService.Feature.MiscFeature;
-using QEService.Feature.SpatialSoundFeature;
-using QEService.Message;
-using QEService.Message.Responser;
+using static QEService.Feature.AudioFeature;
+using static QEService.Feature.MiscFeature;
+using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
 
 namespace QEService

@@ -14,7 +14,6 @@ using System.IO.Compression;
 using QEDebug;
 using QECommon;
 using QECommon.FOTA;
-using QECommon.HID;
 using QECommon.Feature;
 using QEService.Feature;
 using QEService.Platform.Windows;

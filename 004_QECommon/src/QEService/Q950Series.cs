@@ -1,30 +1,15 @@
-using FeatureRoute.FRBSControlFeature;
+using static FeatureRoute.FRBSControlFeature;
 using QECommon;
 using QECommon.Feature;
 using QEDebug;
-using QEService.DIContainer.Destroyable;
 using QEService.Feature;
-using QEService.Feature.AirohaEqFeature;
-using QEService.Feature.AirohaExRenderEqFeature;
-using QEService.Feature.AudioFeature;
-using QEService.Feature.DoNotDisturbFeature.Factories;
-using QEService.Feature.LimitFeature;
-using QEService.Feature.MiscFeature;
-using QEService.Feature.RCMetaDataFeature.Aggregators.AudioDevice;
-using QEService.Feature.RCMetaDataFeature.Aggregators.Battery;
-using QEService.Feature.RCMetaDataFeature.Aggregators.Misc;
-using QEService.Feature.RCMetaDataFeature.Entities;
-using QEService.Feature.RCMetaDataFeature.Factories;
-using QEService.Feature.RCMetaDataFeature.MetaFetchScenario;
-using QEService.Feature.SpatialSoundFeature;
-using QEService.Profile.Assemblers.Extensions;
-using QEService.Profile.Models.Configurations.QEService;
-using QEService.Profile.Models.Configurations;
-using QEService.Product.Coordinators;
-using QEService.SystemComponent.UsbMonitor.Direct;
-using QEUtils;
+using static QEService.Feature.AirohaEqFeature;
+using static QEService.Feature.AirohaExRenderEqFeature;
+using static QEService.Feature.AudioFeature;
+using static QEService.Feature.MiscFeature;
+using static QEService.Feature.SpatialSoundFeature;
 using System.Collections.Concurrent;
-using QEService.Feature.QuantumCaptureEqFeature;
+using static QEService.Feature.QuantumCaptureEqFeature;
 
 namespace QEService
 {

@@ -1,4 +1,3 @@
-using QEPLIBLIB.Util.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.IO;
 using QECommon;
-using SERVER.Device.Database;
 
 namespace QEService
 {

@@ -1,6 +1,5 @@
 using QECommon;
 using QECommon.Feature;
-using QECommon.Message;
 using QEDebug;
 using QEService.Feature;
 using QEUSB;

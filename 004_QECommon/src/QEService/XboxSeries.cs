@@ -1,18 +1,15 @@
 using QECommon;
 using QEService.Feature;
-using QEService.Feature.TalvitraSPEqFeature;
-using QEService.Feature.MicrophoneFeature.State.ReadOnly;
-using QEService.Feature.MicrophoneFeature.State.ReadWrite;
-using QEService.Feature.MiscFeature;
+using static QEService.Feature.MicrophoneFeature.State.ReadOnly;
+using static QEService.Feature.MicrophoneFeature.State.ReadWrite;
+using static QEService.Feature.MiscFeature;
 using QEService.Feature.MiscFeature.Control;
-using QEService.Feature.MiscFeature.FactoryReset;
-using QEService.Feature.MiscFeature.FirmwareVersion;
-using QEService.Feature.NotifyCenterFeature;
-using QEService.Feature.PowerFeature;
-using QEService.Feature.PowerFeature.AutoPowerOff;
-using QEService.Feature.PowerFeature.Battery;
-using QEService.Feature.SpatialSoundFeature;
-using static QEService.Debug;
+using static QEService.Feature.MiscFeature.FactoryReset;
+using static QEService.Feature.MiscFeature.FirmwareVersion;
+using static QEService.Feature.PowerFeature;
+using static QEService.Feature.PowerFeature.AutoPowerOff;
+using static QEService.Feature.PowerFeature.Battery;
+using static QEService.Feature.SpatialSoundFeature;
 using Bool = System.Boolean;
 
 namespace QEService

@@ -7,8 +7,6 @@ using QEAD;
 using QECommon;
 using QECommon.Feature;
 using QEDebug;
-using QEService.Feature.FeatureRoute;
-using static QEService.Feature.FeatureRoute.FRBSControlFeature;
 // ReSharper disable MemberCanBePrivate.Global
 // ReSharper disable UnusedMember.Global
 // ReSharper disable OutParameterValueIsAlwaysDiscarded.Global

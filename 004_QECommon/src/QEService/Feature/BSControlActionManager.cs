@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using CrossControl;
-using CrossControl.BSCrossControlFeature;
+using static CrossControl.BSCrossControlFeature;
 using Timer = System.Timers.Timer;
 
 namespace QEService.Feature

@@ -1,4 +1,4 @@
-using FeatureRoute.FRBSControlFeature;
+using static FeatureRoute.FRBSControlFeature;
 using QEDebug;
 using QECommon;
 using QECommon.Feature;

@@ -1,4 +1,4 @@
-using FeatureRoute.FRBSControlFeature;
+using static FeatureRoute.FRBSControlFeature;
 using QECommon;
 using QECommon.Feature;
 using System;

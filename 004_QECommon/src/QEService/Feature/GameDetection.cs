@@ -1,8 +1,6 @@
 using QECommon;
-using QEService.Services;
 using QEService.Platform.Windows;
 using System.Net.Http;
-using static QEService.RC;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Text.Json;

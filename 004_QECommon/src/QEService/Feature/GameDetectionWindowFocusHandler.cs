@@ -1,7 +1,6 @@
 using QECommon;
 using QECommon.Feature;
-using QECommon.Feature.WindowFocusMonitorFeature;
-using static QEDebug.QE;
+using static QECommon.Feature.WindowFocusMonitorFeature;
 
 namespace QEService.Feature;
 

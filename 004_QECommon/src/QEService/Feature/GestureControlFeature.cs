@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QECommon;
-using QECommon.HIDCommon;
 namespace QEService.Feature;
 
 internal class HIDV1GestureConvert

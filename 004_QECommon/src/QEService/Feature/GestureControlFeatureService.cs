@@ -1,5 +1,4 @@
 using QECommon;
-using static QEDebug.QE;
 
 namespace QEService.Feature;
 

@@ -1,10 +1,5 @@
 using System;
-using QECommon.Config.DataClass;
 using QECommon;
-using QEService.Services;
-using QECommon.Service;
-using QEService.Services;
-using QEService.Storage;
 using System.Runtime.InteropServices;
 
 namespace QEService.Feature

@@ -1,5 +1,4 @@
 using QECommon;
-using QECommon.HIDCommon;
 
 namespace QEService.Feature;
 

@@ -1,6 +1,5 @@
 using QECommon;
 using QECommon.Feature;
-using static QEDebug.QE;
 
 namespace QEService.Feature;
 

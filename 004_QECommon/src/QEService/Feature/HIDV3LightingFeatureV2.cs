@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Win32.SafeHandles;
 using QECommon;
 using QECommon.Feature;
-using QECommon.HID;
 
 namespace QEService.Feature
 {

@@ -1,6 +1,5 @@
 using QECommon;
 using System;
-using static QEService.Feature.HIDV2DevInfoCollectionFeature;
 using QECommon.Feature;
 using QEDebug;
 

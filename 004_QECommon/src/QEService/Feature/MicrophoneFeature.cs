@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using QEAD;
-using QEAL;
 using QECommon;
 using QECommon.Feature;
-using QECommon.Utility;
 using QEDebug;
-using QEService.Utility;
 
 namespace QEService.Feature
 {

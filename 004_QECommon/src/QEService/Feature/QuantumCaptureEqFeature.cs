@@ -1,10 +1,9 @@
 namespace QEService.Feature
 {
-    using FeatureRoute.FRBSControlFeature;
+    using static FeatureRoute.FRBSControlFeature;
     using QECommon;
     using QECommon.Feature;
     using QESE;
-    using ServerCore;
     using System;
     using System.Linq;
     using System.Collections.Generic;

@@ -1,14 +1,7 @@
-using FeatureRoute.FRBSControlFeature;
+using static FeatureRoute.FRBSControlFeature;
 using QECommon;
 using QECommon.Feature;
-using QEDevice;
-using QEDevice.HID;
-using QEDevice.Link;
-using QEDevice.Link.AudioDevice;
 using QEService;
-using QEService.Policy.FeatureService.ProductFeature;
-using QEService.Policy.HIDDevice.HIDV3;
-using QEService.Policy.IPCService;
 using QESE;
 using System;
 using System.IO;

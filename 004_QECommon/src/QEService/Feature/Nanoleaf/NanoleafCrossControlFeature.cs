@@ -1,6 +1,5 @@
 using QECommon;
 using QECommon.Nanoleaf;
-using QEService.Feature.Common.Translate;
 using System.Diagnostics;
 using System.Text.Json.Serialization;
 using FeatureRoute;

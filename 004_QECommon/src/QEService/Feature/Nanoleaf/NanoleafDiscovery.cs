@@ -1,4 +1,3 @@
-using QECommon.StatusCode;
 using System.Net.Sockets;
 using QEService.Feature.Common;
 

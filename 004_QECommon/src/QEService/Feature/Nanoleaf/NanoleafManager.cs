@@ -1,7 +1,6 @@
 #define QE_DEBUG_L1
 
 using QECommon.Nanoleaf;
-using QEService.Debug;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 

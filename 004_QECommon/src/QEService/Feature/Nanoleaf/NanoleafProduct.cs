@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using QECommon;
-using QECommon.GameCentricLighting.ProductManagement;
+using static QECommon.GameCentricLighting.ProductManagement;
 using QECommon.Nanoleaf;
 using QEIPC;
 

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using QECommon;
 using QECommon.GameCentricLighting;
-using QECommon.GameCentricLighting.ProductManagement;
+using static QECommon.GameCentricLighting.ProductManagement;
 using QECommon.Nanoleaf;
 
 namespace QEService.Feature.Nanoleaf

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using FeatureRoute;
 using QECommon;
-using QECommon.AdvLogger;
-using QECommon.DebugFeature;
 using QECommon.GameCentricLighting;
-using QECommon.GameCentricLighting.ProductManagement;
+using static QECommon.GameCentricLighting.ProductManagement;
 
 namespace QEService.Feature.Nanoleaf
 {

@@ -1,5 +1,5 @@
 using QEIPC;
-using QECommon.GameCentricLighting.ProductManagement;
+using static QECommon.GameCentricLighting.ProductManagement;
 
 namespace QEService.Feature.Nanoleaf
 {

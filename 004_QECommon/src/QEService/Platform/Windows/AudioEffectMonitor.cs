@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using QEDebug;
-using QEDevice.HID;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.JavaScript;
 
 
-using static QEService.RC;
 using QECommon;
 
 namespace QEService.Platform.Windows
