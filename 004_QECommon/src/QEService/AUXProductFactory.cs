@@ -66,7 +66,7 @@ namespace QEService
 			m_MessageOwner.DisableOwner();
 		}
 
-		protected override void OnDeviceConnected( in DEVICE_INFO deviceInfo, IntPtr hDevice )
+		protected override void OnDeviceConnected( in QEAUX.DEVICE_INFO deviceInfo, IntPtr hDevice )
 		{
 			lock ( this )
 			{
@@ -124,7 +124,7 @@ namespace QEService
 			QE.Verify( hDevice != IntPtr.Zero );
 
 			AUXProductFactory factory = ClassConvert.IntPtrToClass<AUXProductFactory>( context );
-			DEVICE_INFO deviceInfo = GetDeviceInfo( hDevice );
+			QEAUX.DEVICE_INFO deviceInfo = GetDeviceInfo( hDevice );
 
 			factory.m_MessageOwner.AsyncExecute( delegate
 			{

@@ -8,7 +8,7 @@ namespace QEService
     {
         public static Action? AppLaunched;
 
-        public static bool LaunchApp( string[] args, bool bShow )
+        public static bool LaunchApp( string[] args, bool bShow = true )
         {
             return Launch( System.IO.Path.Combine( UtilPath.GetCurrentProcessFolder(), "QuantumEngine.exe" ), args, bShow );
         }

@@ -313,7 +313,7 @@ internal class BaseStationSeries
             protected override USBProduct CreateProxyProduct()
             {
                 // 不需要创建代理设备
-                PRINEMEX.Verify(false);
+                QEDebug.QE.Verify(false);
                 return new Q950Series.Q950(new(m_BaseInfo.Device, m_BaseInfo.Service, m_BaseInfo.ProductManager, ProxyProductType, VENDOR_ID, PROXY_PRODUCT_ID, DeviceConnectType.DONGLE, 4), m_OSCControlFreature, null);
             }
             protected override QEUSB.DEVICE_INFO GetDeviceInfo(nint hDevice)
@@ -348,7 +348,7 @@ internal class BaseStationSeries
             protected override USBProduct CreateProxyProduct()
             {
                 // 不需要创建代理设备
-                PRINEMEX.Verify(false);
+                QEDebug.QE.Verify(false);
                 return new Q950Series.Q950X(new(m_BaseInfo.Device, m_BaseInfo.Service, m_BaseInfo.ProductManager, ProxyProductType, VENDOR_ID, PROXY_PRODUCT_ID, DeviceConnectType.DONGLE, 4), m_OSCControlFreature, null);
             }
             protected override QEUSB.DEVICE_INFO GetDeviceInfo(nint hDevice)

@@ -64,7 +64,7 @@ internal class DFUProductFactory(
         // DEVICE_CONNECT_DESIGN.MD
         protected virtual void OnFOTADeviceReady(string deviceID)
         {
-            PRINEMEX.Verify(m_DevicePath == string.Empty);
+            QEDebug.QE.Verify(m_DevicePath == string.Empty);
             m_DevicePath = deviceID;
             FOTADeviceReady();
         }

@@ -21,13 +21,13 @@ internal interface IProduct
 
     string GetFOTAProductType()
     {
-        PRINEMEX.Verify(false);
+        QEDebug.QE.Verify(false);
         return "";
     }
 
     DEVICE_INFO GetFOTADeviceInfo()
     {
-        PRINEMEX.Verify(false);
+        QEDebug.QE.Verify(false);
         return default;
     }
 
@@ -38,11 +38,11 @@ internal interface IProduct
 
     void OnStartProductUpgrade()
     {
-        PRINEMEX.Verify(false);
+        QEDebug.QE.Verify(false);
     }
 
     void OnStopProductUpgrade()
     {
-        PRINEMEX.Verify(false);
+        QEDebug.QE.Verify(false);
     }
 }

@@ -24,7 +24,7 @@ public class MacroService : IClientConnectionListener
 
     public bool Register(IProfile macroProfile)
     {
-        PRINEMEX.Verify(!m_IPC.IsStarted());
+        QEDebug.QE.Verify(!m_IPC.IsStarted());
 
         m_Repository.Register(m_IPC, macroProfile, m_Manager.PublishMacros, m_Manager.PublishNodes);
 
@@ -48,7 +48,7 @@ public class MacroService : IClientConnectionListener
 
     public bool Start(Service ipcService)
     {
-        PRINEMEX.Verify(!m_IPC.IsStarted());
+        QEDebug.QE.Verify(!m_IPC.IsStarted());
 
         if (!m_IPC.Start(ipcService, IPC_CONTROL_PATH))
         {

@@ -154,7 +154,7 @@ namespace QEService
             }
         }
 
-        protected override string GetDeviceID(in DEVICE_INFO deviceInfo)
+        protected override string GetDeviceID(in QEUSB.DEVICE_INFO deviceInfo)
         {
             return $"{GetProductType()}/{deviceInfo.ID}";
         }

@@ -412,7 +412,7 @@ namespace QEService.Platform.Windows
 
             String sKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\MMDevices\\Audio\\" + GetNameFromType(type);
 
-            using (Microsoft.Win32.RegistryKey hMMDevicesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sKey))
+            using (Microsoft.Win32.RegistryKey hMMDevicesKey = Microsoft.Win32.Registry.LocalMachine?.OpenSubKey(sKey))
             {
                 if (hMMDevicesKey == null)
                 {
