@@ -1,5 +1,6 @@
 using QEMISC;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace QEService
 {

@@ -20,7 +20,6 @@ using static QEService.Feature.PowerFeature.AutoPowerOff;
 using static QEService.Feature.PowerFeature.Battery;
 using static QEService.Feature.MicrophoneFeature.GameChatBalance.ReadOnly;
 using static QEService.Feature.HIDV3SerialNumberFeature;
-using QEService.Feature.QuantumRenderEqFeature.Common;
 using QECommon;
 using QECommon.Feature;
 using QESE;

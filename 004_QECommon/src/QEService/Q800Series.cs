@@ -22,7 +22,6 @@ using static QEService.Feature.PowerFeature;
 using static QEService.Feature.PowerFeature.Battery;
 using static QEService.Feature.QuantumCaptureEqFeature;
 using static QEService.Feature.QuantumRenderEqFeature;
-using QEService.Feature.QuantumRenderEqFeature.Common;
 using static QEService.Feature.SpatialSoundFeature;
 
 using QEService.Platform.Windows;
@@ -34,7 +33,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
-using static QECommon.FOTA;
+using QECommon.FOTA;
 
 namespace QEService
 {

@@ -3,7 +3,6 @@ using QEService.Feature;
 using static QEService.Feature.MicrophoneFeature.State.ReadOnly;
 using static QEService.Feature.MicrophoneFeature.State.ReadWrite;
 using static QEService.Feature.MiscFeature;
-using QEService.Feature.MiscFeature.Control;
 using static QEService.Feature.MiscFeature.FactoryReset;
 using static QEService.Feature.MiscFeature.FirmwareVersion;
 using static QEService.Feature.PowerFeature;

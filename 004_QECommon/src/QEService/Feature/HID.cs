@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 namespace QEService.Feature
 {
     public delegate void OnControlItemChangedAction(GESTURE_CONTROL_ITEM item);
-    public delegate void OnReboot();
-    public delegate void OnFactoryReset();
 
     [StructLayout(LayoutKind.Sequential)]
     public struct MIC_DSP
