@@ -11,13 +11,6 @@ using System.Timers;
 using System.Threading;
 using System.Diagnostics;
 
-using PInvoke = Interop.QuantumEngine.Unsafe;
-
-using QECommon = Quantum.Framework.Profiles.QECommon;
-using QEIPC = Quantum.Framework.IPC.QEIPC;
-using QEDebug = Quantum.Framework.Debug.QEDebug;
-using QEMISC = Quantum.Framework.Misc.QEMISC;
-using QERC = Interop.Common.QERC;
 using QuantumApp.Feature;
 
 namespace QEService.Feature
