@@ -5,12 +5,6 @@ using System.Collections.Concurrent;
 
 namespace QEService
 {
-    public struct PROFILE_SWITCH_FAIL
-    {
-        public string PresetName;
-        public ProfileSwitchError Reason;
-    };
-
     public delegate void OnProfileSwitchFail(in PROFILE_SWITCH_FAIL info);
 
     public delegate void OnProfileDataChanged(string productName, bool bModify , Action<string> pFinished = null);
