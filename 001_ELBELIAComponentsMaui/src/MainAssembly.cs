@@ -1,6 +1,7 @@
 using System.Reflection;
 using ELBELIA.Debug;
 using Microsoft.Maui.Graphics.Platform;
+using IImage = Microsoft.Maui.Graphics.IImage;
 
 namespace ELBELIA.Components.Maui;
 

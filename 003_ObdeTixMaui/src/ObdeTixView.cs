@@ -1,12 +1,16 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Handlers;
+#if WINDOWS
 using Microsoft.UI.Xaml;
+#endif
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Hosting;
 using SkiaSharp.Extended.UI.Controls;
 using SkiaSharp.Extended.UI.Controls.Converters;
+#if WINDOWS
 using FrameworkElement = Microsoft.UI.Xaml.FrameworkElement;
+#endif
 
 namespace ObdeTix.Maui
 {

@@ -9,6 +9,7 @@ using ELBELIA.Components.Maui.Extensions;
 using ELBELIA.Debug;
 
 using HG = Microsoft.Maui.Graphics;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {

@@ -2,6 +2,7 @@ using ELBELIA.Components.Maui.Interfaces;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {

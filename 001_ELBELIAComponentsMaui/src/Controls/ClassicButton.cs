@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Extensions;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {

@@ -1,4 +1,3 @@
-using ELBELIA.Components.Maui.Data;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Debug;
 using Microsoft.Maui.Graphics;

@@ -1,10 +1,6 @@
-using ELBELIA.Components.Maui.Attributes;
-using ELBELIA.Components.Maui.Converters;
 using ELBELIA.Debug;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Models;
-using ELBELIA.Components.Maui.Popup;
-using ELBELIA.Components.Maui.Utils;
 using Microsoft.Maui.Graphics.Text;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
@@ -13,6 +9,7 @@ using System.Runtime.InteropServices;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using VerticalAlignment = Microsoft.Maui.Graphics.VerticalAlignment;
 using static ELBELIA.Components.Maui.Controls.HMComboBox;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {

@@ -1,9 +1,6 @@
-using ELBELIA.Common;
-using ELBELIA.Components.Maui.Enums;
 using ELBELIA.Components.Maui.Extensions;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Models;
-using ELBELIA.Components.Maui.ResourceProviders;
 using ELBELIA.Debug;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
@@ -41,12 +38,13 @@ using GraphicColor=Microsoft.Maui.Graphics.Color;
 using GraphicRectangleF = Microsoft.Maui.Graphics.RectF;
 
 #endif
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {
     public partial class HMComboBox : ContentView, IBackElement
     {
-        private class HMBox : GraphicsView, IDrawable, IElement
+        private partial class HMBox : GraphicsView, IDrawable, IElement
         {
             private void OnTapped(object pSender, TappedEventArgs e)
             {

@@ -1,5 +1,3 @@
-using ELBELIA.Components.Maui.Controls.Models;
-using ELBELIA.Components.Maui.Handlers;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Models;
 using System.Collections;
@@ -21,6 +19,7 @@ using Color = Android.Graphics.Color;
 using Microsoft.Maui.Platform;
 using Point = Microsoft.Maui.Graphics.Point;
 #endif
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 #pragma warning disable IDE0130
 #pragma warning disable CS0168
 namespace ELBELIA.Components.Maui.Controls
@@ -192,7 +191,7 @@ namespace ELBELIA.Components.Maui.Controls
                     CornerRadius = CornerRadius
                 };
                 m_ScrollView.SetBinding( ItemsView.EmptyViewProperty, "EmptyView" );
-                SetBinding( MaximumHeightRequestProperty, "DropDownMaxHeight" );
+                this.SetBinding( MaximumHeightRequestProperty, "DropDownMaxHeight" );
             }
 
             #region Public Method
@@ -323,8 +322,6 @@ namespace ELBELIA.Components.Maui.Controls
 
             #region BindableProperty
 
-            public static readonly BindableProperty InternalPaddingProperty = IElement.InternalPaddingProperty;
-
             public float InternalPadding
             {
                 get
@@ -338,8 +335,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty FontAttributesProperty = IElement.FontAttributesProperty;
-
             public FontAttributes FontAttribute
             {
                 get
@@ -352,8 +347,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( FontAttributesProperty, value );
                 }
             }
-            public static readonly BindableProperty FontColorProperty = IElement.FontColorProperty;
-
             public Color FontColor
             {
                 get
@@ -366,8 +359,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( FontColorProperty, value );
                 }
             }
-
-            public static readonly BindableProperty FontSizeProperty = IElement.FontSizeProperty;
 
             public float FontSize
             {
@@ -382,8 +373,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty ContextFontSizeProperty = IElement.ContextFontSizeProperty;
-
             public float ContextFontSize
             {
                 get
@@ -396,8 +385,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( ContextFontSizeProperty, value );
                 }
             }
-
-            public static readonly BindableProperty FontFamilyProperty = IElement.FontFamilyProperty;
 
             public string FontFamily
             {
@@ -412,8 +399,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty ContextFontFamilyProperty = IElement.ContextFontFamilyProperty;
-
             public string ContextFontFamily
             {
                 get
@@ -426,8 +411,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( ContextFontFamilyProperty, value );
                 }
             }
-
-            public static readonly BindableProperty ContextFontWeightProperty = IElement.ContextFontWeightProperty;
 
             public int ContextFontWeight
             {
@@ -442,8 +425,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty SelectedItemColorProperty = IElement.SelectedItemColorProperty;
-
             public Color SelectedItemColor
             {
                 get
@@ -457,8 +438,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty ItemBackColorProperty = IElement.ItemBackColorProperty;
-
             public Color ItemBackColor
             {
                 get
@@ -471,8 +450,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( ItemBackColorProperty, value );
                 }
             }
-
-            public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create( "ItemTemplate", typeof( DataTemplate ), typeof( HMDropDownBox ) );
 
             public DataTemplate ItemTemplate
             {
@@ -488,8 +465,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty RowHeightProperty = IElement.RowHeightProperty;
-
             public float RowHeight
             {
                 get
@@ -502,8 +477,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( RowHeightProperty, value );
                 }
             }
-
-            public static readonly BindableProperty BorderColorProperty = IElement.BorderColorProperty;
 
             public Color BorderColor
             {
@@ -518,8 +491,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty DropDownBackColorProperty = IElement.BackColorProperty;
-
             public Color DropDownBackColor
             {
                 get
@@ -532,8 +503,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( DropDownBackColorProperty, value );
                 }
             }
-
-            public static readonly BindableProperty DropDownMaxHeightProperty = BindableProperty.Create( "DropDownMaxHeight", typeof( float ), typeof( HMDropDownBox ), 300.0f );
 
             public float DropDownMaxHeight
             {
@@ -548,8 +517,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty DisableSelectItemsProperty = IElement.DisableSelectItemsProperty;
-
             public ContextMenuDirection Direction
             {
                 get
@@ -562,15 +529,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( DirectionProperty, value );
                 }
             }
-
-            public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create( "ItemsSource", typeof( IEnumerable ), typeof( HMDropDownBox ), default( IEnumerable ),
-                BindingMode.TwoWay, propertyChanged: ( bindable, _, _ ) =>
-                {
-                    Debug.Verify( bindable is HMDropDownBox );
-                    Debug.Verify( ((HMDropDownBox)bindable).BindingContext is HMComboBox );
-                    var model = (HMDropDownBox)bindable;
-                    model.RefreshView();
-                } );
 
             public IEnumerable ItemsSource
             {
@@ -586,13 +544,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty SelectedKeyProperty = BindableProperty.Create( "SelectedKey", typeof( string ), typeof( HMDropDownBox ), default( string ),
-                BindingMode.TwoWay, propertyChanged: ( bindable, _, _ ) =>
-                {
-                    Debug.Verify( bindable is HMDropDownBox );
-                    Debug.Verify( ((HMDropDownBox)bindable).BindingContext is HMComboBox );
-                } );
-
             public string SelectedKey
             {
                 get
@@ -605,13 +556,6 @@ namespace ELBELIA.Components.Maui.Controls
                     SetValue( SelectedKeyProperty, value );
                 }
             }
-
-            public static readonly BindableProperty DefaultStrProperty = BindableProperty.Create( "DefaultStr", typeof( string ), typeof( HMDropDownBox ), default( string ),
-                BindingMode.TwoWay, propertyChanged: ( bindable, _, _ ) =>
-                {
-                    Debug.Verify( bindable is HMDropDownBox );
-                    Debug.Verify( ((HMDropDownBox)bindable).BindingContext is HMComboBox );
-                } );
 
             public string DefaultStr
             {
@@ -626,7 +570,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty EmptyViewProperty = IElement.EmptyViewProperty;
             public object EmptyView
             {
                 get
@@ -639,7 +582,6 @@ namespace ELBELIA.Components.Maui.Controls
                 }
             }
 
-            public static readonly BindableProperty ItemColorFromProperty = IElement.ItemColorFromProperty;
             public Color ItemColorFrom
             {
                 get

@@ -5,9 +5,12 @@ using ELBELIA.Debug;
 using ObdeTix.Maui;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Platform;
+#if WINDOWS
 using Microsoft.UI.Xaml.Media;
 using System.Runtime.InteropServices.WindowsRuntime;
+#endif
 using Visibility = Microsoft.Maui.Visibility;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {

@@ -1,4 +1,3 @@
-using ELBELIA.Components.Maui.Controls.ComboBox;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Models;
 using ELBELIA.Debug;

@@ -5,6 +5,7 @@ using Microsoft.Maui.Controls;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Models;
 using ELBELIA.Components.Maui.Extensions;
+using IImage = Microsoft.Maui.Graphics.IImage;
 
 namespace ELBELIA.Components.Maui.Controls;
 

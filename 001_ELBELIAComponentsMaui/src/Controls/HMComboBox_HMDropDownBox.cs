@@ -8,6 +8,7 @@ using ELBELIA.Debug;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Components.Maui.Models;
 using Microsoft.Maui.Controls.Shapes;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls;
 

@@ -1,7 +1,10 @@
 using Microsoft.Maui.Controls.Shapes;
 using ELBELIA.Components.Maui.Interfaces;
+using Microsoft.Maui.Layouts;
 
 namespace ELBELIA.Components.Maui.Controls;
+
+using Debug = ELBELIA.Debug.HMDebug;
 
 public class HMScrollView :
     ContentView
@@ -525,8 +528,10 @@ public class HMScrollView :
 
          private void OnPointerPressed( object? sender , PointerEventArgs e )
          {
+#if WINDOWS
              Debug.Verify(e.PlatformArgs != null);
              e.PlatformArgs.Sender.CapturePointer(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
              Point? point = e.GetPosition( this );
              Debug.Verify( point != null );
              m_PressedScrollValue = m_Orientation == BarOrientation.Horizontal ? m_ScrollBar.ScrollX : m_ScrollBar.ScrollY;
@@ -537,8 +542,10 @@ public class HMScrollView :
          private void OnPointerReleased( object? sender , PointerEventArgs e )
          {
              m_bPressed = false;
+#if WINDOWS
              Debug.Verify(e.PlatformArgs != null);
              e.PlatformArgs.Sender.ReleasePointerCapture(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
          }
 
          private void OnPointerMoved( object? sender , PointerEventArgs e )

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using ELBELIA.Components.Maui.Extensions;
 using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Debug;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls;
 

@@ -159,8 +159,8 @@ namespace ELBELIA.Components.Maui.Controls
 
             var request = m_Frame.Measure( Double.PositiveInfinity,
                 Double.PositiveInfinity );
-            w = request.Request.Width;
-            h = request.Request.Height;
+            w = request.Width;
+            h = request.Height;
 
             return new Rect( 0, 0, w, h );
         }

@@ -14,8 +14,11 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using ELBELIA.Components.Maui.Extensions;
+#if WINDOWS
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
+#endif
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {
@@ -569,7 +572,9 @@ namespace ELBELIA.Components.Maui.Controls
             {
                 if (this.MouseHold == true)
                 {
+#if WINDOWS
                     e.PlatformArgs?.Sender.ReleasePointerCapture(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
                     Microsoft.Maui.Graphics.Point? point = e.GetPosition(this);
                     
                     if (!point.HasValue)
@@ -588,7 +593,9 @@ namespace ELBELIA.Components.Maui.Controls
                     return;
                 }
                 this.MouseHold = true;
+#if WINDOWS
                 e.PlatformArgs?.Sender.CapturePointer(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
                 Microsoft.Maui.Graphics.Point? point = e.GetPosition(this);
                 
                 if (!point.HasValue)
@@ -602,7 +609,9 @@ namespace ELBELIA.Components.Maui.Controls
             {
                 if (!IsEnabled)
                 {
+#if WINDOWS
                     e.PlatformArgs?.Sender.ReleasePointerCapture(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
                     return;
                 }
                 Microsoft.Maui.Graphics.Point? point = e.GetPosition(this);

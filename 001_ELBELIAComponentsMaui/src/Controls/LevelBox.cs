@@ -3,6 +3,7 @@ using ELBELIA.Components.Maui.Interfaces;
 using ELBELIA.Debug;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls
 {

@@ -6,6 +6,7 @@ using ELBELIA.Components.Maui.Extensions;
 using ELBELIA.Components.Maui.Models;
 
 using Microsoft.Maui.Graphics;
+using Font = Microsoft.Maui.Graphics.Font;
 
 namespace ELBELIA.Components.Maui.Controls;
 
@@ -274,8 +275,10 @@ public class LevelSlider : GraphicsView,
 
     private void OnPointerReleased( object? sender, PointerEventArgs e )
     {
+#if WINDOWS
         HMDebug.Verify( pCondition: e.PlatformArgs != null );
         ( e.PlatformArgs.Sender as Microsoft.UI.Xaml.UIElement )!.ReleasePointerCapture( e.PlatformArgs.PointerRoutedEventArgs.Pointer );
+#endif
 
         m_bPressed = false;
 
@@ -293,8 +296,10 @@ public class LevelSlider : GraphicsView,
     {
         m_bPressed = true;
 
+#if WINDOWS
         HMDebug.Verify( pCondition: e.PlatformArgs != null );
         ( e.PlatformArgs.Sender as Microsoft.UI.Xaml.UIElement )!.CapturePointer( e.PlatformArgs.PointerRoutedEventArgs.Pointer );
+#endif
 
         var pPoint = e.GetPosition( this );
         HMDebug.Verify( pPoint != null );

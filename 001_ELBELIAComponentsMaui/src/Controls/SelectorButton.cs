@@ -7,8 +7,9 @@ using ELBELIA.Debug;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Platform;
-using Microsoft.Maui.Graphics.Skia;
 using Microsoft.Maui.Layouts;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
+using IImage = Microsoft.Maui.Graphics.IImage;
 
 namespace ELBELIA.Components.Maui.Controls
   {
@@ -1253,8 +1254,8 @@ namespace ELBELIA.Components.Maui.Controls
         || Object.Equals( e.PropertyName , nameof( VisualElement.Height ) )
         || Object.Equals( e.PropertyName , nameof( VisualElement.TranslationX ) )
         || Object.Equals( e.PropertyName , nameof( VisualElement.TranslationY ) )
-        || Object.Equals( e.PropertyName , nameof( VisualElement.ScrollX ) )
-        || Object.Equals( e.PropertyName , nameof( VisualElement.ScrollY ) ) )
+        || Object.Equals( e.PropertyName , nameof( ScrollView.ScrollX ) )
+        || Object.Equals( e.PropertyName , nameof( ScrollView.ScrollY ) ) )
         {
         UpdateHoverBubbleHotspotsLayout();
         }

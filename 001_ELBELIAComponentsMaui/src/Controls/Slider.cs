@@ -1,16 +1,23 @@
 using Microsoft.Maui.Platform;
+#if WINDOWS
 using Microsoft.UI.Xaml;
 using WinRT;
+#endif
 using System;
 using System.Globalization;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+#if WINDOWS
 using Microsoft.UI.Xaml.Controls;
+#endif
 using System.Text.RegularExpressions;
+#if WINDOWS
 using Microsoft.UI.Xaml.Input;
+#endif
 using ELBELIA.Debug;
 using ELBELIA.Components.Maui.Extensions;
 using ELBELIA.Components.Maui.Interfaces;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls;
 
@@ -202,9 +209,11 @@ public class Slider : GraphicsView, IDrawable, IBackElement
 	/// </summary>
 	private void OnPointerReleased(object? sender, PointerEventArgs e)
 	{
+#if WINDOWS
 		HMDebug.Verify(e.PlatformArgs != null);
 
 		((UIElement)e.PlatformArgs!.Sender).ReleasePointerCapture(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
 
 		MouseHold = false;
 	}
@@ -216,8 +225,10 @@ public class Slider : GraphicsView, IDrawable, IBackElement
 	{
 		MouseHold = true;
 
+#if WINDOWS
 		HMDebug.Verify(e.PlatformArgs != null);
 		((UIElement)e.PlatformArgs!.Sender).CapturePointer(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
 
 		Point? point = e.GetPosition(this);
 		HMDebug.Verify(point != null);
@@ -233,8 +244,10 @@ public class Slider : GraphicsView, IDrawable, IBackElement
 		HMDebug.Verify(point != null);
 		if(!IsEnabled)
 		{
+#if WINDOWS
 			HMDebug.Verify(e.PlatformArgs != null);
 			((UIElement)e.PlatformArgs!.Sender).ReleasePointerCapture(e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
 			return;
 		}
 

@@ -5,5 +5,6 @@ namespace ELBELIA.Components.Maui.Controls;
 public enum SwitchableViewType
 {
     TILE,
-    LIST
+    LIST,
+    GRID = TILE
 }

@@ -26,6 +26,7 @@ using SKPoint = SkiaSharp.SKPoint;
 using SKRect = SkiaSharp.SKRect;
 using SKTextAlign = SkiaSharp.SKTextAlign;
 using SKTypeface = SkiaSharp.SKTypeface;
+using IElement = ELBELIA.Components.Maui.Interfaces.IElement;
 
 namespace ELBELIA.Components.Maui.Controls;
 

@@ -1940,6 +1940,12 @@ public sealed partial class TreeView<T> : ContentView, IDisposable, ITreeViewCor
         return Math.Clamp(first, 0, m_VisibleItems.Count - 1);
     }
 
+    private bool AreTemplateMeasurementsReady()
+    {
+        return (!m_ProjectionHasFolderItems || m_FolderRowHeight is not null)
+            && (!m_ProjectionHasFileItems || m_FileRowHeight is not null);
+    }
+
     private bool EnsureTemplateMeasurements(out bool geometryChanged)
     {
         geometryChanged = false;
@@ -2016,7 +2022,7 @@ public sealed partial class TreeView<T> : ContentView, IDisposable, ITreeViewCor
                 ? 0
                 : m_ChildItemIndent;
             var measured = content.Measure(Math.Max(0, availableWidth - indent), double.PositiveInfinity);
-            var height = measured.Request.Height;
+            var height = measured.Height;
             return height > 0 ? height : null;
         }
         finally
@@ -2130,8 +2136,10 @@ public sealed partial class TreeView<T> : ContentView, IDisposable, ITreeViewCor
                 return;
             }
 
+#if WINDOWS
             e.PlatformArgs?.Sender.CapturePointer(
                 e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
             m_PressedScrollY = m_Owner.m_ScrollView.ScrollY;
             m_PressedPointerY = point.Y;
             m_IsPressed = true;
@@ -2160,8 +2168,10 @@ public sealed partial class TreeView<T> : ContentView, IDisposable, ITreeViewCor
         private void OnPointerReleased(object? sender, PointerEventArgs e)
         {
             m_IsPressed = false;
+#if WINDOWS
             e.PlatformArgs?.Sender.ReleasePointerCapture(
                 e.PlatformArgs.PointerRoutedEventArgs.Pointer);
+#endif
         }
 
         private double GetThumbHeight(

@@ -6,12 +6,12 @@ namespace ELBELIA.Components.Maui.Controls;
 /// </summary>
 internal sealed class TreeViewVisibleItem<T>
 {
-    public TreeViewVisibleItem(TreeItem<T> item, double topSpacing, bool connectTop, bool connectBottom, bool animateOnBind, uint appearanceDelay = 0)
+    public TreeViewVisibleItem(TreeItem<T> item, double topSpacing, bool isEmbedded, bool showsDivider, bool animateOnBind, uint appearanceDelay = 0)
     {
         Item = item;
         TopSpacing = topSpacing;
-        ConnectTop = connectTop;
-        ConnectBottom = connectBottom;
+        ConnectTop = isEmbedded;
+        ConnectBottom = showsDivider;
         AnimateOnBind = animateOnBind;
         AppearanceDelay = appearanceDelay;
     }

@@ -1,4 +1,5 @@
 using ELBELIA.Debug;
+using Microsoft.Maui.Layouts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -28,12 +28,12 @@ namespace ELBELIA.Components.Maui.Interfaces
         //bindingModeはデフォルトでTwoWay(Vlue <=> UI)
         //buindabilityを省略するとこのinterfaceを実装しているElementがInvalidateMeasure()を呼び出す
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected static BindableProperty CreateProperty(string propertyName, Type returnType, Type declaringType, object? pDefaultValue = default, BindableProperty.BindingPropertyChangedDelegate? pPropertyChanged = default,
-            BindingMode defaultBindingMode = BindingMode.TwoWay, BindableProperty.ValidateValueDelegate? pValidateValue = default, BindableProperty.BindingPropertyChangingDelegate? pPropertyChanging = default,
+        protected static BindableProperty CreateProperty(string propertyName, Type returnType, Type declaringType, object? defaultValue = default, BindableProperty.BindingPropertyChangedDelegate? propertyChanged = default,
+            BindingMode defaultBindingMode = BindingMode.TwoWay, BindableProperty.ValidateValueDelegate? pValidateValue = default, BindableProperty.BindingPropertyChangingDelegate? propertyChanging = default,
             BindableProperty.CoerceValueDelegate? pCoerceValue = default, BindableProperty.CreateDefaultValueDelegate? dDefaultValueCreator = default)
         {
-            pPropertyChanged ??= Refresh;
-            return BindableProperty.Create(propertyName, returnType, declaringType, pDefaultValue, defaultBindingMode, pValidateValue, pPropertyChanged, pPropertyChanging, pCoerceValue, dDefaultValueCreator);
+            propertyChanged ??= Refresh;
+            return BindableProperty.Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, pValidateValue, propertyChanged, propertyChanging, pCoerceValue, dDefaultValueCreator);
         }
     }
 }

@@ -1,5 +1,7 @@
 using Microsoft.Maui.Graphics;
+#if WINDOWS
 using Microsoft.UI.Xaml;
+#endif
 
 namespace ELBELIA.Components.Maui.Models;
 

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Debug = ELBELIA.Debug.HMDebug;
+using Font = Microsoft.Maui.Graphics.Font;
 
 namespace QuantumApp;
 

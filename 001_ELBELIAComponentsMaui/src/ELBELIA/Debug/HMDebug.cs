@@ -20,14 +20,14 @@ namespace ELBELIA.Debug
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool Verify([DoesNotReturnIf(false)] bool condition, string pMessage = "", string pDetailMessage = "", [CallerFilePath] string fileName = "", [CallerLineNumber] uint line = 0, [CallerArgumentExpression(nameof(condition))] string conditionExpression = "")
+        public static bool Verify([DoesNotReturnIf(false)] bool pCondition, string pMessage = "", string pDetailMessage = "", [CallerFilePath] string fileName = "", [CallerLineNumber] uint line = 0, [CallerArgumentExpression(nameof(pCondition))] string conditionExpression = "")
         {
             if (s_pOnVerify == null)
             {
-                return condition;
+                return pCondition;
             }
 
-            return s_pOnVerify(condition, pMessage, pDetailMessage, fileName, line, conditionExpression);
+            return s_pOnVerify(pCondition, pMessage, pDetailMessage, fileName, line, conditionExpression);
         }
     }
 }
