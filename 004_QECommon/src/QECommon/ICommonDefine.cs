@@ -17,8 +17,6 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using Windows.Win32;
 using Windows.Win32.Foundation;
-using Windows.Win32.Security.Cryptography;
-using Windows.Win32.Security.Authentication.Identity;
 
 namespace QECommon
 {

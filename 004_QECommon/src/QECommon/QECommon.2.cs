@@ -388,7 +388,9 @@ public enum MacroActionType
     MOUSE_PRESS = 40,
     MOUSE_RELEASE,
     MOUSE_WHEEL,
-    MOUSE_DELAY
+    MOUSE_DELAY,
+    REDIRECT_URL = 50,
+    REDIRECT_APP
 }
 
 /// <summary>
@@ -435,7 +437,11 @@ public enum MacroType
     SOFTWARE_BASIC,
     SOFTWARE_MEDIA,
     SOFTWARE_SYSTEM,
-    EVENT_MOUSE
+    EVENT_MOUSE,
+    REDIRECT,
+    Action = NONE,
+    KeyboardMacro = KEY_BOARD,
+    URLMacro = REDIRECT
 }
 
 public struct EQUALIZER_SCALER

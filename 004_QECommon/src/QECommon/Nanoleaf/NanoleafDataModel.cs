@@ -1,4 +1,3 @@
-using QESDK;
 using System;
 
 namespace QECommon.Nanoleaf

@@ -1,0 +1,8 @@
+namespace QECommon
+{
+    public enum ManagedCommandAckResult
+    {
+        SUCCESS = 0,
+        FAIL,
+    }
+}
