@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using QEDebug;
-using QEDebug.DebugLevels;
 using QEIPC;
-using ProductManagement;
+using static QECommon.ProductManagement;
 
 namespace QECommon
 {

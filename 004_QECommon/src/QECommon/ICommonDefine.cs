@@ -7,7 +7,6 @@
  */
 using System;
 using System.Timers;
-using System.Management;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -1,4 +1,3 @@
-using CommonQECode;
 
 namespace QECommon
 {

@@ -1,14 +1,8 @@
 using System;
 using System.Text.Json;
-using System_.Extensions;
-using Google.Protobuf.WellKnownTypes;
-using Google.Protobuf;
-using Google.Type;
 using QECommon;
 using QEDebug;
 using QEIPC;
-using QEProtobuf.Json;
-using static QECommon.EnumExtension;
 using static QEService.DeviceCustomSetting.Types.RemoteProfile.Types;
 using static QEService.RemoteProfileInfo.Types.RemotePairedDevice.Types;
 using static UserProfile.ProfileValidator;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.Json;
 using QEService;
 using QECommon;
-using QEService.Sync;
 using FeatureRoute;
 
 namespace UserProfile;

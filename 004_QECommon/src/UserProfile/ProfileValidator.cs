@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using static QECommon;
+using QECommon;
 
 
 namespace UserProfile

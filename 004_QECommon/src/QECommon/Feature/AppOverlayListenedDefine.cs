@@ -1,6 +1,5 @@
 using FeatureRoute;
 using QECommon.Feature;
-using QEMacro;
 
 
 namespace QECommon.Feature

@@ -1,4 +1,3 @@
-using QEApi;
 
 namespace QECommon.Feature
 {

@@ -1,4 +1,3 @@
-using QESDK.ISinker;
 using System;
 
 

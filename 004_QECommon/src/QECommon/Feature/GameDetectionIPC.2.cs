@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json.Serialization;
-using static QEDebug;
-using static QEIPC;
+using QEDebug;
+using QEIPC;
 
 namespace QECommon.Feature
 {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using static QEDebug;
+using QEDebug;
 
 namespace QECommon.Feature
 {

@@ -1,6 +1,3 @@
-using QEModel;
-using QEMod.Foundation;
-using QERuntime;
 
 using static QEDebug.QE;
 

@@ -1,5 +1,3 @@
-using QuantumServerCommon.feature.preset;
-using QuantumServerCommon.feature.preset.prop;
 
 namespace QECommon.Feature
 {

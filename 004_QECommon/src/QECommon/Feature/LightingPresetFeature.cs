@@ -1,10 +1,6 @@
 #define QE_DEBUG_L1
 
 using QECommon;
-using QECommon.Device;
-using QECommon.Extension;
-using QECommon.Messaging;
-using QECommon.Profile;
 using QEDebug;
 using System;
 using System.Collections.Generic;

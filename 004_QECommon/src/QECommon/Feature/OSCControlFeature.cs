@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using FeatureRoute;
-using FeatureRoute.Transporting;
-using IniEncoding;
 using QEDebug;
 using QECommon;
 using QECommon.Feature;

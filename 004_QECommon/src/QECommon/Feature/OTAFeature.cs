@@ -3,8 +3,6 @@ using System.Security.Cryptography;
 using System.IO.Compression;
 using System.Text.Json.Nodes;
 using QuantumServer;
-using QuantumServer.Constants;
-using QuantumServer.Utility;
 
 namespace QECommon.Feature;
 

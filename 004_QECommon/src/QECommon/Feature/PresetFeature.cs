@@ -1,5 +1,4 @@
 using QEDebug;
-using QEError;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -1,12 +1,9 @@
 #define QE_DEBUG_L1
 
-using QECommon.Device;
-using QECommon.Setting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QECommon.Setting.ProfileSetting;
-using static QEDebug;
+using QEDebug;
 
 namespace QECommon.Feature
 {

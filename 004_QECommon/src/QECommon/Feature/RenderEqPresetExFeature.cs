@@ -1,9 +1,7 @@
-using QEApi;
 using QEDebug;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Com;
 
 namespace QECommon.Feature
 {

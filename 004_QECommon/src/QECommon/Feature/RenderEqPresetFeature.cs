@@ -1,4 +1,3 @@
-using QEApi;
 using QEDebug;
 using System.Collections.Generic;
 

@@ -1,11 +1,8 @@
-using QECommon.Service.Management;
 using QEIPC;
 using QEDebug;
-using QECommon.IPC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QEPath;
 
 namespace QECommon.GameCentricLighting
 {
