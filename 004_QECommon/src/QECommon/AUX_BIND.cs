@@ -8,6 +8,6 @@ namespace QECommon
     {
         [JsonInclude] public AuxDeviceType Type;
         [JsonInclude] [MarshalAs(UnmanagedType.I1)] public bool bBind;
-        [JsonInclude] public byte Color;
+        [JsonInclude] public uint Color;
     }
 }

@@ -48,12 +48,12 @@ namespace QECommon.Feature
 
             protected bool m_bEnableCurrentDataChangeListener;
             protected readonly int m_CurrentProfID;
-            public BaseService( SortedList<string, EqualizerCategoryType> pCategoryIDs = null, int currentProfID = 0 )
+            public BaseService( SortedList<string, EqualizerCategoryType> pCategoryIDs = null, uint currentProfID = 0 )
             {
                 m_pCategoryIDs = pCategoryIDs;
                 m_bEnableCurrentDataChangeListener = true;
 
-                m_CurrentProfID = currentProfID;
+                m_CurrentProfID = (int)currentProfID;
             }
             public void OnDevicePreset( in EQUALIZER_DATA equalizer, EqualizerCategoryType categoryType )
             {

@@ -13,6 +13,8 @@ public class HXSpatialSoundWithHeadTrackingFeature : HXSpatialSoundFeature
 	{
 		public Client(ISurroundSoundListened surroundSoundListener) : base(surroundSoundListener) { }
 
+		private ISurroundSoundListened SurroundListened => (ISurroundSoundListened)m_Listened;
+
 		public void Register(ClientIPC ipc)
 		{
 			base.Register(ipc);
@@ -43,16 +45,16 @@ public class HXSpatialSoundWithHeadTrackingFeature : HXSpatialSoundFeature
 		{ m_CalibrationFileProp.Set(ipc, value); }
 
 		void ICommandListened<RecenterProp>.OnExecute()
-		{ m_Listened.OnRecenterExecuted(); }
+		{ SurroundListened.OnRecenterExecuted(); }
 
 		void IPropListened<HIDV1HeadTrackingDataProp, HEAD_TRACKING_DATA>.OnChanged(in HEAD_TRACKING_DATA value)
-		{ m_Listened.OnHeadTrackingDataChanged(value); }
+		{ SurroundListened.OnHeadTrackingDataChanged(value); }
 
 		void IPropListened<HXCalibrationUsageProp, HX_CALIBRATION_USAGE>.OnChanged(in HX_CALIBRATION_USAGE value)
-		{ m_Listened.OnCalibrationUsageChanged(value); }
+		{ SurroundListened.OnCalibrationUsageChanged(value); }
 
 		void IPropListened<HXCalibrationFileProp, HX_CALIBRATION_FILE>.OnChanged(in HX_CALIBRATION_FILE value)
-		{ m_Listened.OnCalibrationFileChanged(value); }
+		{ SurroundListened.OnCalibrationFileChanged(value); }
 
 		private readonly RecenterProp.Client m_RecenterProp = new RecenterProp.Client();
 		private readonly HIDV1HeadTrackingDataProp.Client m_HeadTrackingDataProp = new HIDV1HeadTrackingDataProp.Client();
@@ -69,6 +71,8 @@ public class HIDV3HXSurroundSoundFeature : HXSpatialSoundFeature
 		IPropListened<HXCalibrationFileProp, HX_CALIBRATION_FILE>
 	{
 		public Client(ISurroundSoundListened surroundSoundListener) : base(surroundSoundListener) { }
+
+		private ISurroundSoundListened SurroundListened => (ISurroundSoundListened)m_Listened;
 
 		public void Register(ClientIPC ipc)
 		{
@@ -99,13 +103,13 @@ public class HIDV3HXSurroundSoundFeature : HXSpatialSoundFeature
 		{ m_CalibrationFileProp.Set(ipc, value); }
 
 		void IPropListened<HIDV3HeadTrackingDataProp, HEAD_TRACKING_DATA>.OnChanged(in HEAD_TRACKING_DATA value)
-		{ m_Listened.OnHeadTrackingDataChanged(value); }
+		{ SurroundListened.OnHeadTrackingDataChanged(value); }
 
 		void IPropListened<HXCalibrationUsageProp, HX_CALIBRATION_USAGE>.OnChanged(in HX_CALIBRATION_USAGE value)
-		{ m_Listened.OnCalibrationUsageChanged(value); }
+		{ SurroundListened.OnCalibrationUsageChanged(value); }
 
 		void IPropListened<HXCalibrationFileProp, HX_CALIBRATION_FILE>.OnChanged(in HX_CALIBRATION_FILE value)
-		{ m_Listened.OnCalibrationFileChanged(value); }
+		{ SurroundListened.OnCalibrationFileChanged(value); }
 
 		private readonly HIDV3SpatialSoundRecenterProp.Client m_HIDV3SpatialSoundRecenterProp = new HIDV3SpatialSoundRecenterProp.Client();
 		private readonly HIDV3HeadTrackingDataProp.Client m_HIDV3HeadTrackingDataProp = new HIDV3HeadTrackingDataProp.Client();

@@ -560,8 +560,9 @@ namespace QECommon.Feature
 				QE.Verify( currentEq.Name != value.DestName );
 
 				var presets = new List<LIGHTING_PRESET_DATA>( m_PresetsProp.Get() );
+				PRESET_RENAME rename = value;
 
-				if( presets.Any( item => item.Name == value.SourceName && item.IsSystem ) )
+				if( presets.Any( item => item.Name == rename.SourceName && item.IsSystem ) )
 				{
 					Log.Warning( "[Preset] Rename failed, sourceName is system! From " + value.SourceName + " to " + value.DestName );
 					m_CurrentPresetProp.Notify( m_CurrentProf.Get() );
@@ -569,7 +570,7 @@ namespace QECommon.Feature
 					return;
 				}
 
-				if( presets.Any( item => item.Name == value.DestName ) )
+				if( presets.Any( item => item.Name == rename.DestName ) )
 				{
 					Log.Warning( "[Preset] Rename failed, destName is exist! From " + value.SourceName + " to " + value.DestName );
 					m_CurrentPresetProp.Notify( m_CurrentProf.Get() );

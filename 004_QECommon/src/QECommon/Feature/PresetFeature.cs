@@ -231,7 +231,7 @@ namespace QECommon.Feature
                 var curInfos = m_ActionInfoProf.Get().ToList();
                 for (int i = 0; i < curInfos.Count; ++i)
                 {
-                    if (curInfos[i].ID == info.ID && curInfos[i].Action == PRESET_COMPLETER.ACTION.ADD)
+                    if (curInfos[i].ID == info.ID && curInfos[i].Action == ProfileActionType.ADD)
                     {
                         curInfos[i] = new PROFILE_ACTION_ITEM_INFO
                         {
@@ -263,7 +263,7 @@ namespace QECommon.Feature
                 bool RetVal = false;
                 for (int i = 0; i < curInfos.Count; ++i)
                 {
-                    if (curInfos[i].ID == id && curInfos[i].Action == PRESET_COMPLETER.ACTION.ADD)
+                    if (curInfos[i].ID == id && curInfos[i].Action == ProfileActionType.ADD)
                     {
                         RetVal = true;
                         continue;
