@@ -12,7 +12,6 @@ namespace QECommon
     {
         [JsonInclude] public BSControlProviderType ProviderType;
         [JsonInclude] public BSControlFeature FeatureID;
-        [JsonInclude] public string Icon;
         [JsonInclude] public MACRO_ITEM? Content;
 
         public readonly int GetLength() => FieldMarshaler.Len(this);

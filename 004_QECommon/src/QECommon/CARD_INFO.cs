@@ -6,10 +6,10 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct CARD_INFO
     {
-        [JsonInclude] public int Row;
-        [JsonInclude] public int Column;
-        [JsonInclude] public int Width;
-        [JsonInclude] public int Height;
+        [JsonInclude] public uint Row;
+        [JsonInclude] public uint Column;
+        [JsonInclude] public uint Width;
+        [JsonInclude] public uint Height;
         [JsonInclude] public CARD_TYPE Type;
     }
 }

@@ -8,12 +8,17 @@ namespace QECommon
     {
         [JsonInclude] public float Size;
 
-        public const float MIN_SIZE = 0.5f;
-        public const float MAX_SIZE = 1.0f;
-
+        /// <summary>
+        /// Whether the size is one of the OverlaySize gears (a percentage there, a fraction here).
+        /// </summary>
         public static bool IsValidSize(float size)
         {
-            return size >= MIN_SIZE && size <= MAX_SIZE;
+            return Enum.GetValues<OverlaySize>().Any(gear => Math.Abs((int)gear / 100f - size) < 0.001f);
+        }
+
+        public static bool Valid(OverlaySize size)
+        {
+            return Enum.IsDefined(size);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct RADIAL_ITEMS : ICustomMarshalType<RADIAL_ITEMS>
     {
-        [JsonInclude] public BS_FEATURE_INFO[] Features;
+        [JsonInclude] public List<CONTROL_FEATURE> Features;
 
         public readonly int GetLength() => FieldMarshaler.Len(this);
 

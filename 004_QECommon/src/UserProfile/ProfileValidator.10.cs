@@ -3,8 +3,6 @@ using System.Text.Json;
 using QECommon;
 using QEDebug;
 using QEIPC;
-using static QEService.DeviceCustomSetting.Types.RemoteProfile.Types;
-using static QEService.RemoteProfileInfo.Types.RemotePairedDevice.Types;
 using static UserProfile.ProfileValidator;
 
 namespace UserProfile

@@ -4,7 +4,6 @@ using QEIPC;
 using QEService;
 using System.Collections.Generic;
 using System.Linq;
-using static QEService.DeviceSharedSetting.Types;
 using static System.DateTime;
 
 namespace UserProfile
