@@ -353,7 +353,8 @@ namespace QECommon
     {
         DEFAULT = 0,
         SWITCH,
-        REMOVE
+        REMOVE,
+        FACTORY
     }
 
     public enum ProfileActionType : byte

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace QECommon.Feature {
     internal static class GameDetectionListUtils {
-        public static GAME_INFO_LIST Append(in GAME_INFO_LIST currentList, in GAME_INFO gameInfo)
+        public static GAME_INFO_LIST Append(this in GAME_INFO_LIST currentList, in GAME_INFO gameInfo)
         {
             GAME_INFO_LIST updated = new GAME_INFO_LIST();
 
@@ -23,7 +23,7 @@ namespace QECommon.Feature {
             return updated;
         }
 
-        public static GAME_INFO_LIST Delete(in GAME_INFO_LIST currentList, string gamePath)
+        public static GAME_INFO_LIST Delete(this in GAME_INFO_LIST currentList, string gamePath)
         {
             if (string.IsNullOrWhiteSpace(gamePath))
             {
@@ -40,7 +40,7 @@ namespace QECommon.Feature {
             return updated;
         }
 
-        public static GAME_INFO_LIST Update(in GAME_INFO_LIST currentList, in GAME_INFO gameInfo)
+        public static GAME_INFO_LIST Update(this in GAME_INFO_LIST currentList, in GAME_INFO gameInfo)
         {
             GAME_INFO[] currentItems = currentList.GameInfoList ?? Array.Empty<GAME_INFO>();
             GAME_INFO updatedGameInfo = gameInfo;

@@ -20,7 +20,7 @@ namespace QECommon.Feature
                                           in STRING defaultPreset,
                                           LISTENER? pListener = null)
             {
-                QE.Verify(m_pListener == null, "", "", __FILE__, __LINE__, "m_pListener == null");
+                QE.Verify(m_pListener == null, "", "");
 
                 base.Register(ipc, profile, pMessageOwner, defaultPresets, defaultPreset, pListener);
 
@@ -482,7 +482,7 @@ namespace QECommon.Feature
                 PrintValue(@"Preset-Copy", value);
 
                 /// It's not allow to copy the preset with system
-                QEDebug.QE.Verify(!value.Data.IsSystem, "", "", __FILE__, __LINE__, "!value.Data.IsSystem");
+                QEDebug.QE.Verify(!value.Data.IsSystem, "", "");
 
                 List<PROFILE_PRESET_DATA> values = new(m_PresetsProf.Get());
                 if (GetPresetDataByName(value.SourceName) == null)
@@ -563,7 +563,7 @@ namespace QECommon.Feature
                         m_LocalProfileLastTimeProf.Set(UtilTime.GetLoaclTime());
                     }
                 }
-                QEDebug.QE.Verify(values.Count > 0, "", "", __FILE__, __LINE__, "values.Count > 0");
+                QEDebug.QE.Verify(values.Count > 0, "", "");
 
                 if(value.Name == m_CurrentProf.Get().Name)
                 {
@@ -607,11 +607,11 @@ namespace QECommon.Feature
                     {
                         if (values[i].IsModify)
                         {
-                            QEDebug.QE.Verify(!values[i].IsSystem, "", "", __FILE__, __LINE__, "!values[i].IsSystem");
+                            QEDebug.QE.Verify(!values[i].IsSystem, "", "");
 
                             // 可能存在
                             int firstIndex = values.FindIndex(item => item.Name == name);
-                            QEDebug.QE.Verify(firstIndex != -1, "", "", __FILE__, __LINE__, "firstIndex != -1");
+                            QEDebug.QE.Verify(firstIndex != -1, "", "");
                             var data = values[firstIndex];
                             if (data.DataEquals(value))
                             {
@@ -810,7 +810,7 @@ namespace QECommon.Feature
                             continue;
                         }
 
-                        QEDebug.QE.Verify(!item.IsModify, "", "", __FILE__, __LINE__, "!item.IsModify");
+                        QEDebug.QE.Verify(!item.IsModify, "", "");
                         item.LastTimestamp = UtilTime.GetLoaclTime();
 
                         // 非共享数据，目前只有颜色是附加数据
@@ -877,7 +877,7 @@ namespace QECommon.Feature
             protected override void OnRenamePreset(in PRESET_RENAME value)
             {
                 PrintValue(@"Preset-Rename", value);
-                QEDebug.QE.Verify(value.SourceName != value.DestName, "", "", __FILE__, __LINE__, "value.SourceName != value.DestName");
+                QEDebug.QE.Verify(value.SourceName != value.DestName, "", "");
 
                 List<PROFILE_PRESET_DATA> values = new(m_PresetsProp.Get());
                 string sourceName = value.SourceName;
@@ -955,7 +955,7 @@ namespace QECommon.Feature
                         return data;
                     }
                 }
-                QEDebug.QE.Verify(false, "[Preset] Cannot found current Profile=" + profileName.Name + "!", "", __FILE__, __LINE__, "false");
+                QEDebug.QE.Verify(false, "[Preset] Cannot found current Profile=" + profileName.Name + "!", "");
                 return new PROFILE_PRESET_DATA();
             }
 
@@ -971,10 +971,10 @@ namespace QECommon.Feature
                     }
                 }
 
-                QEDebug.QE.Verify(presets.Length > 0, "", "", __FILE__, __LINE__, "presets.Length > 0");
-                QEDebug.QE.Verify(m_pProfile != null, "", "", __FILE__, __LINE__, "m_pProfile != null");
+                QEDebug.QE.Verify(presets.Length > 0, "", "");
+                QEDebug.QE.Verify(m_pProfile != null, "", "");
                 STRING name = new STRING() { Name = presets[presets.Length - 1].Name };
-                m_pProfile.SetProperty((uint)ApplicationId.Profile_Current, name, m_CurrentProf);
+                m_pProfile.SetProperty(CurrentProfileProf.ID, name, m_CurrentProf);
                 m_BackupCurrentProfileSettingProf.Set(GetCurrenPreset());
                 m_ProfileBackupCurrentSettingProp.Notify(m_BackupCurrentProfileSettingProf.Get());
             }
@@ -1168,7 +1168,7 @@ namespace QECommon.Feature
             #region Add
             public void AddPreset(in USER_PROFILE_CREATION_PRESET preset)
             {
-                QEDebug.QE.Verify(m_pIPC != null, "", "", __FILE__, __LINE__, "m_pIPC != null");
+                QEDebug.QE.Verify(m_pIPC != null, "", "");
                 m_ProfileAddPresetProp.Set(m_pIPC!, preset);
             }
             #endregion
@@ -1176,7 +1176,7 @@ namespace QECommon.Feature
             #region Save
             public void SavePreset(in STRING name)
             {
-                QEDebug.QE.Verify(m_pIPC != null, "", "", __FILE__, __LINE__, "m_pIPC != null");
+                QEDebug.QE.Verify(m_pIPC != null, "", "");
                 m_ProfileSavePresetProp.Set(m_pIPC, name);
             }
             #endregion
@@ -1184,7 +1184,7 @@ namespace QECommon.Feature
             #region Preset Reset
             public void RestorePreset(in PROFILE_RESET_INFO info)
             {
-                QEDebug.QE.Verify(m_pIPC != null, "", "", __FILE__, __LINE__, "m_pIPC != null");
+                QEDebug.QE.Verify(m_pIPC != null, "", "");
                 m_ProfileRestorePresetProp.Set(m_pIPC, info);
             }
             private readonly ProfileAddPresetProp.Client m_ProfileAddPresetProp = new ProfileAddPresetProp.Client();
