@@ -15,155 +15,56 @@ namespace UserProfile
     {
         private const int VOLUME_RATE = 100;
         private const int HEAD_DIAMETER_RATE = 10;
-        static PROPERTY_VALIDATOR RenderCurrentEqProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ObjectMapValid(ref profileItem, deviceId, QSparkSocket.EqProfileName.VSNR, "CurrenteqproFile_3D1BF440-5902-479D-B3DD-C6C3835DB506", s_RenderEqReanmedList, s_RenderEqRemapIDList);
+        static PROPERTY_VALIDATOR RenderCurrentEqProfValidator = Validator(RenderCurrentEqProf.NAME, "CurrenteqproFile_3D1BF440-5902-479D-B3DD-C6C3835DB506", Sync_RenderEqID);
+        static PROPERTY_VALIDATOR CaptureCurrentEqProfValidator = Validator(CaptureCurrentEqProf.NAME, "CurrenteqproFile_MIC_CF8A8EDD-062B-4135-9F2C-DB2CD6122B0F", SyncCaptureEqPresetProf);
+        static PROPERTY_VALIDATOR CurrentLightProfValidator = Validator(CurrentLightProf.NAME, "CurrentLightPro_ECB7DD91-AD39-4CCB-9F98-29E189BE2D1B", SyncLightPresetProf);
+        static PROPERTY_VALIDATOR Lighting2DataSelectedListProfValidator = Validator(Lighting2DataSelectedListProf.NAME, "Lighting2DataSelectedList_96DB64F2-FB2A-4EE2-B239-95F3194E2B6B", SyncLighting2DataDeviceEffectListProf);
+        static PROPERTY_VALIDATOR LightingOnProfValidator = Validator(LightingOnProf.NAME, "LightingOnPro_3164D6A4-0DBB-420B-8730-EE01CFEF116E", SyncLightingOnProf);
+        static PROPERTY_VALIDATOR VUMeterStateProfValidator = Validator(VUMeterStateProf.NAME, "", SyncVUMeterStateProf);
+        static PROPERTY_VALIDATOR BrightnessProfValidator = Validator(LightingBirghtnessProf.NAME, "BrightnessPro_2A52151C-01AD-41E8-BD8A-3EA8AF2DCBE3", SyncLightingBirghtnessProf);
+        static PROPERTY_VALIDATOR HIDV2BrightnessProfValidator = Validator(HIDV2BrightnessProf.NAME, "HIDV2BrightnessPro_2A52151C-01AD-41E8-BD8A-3EA8AF2DCBE3", SyncHidV2Brightness);
+        static PROPERTY_VALIDATOR HXSpatialSoundTypeProfValidator = Validator(HXSpatialSoundTypeProf.NAME, "HXSpatialSoundTypePro_3AB6E256-DE58-490B-B956-B68C4BBBF5D0", SyncHxSpatialSoundType);
+        static PROPERTY_VALIDATOR AESpatialSoundTypeProfValidator = Validator(AESpatialSoundTypeProf.NAME, "AESpatialSoundTypePro_3B2D8B11-B59F-4859-A9F5-A5CFB02D6CDD", SyncAeSpatialSoundType);
+        static PROPERTY_VALIDATOR AERSceneTypeProfValidator = Validator(AERSceneTypeProf.NAME, "AERSceneTypePro_3B2D8B11-B59F-4859-A9F5-A5CFB02D6CDD", SyncAeSceneType);
+        static PROPERTY_VALIDATOR HXRoomTypeProfValidator = Validator(HXRoomTypeProf.NAME, "HXRoomTypeProfPro_D741FC69-8189-450C-B23B-C9F41B9FF9B9", SyncHxRoomType);
+        static PROPERTY_VALIDATOR HXHeadSizeDataProfValidator = Validator(HXHeadSizeDataProf.NAME, "HXHeadSizeDataPro_2E15C410-717B-450F-AB4E-F69F3B6F716F", SyncHxHeadSizeData);
+        static PROPERTY_VALIDATOR MicDRCProfValidator = Validator(DRCProf.NAME, "", SyncDrc);
+        static PROPERTY_VALIDATOR PolarPatternProfValidator = Validator(PolarPatternProf.NAME, "PolarPatternPro_58656DE1-2A4C-4512-B1F7-CE8E81AE842A", SyncPolarPattern);
+        static PROPERTY_VALIDATOR HIDV2NoiseSuppressionStatusProfValidator = Validator(HIDV2NoiseSuppressionStatusProf.NAME, "HIDV2NoiseSuppressionStatusPro_171764b61-e151-4400-8545-4e72f8b2a292", SyncHidV2NoiseSuppressionStatus);
+        static PROPERTY_VALIDATOR HIDV2SoundEffectProfValidator = Validator(HIDV2SoundEffectProf.NAME, "HIDV2SoundEffectPro_171764b61-e151-4400-8545-4e72f8b2a292", SyncHidV2SoundEffect);
+        static PROPERTY_VALIDATOR MicNoiseGateProfValidator = Validator(NoiseGateProf.NAME, "MicNoiseGatePro_D84036F6-208F-4E85-B0B9-A9AC3BEB2F23", SyncNoiseGate);
+        static PROPERTY_VALIDATOR MicNoiseReductionProfValidator = Validator(NoiseReductionProf.NAME, "MicNoiseReductionPro_09B752B5-B2F6-4188-9673-4B03E9CFD507", SyncNoiseReduction);
+        static PROPERTY_VALIDATOR HIDV3AutoPowerOffProfValidator = Validator(HIDV3AutoPowerOffProf.NAME, "AutoPowerOffPro_C60E2A67-2292-4ABF-A296-B299CE559D36", SyncHidV3AutoPowerOff);
+        static PROPERTY_VALIDATOR AutoPowerOffProfValidator = Validator(AutoPowerOffProf.NAME, "AutoPowerOffPro_C60E2A67-2292-4ABF-A296-B299CE559D36", SyncAutoPowerOff);
+        static PROPERTY_VALIDATOR HIDV2AutoOffProfValidator = Validator(HIDV2AutoOffProf.NAME, "AutoPowerOffPro_C60E2A67-2292-4ABF-A296-B299CE559D36", SyncHidV2AutoOff);
+        static PROPERTY_VALIDATOR GestureControlListProfValidator = Validator(GestureControlListProf.NAME, "GestureControlListPro_EF939CB2-5CD2-4E89-B62E-F3AF341F26AF", SyncGesture);
+        static PROPERTY_VALIDATOR BSControlModeProfValidator = Validator(BSControlModeProf.NAME, "BaseStationControlMode_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", SyncBSControlMode);
+        static PROPERTY_VALIDATOR BSClassicPressProfValidator = Validator(BSClassicPressProf.NAME, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", SyncBSClassicPress);
+        static PROPERTY_VALIDATOR BSClassicLongPressProfValidator = Validator(BSClassicLongPressProf.NAME, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", SyncBSClassicLongPress);
+        static PROPERTY_VALIDATOR BSClassicRotateProfValidator = Validator(BSClassicRotateProf.NAME, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", SyncBSClassicRotate);
+        static PROPERTY_VALIDATOR BSClassicPressRotateProfValidator = Validator(BSClassicPressRotateProf.NAME, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", FromRegistry(PropertyName.BSClassicPressRotateProf));
+        static PROPERTY_VALIDATOR BSClassicMacroSelectionProfValidator = Validator(BSClassicMacroSelectionProf.NAME, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", FromRegistry(PropertyName.BSClassicMacroSelectionProf));
+        static PROPERTY_VALIDATOR BSRadialItemsProfValidator = Validator(BSRadialItemsProf.NAME, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE", FromRegistry(PropertyName.BSRadialItemsProf));
+        static PROPERTY_VALIDATOR AEFootStepSelectedNameProfValidator = Validator(AEFootStepSelectedNameProf.NAME, "AEFootStepSelectedNamePro_AFDE3170-F29E-47EF-AA9D-1C48F8109D9E", FromRegistry(PropertyName.AEFootStepSelectedNameProf));
+        static PROPERTY_VALIDATOR AEFootStepEnableProfValidator = Validator(AEFootStepEnableProf.NAME, "AEFootStepEnablePro_E13530AC-ED03-4E67-BA23-F96677A916AC", FromRegistry(PropertyName.AEFootStepEnableProf));
+        static PROPERTY_VALIDATOR AEFootStepPercentProfValidator = Validator(AEFootStepPercentProf.NAME, "AEFootStepPercentPro_B4EEFB9E-8CBB-4DC0-88C4-BC4E42CB5951", FromRegistry(PropertyName.AEFootStepPercentProf));
+        static PROPERTY_VALIDATOR CardLayoutOrderProfValidator = Validator(CardLayoutOrderProf.NAME, "CardLayoutOrderPro_3162D48D-134E-45EA-B986-51CE671F8688", FromRegistry(PropertyName.CardLayoutOrderProf));
+        static PROPERTY_VALIDATOR CardLayoutOrderV2ProfValidator = Validator(CardLayoutOrderV2Prof.NAME, "CardLayoutOrderV2Pro_3162D48D-134E-45EA-B986-51CE671F8688", FromRegistry(PropertyName.CardLayoutOrderProf));
+        static PROPERTY_VALIDATOR OverlayEnableProfValidator = Validator(OverlayEnableProf.NAME, "OverlayEnablePro_7E345492-0806-4198-86BD-C1EC8CA5AD11", FromRegistry(PropertyName.OverlayEnableProf));
+        static PROPERTY_VALIDATOR OverlaySizeProfValidator = Validator(OverlaySizeProf.NAME, "OverlaySizePro_61850D0D-DEB5-4AF6-AAC7-F2214FC6E2CB", FromRegistry(PropertyName.OverlaySizeProf));
+        static PROPERTY_VALIDATOR OverlayOpacityProfValidator = Validator(OverlayOpacityProf.NAME, "OverlayOpacityPro_6B3E5D87-B985-4321-A23E-C72C29081A0B", ValidateOverlayOpacity);
+        static PROPERTY_VALIDATOR OverlayDurationProfValidator = Validator(OverlayDurationProf.NAME, "OverlayDurationPro_AA5F443B-7C4C-4CB6-B818-920354437C82", ValidateOverlayDuration);
+        static PROPERTY_VALIDATOR OverlayPositionProfValidator = Validator(OverlayPositionProf.NAME, "OverlaySPro_0FE3C397-C2B4-4EF4-90C3-8E38C7389C30", ValidateOverlayPosition);
 
-        static PROPERTY_VALIDATOR CaptureCurrentEqProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ObjectMapValid(ref profileItem, deviceId, QSparkSocket.EqProfileName.MIC, "CurrenteqproFile_MIC_CF8A8EDD-062B-4135-9F2C-DB2CD6122B0F", s_CaptureEqReanmedList, s_CaptureEqRemapIDList);
-
-        static PROPERTY_VALIDATOR CurrentLightProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ObjectMapValid(ref profileItem, deviceId, QSparkSocket.LightingProfileName.Name, "CurrentLightPro_ECB7DD91-AD39-4CCB-9F98-29E189BE2D1B", s_LightingReanmedList, s_LightingRemapIDList);
-        static PROPERTY_VALIDATOR Lighting2DataSelectedListProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.LightingProfileName.AddColorValidator(ref profileItem, deviceId, "Lighting2DataSelectedList_96DB64F2-FB2A-4EE2-B239-95F3194E2B6B");
-
-        static PROPERTY_VALIDATOR LightingOnProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.LightOnOffValidator(ref profileItem, deviceId, "LightingOnPro_3164D6A4-0DBB-420B-8730-EE01CFEF116E");
-        static PROPERTY_VALIDATOR VUMeterStateProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.LightOnOffValidator(ref profileItem, deviceId, QSparkSocket.LightingProfileName.VUMeterState);
-        static PROPERTY_VALIDATOR BrightnessProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ProfileValidator.Brightness2HIDV2BrightnessProfValidator(ref profileItem, deviceId, QSparkSocket.LightingProfileName.Brightness, "BrightnessPro_2A52151C-01AD-41E8-BD8A-3EA8AF2DCBE3");
-        static PROPERTY_VALIDATOR HIDV2BrightnessProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HIDV2Brightness, "HIDV2BrightnessPro_2A52151C-01AD-41E8-BD8A-3EA8AF2DCBE3");
-
-        static PROPERTY_VALIDATOR HXSpatialSoundTypeProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HXSpatialSoundType, "HXSpatialSoundTypePro_3AB6E256-DE58-490B-B956-B68C4BBBF5D0", QECommon.SpatialSoundType.DISABLE);
-        static PROPERTY_VALIDATOR AESpatialSoundTypeProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.AESpatialSoundType, "AESpatialSoundTypePro_3B2D8B11-B59F-4859-A9F5-A5CFB02D6CDD", QECommon.AESpatialSoundType.Disable);
-        static PROPERTY_VALIDATOR AERSceneTypeProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.AEScene, "AERSceneTypePro_3B2D8B11-B59F-4859-A9F5-A5CFB02D6CDD", QECommon.AESceneType.Sports);
-        static PROPERTY_VALIDATOR HXRoomTypeProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HXRoom, "HXRoomTypeProfPro_D741FC69-8189-450C-B23B-C9F41B9FF9B9", HXRoomType.Music);
-        static PROPERTY_VALIDATOR HXHeadSizeDataProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ObjectValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HXHeadSizeData, "HXHeadSizeDataPro_2E15C410-717B-450F-AB4E-F69F3B6F716F");
-
-        static PROPERTY_VALIDATOR MicDRCProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.MicDRC, "");
-        static PROPERTY_VALIDATOR PolarPatternProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.PolarPattern, "PolarPatternPro_58656DE1-2A4C-4512-B1F7-CE8E81AE842A");
-        static PROPERTY_VALIDATOR HIDV2NoiseSuppressionStatusProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HIDV2NoiseSuppressionStatus, "HIDV2NoiseSuppressionStatusPro_171764b61-e151-4400-8545-4e72f8b2a292");
-        static PROPERTY_VALIDATOR HIDV2SoundEffectProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HIDV2SoundEffect, "HIDV2SoundEffectPro_171764b61-e151-4400-8545-4e72f8b2a292");
-        static PROPERTY_VALIDATOR MicNoiseGateProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.MicNoiseGate, "MicNoiseGatePro_D84036F6-208F-4E85-B0B9-A9AC3BEB2F23");
-        static PROPERTY_VALIDATOR MicNoiseReductionProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.MicNoiseReduction, "MicNoiseReductionPro_09B752B5-B2F6-4188-9673-4B03E9CFD507", MicNoiseReductionType.Disable);
-        static PROPERTY_VALIDATOR HIDV3AutoPowerOffProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.AutoPowerOffValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HIDV3AutoPowerOff, "AutoPowerOffPro_C60E2A67-2292-4ABF-A296-B299CE559D36");
-        static PROPERTY_VALIDATOR AutoPowerOffProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.AutoPowerOffValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.AutoPowerOff, "AutoPowerOffPro_C60E2A67-2292-4ABF-A296-B299CE559D36");
-        static PROPERTY_VALIDATOR HIDV2AutoOffProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ProfileValidator.AutoPowerOffValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.HIDV2AutoOff, "AutoPowerOffPro_C60E2A67-2292-4ABF-A296-B299CE559D36");
-
-        static PROPERTY_VALIDATOR GestureControlListProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.GestureControlListValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.GestureControlList, "GestureControlListPro_EF939CB2-5CD2-4E89-B62E-F3AF341F26AF");
-
-        static PROPERTY_VALIDATOR BSControlModeProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ProfileValidator.BSControlModeValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSControlMode, "BaseStationControlMode_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-
-        static PROPERTY_VALIDATOR BSClassicPressProfValidator = (ref ProfileItem profileItem, in string deviceId)
-                    => ProfileValidator.BSClassicaValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSClassicPress, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-
-        static PROPERTY_VALIDATOR BSClassicLongPressProfValidator = (ref ProfileItem profileItem, in string deviceId)
-                    => ProfileValidator.BSClassicaValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSClassicLongPress, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-
-        static PROPERTY_VALIDATOR BSClassicRotateProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ProfileValidator.BSClassicaValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSClassicRotate, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-
-        static PROPERTY_VALIDATOR BSClassicPressRotateProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ProfileValidator.BSClassicaValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSClassicPressRotate, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-
-        static PROPERTY_VALIDATOR BSClassicMacroSelectionProfValidator = (ref ProfileItem profileItem, in string deviceId)
-                    => ProfileValidator.BSClassicaValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSClassicMacroSelection, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-        static PROPERTY_VALIDATOR BSRadialItemsProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => ProfileValidator.BSRadialItemsValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.BSRadialItems, "BaseStationSelect_BEF04C81-7E54-40D9-A86B-9D8D994C9BEE");
-        static PROPERTY_VALIDATOR AEFootStepSelectedNameProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.AEFootStepSelectedName, "AEFootStepSelectedNamePro_AFDE3170-F29E-47EF-AA9D-1C48F8109D9E", AEFootStepSelectedNameType.EnhanceAmbience);
-        static PROPERTY_VALIDATOR AEFootStepEnableProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.BoolNumberValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.AEFootStepEnable, "AEFootStepEnablePro_E13530AC-ED03-4E67-BA23-F96677A916AC");
-        static PROPERTY_VALIDATOR AEFootStepPercentProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.InputParamName.AEFootStepPercent, "AEFootStepPercentPro_B4EEFB9E-8CBB-4DC0-88C4-BC4E42CB5951");
-
-        static PROPERTY_VALIDATOR CardLayoutOrderProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.CardLayoutOrderValidator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.UICardLayoutOrder, "CardLayoutOrderPro_3162D48D-134E-45EA-B986-51CE671F8688");
-
-        static PROPERTY_VALIDATOR CardLayoutOrderV2ProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.CardLayoutOrderV2Validator(ref profileItem, deviceId, QSparkSocket.DeviceCapabilityName.UICardLayoutOrderV2, "CardLayoutOrderV2Pro_3162D48D-134E-45EA-B986-51CE671F8688");
-
-        static PROPERTY_VALIDATOR OverlayEnableProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.BoolNumberValidator(ref profileItem, deviceId, QSparkSocket.OverlayName.Enable, "OverlayEnablePro_7E345492-0806-4198-86BD-C1EC8CA5AD11");
-
-        static PROPERTY_VALIDATOR OverlaySizeProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.OverlayName.Size, "OverlaySizePro_61850D0D-DEB5-4AF6-AAC7-F2214FC6E2CB");
-
-        static PROPERTY_VALIDATOR OverlayOpacityProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.OverlayName.Opacity, "OverlayOpacityPro_6B3E5D87-B985-4321-A23E-C72C29081A0B");
-
-        static PROPERTY_VALIDATOR OverlayDurationProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.NumberValidator(ref profileItem, deviceId, QSparkSocket.OverlayName.Duration, "OverlayDurationPro_AA5F443B-7C4C-4CB6-B818-920354437C82");
-
-        static PROPERTY_VALIDATOR OverlayPositionProfValidator = (ref ProfileItem profileItem, in string deviceId)
-            => QSparkSocket.EnumTypeValidator(ref profileItem, deviceId, QSparkSocket.OverlayName.Position, "OverlaySPro_0FE3C397-C2B4-4EF4-90C3-8E38C7389C30", QSparkSocket.OverlayPositionType.BOTTOM_RIGHT);
-
-        static readonly Dictionary<string, SharedValidator> SHARED_PROPERTY_VALIDATORS = new Dictionary<string, PROPERTY_VALIDATOR>
+        static readonly Dictionary<string, SharedValidator> SHARED_PROPERTY_VALIDATORS = new Dictionary<string, SharedValidator>
         {
-            [QSparkSocket.EqProfileName.VSNR] = RenderCurrentEqProfValidator,
-            [nameof(QEPersonalCeqFile.HD)] = RenderCurrentEqProfValidator,
-            [QSparkSocket.EqProfileName.VCNS] = RenderCurrentEqProfValidator,
-            [QSparkSocket.EqProfileName.MIC] = CaptureCurrentEqProfValidator,
-            [nameof(QECommon.QEC940BPersonalEqProfile.Inductance)] = CaptureCurrentEqProfValidator,
-            [nameof(QSparkSocket.LightingProfileName.Name)] = CurrentLightProfValidator,
-            [nameof(QSparkSocket.LightingProfileName.Color)] = Lighting2DataSelectedListProfValidator,
-            [nameof(QSparkSocket.LightingProfileName.SelectedLightList)] = Lighting2DataSelectedListProfValidator,
-            [nameof(QSparkSocket.LightingProfileName.LightingOn)] = LightingOnProfValidator,
-            [nameof(QSparkSocket.LightingProfileName.VUMeterState)] = VUMeterStateProfValidator,
-            [nameof(QSparkSocket.LightingProfileName.Brightness)] = BrightnessProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.HIDV2Brightness)] = HIDV2BrightnessProfValidator,
-            [QSparkSocket.DeviceCapabilityName.HXSpatialSoundType] = HXSpatialSoundTypeProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.AESpatialSoundType)] = AESpatialSoundTypeProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.AEScene)] = AERSceneTypeProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.RoomType)] = HXRoomTypeProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.RoomType)] = HXRoomTypeProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.HXHeadSizeData)] = HXHeadSizeDataProfValidator,
-            [nameof(QSparkSocket.InputParamName.MicDRC)] = MicDRCProfValidator,
-            [nameof(QSparkSocket.InputParamName.PolarPattern)] = PolarPatternProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.HIDV2NoiseSuppressionStatus)] = HIDV2NoiseSuppressionStatusProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.HIDV2SoundEffect)] = HIDV2SoundEffectProfValidator,
-            [nameof(QSparkSocket.InputParamName.MicNoiseGate)] = MicNoiseGateProfValidator,
-            [nameof(QSparkSocket.InputParamName.MicNoiseReduction)] = MicNoiseReductionProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.HIDV3AutoPowerOff)] = HIDV3AutoPowerOffProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.AutoPowerOff)] = AutoPowerOffProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.HIDV2AutoOff)] = HIDV2AutoOffProfValidator,
-            [QSparkSocket.DeviceCapabilityName.GestureControlList] = GestureControlListProfValidator,
-
-            [nameof(QSparkSocket.DeviceCapabilityName.BSClassicPress)] = BSClassicPressProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.BSClassicLongPress)] = BSClassicLongPressProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.BSClassicRotate)] = BSClassicRotateProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.BSClassicPressRotate)] = BSClassicPressRotateProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.BSClassicMacroSelection)] = BSClassicMacroSelectionProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.BSControlMode)] = BSControlModeProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.BSRadialItems)] = BSRadialItemsProfValidator,
-            [nameof(QSparkSocket.InputParamName.AEFootStepSelectedName)] = AEFootStepSelectedNameProfValidator,
-            [nameof(QSparkSocket.InputParamName.AEFootStepEnable)] = AEFootStepEnableProfValidator,
-            [nameof(QSparkSocket.InputParamName.AEFootStepPercent)] = AEFootStepPercentProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.UICardLayoutOrder)] = CardLayoutOrderProfValidator,
-            [nameof(QSparkSocket.DeviceCapabilityName.UICardLayoutOrderV2)] = CardLayoutOrderV2ProfValidator,
-            [nameof(QSparkSocket.OverlayName.Enable)] = OverlayEnableProfValidator,
-            [nameof(QSparkSocket.OverlayName.Size)] = OverlaySizeProfValidator,
-            [nameof(QSparkSocket.OverlayName.Opacity)] = OverlayOpacityProfValidator,
-            [nameof(QSparkSocket.OverlayName.Duration)] = OverlayDurationProfValidator,
-            [nameof(QSparkSocket.OverlayName.Position)] = OverlayPositionProfValidator
-        }.ToDictionary(kvp => kvp.Key, GetSharedValidator);
+            [RenderEqPresetProf.NAME] = RenderEqSharedValidator,
+            [AirohaExRenderEqExDataProf.NAME] = AirohaRenderEqExSharedValidator,
+            [CaptureEqPresetProf.NAME] = CaptureEqSharedValidator,
+            [LightPresetProf.NAME] = LightingSharedValidator,
+            [Lighting2DataListProf.NAME] = Lighting2DataListSharedValidator,
+            [AUXBindStatusProf.NAME] = AuxBindStatusSharedValidator,
+        };
 
         static Dictionary<string, string> s_RenderEqReanmedList = null;
         static Dictionary<string, string> s_CaptureEqReanmedList = null;
@@ -732,22 +633,22 @@ namespace UserProfile
             }
         };
 
-        private static SharedValidator GetSharedValidator(KeyValuePair<string, PROPERTY_VALIDATOR> item) =>
-            GlobalValidator.Create(GetSummaryForSharedValidator(item.Key), item.Value);
+        private static PROPERTY_VALIDATOR Validator(string localPropertyName, string remotePropertyName, DeviceValidator validator) =>
+            new PROPERTY_VALIDATOR { LocalPropertyName = localPropertyName, RemotePropertyName = remotePropertyName, Validator = validator };
 
-        private static Func<ProfileItem, TokenType, bool> GetSummaryForSharedValidator(string name) =>
-            (profileItem, tokenType) =>
-                ((int)profileItem.TokenType & (int)tokenType) != 0 &&
-                StringComparer.OrdinalIgnoreCase.Equals(profileItem.Name, name);
+        /// <summary>
+        /// The merge of the property's sync entry, looked up when it runs.
+        /// </summary>
+        private static DeviceValidator FromRegistry(string name) =>
+            (ref PROPERTY_ITEM[] localSharedPropertys, ref PROPERTY_ITEM localPropertys, QEService.DeviceSharedSetting shareSettings, QEService.DeviceCustomSetting customSettings) =>
+                Registry.First(entry => entry.Name == name).TryMerge(ref localSharedPropertys, ref localPropertys, shareSettings, customSettings);
 
-        private static readonly GlobalValidator[] GLOBAL_PROPERTY_VALIDATORS = new GlobalValidator[1]
+        private static readonly GlobalValidator[] GLOBAL_PROPERTY_VALIDATORS = new GlobalValidator[]
         {
-            GlobalValidator.Create((profileItem, tokenType) => (int)tokenType == (int)profileItem.TokenType && (int)tokenType == (int)TokenType.GLOBAL_TOKEN, UseProfile.LoadAdditionalProfileItem)
+            MacroGlobalValidator,
+            MacroTreeNodeGlobalValidator,
         };
-        private static readonly Dictionary<string, GlobalValidator> STANDALONE_PROPERTY_VALIDATORS = new GlobalValidator[1]
-        {
-            GlobalValidator.Create(nameof(QEPersonalCeqFile.HD), (profileItem, tokenType) => QSparkSocket.QECommonListAssignment<QEPersonalCeqFile>(ref profileItem, "StandaloneCeqFile"))
-        }.ToDictionary(item => item.Name, StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, GlobalValidator> STANDALONE_PROPERTY_VALIDATORS = new Dictionary<string, GlobalValidator>(StringComparer.OrdinalIgnoreCase);
 
         public static bool ShouldSkipProperty(in PROPERTY_ITEM item)
         {
