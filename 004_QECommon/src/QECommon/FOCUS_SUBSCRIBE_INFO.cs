@@ -18,7 +18,7 @@ namespace QECommon
 
         public readonly bool Equals(FOCUS_SUBSCRIBE_INFO other)
         {
-            return Source == other.Source && Path == other.Path && Ext == other.Ext;
+            return Source == other.Source && FieldMarshaler.SameString(Path, other.Path) && FieldMarshaler.SameString(Ext, other.Ext);
         }
     }
 }

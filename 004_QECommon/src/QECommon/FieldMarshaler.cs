@@ -20,6 +20,14 @@ namespace QECommon
         private static readonly ConcurrentDictionary<Type, FieldInfo[]> s_Fields = new();
         private static readonly ConcurrentDictionary<Type, bool> s_Blittable = new();
 
+        /// <summary>
+        /// A string comes back from a message as empty when it was null: both are the same value.
+        /// </summary>
+        public static bool SameString(string left, string right)
+        {
+            return (left ?? string.Empty) == (right ?? string.Empty);
+        }
+
         public static int Len<T>(in T value) where T : struct
         {
             return FieldsLen(typeof(T), value);

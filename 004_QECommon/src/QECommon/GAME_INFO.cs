@@ -35,8 +35,8 @@ namespace QECommon
 
         public readonly bool Equals(GAME_INFO other)
         {
-            return Name == other.Name && Path == other.Path && LinkedProfileId == other.LinkedProfileId
-                && GamePlatform == other.GamePlatform && ArtPath == other.ArtPath && ArtHash == other.ArtHash
+            return FieldMarshaler.SameString(Name, other.Name) && FieldMarshaler.SameString(Path, other.Path) && FieldMarshaler.SameString(LinkedProfileId, other.LinkedProfileId)
+                && FieldMarshaler.SameString(GamePlatform, other.GamePlatform) && FieldMarshaler.SameString(ArtPath, other.ArtPath) && FieldMarshaler.SameString(ArtHash, other.ArtHash)
                 && ArtType == other.ArtType && CreateTime == other.CreateTime && ProfileEnabled == other.ProfileEnabled
                 && Removed == other.Removed && Uninstalled == other.Uninstalled
                 && (RelocatePathList ?? []).SequenceEqual(other.RelocatePathList ?? []);

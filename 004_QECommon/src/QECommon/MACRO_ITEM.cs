@@ -47,7 +47,7 @@ namespace QECommon
 
         public readonly bool Equals(MACRO_ITEM other)
         {
-            return Type == other.Type && Name == other.Name && DisplayName == other.DisplayName && ExtendedName == other.ExtendedName
+            return Type == other.Type && FieldMarshaler.SameString(Name, other.Name) && FieldMarshaler.SameString(DisplayName, other.DisplayName) && FieldMarshaler.SameString(ExtendedName, other.ExtendedName)
                 && IsLoop == other.IsLoop && IsStandardDelays == other.IsStandardDelays && StandardDelays == other.StandardDelays
                 && (ActionList ?? []).SequenceEqual(other.ActionList ?? [], MacroActionComparer.Instance);
         }

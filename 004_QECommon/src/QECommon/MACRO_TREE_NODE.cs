@@ -34,7 +34,7 @@ namespace QECommon
 
         public readonly bool Equals(MACRO_TREE_NODE other)
         {
-            return IsFolder == other.IsFolder && Id == other.Id && Name == other.Name && IconPath == other.IconPath
+            return IsFolder == other.IsFolder && FieldMarshaler.SameString(Id, other.Id) && FieldMarshaler.SameString(Name, other.Name) && FieldMarshaler.SameString(IconPath, other.IconPath)
                 && (ChildList ?? []).SequenceEqual(other.ChildList ?? []);
         }
     }

@@ -22,7 +22,7 @@ namespace QECommon
 
         public readonly bool Equals(PRODUCT_INFO other)
         {
-            return DeviceID == other.DeviceID && ProductType == other.ProductType && DeviceSerialNumber == other.DeviceSerialNumber
+            return FieldMarshaler.SameString(DeviceID, other.DeviceID) && FieldMarshaler.SameString(ProductType, other.ProductType) && FieldMarshaler.SameString(DeviceSerialNumber, other.DeviceSerialNumber)
                 && VendorID == other.VendorID && ProductID == other.ProductID && eConnectType == other.eConnectType && eStatus == other.eStatus;
         }
     }

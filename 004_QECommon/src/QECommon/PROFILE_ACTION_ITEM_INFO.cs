@@ -19,7 +19,7 @@ namespace QECommon
 
         public readonly bool Equals(PROFILE_ACTION_ITEM_INFO other)
         {
-            return ID == other.ID && Name == other.Name && Action == other.Action && Time == other.Time;
+            return FieldMarshaler.SameString(ID, other.ID) && FieldMarshaler.SameString(Name, other.Name) && Action == other.Action && Time == other.Time;
         }
     }
 }

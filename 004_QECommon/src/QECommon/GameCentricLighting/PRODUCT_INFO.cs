@@ -24,7 +24,7 @@ namespace QECommon.GameCentricLighting
 
         public readonly bool Equals(PRODUCT_INFO other)
         {
-            return ID == other.ID && Name == other.Name && ProductType == other.ProductType
+            return FieldMarshaler.SameString(ID, other.ID) && FieldMarshaler.SameString(Name, other.Name) && FieldMarshaler.SameString(ProductType, other.ProductType)
                 && DiscoveryType == other.DiscoveryType && ProductID == other.ProductID && Status == other.Status;
         }
     }

@@ -1,5 +1,6 @@
 using QEIPC;
 using QEDebug;
+using Profile = QEService.DeviceProfile;
 using System;
 using System.Collections.Generic;
 using System.Linq;
