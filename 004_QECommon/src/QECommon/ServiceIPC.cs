@@ -30,11 +30,6 @@ namespace QECommon
             }
         }
 
-        public void ReleaseMsg(QEIPC.Target target, IntPtr msg)
-        {
-            ReleaseMessage(target, msg);
-        }
-
         protected override void OnMessage(QEIPC.Target target, IntPtr msg)
         {
             Dispatch(target, msg);
