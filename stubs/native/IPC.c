@@ -131,6 +131,12 @@ static uint32_t msg_len(const void *msg)
 typedef struct SERVICE SERVICE;
 typedef struct SIPC SIPC;
 
+typedef struct CHAN {   /* a channel that the client opened: its id on the connection and its name */
+    uint32_t id;
+    uint16_t *name;
+    struct CHAN *next;
+} CHAN;
+
 typedef struct CONN {
     SERVICE *service;
     int fd;
@@ -138,7 +144,7 @@ typedef struct CONN {
     int refs;
     uint16_t *id, *info;
     pthread_mutex_t wlock;
-    uint16_t *chanNames[256];
+    CHAN *chans;
     struct CONN *next;
 } CONN;
 
@@ -176,7 +182,7 @@ static void conn_release(CONN *c)   /* g_lock held */
     if (--c->refs > 0) return;
     for (CONN **pp = &c->service->conns; *pp; pp = &(*pp)->next)
         if (*pp == c) { *pp = c->next; break; }
-    for (int i = 0; i < 256; i++) free(c->chanNames[i]);
+    while (c->chans) { CHAN *h = c->chans; c->chans = h->next; free(h->name); free(h); }
     free(c->id); free(c->info);
     pthread_mutex_destroy(&c->wlock);
     free(c);
@@ -208,6 +214,13 @@ static void target_release(TARGET *t)   /* g_lock held */
     free(t);
 }
 
+static CHAN **find_chan(CONN *c, uint32_t id)   /* g_lock held */
+{
+    CHAN **pp = &c->chans;
+    while (*pp && (*pp)->id != id) pp = &(*pp)->next;
+    return pp;
+}
+
 static SIPC *find_sipc(SERVICE *s, const uint16_t *name)
 {
     for (SIPC *i = s->ipcs; i; i = i->next)
@@ -229,23 +242,26 @@ static void *conn_reader(void *arg)
             pthread_mutex_unlock(&g_lock);
             if (s->cb.OnClientConnected) s->cb.OnClientConnected(s->ctx, c->id, c->info);
             free(p);
-        } else if (f.type == F_OPEN && f.chan < 256) {
+        } else if (f.type == F_OPEN) {
             pthread_mutex_lock(&g_lock);
-            free(c->chanNames[f.chan]);
-            c->chanNames[f.chan] = u16_dup((uint16_t *)p);
+            CHAN **pp = find_chan(c, f.chan);
+            if (!*pp) { *pp = calloc(1, sizeof **pp); (*pp)->id = f.chan; }
+            free((*pp)->name);
+            (*pp)->name = u16_dup((uint16_t *)p);
             pthread_mutex_unlock(&g_lock);
             free(p);
-        } else if (f.type == F_CLOSE && f.chan < 256) {
+        } else if (f.type == F_CLOSE) {
             pthread_mutex_lock(&g_lock);
-            free(c->chanNames[f.chan]);
-            c->chanNames[f.chan] = NULL;
+            CHAN **pp = find_chan(c, f.chan), *h = *pp;
+            if (h) { *pp = h->next; free(h->name); free(h); }
             for (TARGET *t = s->targets; t; t = t->next)
                 if (t->conn == c && t->chan == f.chan) { t->chan = 0xFFFFFFFF; target_release(t); break; }
             pthread_mutex_unlock(&g_lock);
             free(p);
-        } else if (f.type == F_MSG && f.chan < 256 && f.len >= sizeof(IPC_MSG)) {
+        } else if (f.type == F_MSG && f.len >= sizeof(IPC_MSG)) {
             pthread_mutex_lock(&g_lock);
-            SIPC *ipc = find_sipc(s, c->chanNames[f.chan]);
+            CHAN *h = *find_chan(c, f.chan);
+            SIPC *ipc = h ? find_sipc(s, h->name) : NULL;
             TARGET *t = NULL;
             if (ipc) { ipc->busy++; t = target_get(c, f.chan); }
             pthread_mutex_unlock(&g_lock);
@@ -422,8 +438,8 @@ int QEISendMsgToClient(void *hIPC, const void *msg)
     int n = 0;
     pthread_mutex_lock(&g_lock);
     for (CONN *c = i->service->conns; c; c = c->next)
-        for (uint32_t ch = 0; ch < 256 && c->alive && n < 1024; ch++)
-            if (c->chanNames[ch] && u16_eq(c->chanNames[ch], i->name)) list[n++] = target_get(c, ch);
+        for (CHAN *h = c->chans; h && c->alive && n < 1024; h = h->next)
+            if (u16_eq(h->name, i->name)) list[n++] = target_get(c, h->id);
     pthread_mutex_unlock(&g_lock);
     for (int k = 0; k < n; k++) send_to_target(list[k], F_MSG, msg);
     pthread_mutex_lock(&g_lock);
@@ -569,17 +585,17 @@ static void client_introduce(CLIENT *c, int fd)
 {
     size_t ni = u16_len(c->id) + 1, nf = u16_len(c->info) + 1;
     typedef struct { uint32_t type, chan; void *data; uint32_t len; } OUT;
-    OUT out[768];
+    OUT out[1024];
     int n = 0;
     pthread_mutex_lock(&c->wlock);
     c->fd = fd;
     write_frame(fd, F_HELLO, 0, c->id, (uint32_t)ni * 2, c->info, (uint32_t)nf * 2);
     pthread_mutex_lock(&g_lock);
     c->connected = 1;   /* from here QEIConnectIPC sends its own open */
-    for (CIPC *i = c->ipcs; i && n < 256; i = i->next)
+    for (CIPC *i = c->ipcs; i && n < 512; i = i->next)
         if (!i->closed) out[n++] = (OUT){ F_OPEN, i->chan, u16_dup(i->name), (uint32_t)(u16_len(i->name) + 1) * 2 };
     int first = n;
-    for (CMSG *m = c->cmsgs; m && n < 768; m = m->next)
+    for (CMSG *m = c->cmsgs; m && n < 1024; m = m->next)
         if (!m->ipc->closed) {
             out[n] = (OUT){ F_MSG, m->ipc->chan, malloc(msg_len(m->msg)), msg_len(m->msg) };
             memcpy(out[n++].data, m->msg, msg_len(m->msg));
@@ -682,7 +698,6 @@ void *QEIConnectIPC(void *hClient, const uint16_t *name, void *ctx, const CLIENT
     CLIENT *c = hClient;
     if (!c || !name || !cb || !cb->OnServiceMessage) return NULL;
     pthread_mutex_lock(&g_lock);
-    if (c->nextChan >= 256) { pthread_mutex_unlock(&g_lock); return NULL; }
     CIPC *i = calloc(1, sizeof *i);
     i->client = c; i->chan = c->nextChan++; i->name = u16_dup(name); i->ctx = ctx; i->cb = *cb; i->autoRelease = autoRelease;
     i->next = c->ipcs;
