@@ -7,7 +7,6 @@
  */
 using System;
 using System.Timers;
-using System.Management;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -17,8 +16,6 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using Windows.Win32;
 using Windows.Win32.Foundation;
-using Windows.Win32.Security.Cryptography;
-using Windows.Win32.Security.Authentication.Identity;
 
 namespace QECommon
 {
