@@ -1,0 +1,15 @@
+namespace QECommon;
+
+public class DumpFileInfoProf : ProfileProperty<DUMP_FILE_INFO_QUEUE>
+{
+	public const ushort ID = 136;
+	public const string NAME = "DumpFileInfoProf";
+	protected override ushort GetID()
+	{
+		return ID;
+	}
+	protected override string GetName()
+	{
+		return NAME;
+	}
+}

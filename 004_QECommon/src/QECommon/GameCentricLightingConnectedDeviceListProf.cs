@@ -1,0 +1,15 @@
+namespace QECommon;
+
+public class GameCentricLightingConnectedDeviceListProf : ProfileProperty<PRODUCT_INFO[]>
+{
+	public const ushort ID = 137;
+	public const string NAME = "GameCentricLightingConnectedDeviceListProf";
+	protected override ushort GetID()
+	{
+		return ID;
+	}
+	protected override string GetName()
+	{
+		return NAME;
+	}
+}

@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class GameCentricLightingConnectedDeviceUpdateProp : ClientListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingConnectedDeviceUpdateProp>
+    {
+        protected const ushort CommandMsgID = 0x4523;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

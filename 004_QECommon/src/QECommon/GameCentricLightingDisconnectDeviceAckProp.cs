@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class GameCentricLightingDisconnectDeviceAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<PRODUCT_INFO>, GameCentricLightingDisconnectDeviceAckProp>
+    {
+        protected const ushort CommandMsgID = 0x4527;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

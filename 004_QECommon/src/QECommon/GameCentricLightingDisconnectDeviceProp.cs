@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class GameCentricLightingDisconnectDeviceProp : ServiceListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingDisconnectDeviceProp>
+    {
+        protected const ushort CommandMsgID = 0x4526;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace QECommon;
+
+public class GameListViewTypeProf : ProfileProperty<GAME_INFO>
+{
+	public const ushort ID = 140;
+	public const string NAME = "GameListViewTypeProf";
+	protected override ushort GetID()
+	{
+		return ID;
+	}
+	protected override string GetName()
+	{
+		return NAME;
+	}
+}

@@ -1,0 +1,15 @@
+namespace QECommon;
+
+public class IsEnableGameDetectionProf : ProfileProperty<GAME_INFO>
+{
+	public const ushort ID = 153;
+	public const string NAME = "IsEnableGameDetectionProf";
+	protected override ushort GetID()
+	{
+		return ID;
+	}
+	protected override string GetName()
+	{
+		return NAME;
+	}
+}

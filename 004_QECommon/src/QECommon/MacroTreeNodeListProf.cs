@@ -1,0 +1,15 @@
+namespace QECommon;
+
+public class MacroTreeNodeListProf : ProfileProperty<List<MACRO_TREE_NODE>>
+{
+	public const ushort ID = 163;
+	public const string NAME = "MacroTreeNodeListProf";
+	protected override ushort GetID()
+	{
+		return ID;
+	}
+	protected override string GetName()
+	{
+		return NAME;
+	}
+}

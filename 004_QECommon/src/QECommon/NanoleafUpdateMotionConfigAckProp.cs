@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class NanoleafUpdateMotionConfigAckProp : ClientListenedCPPropUnmanaged<byte, NanoleafUpdateMotionConfigAckProp>
+    {
+        protected const ushort CommandMsgID = 0x504F;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

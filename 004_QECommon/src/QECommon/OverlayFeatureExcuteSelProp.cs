@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class OverlayFeatureExcuteSelProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayFeatureExcuteSelProp>
+    {
+        protected const ushort CommandMsgID = 0x70AF;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class OverlayInvalidFeatureSelProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayInvalidFeatureSelProp>
+    {
+        protected const ushort CommandMsgID = 0x70A6;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

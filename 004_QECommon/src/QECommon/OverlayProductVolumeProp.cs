@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class OverlayProductVolumeProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayProductVolumeProp>
+    {
+        protected const ushort CommandMsgID = 0x70A7;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class RemoveGameProp : ServiceListenedCPPropManaged<GAME_INFO, RemoveGameProp>
+    {
+        protected const ushort CommandMsgID = 0x453C;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace QECommon
+{
+    public class UpdateGameLinkedProfileProp : ServiceListenedCPPropManaged<GAME_INFO, UpdateGameLinkedProfileProp>
+    {
+        protected const ushort CommandMsgID = 0x453E;
+
+        public class Client : BaseClient
+        {
+            public Client() : base(CommandMsgID) { }
+        }
+
+        public class Service : BaseService
+        {
+            public Service() : base(CommandMsgID) { }
+        }
+    }
+}
