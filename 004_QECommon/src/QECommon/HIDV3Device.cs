@@ -135,6 +135,43 @@ namespace QECommon
         public const ushort DIRECT = 0xDD00;
         public const ushort FORWARD = 0xDD01;
 
+        public const ushort HID_V3_IDENTIFIER = DIRECT;
+
+        public enum HID_V3_MSG_ID : byte
+        {
+            INPUT = INPUT_ID,
+            OUTPUT = OUTPUT_ID,
+            PROPERTY = FEATURE_ID,
+        }
+
+        public enum HID_V3_ACTION : byte
+        {
+            GET = 1,
+            SET = 2,
+            NOTIFY = 3,
+        }
+
+        public enum HID_V3_RE : byte
+        {
+            OF = 0,
+        }
+
+        public enum HID_V3_COMMAND_ID : ushort
+        {
+            OTA_START = 257,
+            REPORT_FIRMWARE_UPGRADE = 258,
+            OTA_STOP = 259,
+            OTA_NOTIFICATION = 260,
+        }
+
+        /// <summary>
+        /// The receiver of the device information responses (get) for the given identifier.
+        /// </summary>
+        public HIDV3DevInfoNotifier GetDevInfoNotifier(ushort identifier)
+        {
+            return (HIDV3DevInfoNotifier)m_HIDCommandPayload[HID_V3_HEADER.FormatCommand((ushort)HID_V3_ACTION.GET, identifier)];
+        }
+
         protected SortedList<int, HIDPayloadManager> m_HIDCommandPayload;
         private ushort m_MTUSize = 64;
         private bool m_bSplitPacketDelay = true;
