@@ -6,24 +6,23 @@ using QEFOTA;
 using QEQFP;
 using QEService.Feature;
 using QEService.Feature.Nanoleaf;
-using QEService.Feature.AmbientSoundControlFeature;
-using QEService.Feature.AudioFeature;
-using QEService.Feature.CardLayoutFeature;
-using QEService.Feature.HIDV1LightingFeature;
-using QEService.Feature.MicrophoneFeature;
-using QEService.Feature.MicrophoneFeature.SideTone;
-using QEService.Feature.MicrophoneFeature.State;
-using QEService.Feature.MicrophoneFeature.State.ReadOnly;
-using QEService.Feature.MiscFeature;
-using QEService.Feature.MiscFeature.FactoryReset;
-using QEService.Feature.MiscFeature.FirmwareVersion;
-using QEService.Feature.MiscFeature.WirelessConnection;
-using QEService.Feature.PowerFeature;
-using QEService.Feature.PowerFeature.Battery;
-using QEService.Feature.QuantumCaptureEqFeature;
-using QEService.Feature.QuantumRenderEqFeature;
-using QEService.Feature.QuantumRenderEqFeature.Common;
-using QEService.Feature.SpatialSoundFeature;
+using static QEService.Feature.AmbientSoundControlFeature;
+using static QEService.Feature.AudioFeature;
+using static QEService.Feature.CardLayoutFeature;
+using static QEService.Feature.HIDV1LightingFeature;
+using static QEService.Feature.MicrophoneFeature;
+using static QEService.Feature.MicrophoneFeature.SideTone;
+using static QEService.Feature.MicrophoneFeature.State;
+using static QEService.Feature.MicrophoneFeature.State.ReadOnly;
+using static QEService.Feature.MiscFeature;
+using static QEService.Feature.MiscFeature.FactoryReset;
+using static QEService.Feature.MiscFeature.FirmwareVersion;
+using static QEService.Feature.MiscFeature.WirelessConnection;
+using static QEService.Feature.PowerFeature;
+using static QEService.Feature.PowerFeature.Battery;
+using static QEService.Feature.QuantumCaptureEqFeature;
+using static QEService.Feature.QuantumRenderEqFeature;
+using static QEService.Feature.SpatialSoundFeature;
 
 using QEService.Platform.Windows;
 
@@ -34,7 +33,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
-using static QECommon.FOTA;
+using QECommon.FOTA;
 
 namespace QEService
 {

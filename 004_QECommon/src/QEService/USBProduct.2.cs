@@ -1,6 +1,5 @@
 using QECommon;
 using QECommon.Feature;
-using QECommon.Message;
 using QEDebug;
 using QEService.Feature;
 using QEUSB;
@@ -155,7 +154,7 @@ namespace QEService
             }
         }
 
-        protected override string GetDeviceID(in DEVICE_INFO deviceInfo)
+        protected override string GetDeviceID(in QEUSB.DEVICE_INFO deviceInfo)
         {
             return $"{GetProductType()}/{deviceInfo.ID}";
         }
