@@ -221,6 +221,6 @@ namespace QECommon
         public class Service : FuncHIDV2Input<_ValueType, _Property>.Service
         {
             public Service(byte commandID) : base((byte)HIDV2Device.HIDV2CommandID.DEV_ACK, commandID) { }
-
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace QECommon
                     QEDebug.Log.Warning($"Handle={device.GetHandle()} [HIDV3] [Command] 0x{m_CommandID:X4} ignore. Device is disabled!");
                     return;
                 }
-                bool bRet = HIDV3Marshal.Send(device, m_CommandID, m_Identifier, 0, null);
+                bool bRet = HIDMarshal.Send(device, m_CommandID, m_Identifier, 0, null);
                 if (!bRet)
                 {
                     QEDebug.Log.Warning($"Handle={device.GetHandle()} [HIDV3] [Command] 0x{m_CommandID:X4} failed.");

@@ -60,8 +60,8 @@ namespace QECommon
 
                 bool bGet = m_CommandID == (ushort)HIDV3Device.HID_V3_ACTION.GET;
                 bool bRet = bGet
-                    ? HIDV3Marshal.Send(device, m_CommandID, m_Identifier, sizeof(ushort), p => Marshal.WriteInt16(p, (short)m_FeatureID))
-                    : HIDV3Marshal.Send(device, m_CommandID, m_Identifier, Marshal.SizeOf<HID_V3_SET_DEV_INFO_FEATURE_HEADER>(),
+                    ? HIDMarshal.Send(device, m_CommandID, m_Identifier, sizeof(ushort), p => Marshal.WriteInt16(p, (short)m_FeatureID))
+                    : HIDMarshal.Send(device, m_CommandID, m_Identifier, Marshal.SizeOf<HID_V3_SET_DEV_INFO_FEATURE_HEADER>(),
                         p => Marshal.StructureToPtr(new HID_V3_SET_DEV_INFO_FEATURE_HEADER { FeatureID = m_FeatureID }, p, false));
                 if (!bRet)
                 {

@@ -88,7 +88,7 @@ namespace QECommon
                 {
                     var p = Marshal.AllocHGlobal(Math.Max(data.Length, 1));
                     Marshal.Copy(data, 0, p, data.Length);
-                    m_Value = HIDV3Marshal.Read<_ValueType>(p, data.Length);
+                    m_Value = HIDMarshal.Read<_ValueType>(p, data.Length);
                     Marshal.FreeHGlobal(p);
                 }
                 else if (bSent)
@@ -101,7 +101,7 @@ namespace QECommon
 
             private bool SendRequest(HIDV3Device device)
             {
-                bool bRet = HIDV3Marshal.Send(device, (ushort)HIDV3Device.HID_V3_ACTION.GET, m_Identifier, sizeof(ushort),
+                bool bRet = HIDMarshal.Send(device, (ushort)HIDV3Device.HID_V3_ACTION.GET, m_Identifier, sizeof(ushort),
                     p => Marshal.WriteInt16(p, (short)m_FeatureID));
                 if (!bRet)
                 {

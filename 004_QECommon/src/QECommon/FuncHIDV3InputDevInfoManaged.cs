@@ -54,7 +54,7 @@ namespace QECommon
 
             public void OnMessage(uint dataLength, nint data)
             {
-                var value = HIDV3Marshal.Read<_ValueType>(data, (int)dataLength);
+                var value = HIDMarshal.Read<_ValueType>(data, (int)dataLength);
                 if (m_pValidator != null)
                 {
                     value = m_pValidator(value);

@@ -48,7 +48,7 @@ namespace QECommon
 
             public void OnMessage(uint dataLength, nint data)
             {
-                var value = HIDV3Marshal.Read<_ValueType>(data, (int)dataLength);
+                var value = HIDMarshal.Read<_ValueType>(data, (int)dataLength);
                 m_pSet?.Invoke(value);
                 m_pResp?.Invoke(value);
             }

@@ -59,7 +59,7 @@ namespace QECommon
             public void Set(in _ValueType value)
             {
                 var copy = value;
-                if (Send(HIDV3Marshal.GetLength(copy), p => HIDV3Marshal.Write(p, copy)))
+                if (Send(HIDMarshal.GetLength(copy), p => HIDMarshal.Write(p, copy)))
                 {
                     m_pListener?.Invoke(copy);
                 }
@@ -92,7 +92,7 @@ namespace QECommon
                     device.StartWaitCommandResponse(response.Set);
                 }
 
-                bool bRet = HIDV3Marshal.Send(device, (ushort)HIDV3Device.HID_V3_ACTION.SET, m_Identifier, HEADER_LENGTH + valueLength, p =>
+                bool bRet = HIDMarshal.Send(device, (ushort)HIDV3Device.HID_V3_ACTION.SET, m_Identifier, HEADER_LENGTH + valueLength, p =>
                 {
                     Marshal.StructureToPtr(new HID_V3_SET_DEV_INFO_FEATURE_HEADER { FeatureID = m_FeatureID, ValueLen = (ushort)valueLength }, p, false);
                     fill(p + HEADER_LENGTH);

@@ -434,7 +434,7 @@ namespace QECommon
                 //If no configuration is configured, the log will be output
                 var needLogOutput = m_LogIntervalProcessor.OutputLog(cmdID, () =>
                 {
-                    Log.Info($"Handle={m_hDevice} [HIDV1] [Input  ] 0x{data.IntptrToHexString((int)dataLength).ToUpper()}");
+                    Log.Info($"Handle={m_hDevice} [HIDV1] [Input  ] 0x{StringConvert.IntptrToHexString(data, (int)dataLength).ToUpper()}");
                 });
 
                 if (m_HIDMessageList.TryGetValue(cmdID, out var msgSet))
@@ -656,7 +656,7 @@ namespace QECommon
                 // If no configuration is configured, the log will be output
                 var needLogOutput = m_LogIntervalProcessor.OutputLog(header.CommandID, () =>
                 {
-                    Log.Info($"Handle={m_hDevice} [HIDV2] [Input  ] 0x{data.IntptrToHexString((int)dataLength).ToUpper()}");
+                    Log.Info($"Handle={m_hDevice} [HIDV2] [Input  ] 0x{StringConvert.IntptrToHexString(data, (int)dataLength).ToUpper()}");
                 });
 
                 if (m_HIDMessageList.TryGetValue(header.CommandID, out var msgSet))

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
-using static QECommon.Hardware.DeviceHID;
 
 namespace QECommon
 {

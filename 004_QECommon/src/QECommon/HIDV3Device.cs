@@ -8,7 +8,6 @@ using System.Threading;
 using System.Timers;
 using System.Diagnostics.CodeAnalysis;
 
-using static QECommon.QESDK;
 
 namespace QECommon
 {

@@ -4,10 +4,10 @@ using System.Runtime.InteropServices;
 namespace QECommon
 {
     /// <summary>
-    /// Writes and reads a feature value of the HID V3 protocol: custom marshalled types write their own
+    /// Writes and reads a value of a HID report: custom marshalled types write their own
     /// bytes, plain values are copied as they lie in memory, other structures go through the marshaller.
     /// </summary>
-    internal static class HIDV3Marshal
+    internal static class HIDMarshal
     {
         public static int GetLength<_ValueType>(in _ValueType value) where _ValueType : struct
         {
