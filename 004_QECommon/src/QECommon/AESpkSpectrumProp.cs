@@ -1,3 +1,5 @@
+using QESE;
+
 namespace QECommon
 {
     public class AESpkSpectrumProp : ClientListenedCPPropManaged<AUDIO_SPECTRUM, AESpkSpectrumProp>

@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class DumpFileInfoProf : ProfileProperty<DUMP_FILE_INFO_QUEUE>
+public class DumpFileInfoProf : ProfileProperty<Queue<DUMP_FILE_INFO_EX>>
 {
 	public const ushort ID = 136;
 	public const string NAME = "DumpFileInfoProf";

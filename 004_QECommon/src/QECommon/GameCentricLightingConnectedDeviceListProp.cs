@@ -1,3 +1,5 @@
+using QECommon.GameCentricLighting;
+
 namespace QECommon
 {
     public class GameCentricLightingConnectedDeviceListProp : ClientBufferRPropManaged<PRODUCT_INFO_LIST, GameCentricLightingConnectedDeviceListProp>

@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon;
 
 public class NanoleafAPIInfoProf : ProfileProperty<NANOLEAF_DEVICE_API_INFO>

@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafAudioReactiveChannelProp : ClientBufferPropManaged<AUDIO_REACTIVE_CHANNEL, NanoleafAudioReactiveChannelProp>

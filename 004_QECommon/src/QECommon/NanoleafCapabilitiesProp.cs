@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafCapabilitiesProp : ClientBufferRPropManaged<NANOLEAF_CAPABILITIES, NanoleafCapabilitiesProp>

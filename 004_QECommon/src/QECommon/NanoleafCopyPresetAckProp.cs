@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafCopyPresetAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<PRESET_COPY<NANOLEAF_PRESET>>, NanoleafCopyPresetAckProp>

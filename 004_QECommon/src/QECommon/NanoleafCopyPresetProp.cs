@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafCopyPresetProp : ServiceListenedCPPropManaged<PRESET_COPY<NANOLEAF_PRESET>, NanoleafCopyPresetProp>

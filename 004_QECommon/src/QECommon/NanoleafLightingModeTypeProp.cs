@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafLightingModeTypeProp : ClientBufferPropManaged<MODE_TYPE, NanoleafLightingModeTypeProp>

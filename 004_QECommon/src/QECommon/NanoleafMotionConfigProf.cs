@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon;
 
 public class NanoleafMotionConfigProf : ProfileProperty<NANOLEAF_MOTION_CONFIG[]>

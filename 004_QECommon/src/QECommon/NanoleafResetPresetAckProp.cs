@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafResetPresetAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<NANOLEAF_PRESET>, NanoleafResetPresetAckProp>

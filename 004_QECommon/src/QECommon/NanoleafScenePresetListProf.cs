@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon;
 
 public class NanoleafScenePresetListProf : ProfileProperty<NANOLEAF_PRESET[]>

@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafScenePresetListProp : ClientBufferRPropManaged<NANOLEAF_PRESET, NanoleafScenePresetListProp>

@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafUpdateMotionConfigProp : ServiceListenedCPPropManaged<UPDATE_MOTION_CONFIG, NanoleafUpdateMotionConfigProp>

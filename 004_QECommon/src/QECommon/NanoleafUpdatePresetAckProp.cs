@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafUpdatePresetAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<NANOLEAF_PRESET>, NanoleafUpdatePresetAckProp>

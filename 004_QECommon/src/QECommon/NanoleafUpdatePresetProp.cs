@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafUpdatePresetProp : ServiceListenedCPPropManaged<NANOLEAF_PRESET, NanoleafUpdatePresetProp>
