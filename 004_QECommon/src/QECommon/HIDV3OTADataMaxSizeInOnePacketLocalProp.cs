@@ -1,4 +1,3 @@
-using QuantumCETool;
 using System;
 
 namespace QECommon

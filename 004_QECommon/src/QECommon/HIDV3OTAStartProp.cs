@@ -1,4 +1,3 @@
-using QuantumCETool;
 
 namespace QECommon
 {
