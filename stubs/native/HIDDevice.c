@@ -1,0 +1,347 @@
+/* Stand-in for the HID device library: opens the hid lines of the device list (devlist.h) by path and
+ * keeps what is written to a device so that a later read gets it back. Feature and output reports are
+ * kept by report id (and command, for the 0xAA protocol); HID V3 properties (report 136, identifier
+ * 0xDD00/0xDD01) by feature id, answered to a GET (command 1) and a SET (command 2) by input reports.
+ * Attributes of a hid line preload what the device holds: report=<hex> (a whole report) and
+ * v3.<feature>=<hex> (a V3 property value); fwsize=<bytes> and fwout=<file> are the size of the
+ * firmware image that the device takes over the V3 OTA exchange (start 257, data 258 = offset + bytes,
+ * stop 259, notification 260) and where it stores what it receives. */
+#include "devlist.h"
+#include <time.h>
+
+typedef void (*ON_INPUT_REPORT)(void *context, uint32_t dataLength, void *data);
+typedef struct { ON_INPUT_REPORT OnInputReport; } DEVICE_CALLBACKS;
+
+enum { V3_INPUT = 134, V3_OUTPUT = 135, V3_FEATURE = 136, V3_DIRECT = 0xDD00, V3_FORWARD = 0xDD01 };
+enum { V3_GET = 1, V3_SET = 2, OTA_START = 257, OTA_DATA = 258, OTA_STOP = 259, OTA_NOTIFY = 260 };
+enum { OTA_SUCCESS = 0, OTA_ERASING = 1, OTA_FAILED = 2 };
+
+typedef struct { uint32_t key; uint32_t len; uint8_t *data; } STORED;
+
+typedef struct {
+    char path[512];
+    int present;
+    STORED *items;
+    int count;
+    uint8_t *pending;           /* V3 packets of a split message */
+    uint32_t pendingLen;
+    uint16_t pendingCmd;
+    DL_ENTRY entry;
+    FILE *otaFile;
+    uint32_t otaTotal, otaReceived, otaBurst;
+    int otaActive;
+} HID_STATE;
+
+typedef struct { HID_STATE *state; DEVICE_CALLBACKS callbacks; void *context; int open; } HID_HANDLE;
+
+static HID_STATE *g_states[DL_MAX];
+static int g_stateCount;
+static HID_HANDLE *g_handles[256];
+static int g_handleCount;
+static pthread_mutex_t g_lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
+
+static STORED *find_item(HID_STATE *s, uint32_t key)
+{
+    for (int i = 0; i < s->count; i++)
+        if (s->items[i].key == key) return &s->items[i];
+    return NULL;
+}
+
+static void store(HID_STATE *s, uint32_t key, const uint8_t *data, uint32_t len)
+{
+    STORED *it = find_item(s, key);
+    if (!it) {
+        s->items = realloc(s->items, sizeof(STORED) * (s->count + 1));
+        it = &s->items[s->count++];
+        it->key = key;
+        it->data = NULL;
+    }
+    it->data = realloc(it->data, len ? len : 1);
+    memcpy(it->data, data, len);
+    it->len = len;
+}
+
+static int hex_bytes(const char *hex, uint8_t *out, int max)
+{
+    int n = 0;
+    for (; hex[0] && hex[1] && n < max; hex += 2) {
+        char b[3] = { hex[0], hex[1], 0 };
+        out[n++] = (uint8_t)strtoul(b, NULL, 16);
+    }
+    return n;
+}
+
+static uint32_t v3_key(uint16_t identifier, uint16_t feature) { return 0x80000000u | ((uint32_t)(identifier & 1) << 16) | feature; }
+
+static uint32_t report_key(const uint8_t *data, uint32_t len)
+{
+    if ((data[0] == 0x87 || data[0] == 0x88) && len > 2 && data[1] == 0xAA) return ((uint32_t)data[0] << 8) | data[2];
+    return data[0];
+}
+
+/* The device's contents as its list line gives them. */
+static void preload(HID_STATE *s)
+{
+    uint8_t buf[4096];
+    for (const char *p = s->entry.attrs; p && *p; p = strchr(p, ' ')) {
+        while (*p == ' ') p++;
+        if (!strncmp(p, "report=", 7)) {
+            int n = hex_bytes(p + 7, buf, sizeof buf);
+            if (n > 0) store(s, report_key(buf, n), buf, n);
+        } else if (!strncmp(p, "v3.", 3)) {
+            char *eq;
+            long feature = strtol(p + 3, &eq, 0);
+            if (*eq == '=') store(s, v3_key(V3_DIRECT, (uint16_t)feature), buf, hex_bytes(eq + 1, buf, sizeof buf));
+        }
+    }
+    s->otaTotal = (uint32_t)dl_attr_num(&s->entry, "fwsize", 0);
+}
+
+static HID_STATE *state_of(const char *path, int create)
+{
+    for (int i = 0; i < g_stateCount; i++)
+        if (!strcmp(g_states[i]->path, path)) return g_states[i];
+    if (!create || g_stateCount == DL_MAX) return NULL;
+    HID_STATE *s = calloc(1, sizeof *s);
+    snprintf(s->path, sizeof s->path, "%s", path);
+    g_states[g_stateCount++] = s;
+    return s;
+}
+
+static void on_changed(const DL_ENTRY *e, int arrived)
+{
+    if (strcmp(e->kind, "hid")) return;
+    pthread_mutex_lock(&g_lock);
+    HID_STATE *s = state_of(e->path, 1);
+    if (s) {
+        if (arrived && !s->entry.kind[0]) { s->entry = *e; preload(s); }
+        s->present = arrived;
+    }
+    pthread_mutex_unlock(&g_lock);
+}
+
+typedef struct { HID_HANDLE *h; uint32_t len; uint8_t data[]; } INPUT;
+
+static void deliver(void *arg)
+{
+    INPUT *in = arg;
+    uint8_t *copy = NULL;
+    pthread_mutex_lock(&g_lock);
+    int open = in->h->open;
+    pthread_mutex_unlock(&g_lock);
+    if (open) {
+        copy = malloc(in->len);
+        memcpy(copy, in->data, in->len);
+        in->h->callbacks.OnInputReport(in->h->context, in->len, copy);
+    }
+    free(in);
+}
+
+/* Sends an input report to every open handle of the device. */
+static void send_input(HID_STATE *s, const uint8_t *data, uint32_t len)
+{
+    for (int i = 0; i < g_handleCount; i++)
+        if (g_handles[i]->open && g_handles[i]->state == s) {
+            INPUT *in = malloc(sizeof(INPUT) + len);
+            in->h = g_handles[i];
+            in->len = len;
+            memcpy(in->data, data, len);
+            dl_post(deliver, in);
+        }
+}
+
+static void send_v3(HID_STATE *s, uint16_t identifier, uint16_t cmd, const uint8_t *payload, uint16_t plen)
+{
+    uint8_t *msg = malloc(9 + plen);
+    msg[0] = V3_INPUT;
+    msg[1] = identifier & 0xFF; msg[2] = identifier >> 8;
+    msg[3] = cmd & 0xFF; msg[4] = cmd >> 8;
+    msg[5] = 1; msg[6] = 0;
+    msg[7] = plen & 0xFF; msg[8] = plen >> 8;
+    memcpy(msg + 9, payload, plen);
+    send_input(s, msg, 9 + plen);
+    free(msg);
+}
+
+static void ota_notify(HID_STATE *s, uint16_t identifier, uint8_t status)
+{
+    uint32_t left = s->otaTotal - s->otaReceived;
+    uint16_t pct = s->otaTotal ? (uint16_t)((uint64_t)s->otaReceived * 10000 / s->otaTotal) : 0;
+    uint8_t p[11];
+    memcpy(p, &s->otaReceived, 4);
+    memcpy(p + 4, &left, 4);
+    memcpy(p + 8, &pct, 2);
+    p[10] = status;
+    send_v3(s, identifier, OTA_NOTIFY, p, sizeof p);
+}
+
+/* After the last block the device restarts: all interfaces of its USB device leave and come back. */
+static void *restart(void *arg)
+{
+    HID_STATE *s = arg;
+    char usb[512], other[512];
+    const char *paths[DL_MAX];
+    int n = 0;
+    usleep(300000);
+    pthread_mutex_lock(&g_dlLock);
+    int hasUsb = dl_attr(&s->entry, "usb", usb, sizeof usb) != NULL;
+    for (int i = 0; i < g_dlCount; i++)
+        if (g_dl[i].vid == s->entry.vid && g_dl[i].pid == s->entry.pid && strcmp(g_dl[i].kind, "aux")
+            && (dl_attr(&g_dl[i], "usb", other, sizeof other) ? hasUsb && !strcmp(usb, other) : !hasUsb))
+            paths[n++] = strdup(g_dl[i].path);
+    pthread_mutex_unlock(&g_dlLock);
+    for (int i = 0; i < n; i++) dl_set_offline(paths[i], 1);
+    usleep(1500000);
+    for (int i = 0; i < n; i++) { dl_set_offline(paths[i], 0); free((void *)paths[i]); }
+    return NULL;
+}
+
+static void ota_data(HID_STATE *s, uint16_t identifier, const uint8_t *p, uint32_t plen)
+{
+    uint32_t offset;
+    if (!s->otaActive || plen < 4) return;
+    memcpy(&offset, p, 4);
+    if (offset == s->otaReceived && s->otaReceived + (plen - 4) <= s->otaTotal) {
+        if (s->otaFile) fwrite(p + 4, 1, plen - 4, s->otaFile);
+        s->otaReceived += plen - 4;
+    }
+    STORED *count = find_item(s, v3_key(V3_DIRECT, 2817));
+    uint32_t burst = count && count->len ? count->data[0] : 1;
+    if (++s->otaBurst < burst && s->otaReceived < s->otaTotal) return;
+    s->otaBurst = 0;
+    ota_notify(s, identifier, OTA_SUCCESS);
+    if (s->otaReceived == s->otaTotal) {
+        s->otaActive = 0;
+        if (s->otaFile) { fclose(s->otaFile); s->otaFile = NULL; }
+        pthread_t t;
+        pthread_create(&t, NULL, restart, s);
+        pthread_detach(t);
+    }
+}
+
+static void v3_message(HID_STATE *s, uint16_t identifier, uint16_t cmd, const uint8_t *p, uint32_t plen)
+{
+    char out[1024];
+    if (cmd == V3_GET && plen >= 2) {
+        uint16_t feature = p[0] | p[1] << 8;
+        STORED *it = find_item(s, v3_key(identifier, feature));
+        if (!it) return;                                   /* the device holds no such value */
+        uint8_t *reply = malloc(2 + it->len);
+        memcpy(reply, p, 2);
+        memcpy(reply + 2, it->data, it->len);
+        send_v3(s, identifier, V3_GET, reply, (uint16_t)(2 + it->len));
+        free(reply);
+    } else if (cmd == V3_SET && plen >= 2) {
+        uint16_t feature = p[0] | p[1] << 8;
+        store(s, v3_key(identifier, feature), p + 2, plen - 2);
+        send_v3(s, identifier, V3_SET, p, (uint16_t)plen);
+    } else if (cmd == OTA_START) {
+        if (s->otaFile) fclose(s->otaFile);
+        s->otaFile = dl_attr(&s->entry, "fwout", out, sizeof out) ? fopen(out, "wb") : NULL;
+        s->otaReceived = s->otaBurst = 0;
+        s->otaActive = s->otaTotal > 0;
+        ota_notify(s, identifier, s->otaActive ? OTA_SUCCESS : OTA_FAILED);
+    } else if (cmd == OTA_DATA) {
+        ota_data(s, identifier, p, plen);
+    } else if (cmd == OTA_STOP) {
+        s->otaActive = 0;
+        if (s->otaFile) { fclose(s->otaFile); s->otaFile = NULL; }
+    }
+}
+
+/* A V3 packet: header (report id, identifier, command, packet count, packet index, payload length). */
+static int v3_packet(HID_STATE *s, const uint8_t *d, uint32_t len)
+{
+    if (len < 9 || (d[0] != V3_FEATURE && d[0] != V3_OUTPUT)) return 0;
+    uint16_t identifier = d[1] | d[2] << 8, cmd = d[3] | d[4] << 8, plen = d[7] | d[8] << 8;
+    if (identifier != V3_DIRECT && identifier != V3_FORWARD) return 0;
+    if (plen > len - 9) plen = (uint16_t)(len - 9);
+    uint8_t count = d[5], index = d[6];
+    if (count <= 1 || index + 1 >= count) {
+        if (index > 0 && s->pending && s->pendingCmd == cmd) {
+            s->pending = realloc(s->pending, s->pendingLen + plen);
+            memcpy(s->pending + s->pendingLen, d + 9, plen);
+            v3_message(s, identifier, cmd, s->pending, s->pendingLen + plen);
+        } else {
+            v3_message(s, identifier, cmd, d + 9, plen);
+        }
+        free(s->pending);
+        s->pending = NULL;
+        s->pendingLen = 0;
+    } else {
+        if (index == 0) { free(s->pending); s->pending = NULL; s->pendingLen = 0; }
+        s->pending = realloc(s->pending, s->pendingLen + plen);
+        memcpy(s->pending + s->pendingLen, d + 9, plen);
+        s->pendingLen += plen;
+        s->pendingCmd = cmd;
+    }
+    return 1;
+}
+
+static int write_report(void *hDevice, uint32_t len, const uint8_t *data)
+{
+    HID_HANDLE *h = hDevice;
+    if (!h || !data || !len) return 0;
+    pthread_mutex_lock(&g_lock);
+    int ok = h->open && h->state->present;
+    if (ok && !v3_packet(h->state, data, len)) store(h->state, report_key(data, len), data, len);
+    pthread_mutex_unlock(&g_lock);
+    return ok;
+}
+
+static void listen_once(void)
+{
+    static int listening;
+    pthread_mutex_lock(&g_lock);
+    if (!listening) { listening = 1; dl_listen(on_changed); }
+    pthread_mutex_unlock(&g_lock);
+}
+
+int QEHDInitialize(const char *logPath) { (void)logPath; listen_once(); return 1; }
+void QEHDUninitialize(void) {}
+
+void *QEHDOpenHIDDevice(const char *devicePath, const DEVICE_CALLBACKS *callbacks, void *context)
+{
+    if (!devicePath || !callbacks) return NULL;
+    listen_once();
+    dl_reload();
+    pthread_mutex_lock(&g_lock);
+    HID_STATE *s = state_of(devicePath, 0);
+    HID_HANDLE *h = NULL;
+    if (s && s->present && g_handleCount < 256) {
+        h = calloc(1, sizeof *h);
+        h->state = s;
+        h->callbacks = *callbacks;
+        h->context = context;
+        h->open = 1;
+        g_handles[g_handleCount++] = h;
+    }
+    pthread_mutex_unlock(&g_lock);
+    return h;
+}
+
+int QEHDWriteOutputReport(void *hDevice, uint32_t dataLength, const uint8_t *data) { return write_report(hDevice, dataLength, data); }
+int QEHDSendFeatureReport(void *hDevice, uint32_t dataLength, const uint8_t *data) { return write_report(hDevice, dataLength, data); }
+
+int QEHDGetFeatureReport(void *hDevice, uint32_t dataLength, uint8_t *data)
+{
+    HID_HANDLE *h = hDevice;
+    if (!h || !data || !dataLength) return 0;
+    pthread_mutex_lock(&g_lock);
+    STORED *it = h->open && h->state->present ? find_item(h->state, report_key(data, dataLength)) : NULL;
+    if (it) memcpy(data, it->data, it->len < dataLength ? it->len : dataLength);
+    pthread_mutex_unlock(&g_lock);
+    return it != NULL;
+}
+
+int QEHDReleaseReportData(void *hDevice, void *data) { (void)hDevice; free(data); return 1; }
+
+int QEHDCloseHIDDevice(void *hDevice)
+{
+    HID_HANDLE *h = hDevice;
+    if (!h) return 0;
+    pthread_mutex_lock(&g_lock);
+    h->open = 0;                                           /* kept: queued inputs may still name it */
+    pthread_mutex_unlock(&g_lock);
+    return 1;
+}
