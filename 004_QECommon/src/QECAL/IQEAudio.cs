@@ -1,3 +1,4 @@
+using QEDebug;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 

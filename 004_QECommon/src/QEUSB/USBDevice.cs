@@ -46,7 +46,7 @@ namespace QEUSB
 
         [LibraryImport(DLL_NAME)]
         [UnmanagedCallConv(CallConvs = new Type[] { typeof(CallConvStdcall) })]
-        internal static unsafe partial Int32 QEUDInitialize([MarshalUsing(typeof(UTF8StringMarshaller))] string logPath);
+        internal static unsafe partial Int32 QEUDInitialize([MarshalUsing(typeof(Utf8StringMarshaller))] string logPath);
     }
 
     /// <summary>
