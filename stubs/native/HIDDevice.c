@@ -1,7 +1,9 @@
 /* Stand-in for the HID device library: opens the hid lines of the device list (devlist.h) by path and
  * keeps what is written to a device so that a later read gets it back. Feature and output reports are
  * kept by report id (and command, for the 0xAA protocol); HID V3 properties (report 136, identifier
- * 0xDD00/0xDD01) by feature id, answered to a GET (command 1) and a SET (command 2) by input reports.
+ * 0xDD00/0xDD01) by feature id: a SET (command 2, blocks of feature id, length, value) stores them and a
+ * GET (command 1, feature ids) reads them; both are answered by an input report (status 0, then a
+ * block for each feature held; a GET of nothing held gets no answer).
  * Attributes of a hid line preload what the device holds: report=<hex> (a whole report) and
  * v3.<feature>=<hex> (a V3 property value); fwsize=<bytes> and fwout=<file> are the size of the
  * firmware image that the device takes over the V3 OTA exchange (start 257, data 258 = offset + bytes,
@@ -14,7 +16,7 @@ typedef struct { ON_INPUT_REPORT OnInputReport; } DEVICE_CALLBACKS;
 
 enum { V3_INPUT = 134, V3_OUTPUT = 135, V3_FEATURE = 136, V3_DIRECT = 0xDD00, V3_FORWARD = 0xDD01 };
 enum { V3_GET = 1, V3_SET = 2, OTA_START = 257, OTA_DATA = 258, OTA_STOP = 259, OTA_NOTIFY = 260 };
-enum { OTA_SUCCESS = 0, OTA_ERASING = 1, OTA_FAILED = 2 };
+enum { OTA_FAILED = 1, OTA_SUCCESS = 2, OTA_ERASING = 3 };        /* HIDV3Status, and erasing */
 
 typedef struct { uint32_t key; uint32_t len; uint8_t *data; } STORED;
 
@@ -222,19 +224,29 @@ static void ota_data(HID_STATE *s, uint16_t identifier, const uint8_t *p, uint32
 static void v3_message(HID_STATE *s, uint16_t identifier, uint16_t cmd, const uint8_t *p, uint32_t plen)
 {
     char out[1024];
-    if (cmd == V3_GET && plen >= 2) {
-        uint16_t feature = p[0] | p[1] << 8;
-        STORED *it = find_item(s, v3_key(identifier, feature));
-        if (!it) return;                                   /* the device holds no such value */
-        uint8_t *reply = malloc(2 + it->len);
-        memcpy(reply, p, 2);
-        memcpy(reply + 2, it->data, it->len);
-        send_v3(s, identifier, V3_GET, reply, (uint16_t)(2 + it->len));
+    if (cmd == V3_GET || cmd == V3_SET) {
+        /* GET: feature ids; SET: blocks (feature id, value length, value). The answer: status 0 and
+         * a block for each feature that the device holds. */
+        uint8_t *reply = malloc(1 + plen * 2 + 4096), *r = reply + 1;
+        reply[0] = 0;
+        for (uint32_t o = 0; o + 2 <= plen;) {
+            uint16_t feature = p[o] | p[o + 1] << 8, len = 0;
+            if (cmd == V3_SET) {
+                if (o + 4 > plen) break;
+                len = p[o + 2] | p[o + 3] << 8;
+                if (o + 4 + len > plen) break;
+                store(s, v3_key(identifier, feature), p + o + 4, len);
+                o += 4;
+            }
+            STORED *it = find_item(s, v3_key(identifier, feature));
+            o += cmd == V3_SET ? len : 2;
+            if (!it || (r - reply) + 4 + it->len > 1 + plen * 2 + 4096) continue;
+            r[0] = feature & 0xFF; r[1] = feature >> 8; r[2] = it->len & 0xFF; r[3] = (it->len >> 8) & 0xFF;
+            memcpy(r + 4, it->data, it->len);
+            r += 4 + it->len;
+        }
+        if (r > reply + 1) send_v3(s, identifier, cmd, reply, (uint16_t)(r - reply));
         free(reply);
-    } else if (cmd == V3_SET && plen >= 2) {
-        uint16_t feature = p[0] | p[1] << 8;
-        store(s, v3_key(identifier, feature), p + 2, plen - 2);
-        send_v3(s, identifier, V3_SET, p, (uint16_t)plen);
     } else if (cmd == OTA_START) {
         if (s->otaFile) fclose(s->otaFile);
         s->otaFile = dl_attr(&s->entry, "fwout", out, sizeof out) ? fopen(out, "wb") : NULL;
@@ -257,7 +269,8 @@ static int v3_packet(HID_STATE *s, const uint8_t *d, uint32_t len)
     if (identifier != V3_DIRECT && identifier != V3_FORWARD) return 0;
     if (plen > len - 9) plen = (uint16_t)(len - 9);
     uint8_t count = d[5], index = d[6];
-    if (count <= 1 || index + 1 >= count) {
+    /* The OTA packets carry their action and 0 where the others carry packet count and index. */
+    if (count <= 1 || index + 1 >= count || (cmd >= OTA_START && cmd <= OTA_NOTIFY)) {
         if (index > 0 && s->pending && s->pendingCmd == cmd) {
             s->pending = realloc(s->pending, s->pendingLen + plen);
             memcpy(s->pending + s->pendingLen, d + 9, plen);

@@ -17,7 +17,7 @@ namespace QEQFP
             m_ChipFileNames = ChipFileNames;
         }
 
-        public bool UnpackFile(string filePath, ref FOTA.CHIP_INFO[] chipsInfo)
+        public bool UnpackFile(string filePath, ref QECommon.FOTA.CHIP_INFO[] chipsInfo)
         {
             // read QFP file
             byte[] content = File.ReadAllBytes(filePath);
