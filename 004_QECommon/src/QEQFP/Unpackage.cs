@@ -94,7 +94,7 @@ namespace QEQFP
                     firmDataOffset = (int)(desc.Location + desc.Size);
 
                     // Ignore invalid type
-                    if (!m_ChipFileNames.TryGetValue((FirmwareTypeValue)desc.Type, out CHIP_NAME_CONFIG? config))
+                    if (!m_ChipFileNames.TryGetValue((FirmwareTypeValue)desc.Type, out CHIP_NAME_CONFIG config))
                     {
                         Log.Warning($"Parse QFP file warning. Product={header.ProductName}, Type={desc.Type}");
                         continue;

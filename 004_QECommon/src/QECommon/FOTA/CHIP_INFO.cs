@@ -10,5 +10,7 @@ namespace QECommon.FOTA
         public QEQFP.FirmwareTypeValue eChipID;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string FilePath;
+        public uint CheckSum;
+        public uint Version;
     }
 }
