@@ -2,7 +2,9 @@ using System.Text.Json;
 using QECommon;
 using QEDebug;
 using QEHID;
+using QEAPE;
 using static QEAE.API;
+using EqPayload = QEAPE.EQ_PAYLOAD;
 
 namespace QEAE
 {
