@@ -9,6 +9,7 @@
  * firmware image that the device takes over the V3 OTA exchange (start 257, data 258 = offset + bytes,
  * stop 259, notification 260) and where it stores what it receives. */
 #include "devlist.h"
+#include <ctype.h>
 #include <time.h>
 
 typedef void (*ON_INPUT_REPORT)(void *context, uint32_t dataLength, void *data);
@@ -66,7 +67,7 @@ static void store(HID_STATE *s, uint32_t key, const uint8_t *data, uint32_t len)
 static int hex_bytes(const char *hex, uint8_t *out, int max)
 {
     int n = 0;
-    for (; hex[0] && hex[1] && n < max; hex += 2) {
+    for (; isxdigit((unsigned char)hex[0]) && isxdigit((unsigned char)hex[1]) && n < max; hex += 2) {
         char b[3] = { hex[0], hex[1], 0 };
         out[n++] = (uint8_t)strtoul(b, NULL, 16);
     }

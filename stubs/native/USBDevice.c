@@ -28,6 +28,7 @@ typedef struct {
     DEVICE_CALLBACKS callbacks;
     void *context;
     int registered, announced;
+    char told[4096];            /* the interfaces told to the registered callbacks, one a line */
 } USB_DEVICE;
 
 typedef struct { uint16_t vid, pid; BINDER_CALLBACKS callbacks; void *context; int active; } USB_BINDER;
@@ -65,7 +66,13 @@ static USB_DEVICE *find_device(const DL_ENTRY *e, int create)
 
 static void tell_interface(USB_DEVICE *d, const DL_ENTRY *e, int arrived)
 {
+    char line[520], *at;
     if (!d->registered) return;
+    snprintf(line, sizeof line, "%s\n", e->path);
+    at = strstr(d->told, line);
+    if (arrived ? at != NULL : at == NULL) return;
+    if (arrived) { if (strlen(d->told) + strlen(line) < sizeof d->told) strcat(d->told, line); }
+    else memmove(at, at + strlen(line), strlen(at + strlen(line)) + 1);
     uint16_t *id = dl_u16(e->path);
     uint32_t mi = (uint32_t)dl_attr_num(e, "interface", 0);
     if (!strcmp(e->kind, "hid")) {
@@ -188,6 +195,7 @@ int QEUDRegisterDeviceCallback(void *hDevice, const DEVICE_CALLBACKS *callbacks,
         d->callbacks = *callbacks;
         d->context = context;
         d->registered = 1;
+        d->told[0] = 0;
         dl_post(replay_device, d);
     }
     pthread_mutex_unlock(&g_lock);
