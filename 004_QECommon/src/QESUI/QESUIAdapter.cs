@@ -1,5 +1,7 @@
 using System.Runtime.InteropServices;
 using QECommon;
+using QEDebug;
+using HTIMER = System.IntPtr;
 
 namespace QESUI
 {

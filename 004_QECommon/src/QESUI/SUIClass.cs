@@ -363,6 +363,16 @@ namespace QESUI
 			Verify( API.QESUIEnterState( m_hObject, stateID, IntPtr.Zero ) != API.HM_FALSE );
 		}
 
+		protected void Enter<_TargetState, _TargetEnterParam>() where _TargetState : SUIState<_TargetState, _TargetEnterParam>, new() where _TargetEnterParam : struct
+		{
+			Enter( SUIState<_TargetState, _TargetEnterParam>.ID );
+		}
+
+		protected void Enter<_TargetState>() where _TargetState : SUIState<_TargetState, EmptyParam>, new()
+		{
+			Enter( SUIState<_TargetState, EmptyParam>.ID );
+		}
+
 		protected _Parent GetParent<_Parent>( SUIClass<_Parent>.ClassIDBinder<_Parent> parentID ) where _Parent : SUIClass<_Parent>, new()
 		{
 			Verify( m_hObject != IntPtr.Zero );
@@ -869,6 +879,18 @@ namespace QESUI
 				m_pClassObj.Enter( stateID );
 			}
 
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			protected void Enter<_TargetState, _TargetEnterParam>() where _TargetState : SUIState<_TargetState, _TargetEnterParam>, new() where _TargetEnterParam : struct
+			{
+				Enter( SUIState<_TargetState, _TargetEnterParam>.ID );
+			}
+
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			protected void Enter<_TargetState>() where _TargetState : SUIState<_TargetState, EmptyParam>, new()
+			{
+				Enter( SUIState<_TargetState, EmptyParam>.ID );
+			}
+
 			// Def ---------------------------------------------------------------------------------------------------------
 			private IntPtr Create( _Class classObj, IntPtr hState, IntPtr param )
 			{
@@ -1001,6 +1023,12 @@ namespace QESUI
 				Verify( m_pOnTimeout == null );
 				m_pOnTimeout = onTimeout;
 				Verify( API.QESUIBindTimer( m_hState, timerSpan / Class.Engine.Rate, bOnce ? API.HM_TRUE : API.HM_FALSE, TIMER_CALLBACKS ) != API.HM_FALSE );
+			}
+
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			protected void BindTimer( uint timerSpan, OnTimeOut onTimeout, bool? repeat )
+			{
+				BindTimer( timerSpan, onTimeout, repeat != true );
 			}
 
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
@@ -1141,7 +1169,7 @@ namespace QESUI
 			}
 
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
-			protected SUIHorizontalLayout? AddHorizontalLayout( uint spacing = 0, THICKNESS padding = new(), uint animationLength = 0, SUIPlacer.OnPlacerAnimationFinished? pOnAnimationFinished = null )
+			protected SUIHorizontalLayout? AddHorizontalLayout( uint spacing = 0, THICKNESS padding = default, uint animationLength = 0, SUIPlacer.OnPlacerAnimationFinished? pOnAnimationFinished = null )
 			{
 				Verify( m_hState != IntPtr.Zero );
 				var layout = new SUIHorizontalLayout();
@@ -1154,7 +1182,7 @@ namespace QESUI
 			}
 
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
-			protected SUIVerticalLayout? AddVerticalLayout( uint spacing = 0, THICKNESS padding = new(), uint animationLength = 0, SUIPlacer.OnPlacerAnimationFinished? pOnAnimationFinished = null )
+			protected SUIVerticalLayout? AddVerticalLayout( uint spacing = 0, THICKNESS padding = default, uint animationLength = 0, SUIPlacer.OnPlacerAnimationFinished? pOnAnimationFinished = null )
 			{
 				Verify( m_hState != IntPtr.Zero );
 				var layout = new SUIVerticalLayout();
@@ -1167,7 +1195,7 @@ namespace QESUI
 			}
 
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
-			protected SUIGrid? AddGrid( uint rowCount, uint colCount, uint rowSpacing = 0, uint colSpacing = 0, THICKNESS padding = new(), uint animationLength = 0, SUIPlacer.OnPlacerAnimationFinished? pOnAnimationFinished = null )
+			protected SUIGrid? AddGrid( uint rowCount, uint colCount, uint rowSpacing = 0, uint colSpacing = 0, THICKNESS padding = default, uint animationLength = 0, SUIPlacer.OnPlacerAnimationFinished? pOnAnimationFinished = null )
 			{
 				Verify( m_hState != IntPtr.Zero );
 				var grid = new SUIGrid();
@@ -1190,6 +1218,12 @@ namespace QESUI
 				}
 				BindPlacer( placer, animationLength, pOnAnimationFinished );
 				return placer;
+			}
+
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			protected SUILocator? AddLocator( int placeholder )
+			{
+				return AddLocator( (uint)placeholder, null );
 			}
 
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
@@ -1688,6 +1722,39 @@ namespace QESUI
 			private static void Unregister( SUIEngine engine )
 			{
 				SUIState<_State, _EnterParam>.Unregister( engine );
+			}
+		};
+
+		// States entered without a parameter
+		public class SUIState<_State> : SUIState<_State, EmptyParam> where _State : SUIState<_State>, new()
+		{
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			new protected static bool Register( SUIEngine engine, string name )
+			{
+				return SUIState<_State, EmptyParam>.Register( engine, name );
+			}
+
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			new protected static void Unregister( SUIEngine engine )
+			{
+				SUIState<_State, EmptyParam>.Unregister( engine );
+			}
+		};
+
+		public class SUIConstructState<_State> : SUIConstructState<_State, EmptyParam> where _State : SUIConstructState<_State>, new()
+		{
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			private static bool Register( SUIEngine engine, string name )
+			{
+				Verify( s_ID == API.INVALID_ID );
+				s_ID = RegisterState( engine, name, CALLBACKS );
+				return s_ID != API.INVALID_ID;
+			}
+
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			private static void Unregister( SUIEngine engine )
+			{
+				SUIState<_State, EmptyParam>.Unregister( engine );
 			}
 		};
 

@@ -7,7 +7,7 @@
 
 using QEDebug;
 using QECommon;
-using QEPlatform;
+using HCUSTOMPLACER = System.IntPtr;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Runtime;
@@ -24,6 +24,8 @@ using System.Runtime.InteropServices.JavaScript;
 using System.Text.Json;
 
 using QESUI_API = QESUI.API;
+using HENGINE = System.IntPtr;
+using HSTATE = System.IntPtr;
 
 namespace QESUI
 {
@@ -146,7 +148,7 @@ namespace QESUI
 
 			if ( s_ID != API.INVALID_ID )
 			{
-				uint l_ret = API.QESUIUnregisterCustomPlacer( engine.m_hEngine, s_ID );
+				int l_ret = API.QESUIUnregisterCustomPlacer( engine.m_hEngine, s_ID );
 				QE.Verify( l_ret != API.HM_FALSE );
 
 				s_ParamFloat32List.Clear();
@@ -165,7 +167,7 @@ namespace QESUI
 
 			if ( m_hPlacer != HCUSTOMPLACER.Zero )
 			{
-				uint l_ret = API.QESUIDestroyCustomPlacer( engine.m_hEngine, Detach() );
+				int l_ret = API.QESUIDestroyCustomPlacer( engine.m_hEngine, Detach() );
 				QE.Verify( l_ret != API.HM_FALSE );
 			}
 		}
@@ -467,7 +469,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUISetCustomPlacerFloat32( hCustomPlacer, s_ID, value );
+					int l_ret = API.QESUISetCustomPlacerFloat32( hCustomPlacer, s_ID, value );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override float Get( HCUSTOMPLACER hCustomPlacer )
@@ -482,7 +484,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerFloat32( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerFloat32( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override void Bind( HCUSTOMPLACER hCustomPlacer, in MULTI_ANIMATION_FLOAT animation )
@@ -490,7 +492,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerFloat32( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerFloat32( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 			}
@@ -526,7 +528,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUISetCustomPlacerInt32( hCustomPlacer, s_ID, value );
+					int l_ret = API.QESUISetCustomPlacerInt32( hCustomPlacer, s_ID, value );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override int Get( HCUSTOMPLACER hCustomPlacer )
@@ -541,7 +543,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerInt32( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerInt32( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override void Bind( HCUSTOMPLACER hCustomPlacer, in MULTI_ANIMATION_INT32 animation )
@@ -549,7 +551,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerInt32( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerInt32( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 			}
@@ -585,7 +587,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUISetCustomPlacerUint32( hCustomPlacer, s_ID, value );
+					int l_ret = API.QESUISetCustomPlacerUint32( hCustomPlacer, s_ID, value );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override uint Get( HCUSTOMPLACER hCustomPlacer )
@@ -600,7 +602,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerUint32( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerUint32( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override void Bind( HCUSTOMPLACER hCustomPlacer, in MULTI_ANIMATION_UINT32 animation )
@@ -608,7 +610,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerUint32( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerUint32( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 			}
@@ -644,7 +646,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUISetCustomPlacerColor( hCustomPlacer, s_ID, value );
+					int l_ret = API.QESUISetCustomPlacerColor( hCustomPlacer, s_ID, value );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override SUICOLOR Get( HCUSTOMPLACER hCustomPlacer )
@@ -659,7 +661,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerColor( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerColor( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 				public override void Bind( HCUSTOMPLACER hCustomPlacer, in MULTI_ANIMATION_COLOR animation )
@@ -667,7 +669,7 @@ namespace QESUI
 					QE.Verify( s_ID != API.INVALID_ID );
 					QE.Verify( hCustomPlacer != HCUSTOMPLACER.Zero );
 
-					uint l_ret = API.QESUIBindCustomPlacerColor( hCustomPlacer, s_ID, animation );
+					int l_ret = API.QESUIBindCustomPlacerColor( hCustomPlacer, s_ID, animation );
 					QE.Verify( l_ret != API.HM_FALSE );
 				}
 			}

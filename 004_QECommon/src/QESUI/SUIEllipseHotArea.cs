@@ -1,5 +1,9 @@
 using QECommon;
 using QESUI;
+using QEDebug;
+using HELLIPSEHOTAREA = System.IntPtr;
+using HENGINE = System.IntPtr;
+using HSTATE = System.IntPtr;
 
 namespace QESUI
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -33,7 +34,7 @@ namespace QESUI
 		private bool Register()
 		{
 			List<Type> RegisterList = new List<Type>();
-			Type[] AllTypes = Assembly.GetExecutingAssembly().GetTypes();
+			Type[] AllTypes = ClassTypes();
 
 			foreach( Type Class in AllTypes )
 			{
@@ -65,7 +66,7 @@ namespace QESUI
 
 		private void Unregister()
 		{
-			Type[] AllTypes		= Assembly.GetExecutingAssembly().GetTypes();
+			Type[] AllTypes		= ClassTypes();
 
 			foreach( Type Class in AllTypes )
 			{
@@ -83,6 +84,15 @@ namespace QESUI
 					}
 				}
 			}
+		}
+
+		// The classes stand in the loaded assemblies that build on this one (the programs), not in this library.
+		private static Type[] ClassTypes()
+		{
+			Assembly self = Assembly.GetExecutingAssembly();
+			return AppDomain.CurrentDomain.GetAssemblies()
+				.Where( assembly => assembly == self || assembly.GetReferencedAssemblies().Any( name => name.Name == self.GetName().Name ) )
+				.SelectMany( assembly => assembly.GetTypes() ).ToArray();
 		}
 
 		private bool RegisterClass( Type classType )

@@ -1,4 +1,9 @@
 using QEDebug;
+using HENGINE = System.IntPtr;
+using HGRID = System.IntPtr;
+using HLAYOUTBOUND = System.IntPtr;
+using HLAYOUTBOX = System.IntPtr;
+using HSTATE = System.IntPtr;
 
 namespace QESUI
 {
@@ -143,7 +148,7 @@ namespace QESUI
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining )]
         public bool BindBox(SUILayoutBox box, uint rowIndex = 0, uint colIndex = 0, uint rowSpan = 1, uint colSpan = 1,
-            Layout horizontalLayout = Layout.QESUI_L_CENTER, Layout verticalLayout = Layout.QESUI_L_CENTER, THICKNESS margin = new THICKNESS( ) )
+            Layout horizontalLayout = Layout.QESUI_L_CENTER, Layout verticalLayout = Layout.QESUI_L_CENTER, THICKNESS margin = default )
         {
             QE.Verify( m_hPlacer != HGRID.Zero, "Grid is not created!" );
             QE.Verify( box.BoxHandle != HLAYOUTBOX.Zero, "Box is not created!" );

@@ -92,7 +92,7 @@ namespace QESUI
 
         #region Box
         [MethodImpl( MethodImplOptions.AggressiveInlining )]
-        public bool AddBox( SUILayoutBox box, LayoutUnitType type = LayoutUnitType.LUT_EVEN, Layout horizontalLayout = Layout.QESUI_L_CENTER, Layout verticalLayout = Layout.QESUI_L_CENTER, THICKNESS margin = new THICKNESS() )
+        public bool AddBox( SUILayoutBox box, LayoutUnitType type = LayoutUnitType.LUT_EVEN, Layout horizontalLayout = Layout.QESUI_L_CENTER, Layout verticalLayout = Layout.QESUI_L_CENTER, THICKNESS margin = default )
         {
             QEDebug.QE.Verify( m_hPlacer != (IntPtr)0, "", "", "C:\\work\\quantum\\code\\quantum-bak\\src\\02_osal\\Include\\csharp\\StateUI.cs", 7292, "m_hPlacer != HGRID.Zero" );
             QEDebug.QE.Verify( box.BoxHandle != (IntPtr)0, "", "", "C:\\work\\quantum\\code\\quantum-bak\\src\\02_osal\\Include\\csharp\\StateUI.cs", 7293, "box.BoxHandle != HLAYOUTBOX.Zero" );
@@ -110,7 +110,7 @@ namespace QESUI
             return true;
         }
         [MethodImpl( MethodImplOptions.AggressiveInlining )]
-        public bool AddBox( SUILayoutBox box, uint length, Layout horizontalLayout = Layout.QESUI_L_CENTER, Layout verticalLayout = Layout.QESUI_L_CENTER, THICKNESS margin = new THICKNESS() )
+        public bool AddBox( SUILayoutBox box, uint length, Layout horizontalLayout = Layout.QESUI_L_CENTER, Layout verticalLayout = Layout.QESUI_L_CENTER, THICKNESS margin = default )
         {
             QEDebug.QE.Verify( m_hPlacer != (IntPtr)0, "", "", "C:\\work\\quantum\\code\\quantum-bak\\src\\02_osal\\Include\\csharp\\StateUI.cs", 7310, "m_hPlacer != HGRID.Zero" );
             QEDebug.QE.Verify( box.BoxHandle != (IntPtr)0, "", "", "C:\\work\\quantum\\code\\quantum-bak\\src\\02_osal\\Include\\csharp\\StateUI.cs", 7311, "box.BoxHandle != HLAYOUTBOX.Zero" );

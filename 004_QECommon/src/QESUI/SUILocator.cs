@@ -1,6 +1,12 @@
 using System.Runtime.CompilerServices;
 using QEDebug;
 using QECommon;
+using HENGINE = System.IntPtr;
+using HGRAPHRES = System.IntPtr;
+using HLOCATOR = System.IntPtr;
+using HOBJECT = System.IntPtr;
+using HOPACITYSTYLIST = System.IntPtr;
+using HSTATE = System.IntPtr;
 
 namespace QESUI
 {

@@ -4,6 +4,9 @@ using System.Runtime.InteropServices.JavaScript;
 using System.Runtime.Versioning;
 using System.Security.Cryptography.X509Certificates;
 using static QEDebug.QE;
+using HENGINE = System.IntPtr;
+using HRECT = System.IntPtr;
+using HSTATE = System.IntPtr;
 
 #pragma warning disable IDE0060 // 删除未使用的参数
 #pragma warning disable IDE0300 // 简化集合初始化

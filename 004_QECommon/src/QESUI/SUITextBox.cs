@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using QEDebug;
-using static API;
+using static QESUI.API;
 using static QEDebug.QE;
 
 namespace QESUI

@@ -32,6 +32,11 @@ namespace QESUI
         }
     };
 
+    // The enter and construct parameter of the states that take none.
+    public struct EmptyParam
+    {
+    }
+
     // Marshalling begin.
     [StructLayout(LayoutKind.Sequential)]
     public struct THICKNESS
@@ -78,10 +83,10 @@ namespace QESUI
         {
             this.FontName = name;
             this.Size = size;
-            this.StyleFlag = (uint)((bBold ? SFONTSTYLEFLAG.SFS_BOLD : 0) |
-                (bItalic ? SFONTSTYLEFLAG.SFS_ITALIC : 0) |
-                (bUnderline ? SFONTSTYLEFLAG.SFS_UNDERLINE : 0) |
-                (bStrikeOut ? SFONTSTYLEFLAG.SFS_STRIKE_OUT : 0));
+            this.StyleFlag = (uint)((bBold ? FontStyle.FONT_STYLE_BOLD : 0) |
+                (bItalic ? FontStyle.FONT_STYLE_ITALIC : 0) |
+                (bUnderline ? FontStyle.FONT_STYLE_UNDERLINE : 0) |
+                (bStrikeOut ? FontStyle.FONT_STYLE_STRIKEOUT : 0));
         }
     };
 
