@@ -1,17 +1,10 @@
 using System;
-using QECommon.Config.DataClass;
 using QECommon;
-using QEService.Services;
-using QECommon.Service;
-using QEService.Services;
-using QEService.Storage;
 using System.Runtime.InteropServices;
 
 namespace QEService.Feature
 {
     public delegate void OnControlItemChangedAction(GESTURE_CONTROL_ITEM item);
-    public delegate void OnReboot();
-    public delegate void OnFactoryReset();
 
     [StructLayout(LayoutKind.Sequential)]
     public struct MIC_DSP
