@@ -47,6 +47,11 @@ public partial class GameDetectionOverlay : SUIClass<GameDetectionOverlay>
         void Hide();
     }
 
+    // What the overlay window's states offer to the window: nothing yet.
+    public interface IOperation
+    {
+    }
+
     public class OverlayWindow : SUIInterfaceClass<OverlayWindow, IOperation>
     {
         private readonly OSCMonitorListener m_Monitor = new OSCMonitorListener();

@@ -69,6 +69,11 @@ namespace QESUI
             return true;
         }
 
+        public bool Create< _Class >( SUIEngine engine, IntPtr nativeWindow ) where _Class : SUIClass< _Class >, new()
+        {
+            return Create( engine, nativeWindow, SUIClass< _Class >.ID );
+        }
+
         public void Destroy()
         {
             if( m_hWindow != IntPtr.Zero )
@@ -149,6 +154,11 @@ namespace QESUI
             }
 
             return ClassConvert.IntPtrToClass< _Class >( API.QESUIGetObjectContext( hObject ) );
+        }
+
+        public _Class CreateObject< _Class >() where _Class : SUIClass< _Class >, new()
+        {
+            return CreateObject( SUIClass< _Class >.ID );
         }
 
         public void DestroyObject< _Class >( _Class classObj ) where _Class : SUIClass< _Class >, new()

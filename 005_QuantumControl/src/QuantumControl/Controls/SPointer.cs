@@ -1,7 +1,6 @@
 using System;
 using QESUI;
 using QECommon;
-using QQuantumEngine;
 
 namespace QuantumControl.Controls
 {

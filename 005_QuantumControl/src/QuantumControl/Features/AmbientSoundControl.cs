@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using QESAudio;
 using QESUI;
-using QuantumControl.Common;
 using QuantumControl.Controls;
-using QuantumControl.HMI;
-using QuantumControl.Properties;
 using LOCATOR = QESUI.SUILocator;
 
 namespace QuantumControl.Features

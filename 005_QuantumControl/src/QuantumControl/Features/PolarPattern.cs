@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using QESS;
 using QECommon;
 using QuantumControl.Controls;
 using QESUI;
@@ -64,7 +63,7 @@ namespace QuantumControl.Features
 
         private class SIdle : SUIConstructState<SIdle>
         {
-            protected override bool OnEnter(in TParam? pParam)
+            protected override bool OnEnter(in EmptyParam? pParam)
             {
                 SUILocator pLocator = AddLocator(0, null);
                 if (pLocator == null || Class.m_pBackGround == null)
@@ -164,7 +163,7 @@ namespace QuantumControl.Features
 
         private class STransition : SUIState<STransition, ExcessiveParam>
         {
-            protected override bool OnEnter(in TParam? pParam)
+            protected override bool OnEnter(in ExcessiveParam? pParam)
             {
                 if (!pParam.HasValue)
                 {
@@ -180,7 +179,7 @@ namespace QuantumControl.Features
                 }
                 pLocator.Resource = Class.m_pBackGround.GetGraphResource();
 
-                TParam value = pParam.Value;
+                ExcessiveParam value = pParam.Value;
                 SContent? pContent = this.AddObject(SContent.ID, value);
                 if (pContent == null)
                 {
@@ -220,7 +219,7 @@ namespace QuantumControl.Features
                 {
                     private class SIdle : SUIConstructState<SIdle, StateParam>
                     {
-                        protected override bool OnEnter(in TParam? pParam)
+                        protected override bool OnEnter(in StateParam? pParam)
                         {
                             if (!pParam.HasValue)
                             {
@@ -310,7 +309,7 @@ namespace QuantumControl.Features
                 {
                     private class SIdle : SUIConstructState<SIdle, StateParam>
                     {
-                        protected override bool OnEnter(in TParam? pParam)
+                        protected override bool OnEnter(in StateParam? pParam)
                         {
                             if (!pParam.HasValue)
                             {
@@ -399,7 +398,7 @@ namespace QuantumControl.Features
 
                 private class SIdle : SUIConstructState<SIdle, ExcessiveParam>
                 {
-                    protected override bool OnEnter(in TParam? pParam)
+                    protected override bool OnEnter(in ExcessiveParam? pParam)
                     {
                         if (!pParam.HasValue)
                         {
@@ -462,7 +461,7 @@ namespace QuantumControl.Features
 
         private class SIdle : SUIConstructState<SIdle>
         {
-            protected override bool OnEnter(in TParam? pParam)
+            protected override bool OnEnter(in EmptyParam? pParam)
             {
                 var topOuterArc = AddArc(0, null);
                 if (topOuterArc == null)

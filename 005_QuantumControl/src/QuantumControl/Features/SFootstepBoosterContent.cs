@@ -62,7 +62,7 @@ public class SFootstepBoosterContent : SUIClass<SFootstepBoosterContent>
         Enter(SIdle.ID);
     }
 
-    private class SIdle : SUIConstructState<SFootstepBoosterContent, EmptyParam>
+    private class SIdle : SUIConstructState<SIdle, EmptyParam>
     {
         protected override bool OnEnter(in EmptyParam? pParam)
         {

@@ -59,7 +59,7 @@ public class SFootstepBoosterValue : SUIClass<SFootstepBoosterValue>
         }
     }
 
-    private class SIdle : SUIConstructState<SFootstepBoosterValue, EmptyParam>
+    private class SIdle : SUIConstructState<SIdle, EmptyParam>
     {
         protected override bool OnEnter(in EmptyParam? pParam)
         {

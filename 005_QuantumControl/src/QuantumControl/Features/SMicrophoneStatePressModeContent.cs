@@ -4,7 +4,7 @@ namespace QuantumControl.Features
 
     using QESUI;
     using static QESUI.Layout;
-    using QuantumControl.Controls;
+    using global::QuantumControl.Controls;
 
     /// <summary>
     /// Main content used by microphone state press mode.

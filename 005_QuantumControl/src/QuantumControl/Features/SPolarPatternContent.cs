@@ -5,7 +5,7 @@ namespace QuantumControl.Features
     using QECommon;
     using QESUI;
     using static QESUI.Layout;
-    using QuantumControl.Controls;
+    using global::QuantumControl.Controls;
 
     /// <summary>
     /// Polar pattern main content.

@@ -4,7 +4,7 @@ namespace QuantumControl.Features
 
     using QECommon;
     using QESUI;
-    using QuantumControl.Controls;
+    using global::QuantumControl.Controls;
 
     /// <summary>
     /// Value arc used by polar pattern tail mode.

@@ -3,7 +3,7 @@ namespace QuantumControl.Features
     using System;
     using QECommon;
     using QESUI;
-    using QuantumControl.Controls;
+    using global::QuantumControl.Controls;
     /// <summary>
     /// Value arc used by polar pattern body mode.
     /// </summary>

@@ -1,22 +1,17 @@
-using Cerberus.Events;
 using QESUI;
 using QEIPC;
 using static QECommon.UtilPath;
 using static QECommon.Feature.IOverlayControlListened;
 using QECommon;
 using static QESUI.SUIPlacer;
-using controldevice.Core.Data;
 using static QECommon.Feature.ProductControlFeature;
 using static QECommon.Feature.OverlayControlFeature;
 using SkiaSharp;
 using QuantumControl.Extensions;
-using QECommon.HidCore.Interaction;
 using QECommon.Feature;
 using System.Security.Cryptography;
 using System.Xml.Linq;
-using AF.PhoenixPresenter.SharedControl;
 using QuantumControl.Features;
-using QECommon.Control;
 using FeatureRoute;
 
 namespace QuantumControl.Products

@@ -1,4 +1,4 @@
-using QuantumControl.Extensions.Resources;
+using static QuantumControl.Extensions.Resources;
 using QuantumControl.Features;
 using QECommon;
 using QEDebug;

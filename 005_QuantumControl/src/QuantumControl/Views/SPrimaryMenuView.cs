@@ -2,7 +2,7 @@ using FeatureRoute;
 using QECommon;
 using QESUI;
 using QuantumControl.Controls;
-using QuantumControl.Extensions.Resources;
+using static QuantumControl.Extensions.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using QECommon;
 
 namespace QuantumOSC.Features;
 
-using QECommon.Debug;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;

@@ -7,7 +7,6 @@ using QECommon;
 
 namespace QuantumOSC.Features;
 
-using QECommon.Debug;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;

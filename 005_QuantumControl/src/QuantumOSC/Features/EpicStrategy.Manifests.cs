@@ -6,7 +6,6 @@ using QECommon.Feature;
 
 namespace QuantumOSC.Features;
 
-using QECommon.Debug;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;

@@ -4,7 +4,6 @@ using QECommon;
 
 namespace QuantumOSC.Features;
 
-using QECommon.Debug;
 
 [SupportedOSPlatform("windows")]
 public sealed partial class EpicStrategy
