@@ -643,7 +643,7 @@ namespace QuantumControl.Products
 
 					public void ShowPage( in OVERLAY_PAGE_SHOW value )
 					{
-						if (value.Mode == BSControlMode.RADIAL && value.PageMode == PageShowMode.FEATURE)
+						if (value.Mode == BSControlMode.RADIAL && value.PageMode == PageShowMode.SELECTION)
 						{
 							FEATURE_SELECTION info = new FEATURE_SELECTION
 							{
@@ -660,7 +660,7 @@ namespace QuantumControl.Products
 						}
 						else
 						{
-							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.NONE && value.Feature != ControlFeature.NONE)
+							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.TYPE_EMPTY && value.Feature != ControlFeature.NONE)
 							{
 								if (m_pPageAnimator != null)
 								{
@@ -1719,11 +1719,11 @@ namespace QuantumControl.Products
 					{
 						switch (value.ProviderType)
 						{
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_Q950:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_X4H3:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_IZKP:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_32KP:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_D8PM:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_Q950:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_Q950X:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_QSTREAM:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_QSTREAM_TALK:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_QSTREAM_STUDIO:
 								break; // 支持的类型，继续执行后续逻辑
 							default:
 								QEDebug.Log.Info($"Unsupported page!, Mode:{value.Mode}   ProviderType:{value.ProviderType}   Feature:{value.Feature}   OperationMode:{value.OperationMode}");

@@ -900,7 +900,7 @@ namespace QuantumOSC.Features
                 Path = fullTargetPath,
                 ArtPath = artPath,
                 ArtHash = artHash,
-                ArtType = string.IsNullOrEmpty(artPath) ? GameArtType.NONE : GameArtType.EXECUTABLE_ICON,
+                ArtType = string.IsNullOrEmpty(artPath) ? GameArtType.NONE : GameArtType.PROCESS_ICON,
                 LinkedProfileId = string.Empty,
                 Uninstalled = false,
                 Removed = false,

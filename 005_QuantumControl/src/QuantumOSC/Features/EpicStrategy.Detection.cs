@@ -223,7 +223,7 @@ public sealed partial class EpicStrategy
             Path = installPath,
             ArtPath = artInfo.Path,
             ArtHash = artInfo.Hash,
-            ArtType = string.IsNullOrEmpty(artInfo.Path) ? GameArtType.Empty : GameArtType.Picture,
+            ArtType = string.IsNullOrEmpty(artInfo.Path) ? GameArtType.NONE : GameArtType.PROCESS_ICON,
             LinkedProfileId = string.Empty,
             Uninstalled = false,
             Removed = false,

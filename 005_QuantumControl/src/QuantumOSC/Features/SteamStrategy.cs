@@ -187,7 +187,7 @@ public sealed partial class SteamStrategy : WindowsGameDetectorStrategyBase
 		,	Path            = gameLocation.Value.InstallPath
 		,	ArtPath         = artInfo.Path
 		,	ArtHash         = artInfo.Hash
-		,	ArtType         = string.IsNullOrEmpty( artInfo.Path ) ? GameArtType.Invalid : GameArtType.Library,
+		,	ArtType         = string.IsNullOrEmpty( artInfo.Path ) ? GameArtType.NONE : GameArtType.CACHE_LOGO,
 			LinkedProfileId = string.Empty,
 			Uninstalled     = false,
 			Removed         = false,
@@ -1184,6 +1184,11 @@ public sealed partial class SteamStrategy : WindowsGameDetectorStrategyBase
 
 		appId = candidateAppId;
 		return true;
+	}
+
+	private static bool IsAppId( string value )
+	{
+		return value.Length > 0 && value.All( char.IsAsciiDigit );
 	}
 
 	private static string UnescapeSteamPath( string value )

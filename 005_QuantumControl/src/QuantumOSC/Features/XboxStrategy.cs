@@ -372,7 +372,7 @@ namespace QuantumOSC.Features
             Path = sExecutablePath,
             ArtPath = pArtInfo.Path,
             ArtHash = pArtInfo.Hash,
-            ArtType = string.IsNullOrEmpty( pArtInfo.Path ) ? GameArtType.None : GameArtType.File,
+            ArtType = string.IsNullOrEmpty( pArtInfo.Path ) ? GameArtType.NONE : GameArtType.CACHE_LOGO,
             LinkedProfileId = string.Empty,
             Uninstalled = false,
             Removed = false,
