@@ -1,6 +1,5 @@
 using QESUI;
 using QECommon;
-using static QQuantumEngine.QE;
 
 namespace QuantumControl.Controls
 {

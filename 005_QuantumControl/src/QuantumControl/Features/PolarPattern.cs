@@ -3,7 +3,6 @@ using System.IO;
 using QECommon;
 using QuantumControl.Controls;
 using QESUI;
-using static QECommon.Collection.QEList;
 
 namespace QuantumControl.Features
 {

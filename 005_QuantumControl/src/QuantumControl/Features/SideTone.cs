@@ -4,7 +4,6 @@ using QuantumControl.Controls;
 using QECommon;
 using QESUI;
 using System.Text.Json;
-using static QECommon.Utils;
 using System.Collections.Generic;
 using static QuantumControl.Controls.SImage;
 

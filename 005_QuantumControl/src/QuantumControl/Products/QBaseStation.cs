@@ -6,7 +6,6 @@ using QECommon;
 using static QESUI.SUIPlacer;
 using static QECommon.Feature.ProductControlFeature;
 using static QECommon.Feature.OverlayControlFeature;
-using SkiaSharp;
 using QuantumControl.Extensions;
 using QECommon.Feature;
 using System.Security.Cryptography;
