@@ -232,14 +232,14 @@ namespace QuantumControl.Products
 			{
 				Boolean bEnabled = BYTE.Convert( value.Value );
 				BSControlProviderType providerType = value.ProviderType;
-				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.ANC : AmbientSoundControlState.NONE ); } );
+				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.ANC_ON : AmbientSoundControlState.OFF ); } );
 			}
 
 			public void OnAAChanged( in PRODUCT_AMBIENT value )
 			{
 				Boolean bEnabled = BYTE.Convert( value.Value );
 				BSControlProviderType providerType = value.ProviderType;
-				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.SA : AmbientSoundControlState.NONE ); } );
+				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.AA_ON : AmbientSoundControlState.OFF ); } );
 			}
 
 			public void OnFootstepBoosterChanged( in PRODUCT_FOOTSTEP_BOOSTER value )
