@@ -350,6 +350,7 @@ static Node *object_create(Engine *e, uint32_t cls, Node *owner, Node *window, i
     o->window = window;
     trace("create %s", c->name);
     o->ctx = c->cb.CreateObject(e->ctx, (intptr_t)window, (intptr_t)o);
+    if (o->ctx && window && owner == window && !window->root) window->root = o;
     if (!o->ctx) {
         trace("create %s failed", c->name);
         node_free(o);
@@ -378,6 +379,7 @@ static void object_destroy(Node *o)
     destroy_owned(o);
     unbind_target(o);
     if (e && e->root == o) e->root = NULL;
+    if (o->window && o->window->root == o) o->window->root = NULL;
     node_free(o);
 }
 
@@ -1071,11 +1073,10 @@ int QESUIShowWindow(Node *w, int bShow)
 {
     if (!w) return 0;
     lock();
-    int was = w->shownWindow;
     w->shownWindow = bShow;
     trace("window#%u %s", w->id, bShow ? "show" : "hide");
     unlock();
-    return was;
+    return 1;
 }
 
 void QESUIRefreshWindow(Node *w) { (void)w; }
