@@ -120,9 +120,21 @@ public sealed class HostContext : IMauiContext
 /// <summary>A platform view stand-in for every element: measures explicit sizes, runs the cross-platform layouts.</summary>
 public sealed class HostHandler : ViewHandler<IView, object>
 {
-    public HostHandler(IMauiContext context) : base(new PropertyMapper<IView>())
+    private static readonly CommandMapper<IView, HostHandler> Commands = new()
+    {
+        [nameof(IGraphicsView.Invalidate)] = (handler, view, args) => handler.Draw(),
+    };
+
+    public HostHandler(IMauiContext context) : base(new PropertyMapper<IView>(), Commands)
     {
         SetMauiContext(context);
+    }
+
+    /// <summary>The drawing pass of a graphics view: its drawable draws into a recording canvas of the view's size.</summary>
+    private void Draw()
+    {
+        if (VirtualView is IGraphicsView view && view.Frame.Width > 0 && view.Frame.Height > 0)
+            view.Drawable?.Draw(HostCanvas.Create((float)view.Frame.Width, (float)view.Frame.Height), new RectF(0, 0, (float)view.Frame.Width, (float)view.Frame.Height));
     }
 
     protected override object CreatePlatformView() => new object();
@@ -141,6 +153,28 @@ public sealed class HostHandler : ViewHandler<IView, object>
     {
         if (VirtualView is ICrossPlatformLayout layout)
             layout.CrossPlatformArrange(new Rect(0, 0, frame.Width, frame.Height));
+        Draw();
+    }
+}
+
+/// <summary>A recording canvas that measures text with SkiaSharp, as a platform canvas does.</summary>
+public class HostCanvas : DispatchProxy
+{
+    private PictureCanvas m_Canvas;
+
+    public static ICanvas Create(float width, float height)
+    {
+        var canvas = Create<ICanvas, HostCanvas>();
+        ((HostCanvas)(object)canvas).m_Canvas = new PictureCanvas(0, 0, width, height);
+        return canvas;
+    }
+
+    protected override object Invoke(MethodInfo method, object[] args)
+    {
+        if (method.Name != nameof(ICanvas.GetStringSize))
+            return method.Invoke(m_Canvas, args);
+        using var font = new SKFont(SKTypeface.Default, (float)args[2]);
+        return new SizeF(font.MeasureText((string)args[0] ?? string.Empty), font.Spacing);
     }
 }
 
@@ -192,9 +226,11 @@ public sealed class Host
         Layout();
     }
 
-    /// <summary>A tap, at a point in the view's own coordinates.</summary>
+    /// <summary>A mouse click (press, release, tap) at a point in the view's own coordinates.</summary>
     public void Tap(View view, Point point = default)
     {
+        Pointer(view, "SendPointerPressed", point);
+        Pointer(view, "SendPointerReleased", point);
         Func<IElement, Point?> position = relative => Position(view, point, relative);
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
             typeof(TapGestureRecognizer).GetMethod("SendTapped", Internal)!.Invoke(tap, [view, position]);

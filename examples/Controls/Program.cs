@@ -21,15 +21,13 @@ var icon = BlankIcon(Path.GetFullPath(Path.Combine(output, "icon.png")));
 // The controls, with their values.
 var combo = new HMComboBox { ItemsSource = new ObservableCollection<ItemModel> { new("Low"), new("Mid"), new("High") }, SelectedKey = "Low", WidthRequest = 240 };
 var treeItems = new ObservableCollection<TreeItem<string>> { new("Profiles") { IsFolder = true }, new("Macro A"), new("Macro B") };
-var tree = new TreeView<string>
+var tree = new TreeView
 {
     ItemsSource = treeItems,
     FolderTemplate = new DataTemplate(() => Row()),
     FileTemplate = new DataTemplate(() => Row()),
     HeightRequest = 160,
 };
-var treeHost = new TreeView { HeightRequest = 160 };
-treeHost.SetTree(tree);
 var switchable = new SwitchableView
 {
     ItemsSource = new List<string> { "One", "Two", "Three", "Four" },
@@ -70,7 +68,7 @@ bubbleTarget.Behaviors.Add(new ViewBehavior());
 
 // The page: a named absolute layout at its root, as the app's pages have, for menus and bubbles.
 var stack = new VerticalStackLayout { Spacing = 8 };
-foreach (var view in new View[] { combo, treeHost, switchable, selector, tabs, slider, levelSlider, iconLevel, bubbles, switchButton, mixSwitch,
+foreach (var view in new View[] { combo, tree, switchable, selector, tabs, slider, levelSlider, iconLevel, bubbles, switchButton, mixSwitch,
              gradientSwitch, checkBox, classic, simple, iconButton, imageButton, gif, image, animator, safeImage, scroll, progress, levelBox,
              rubberBand, lottie, bubbleTarget })
     stack.Add(view);
@@ -81,6 +79,7 @@ var page = new ContentPage { Content = root };
 var names = new Microsoft.Maui.Controls.Internals.NameScope();
 Microsoft.Maui.Controls.Internals.NameScope.SetNameScope(page, names);
 ((Microsoft.Maui.Controls.Internals.INameScope)names).RegisterName("AbsLayout", root);
+tabs.Show();
 host.Show(page, 900, 2600);
 host.Run(300);
 
@@ -97,7 +96,7 @@ Step("combo box: open and pick \"Mid\"", () =>
 });
 Step("tree: invoke \"Macro A\"", () =>
 {
-    tree.ItemInvoked += (_, e) => Console.WriteLine($"  ItemInvoked {e.Item.Data}");
+    tree.ItemInvoked += (_, e) => Console.WriteLine($"  ItemInvoked {((TreeItem<string>)e.Item).Data}");
     var row = Host.Find<View>(tree).First(v => v.GetType().Name.StartsWith("TreeViewRow") && v.BindingContext is TreeItem<string> { Data: "Macro A" });
     host.Tap(row);
     host.Run(300);
@@ -105,7 +104,8 @@ Step("tree: invoke \"Macro A\"", () =>
 Step("switchable view: touch the second tile", () =>
 {
     var canvas = Host.Find<SKCanvasView>(switchable).First();
-    host.Touch(canvas, SKTouchAction.Pressed, new SKPoint(switchable.ItemWidth * 1.5f + switchable.ItemPadding, switchable.ItemHeight / 2 + switchable.ItemPadding));
+    var second = Host.Find<Label>(switchable).ElementAt(1).Bounds;
+    host.Touch(canvas, SKTouchAction.Pressed, new SKPoint((float)second.Center.X, (float)second.Center.Y));
     host.Touch(canvas, SKTouchAction.Released, new SKPoint(0, 0));
     Console.WriteLine($"  SelectedIndices={string.Join(",", switchable.SelectedIndices)}");
 });
@@ -135,7 +135,7 @@ Step("tab view: pick \"Audio\"", () =>
 Step("selector button: tap \"Music\"", () =>
 {
     selector.SelectionModelChanged += (_, model) => Console.WriteLine($"  SelectionModelChanged {model}");
-    host.Tap(selector, new Point(300, 30));
+    host.Tap(selector, new Point(300, 12));
     Console.WriteLine($"  CurrentModel={selector.CurrentModel}");
 });
 Step("check box: tap", () =>
