@@ -1,5 +1,5 @@
 // Example: one page holding each control of the ELBELIA and ObdeTix libraries, driven as a user would on the host stand-in.
-// Usage: dotnet run --project examples/Controls [-- OUTPUT_FOLDER]   (the PNG renderings go there, default controls-out)
+// Usage: dotnet run --project examples/Controls [-- OUTPUT_FOLDER]   (the PNG renderings go there, default controls-out beside the program)
 using System.Collections.ObjectModel;
 using ControlsExample;
 using ELBELIA.Components.Maui.Controls;
@@ -13,7 +13,7 @@ using CheckBox = ELBELIA.Components.Maui.Controls.CheckBox;
 using ImageButton = ELBELIA.Components.Maui.Controls.ImageButton;
 using Slider = ELBELIA.Components.Maui.Controls.Slider;
 
-var output = args.Length > 0 ? args[0] : "controls-out";
+var output = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "controls-out");
 Directory.CreateDirectory(output);
 var host = new Host();
 var icon = BlankIcon(Path.GetFullPath(Path.Combine(output, "icon.png")));
