@@ -1,6 +1,6 @@
-using QEFeature;
 using QEMISC;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace QEService
 {
