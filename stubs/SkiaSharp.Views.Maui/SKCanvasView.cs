@@ -69,14 +69,10 @@ namespace SkiaSharp.Views.Maui.Controls
             set => SetValue(EnableTouchEventsProperty, value);
         }
 
-        /// <summary>Size of the surface in pixels (one pixel per device-independent unit here).</summary>
-        public SKSize CanvasSize => new SKSize((float)Math.Max(Width, 0), (float)Math.Max(Height, 0));
-
-        /// <summary>Paints the view now: a raster surface of its size is handed to the PaintSurface handlers.</summary>
+        /// <summary>Paints the view now: a raster surface of its size (one pixel a unit) is handed to the PaintSurface handlers.</summary>
         public void InvalidateSurface()
         {
-            var size = CanvasSize;
-            int width = (int)Math.Ceiling(size.Width), height = (int)Math.Ceiling(size.Height);
+            int width = (int)Math.Ceiling(Width), height = (int)Math.Ceiling(Height);
             if (width <= 0 || height <= 0 || PaintSurface == null)
                 return;
 
