@@ -247,6 +247,24 @@ public sealed class Host
         Run();
     }
 
+    /// <summary>A mouse drag seen as a pan: press, pan to the end point, release; during runs while the mouse is held.</summary>
+    public void Pan(View view, Point from, Point to, Action during = null)
+    {
+        var pans = view.GestureRecognizers.OfType<IPanGestureController>().ToList();
+        Pointer(view, "SendPointerPressed", from);
+        foreach (var pan in pans)
+        {
+            pan.SendPanStarted(view, 1);
+            pan.SendPan(view, to.X - from.X, to.Y - from.Y, 1);
+        }
+        Run();
+        during?.Invoke();
+        foreach (var pan in pans)
+            pan.SendPanCompleted(view, 1);
+        Pointer(view, "SendPointerReleased", to);
+        Run();
+    }
+
     public void Pointer(View view, string send, Point point)
     {
         Func<IElement, Point?> position = relative => Position(view, point, relative);

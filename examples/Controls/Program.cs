@@ -59,7 +59,7 @@ var safeImage = new SafeImage { HeightRequest = 60, WidthRequest = 60 };
 var scroll = new HMScrollView { MainArea = new VerticalStackLayout { Row(), Row(), Row() }, HeightRequest = 60, WidthRequest = 300 };
 var progress = new CircularProgressBar { HeightRequest = 80, WidthRequest = 80 };
 var levelBox = new LevelBox { HeightRequest = 40, WidthRequest = 120 };
-var rubberBand = new RubberBandSelectionView { HeightRequest = 100, WidthRequest = 200 };
+var rubberBand = new RubberBandSelectionView { MainContent = switchable, HeightRequest = 120 };
 var menu = new HMContextMenu();
 var lottie = new ObdeTixView { Source = "loading.json", RepeatCount = 2, HeightRequest = 40, WidthRequest = 40 };
 var bubbleTarget = new Label { Text = "Hover me", HeightRequest = 30 };
@@ -68,9 +68,9 @@ bubbleTarget.Behaviors.Add(new ViewBehavior());
 
 // The page: a named absolute layout at its root, as the app's pages have, for menus and bubbles.
 var stack = new VerticalStackLayout { Spacing = 8 };
-foreach (var view in new View[] { combo, tree, switchable, selector, tabs, slider, levelSlider, iconLevel, bubbles, switchButton, mixSwitch,
+foreach (var view in new View[] { combo, tree, rubberBand, selector, tabs, slider, levelSlider, iconLevel, bubbles, switchButton, mixSwitch,
              gradientSwitch, checkBox, classic, simple, iconButton, imageButton, gif, image, animator, safeImage, scroll, progress, levelBox,
-             rubberBand, lottie, bubbleTarget })
+             lottie, bubbleTarget })
     stack.Add(view);
 var root = new AbsoluteLayout { stack };
 AbsoluteLayout.SetLayoutFlags(stack, AbsoluteLayoutFlags.SizeProportional);
@@ -154,16 +154,17 @@ Step("context menu: show under the check box, then close", () =>
     host.Run();
     Console.WriteLine($"  open={menu.bOpend} in page={menu.Parent == root}");
 });
-Step("rubber band: drag a selection", () =>
+Step("rubber band: drag a selection over the first two tiles", () =>
 {
-    host.Pointer(rubberBand, "SendPointerPressed", new Point(10, 10));
-    host.Pointer(rubberBand, "SendPointerMoved", new Point(150, 80));
-    host.Run();
+    var second = Host.Find<Label>(switchable).ElementAt(1).Bounds;
+    host.Pan(rubberBand, new Point(2, 2), new Point(second.Right, second.Bottom),
+        () => host.SavePng(Host.Find<SKCanvasView>(rubberBand).Last(), Path.Combine(output, "rubberband.png")));
+    Console.WriteLine($"  SelectedIndices={string.Join(",", switchable.SelectedIndices.Order())}");
 });
 Step("progress: 65 %", () => progress.Progress = 65);
 
 // Each drawn control painted once through the canvas stand-in.
-foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), ("tabs", tabs), ("progress", progress), ("rubberband", rubberBand),
+foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), ("tabs", tabs), ("progress", progress),
              ("iconlevel", iconLevel), ("iconbutton", iconButton), ("image", image), ("gif", gif) })
 {
     var canvas = Host.Find<SKCanvasView>(view).FirstOrDefault();

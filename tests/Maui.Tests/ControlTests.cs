@@ -127,7 +127,7 @@ public class ControlTests
     }
 
     [Fact]
-    public void SwitchableViewSelectsTheTouchedTile()
+    public void SwitchableViewSelectsTheTouchedTileThenTheRubberBandedTiles()
     {
         var views = new List<IReadOnlyList<View>>();
         var switchable = new SwitchableView
@@ -135,18 +135,25 @@ public class ControlTests
             ItemsSource = new List<string> { "One", "Two", "Three" },
             ItemTemplate = new DataTemplate(Row),
             ViewType = SwitchableViewType.GRID,
-            HeightRequest = 120,
         };
         switchable.SelectionViewsChanged = selection => views.Add(selection);
-        Show(switchable);
+        var rubberBand = new RubberBandSelectionView { MainContent = switchable, HeightRequest = 160 };
+        Show(rubberBand);
 
         var canvas = Host.Find<SKCanvasView>(switchable).Single();
-        var second = Host.Find<Label>(switchable).ElementAt(1);
-        m_Host.Touch(canvas, SKTouchAction.Pressed, new SKPoint((float)second.Bounds.Center.X, (float)second.Bounds.Center.Y));
+        var tiles = Host.Find<Label>(switchable).ToList();
+        m_Host.Touch(canvas, SKTouchAction.Pressed, new SKPoint((float)tiles[1].Bounds.Center.X, (float)tiles[1].Bounds.Center.Y));
         m_Host.Touch(canvas, SKTouchAction.Released, SKPoint.Empty);
 
         Assert.Equal([1], switchable.SelectedIndices);
-        Assert.Same(second, Assert.Single(views.Last()));
+        Assert.Same(tiles[1], Assert.Single(views.Last()));
+        Assert.Equal("Two", switchable.CurrentItem);
+
+        m_Host.Pan(rubberBand, new Point(2, 2), new Point(tiles[1].Bounds.Right, tiles[1].Bounds.Bottom));
+
+        Assert.Equal([0, 1], switchable.SelectedIndices.Order());
+        Assert.True(views.Last().ToHashSet().SetEquals(tiles.Take(2)));
+        Assert.Null(switchable.CurrentItem);
     }
 
     [Fact]

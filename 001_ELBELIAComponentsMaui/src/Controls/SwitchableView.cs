@@ -155,6 +155,7 @@ public class SwitchableView : ContentView, IRubberBand
 	private long m_PointerSuppressUntilTickMs;
 	private bool m_bUpdatingRealizedViews;
 	private bool m_bRubberBandIsVisible = false;
+	private bool m_bApplyingSelection;
 	private Rect m_RubberBandBounds;
 	public HashSet<int> SelectedIndices { get; private set; } = new();
 	private readonly List<View> m_ItemViews = new();
@@ -718,7 +719,12 @@ public class SwitchableView : ContentView, IRubberBand
 		m_pCanvas?.InvalidateSurface();
 
 		if (bUpdateCurrentItem)
+		{
+			// The current item follows the selection: its change must not reselect (a rubber band keeps several items).
+			m_bApplyingSelection = true;
 			SetValue(CurrentItemProperty, SelectedIndices.Count == 1 && m_LastSelectedIndex >= 0 && m_LastSelectedIndex < ItemsSource.Count ? ItemsSource[m_LastSelectedIndex] : null);
+			m_bApplyingSelection = false;
+		}
 	}
 
 	private void SelectIndex(int index, bool bUpdateCurrentItem)
@@ -1105,7 +1111,7 @@ public class SwitchableView : ContentView, IRubberBand
 
 	private void OnCurrentItemChanged()
 	{
-		if (ShiftHotkey)
+		if (ShiftHotkey || m_bApplyingSelection)
 			return;
 
 		if (ItemsSource == null || ItemsSource.Count == 0 || CurrentItem == null)
