@@ -49,8 +49,8 @@ var mixSwitch = new HMMixSwitchButton { IsToggle = true, HeightRequest = 24, Wid
 var gradientSwitch = new HMSwitchButtonWithGradient { IsToggle = true, HeightRequest = 24, WidthRequest = 48 };
 var checkBox = new CheckBox { IsChecked = false, HeightRequest = 24, WidthRequest = 24 };
 var classic = new ClassicButton { HeightRequest = 40, WidthRequest = 160 };
-var simple = new SimpleButton { HeightRequest = 40, WidthRequest = 160 };
-var iconButton = new IconButton { HeightRequest = 40, WidthRequest = 40 };
+var simple = new SimpleButton { Type = SimpleButtonType.LOTTIE_WITH_TEXT, Text = "Save", Source = "click.json", BindingContext = "save", HeightRequest = 40, WidthRequest = 160 };
+var iconButton = new IconButton { Source = icon, HeightRequest = 40, WidthRequest = 40 };
 var imageButton = new ImageButton { HeightRequest = 40, WidthRequest = 40 };
 var gif = new Gif { HeightRequest = 60, WidthRequest = 60 };
 var image = new HMImage { HeightRequest = 60, WidthRequest = 60 };
@@ -143,6 +143,17 @@ Step("check box: tap", () =>
     checkBox.CheckedChanged += (_, value) => Console.WriteLine($"  CheckedChanged {value}");
     host.Tap(checkBox);
     Console.WriteLine($"  IsChecked={checkBox.IsChecked}");
+});
+Step("buttons: click each", () =>
+{
+    int clicks = 0;
+    simple.Clicked += (_, _) => clicks++;
+    classic.Clicked += (_, _) => clicks++;
+    iconButton.Clicked += _ => clicks++;
+    foreach (var button in new View[] { simple, classic, iconButton })
+        host.Tap(button, new Point(5, 5));
+    host.Run(400);
+    Console.WriteLine($"  clicks={clicks} animation={Host.Find<ObdeTixView>(simple).FirstOrDefault()?.Source}");
 });
 Step("context menu: show under the check box, then close", () =>
 {

@@ -249,6 +249,28 @@ public class ControlTests
         Assert.False(check.IsChecked);
     }
 
+    [Fact]
+    public void ButtonsRaiseClickedWhenEnabled()
+    {
+        var simple = new SimpleButton { Type = SimpleButtonType.LOTTIE_WITH_TEXT, Text = "Save", Source = "click.json", BindingContext = "save", HeightRequest = 40, WidthRequest = 160 };
+        var classic = new ClassicButton { HeightRequest = 40, WidthRequest = 160 };
+        var disabled = new ClassicButton { IsEnabled = false, HeightRequest = 40, WidthRequest = 160 };
+        var icon = new IconButton { HeightRequest = 40, WidthRequest = 40 };
+        var clicked = new List<object>();
+        simple.Clicked += (_, _) => clicked.Add(simple);
+        classic.Clicked += (_, _) => clicked.Add(classic);
+        disabled.Clicked += (_, _) => clicked.Add(disabled);
+        icon.Clicked += _ => clicked.Add(icon);
+        Show(simple, classic, disabled, icon);
+
+        foreach (var button in new View[] { simple, classic, disabled, icon })
+            m_Host.Tap(button, new Point(5, 5));
+        m_Host.Run(400);
+
+        Assert.Equal([simple, classic, icon], clicked);
+        Assert.Equal("click.json", Host.Find<ObdeTix.Maui.ObdeTixView>(simple).Single().Source);
+    }
+
     private static SKBitmap Render(SKCanvasView canvas)
     {
         SKBitmap bitmap = null;
