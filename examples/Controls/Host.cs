@@ -117,7 +117,7 @@ public sealed class HostContext : IMauiContext
     public IMauiHandlersFactory Handlers => null;
 }
 
-/// <summary>A platform view stand-in for every element: measures explicit sizes, runs the cross-platform layouts.</summary>
+/// <summary>A platform view stand-in for every element: measures explicit sizes and text, runs the cross-platform layouts.</summary>
 public sealed class HostHandler : ViewHandler<IView, object>
 {
     private static readonly CommandMapper<IView, HostHandler> Commands = new()
@@ -142,7 +142,14 @@ public sealed class HostHandler : ViewHandler<IView, object>
     public override Size GetDesiredSize(double widthConstraint, double heightConstraint)
     {
         var view = VirtualView;
-        var measured = view is ICrossPlatformLayout layout ? layout.CrossPlatformMeasure(widthConstraint, heightConstraint) : Size.Zero;
+        var measured = Size.Zero;
+        if (view is ICrossPlatformLayout layout)
+            measured = layout.CrossPlatformMeasure(widthConstraint, heightConstraint);
+        else if (view is IText text && !string.IsNullOrEmpty(text.Text))
+        {
+            using var font = new SKFont(SKTypeface.Default, (float)(text.Font.Size > 0 ? text.Font.Size : 14));
+            measured = new Size(font.MeasureText(text.Text), font.Spacing);
+        }
         double width = view.Width >= 0 ? view.Width : measured.Width;
         double height = view.Height >= 0 ? view.Height : measured.Height;
         return new Size(Math.Clamp(width, Math.Max(0, view.MinimumWidth), view.MaximumWidth),

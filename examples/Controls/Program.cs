@@ -43,7 +43,7 @@ var tabs = new TabView { ItemsSource = [new TabViewModel("General", new ContentV
 var slider = new Slider { Minimum = 0, Maximum = 100, Value = 20, HeightRequest = 30, WidthRequest = 300 };
 var levelSlider = new LevelSlider { ItemsSource = new List<LevelSliderModel> { new("Low", "1"), new("Mid", "2"), new("High", "3") }, CurrentModel = "1", HeightRequest = 60, WidthRequest = 300 };
 var iconLevel = new IconLevelSlider { Minimum = 0, Maximum = 10, Value = 4, HeightRequest = 60, WidthRequest = 300 };
-var bubbles = new LevelSliderWithBubbles { HeightRequest = 60, WidthRequest = 300 };
+var bubbles = new LevelSliderWithBubbles { Minimum = 0, Maximum = 10, Value = 7, HeightRequest = 60, WidthRequest = 300 };
 var switchButton = new HMSwitchButton { IsToggle = false, HeightRequest = 24, WidthRequest = 48 };
 var mixSwitch = new HMMixSwitchButton { IsToggle = true, HeightRequest = 24, WidthRequest = 48 };
 var gradientSwitch = new HMSwitchButtonWithGradient { IsToggle = true, HeightRequest = 24, WidthRequest = 48 };
@@ -52,18 +52,19 @@ var classic = new ClassicButton { HeightRequest = 40, WidthRequest = 160 };
 var simple = new SimpleButton { Type = SimpleButtonType.LOTTIE_WITH_TEXT, Text = "Save", Source = "click.json", BindingContext = "save", HeightRequest = 40, WidthRequest = 160 };
 var iconButton = new IconButton { Source = icon, HeightRequest = 40, WidthRequest = 40 };
 var imageButton = new ImageButton { HeightRequest = 40, WidthRequest = 40 };
-var gif = new Gif { HeightRequest = 60, WidthRequest = 60 };
-var image = new HMImage { HeightRequest = 60, WidthRequest = 60 };
-var animator = new ImageAnimator { HeightRequest = 60, WidthRequest = 60 };
-var safeImage = new SafeImage { HeightRequest = 60, WidthRequest = 60 };
+var gif = new Gif { Source = icon, IsRunning = true, HeightRequest = 60, WidthRequest = 60 };
+var image = new HMImage { Source = icon, HeightRequest = 60, WidthRequest = 60 };
+var animator = new ImageAnimator { Source = icon, Speed = 2, HeightRequest = 60, WidthRequest = 60 };
+var safeImage = new SafeImage { Source = icon, HeightRequest = 60, WidthRequest = 60 };
 var scroll = new HMScrollView { MainArea = new VerticalStackLayout { Row(), Row(), Row() }, HeightRequest = 60, WidthRequest = 300 };
 var progress = new CircularProgressBar { HeightRequest = 80, WidthRequest = 80 };
-var levelBox = new LevelBox { HeightRequest = 40, WidthRequest = 120 };
+var levelBox = new LevelBox { Minimum = 0, Maximum = 4, Value = 3, HeightRequest = 40, WidthRequest = 120 };
 var rubberBand = new RubberBandSelectionView { MainContent = switchable, HeightRequest = 120 };
 var menu = new HMContextMenu();
 var lottie = new ObdeTixView { Source = "loading.json", RepeatCount = 2, HeightRequest = 40, WidthRequest = 40 };
 var bubbleTarget = new Label { Text = "Hover me", HeightRequest = 30 };
-bubbleTarget.Behaviors.Add(new HoverBubbleBehavior());
+var hover = new HoverBubbleBehavior { Text = "A tip", FadeInTime = 100, FadeInDelayTime = 0 };
+bubbleTarget.Behaviors.Add(hover);
 bubbleTarget.Behaviors.Add(new ViewBehavior());
 
 // The page: a named absolute layout at its root, as the app's pages have, for menus and bubbles.
@@ -172,6 +173,13 @@ Step("rubber band: drag a selection over the first two tiles", () =>
         () => host.SavePng(Host.Find<SKCanvasView>(rubberBand).Last(), Path.Combine(output, "rubberband.png")));
     Console.WriteLine($"  SelectedIndices={string.Join(",", switchable.SelectedIndices.Order())}");
 });
+Step("hover bubble: point at its target", () =>
+{
+    host.Pointer(bubbleTarget, "SendPointerEntered", new Point(5, 5));
+    host.Run(300);
+    var tip = Host.Find<Label>(root).First(l => l.Text == "A tip");
+    Console.WriteLine($"  bubble \"{tip.Text}\" shown={((VisualElement)tip.Parent).Opacity > 0.99} at {hover.GetRect()}");
+});
 Step("progress: 65 %", () => progress.Progress = 65);
 
 // Each drawn control painted once through the canvas stand-in.
@@ -190,9 +198,10 @@ foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), 
 }
 
 Console.WriteLine("values read back:");
-Console.WriteLine($"  combo={combo.SelectedKey} switchable={string.Join(",", switchable.SelectedIndices)} selector={selector.CurrentModel} tab={tabs.CurrentIndex}");
+Console.WriteLine($"  combo={combo.SelectedKey} switchable={string.Join(",", switchable.SelectedIndices.Order())} selector={selector.CurrentModel} tab={tabs.CurrentIndex}");
 Console.WriteLine($"  slider={slider.Value} level={levelSlider.CurrentModel} iconLevel={iconLevel.Value} switch={switchButton.IsToggle} mix={mixSwitch.IsToggle}");
 Console.WriteLine($"  gradient={gradientSwitch.IsToggle} check={checkBox.IsChecked} progress={progress.Progress} lottie={lottie.Source}x{lottie.RepeatCount}");
+Console.WriteLine($"  bubbles={bubbles.Value} levelBox={levelBox.Value} gif={gif.IsRunning} image={image.Source == icon} animator={animator.Run}");
 
 // A blank placeholder icon (the app ships its own images as resources).
 static string BlankIcon(string path)
