@@ -89,10 +89,10 @@ Step("combo box: open and pick \"Mid\"", () =>
 {
     combo.SelectionChanged += (_, model) => Console.WriteLine($"  SelectionChanged {model.Name}");
     host.Tap(Host.Find<GraphicsView>(combo).First());
-    host.Run(600);
+    host.Run(1000);
     var item = Host.Find<HMComboBox.DropDownItem>(root).ElementAt(1);
     host.Drag(item, new Point(10, 10));
-    host.Run(600);
+    host.Run(1000);
     Console.WriteLine($"  SelectedKey={combo.SelectedKey} open={combo.IsOpened()}");
 });
 Step("tree: invoke \"Macro A\"", () =>

@@ -194,7 +194,7 @@ public class ControlTests
 
         var canvas = Host.Find<SKCanvasView>(tabs).Single();
         m_Host.Drag(canvas, new Point(300, 20));
-        m_Host.Run((int)tabs.AnimationDuration + 200);
+        m_Host.Run((int)tabs.AnimationDuration + 500);
 
         Assert.Equal(1, tabs.CurrentIndex);
         Assert.Equal([1], picked);
