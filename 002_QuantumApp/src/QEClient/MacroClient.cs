@@ -103,7 +103,7 @@ namespace QEClient
 
         public MacroEditPageView GetEditView(RouterView routerView)
         {
-            return new MacroEditPageView(routerView, QuantumApp.Localization.Localized.Str("MACRO")) 
+            return new MacroEditPageView(routerView, QECommon.Localization.Localized.Str("MACRO")) 
             { BindingContext = m_EditPageViewModel };
         }
 

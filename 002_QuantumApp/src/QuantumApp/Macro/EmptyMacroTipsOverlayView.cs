@@ -5,6 +5,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using QuantumApp.Localization;
+using QECommon.Localization;
 
 namespace QuantumApp.Macro
 {
@@ -220,7 +221,7 @@ namespace QuantumApp.Macro
 
             // The label height depends on the wrapped text, so the panel is measured only after
             // the widths above are set.
-            double panelHeight = m_TipsPanel.Measure(tipsWidth, double.PositiveInfinity).Request.Height;
+            double panelHeight = m_TipsPanel.Measure(tipsWidth, double.PositiveInfinity).Height;
 
             double maxPanelShiftDown = Math.Max(0, Height - panelHeight - 24);
             // This is the panel's top edge, centred vertically but kept at least 24 clear of the

@@ -7,10 +7,10 @@ using QuantumApp.Views;
 using QuantumApp.Controls;
 using System.Windows.Input;
 using Microsoft.Maui.Platform;
-using QecEngineCs;
 using QECommon;
 using Microsoft.Maui.Graphics;
 using QuantumApp.Localization;
+using QECommon.Localization;
 using System.Runtime.CompilerServices;
 using QuantumApp.Common;
 

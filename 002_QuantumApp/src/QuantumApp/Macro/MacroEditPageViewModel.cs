@@ -182,7 +182,7 @@ namespace QuantumApp.Macro
             }
 
             QEDebug.Log.Warning($"[Macro] Max macro count ({MAX_MACRO_COUNT}) reached.");
-            ShowToastAction?.Invoke(Localization.Localized.Str("Reached maximum macro number"));
+            ShowToastAction?.Invoke(QECommon.Localization.Localized.Str("Reached maximum macro number"));
             return true;
         }
 

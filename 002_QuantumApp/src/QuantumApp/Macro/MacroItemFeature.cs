@@ -1,26 +1,8 @@
-using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Media;
-using Microsoft.UI.Xaml.Media.Imaging;
-using Microsoft.UI.Xaml.Shapes;
-using Microsoft.UI.Xaml;
 using System;
 using System.Numerics;
 using System.Net.Http;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Microsoft.UI.Xaml.Input;
-using Windows.System;
-using Microsoft.UI.Input;
-using Windows.UI.Core;
-using Microsoft.UI.Xaml.Markup;
-using static QuantumApp.Macro.MacroViewModel;
-using Microsoft.UI.Xaml.Documents;
-using Microsoft.UI.Xaml.Media.Animation;
-using QuantumService.DSTick;
-using Microsoft.UI.Dispatching;
-using QuantumApp.Macro.MacroActionItem;
-using QuantumUI.UIBase;
 using QECommon;
-using static QECommon.QEMISC;
 using System.Diagnostics.CodeAnalysis;
 
 using View = Microsoft.Maui.Controls.View;
