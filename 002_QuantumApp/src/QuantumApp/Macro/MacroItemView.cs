@@ -81,7 +81,7 @@ namespace QuantumApp.Macro
 
             var tap = new TapGestureRecognizer();
             tap.Tapped += (_, _) => ItemTapped?.Invoke(this, MacroName, MacroType);
-            grid.GestureRecognizers.Add(tap);
+            GestureRecognizers.Add(tap);
             Content = grid;
             SetDynamicResource(BackgroundColorProperty, "bg3");
         }

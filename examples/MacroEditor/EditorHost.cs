@@ -1,0 +1,114 @@
+// Host's part for the macro editor: starts the app from MauiProgram on the host stand-in, opens its
+// window and the macro page, and acts on the page as a user would (taps, buttons, text, keys).
+using ControlsExample;
+using ELBELIA.Components.Maui.Controls;
+using Microsoft.Extensions.DependencyInjection;
+using QECommon;
+using QuantumApp;
+using QuantumApp.Controls;
+using QuantumApp.Macro;
+
+namespace MacroEditorExample;
+
+public sealed class EditorHost
+{
+    public Host Host { get; } = new();
+    public App App { get; }
+    public Window Window { get; }
+    public MainPage MainPage { get; }
+    public MacroEditPageView Page { get; private set; }
+    public MacroEditPageViewModel ViewModel => App.MacroClient.GetEditPageViewModel();
+
+    public EditorHost()
+    {
+        var mauiApp = MauiProgram.CreateMauiApp();
+        App = (App)mauiApp.Services.GetRequiredService<IApplication>();
+        Window = (Window)((IApplication)App).CreateWindow(new ActivationState(Host.Context));
+        MainPage = (MainPage)Window.Page;
+        Host.Show(MainPage, 1440, 900);
+        // The platform reports the window as created: the app starts and connects to the service.
+        ((IWindow)Window).Created();
+        Host.Run();
+    }
+
+    public void OpenMacroPage()
+    {
+        MainPage.OpenMacroEditor();
+        Page = (MacroEditPageView)MainPage.RouterView.CurrentPage;
+        Host.Run();
+    }
+
+    /// <summary>Runs the UI thread until the condition holds (or the time is out).</summary>
+    public bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+    {
+        var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end)
+                return false;
+            Host.Run(20);
+        }
+        return true;
+    }
+
+    /// <summary>The rows of the macro list, made from its item template as the platform list does.</summary>
+    public List<MacroItemView> Rows()
+    {
+        var list = Page.FindByName<HMCollectionView>("MacroItemList");
+        foreach (var old in ((IElementController)list).LogicalChildren.ToList())
+            list.RemoveLogicalChild(old);
+        var rows = new List<MacroItemView>();
+        foreach (var item in (IEnumerable<MacroItemModel>)list.ItemsSource)
+        {
+            var row = (MacroItemView)list.ItemTemplate.CreateContent();
+            row.BindingContext = item;
+            list.AddLogicalChild(row);
+            rows.Add(row);
+        }
+        Host.Run();
+        return rows;
+    }
+
+    public MacroItemView Row(string displayName) => Rows().Single(r => r.MacroDisplayName == displayName);
+
+    public T Find<T>(Element root = null) where T : Element => Host.Find<T>(root ?? MainPage).Last();
+
+    public void Tap(View view) => Host.Tap(view);
+
+    /// <summary>Clicks the button with this text inside the given view.</summary>
+    public void Click(Element root, string text)
+    {
+        var button = Host.Find<Button>(root).First(b => b.Text == text && b.IsVisible);
+        ((IButtonController)button).SendClicked();
+        Host.Run();
+    }
+
+    public void Type(Element root, string text)
+    {
+        var entry = Host.Find<Entry>(root).First(e => e.IsVisible);
+        entry.Text = text;
+        entry.SendCompleted();
+        Host.Run();
+    }
+
+    public void Keys(params (string key, bool pressed)[] keys)
+    {
+        foreach (var (key, pressed) in keys)
+            MacroKeyboardMonitor.Input(key, pressed);
+        Host.Run();
+    }
+
+    public void CreateMacro(MacroType type)
+    {
+        Tap(Page.FindByName<Border>("CreateNewButtonBorder"));
+        var popup = Find<MacroPopup>();
+        if (type == MacroType.REDIRECT)
+            Tap(popup.FindByName<Border>("UrlBorder"));
+        Tap(popup.FindByName<SimpleButton>("ConfirmBtn"));
+    }
+
+    public View Editor => Page.FindByName<ContentView>("ItemContentView").Content;
+
+    /// <summary>Presses the page's back button.</summary>
+    public void Back() => Click(Page, "<");
+}

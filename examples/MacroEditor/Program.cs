@@ -1,0 +1,66 @@
+// Example: the macro editor app on the host stand-in, against the running service (start it first:
+// dotnet run --project 004_QECommon/service). Goes through the page's jobs and prints what the list shows.
+// Usage: dotnet run --project examples/MacroEditor
+using MacroEditorExample;
+using QECommon;
+using QuantumApp.Macro;
+
+var editor = new EditorHost();
+editor.OpenMacroPage();
+var vm = editor.ViewModel;
+void Show(string step) =>
+    Console.WriteLine($"{step}: [{string.Join(", ", vm.MacrosData.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => a.StringValue ?? $"{a.IntValue}ms"))})"))}] selected={vm.MacrosData.FirstOrDefault(m => m.Name == vm.SelectedMacroName).DisplayName}");
+
+editor.WaitFor(() => vm.MacrosData.Count > 0, 2000);
+Show("received");
+
+editor.CreateMacro(MacroType.KEY_BOARD);
+editor.CreateMacro(MacroType.REDIRECT);
+Show("created a keyboard and a URL macro");
+
+var keyboardName = vm.MacrosData.Last(m => m.Type == MacroType.KEY_BOARD).DisplayName;
+var row = editor.Row(keyboardName);
+editor.Click(row, "...");
+editor.Click(row, "Rename");
+editor.Type(row, "");
+Show("rename to an empty name (refused)");
+editor.Click(row, "...");
+editor.Click(row, "Rename");
+editor.Type(row, "Greeting");
+Show("renamed");
+
+row = editor.Row("Greeting");
+editor.Click(row, "...");
+editor.Click(row, "Duplicate");
+Show("duplicated");
+row = editor.Row("Greeting (1)");
+editor.Click(row, "...");
+editor.Click(row, "Delete");
+editor.Click(editor.Find<DeleteMacroPopup>(), "Remove");
+Show("deleted the copy");
+
+editor.Tap(editor.Row("Greeting"));
+editor.Click(editor.Editor, "Record");
+editor.Keys(("h", true), ("h", false), ("i", true), ("i", false));
+editor.Click(editor.Editor, "Save");
+Show("recorded keys");
+
+var urlName = vm.MacrosData.Last(m => m.Type == MacroType.REDIRECT).DisplayName;
+editor.Tap(editor.Row(urlName));
+editor.Click(editor.Editor, "Modify");
+editor.Type(editor.Editor, "https://example.org");
+editor.Click(editor.Editor, "Save");
+Show("edited the URL");
+
+editor.Click(editor.Editor, "Modify");
+editor.Type(editor.Editor, "https://example.org/macros");
+editor.Tap(editor.Row("Greeting"));
+editor.Click(editor.Find<SwitchMacroPopup>(), "Save");
+Show("switched with unsaved changes, saved");
+
+editor.Tap(editor.Row(urlName));
+editor.Click(editor.Editor, "Modify");
+editor.Type(editor.Editor, "https://example.org/unsaved");
+editor.Back();
+editor.Click(editor.Find<SwitchMacroPopup>(), "Don't save");
+Show($"left the page (on the page: {editor.MainPage.RouterView.CurrentPage != null}), unsaved change dropped");
