@@ -21,6 +21,8 @@ public sealed class EditorHost
 
     public EditorHost()
     {
+        // The UI thread's synchronization context: awaits in handlers come back through the dispatcher.
+        SynchronizationContext.SetSynchronizationContext(new LoopContext(Host.Dispatcher));
         var mauiApp = MauiProgram.CreateMauiApp();
         App = (App)mauiApp.Services.GetRequiredService<IApplication>();
         Window = (Window)((IApplication)App).CreateWindow(new ActivationState(Host.Context));
@@ -36,6 +38,11 @@ public sealed class EditorHost
         MainPage.OpenMacroEditor();
         Page = (MacroEditPageView)MainPage.RouterView.CurrentPage;
         Host.Run();
+    }
+
+    private sealed class LoopContext(LoopDispatcher dispatcher) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state) => dispatcher.Dispatch(() => d(state));
     }
 
     /// <summary>Runs the UI thread until the condition holds (or the time is out).</summary>
