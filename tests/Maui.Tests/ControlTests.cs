@@ -271,6 +271,24 @@ public class ControlTests
         Assert.Equal("click.json", Host.Find<ObdeTix.Maui.ObdeTixView>(simple).Single().Source);
     }
 
+    [Fact]
+    public void HoverBubbleShowsOverItsTargetWhileThePointerIsOnIt()
+    {
+        var target = new Label { Text = "Hover me", HeightRequest = 30 };
+        target.Behaviors.Add(new HoverBubbleBehavior { Text = "A tip", FadeInDelayTime = 0, FadeInTime = 100 });
+        Show(new Label { HeightRequest = 50 }, target);
+        var bubble = (VisualElement)Host.Find<Label>(m_Root).Single(label => label.Text == "A tip").Parent;
+        Assert.Equal(0, bubble.Opacity);
+
+        m_Host.Pointer(target, "SendPointerEntered", new Point(5, 5));
+        m_Host.Run(400);
+        Assert.Equal(1, bubble.Opacity);
+
+        m_Host.Pointer(target, "SendPointerExited", new Point(5, 5));
+        m_Host.Run(400);
+        Assert.Equal(0, bubble.Opacity);
+    }
+
     private static SKBitmap Render(SKCanvasView canvas)
     {
         SKBitmap bitmap = null;
