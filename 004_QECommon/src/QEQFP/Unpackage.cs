@@ -17,7 +17,7 @@ namespace QEQFP
             m_ChipFileNames = ChipFileNames;
         }
 
-        public bool UnpackFile(string filePath, ref FOTA.CHIP_INFO[] chipsInfo)
+        public bool UnpackFile(string filePath, ref QECommon.FOTA.CHIP_INFO[] chipsInfo)
         {
             // read QFP file
             byte[] content = File.ReadAllBytes(filePath);
@@ -94,7 +94,7 @@ namespace QEQFP
                     firmDataOffset = (int)(desc.Location + desc.Size);
 
                     // Ignore invalid type
-                    if (!m_ChipFileNames.TryGetValue((FirmwareTypeValue)desc.Type, out CHIP_NAME_CONFIG? config))
+                    if (!m_ChipFileNames.TryGetValue((FirmwareTypeValue)desc.Type, out CHIP_NAME_CONFIG config))
                     {
                         Log.Warning($"Parse QFP file warning. Product={header.ProductName}, Type={desc.Type}");
                         continue;
