@@ -152,8 +152,8 @@ public sealed class HostHandler : ViewHandler<IView, object>
         }
         double width = view.Width >= 0 ? view.Width : measured.Width;
         double height = view.Height >= 0 ? view.Height : measured.Height;
-        return new Size(Math.Max(Math.Min(width, view.MaximumWidth), Math.Max(0, view.MinimumWidth)),
-            Math.Max(Math.Min(height, view.MaximumHeight), Math.Max(0, view.MinimumHeight)));
+        return new Size(Math.Clamp(width, Math.Max(0, view.MinimumWidth), view.MaximumWidth),
+            Math.Clamp(height, Math.Max(0, view.MinimumHeight), view.MaximumHeight));
     }
 
     public override void PlatformArrange(Rect frame)
