@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
-using QESS;
 using QECommon;
 using QuantumControl.Controls;
 using QESUI;
-using static QECommon.Collection.QEList;
 
 namespace QuantumControl.Features
 {
@@ -64,7 +62,7 @@ namespace QuantumControl.Features
 
         private class SIdle : SUIConstructState<SIdle>
         {
-            protected override bool OnEnter(in TParam? pParam)
+            protected override bool OnEnter(in EmptyParam? pParam)
             {
                 SUILocator pLocator = AddLocator(0, null);
                 if (pLocator == null || Class.m_pBackGround == null)
@@ -164,7 +162,7 @@ namespace QuantumControl.Features
 
         private class STransition : SUIState<STransition, ExcessiveParam>
         {
-            protected override bool OnEnter(in TParam? pParam)
+            protected override bool OnEnter(in ExcessiveParam? pParam)
             {
                 if (!pParam.HasValue)
                 {
@@ -180,7 +178,7 @@ namespace QuantumControl.Features
                 }
                 pLocator.Resource = Class.m_pBackGround.GetGraphResource();
 
-                TParam value = pParam.Value;
+                ExcessiveParam value = pParam.Value;
                 SContent? pContent = this.AddObject(SContent.ID, value);
                 if (pContent == null)
                 {
@@ -220,7 +218,7 @@ namespace QuantumControl.Features
                 {
                     private class SIdle : SUIConstructState<SIdle, StateParam>
                     {
-                        protected override bool OnEnter(in TParam? pParam)
+                        protected override bool OnEnter(in StateParam? pParam)
                         {
                             if (!pParam.HasValue)
                             {
@@ -310,7 +308,7 @@ namespace QuantumControl.Features
                 {
                     private class SIdle : SUIConstructState<SIdle, StateParam>
                     {
-                        protected override bool OnEnter(in TParam? pParam)
+                        protected override bool OnEnter(in StateParam? pParam)
                         {
                             if (!pParam.HasValue)
                             {
@@ -399,7 +397,7 @@ namespace QuantumControl.Features
 
                 private class SIdle : SUIConstructState<SIdle, ExcessiveParam>
                 {
-                    protected override bool OnEnter(in TParam? pParam)
+                    protected override bool OnEnter(in ExcessiveParam? pParam)
                     {
                         if (!pParam.HasValue)
                         {
@@ -462,7 +460,7 @@ namespace QuantumControl.Features
 
         private class SIdle : SUIConstructState<SIdle>
         {
-            protected override bool OnEnter(in TParam? pParam)
+            protected override bool OnEnter(in EmptyParam? pParam)
             {
                 var topOuterArc = AddArc(0, null);
                 if (topOuterArc == null)
