@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class AESpatialSoundTypeProp : ClientBufferPropManaged<HX_SPATIAL_SOUND_TYPE, AESpatialSoundTypeProp>
+    public class AESpatialSoundTypeProp : ClientBufferPropManaged<AE_SPATIAL_SOUND_TYPE, AESpatialSoundTypeProp>
     {
         protected const ushort GetMsgID = 0x511F;
         protected const ushort SetMsgID = 0x5120;

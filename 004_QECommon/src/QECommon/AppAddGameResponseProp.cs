@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class AppAddGameResponseProp : ClientListenedCPPropManaged<GAME_INFO, AppAddGameResponseProp>
+    public class AppAddGameResponseProp : ClientListenedCPPropManaged<ADD_GAME_RESP, AppAddGameResponseProp>
     {
         protected const ushort CommandMsgID = 0x4547;
 

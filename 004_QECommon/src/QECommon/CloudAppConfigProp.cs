@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class CloudAppConfigProp : ClientBufferRPropManaged<GAME_INFO, CloudAppConfigProp>
+    public class CloudAppConfigProp : ClientBufferRPropManaged<STRING, CloudAppConfigProp>
     {
         protected const ushort GetMsgID = 0x4541;
         protected const ushort NotifyMsgID = 0x4542;

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class CloudControlConfigProp : ClientBufferRPropManaged<GAME_INFO, CloudControlConfigProp>
+    public class CloudControlConfigProp : ClientBufferRPropManaged<STRING, CloudControlConfigProp>
     {
         protected const ushort GetMsgID = 0x4557;
         protected const ushort NotifyMsgID = 0x4558;

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class EnableDetectorProp : ClientBufferRPropManaged<GAME_INFO, EnableDetectorProp>
+    public class EnableDetectorProp : ClientBufferRPropUnmanaged<byte, EnableDetectorProp>
     {
         protected const ushort GetMsgID = 0x4548;
         protected const ushort NotifyMsgID = 0x4549;

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class EnableGameDetectionOverlayProp : ClientBufferRPropManaged<GAME_INFO, EnableGameDetectionOverlayProp>
+    public class EnableGameDetectionOverlayProp : ClientBufferRPropUnmanaged<byte, EnableGameDetectionOverlayProp>
     {
         protected const ushort GetMsgID = 0x454D;
         protected const ushort NotifyMsgID = 0x454E;

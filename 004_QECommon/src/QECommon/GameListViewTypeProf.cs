@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class GameListViewTypeProf : ProfileProperty<GAME_INFO>
+public class GameListViewTypeProf : ProfileProperty<byte>
 {
 	public const ushort ID = 140;
 	public const string NAME = "GameListViewTypeProf";

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameListViewTypeProp : ClientBufferPropManaged<GAME_INFO, GameListViewTypeProp>
+    public class GameListViewTypeProp : ClientBufferPropUnmanaged<byte, GameListViewTypeProp>
     {
         protected const ushort GetMsgID = 0x4536;
         protected const ushort SetMsgID = 0x4537;

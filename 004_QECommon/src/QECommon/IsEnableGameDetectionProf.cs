@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class IsEnableGameDetectionProf : ProfileProperty<GAME_INFO>
+public class IsEnableGameDetectionProf : ProfileProperty<byte>
 {
 	public const ushort ID = 153;
 	public const string NAME = "IsEnableGameDetectionProf";

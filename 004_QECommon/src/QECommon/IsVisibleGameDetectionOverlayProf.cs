@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class IsVisibleGameDetectionOverlayProf : ProfileProperty<GAME_INFO>
+public class IsVisibleGameDetectionOverlayProf : ProfileProperty<byte>
 {
 	public const ushort ID = 155;
 	public const string NAME = "IsVisibleGameDetectionOverlayProf";

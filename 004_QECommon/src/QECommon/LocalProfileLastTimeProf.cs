@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class LocalProfileLastTimeProf : ProfileProperty<STRING>
+public class LocalProfileLastTimeProf : ProfileProperty<long>
 {
 	public const ushort ID = 161;
 	public const string NAME = "LocalProfileLastTimeProf";

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class NanoleafMotionConfigProp : ClientBufferRPropUnmanaged<byte, NanoleafMotionConfigProp>
+    public class NanoleafMotionConfigProp : ClientBufferListRPropManaged<NANOLEAF_MOTION_CONFIG, NanoleafMotionConfigProp>
     {
         protected const ushort GetMsgID = 0x5049;
         protected const ushort NotifyMsgID = 0x504A;

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class NanoleafPresetsProp : ClientBufferRPropManaged<STRING, NanoleafPresetsProp>
+    public class NanoleafPresetsProp : ClientBufferListRPropManaged<NANOLEAF_PRESET, NanoleafPresetsProp>
     {
         protected const ushort GetMsgID = 0x506B;
         protected const ushort NotifyMsgID = 0x506C;

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class NanoleafUpdateMotionConfigAckProp : ClientListenedCPPropUnmanaged<byte, NanoleafUpdateMotionConfigAckProp>
+    public class NanoleafUpdateMotionConfigAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<UPDATE_MOTION_CONFIG>, NanoleafUpdateMotionConfigAckProp>
     {
         protected const ushort CommandMsgID = 0x504F;
 

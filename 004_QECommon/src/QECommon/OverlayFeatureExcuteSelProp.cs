@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class OverlayFeatureExcuteSelProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayFeatureExcuteSelProp>
+    public class OverlayFeatureExcuteSelProp : ClientListenedCPPropManaged<FEATURE_EXCUTE, OverlayFeatureExcuteSelProp>
     {
         protected const ushort CommandMsgID = 0x70AF;
 

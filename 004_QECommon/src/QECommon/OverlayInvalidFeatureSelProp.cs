@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class OverlayInvalidFeatureSelProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayInvalidFeatureSelProp>
+    public class OverlayInvalidFeatureSelProp : ClientListenedCPPropManaged<FEATURE_SELECTION, OverlayInvalidFeatureSelProp>
     {
         protected const ushort CommandMsgID = 0x70A6;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class OverlayProductColorProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayProductColorProp>
+    public class OverlayProductColorProp : ClientListenedCPPropManaged<PRODUCT_COLOR, OverlayProductColorProp>
     {
         protected const ushort CommandMsgID = 0x70A8;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class OverlayProductStatusProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayProductStatusProp>
+    public class OverlayProductStatusProp : ClientListenedCPPropManaged<PRODUCT_STATUS, OverlayProductStatusProp>
     {
         protected const ushort CommandMsgID = 0x70A5;
 

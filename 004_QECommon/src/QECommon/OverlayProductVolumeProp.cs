@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class OverlayProductVolumeProp : ClientListenedCPPropManaged<HIDV3_STATUS_LEVEL, OverlayProductVolumeProp>
+    public class OverlayProductVolumeProp : ClientListenedCPPropManaged<PRODUCT_VOLUME, OverlayProductVolumeProp>
     {
         protected const ushort CommandMsgID = 0x70A7;
 

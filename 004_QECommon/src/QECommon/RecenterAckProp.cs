@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class RecenterAckProp : ClientListenedCPPropUnmanaged<int, RecenterAckProp>
+    public class RecenterAckProp : ClientListenedCPPropUnmanaged<byte, RecenterAckProp>
     {
         protected const ushort CommandMsgID = 0x2084;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class RemoveGameAckProp : ClientListenedCPPropManaged<GAME_INFO, RemoveGameAckProp>
+    public class RemoveGameAckProp : ClientListenedCPPropManaged<STRING_LIST, RemoveGameAckProp>
     {
         protected const ushort CommandMsgID = 0x453D;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class RemoveGameProp : ServiceListenedCPPropManaged<GAME_INFO, RemoveGameProp>
+    public class RemoveGameProp : ServiceListenedCPPropManaged<STRING_LIST, RemoveGameProp>
     {
         protected const ushort CommandMsgID = 0x453C;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class ShowGameDetectionOverlayUIProp : ClientListenedCPPropManaged<GAME_INFO, ShowGameDetectionOverlayUIProp>
+    public class ShowGameDetectionOverlayUIProp : ClientListenedCPPropManaged<GAME_DETECTION_OVERLAY_INFO, ShowGameDetectionOverlayUIProp>
     {
         protected const ushort CommandMsgID = 0x4555;
 

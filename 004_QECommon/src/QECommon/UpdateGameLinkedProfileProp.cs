@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class UpdateGameLinkedProfileProp : ServiceListenedCPPropManaged<GAME_INFO, UpdateGameLinkedProfileProp>
+    public class UpdateGameLinkedProfileProp : ServiceListenedCPPropManaged<UPDATE_GAME_LINKED_PROFILE_LIST, UpdateGameLinkedProfileProp>
     {
         protected const ushort CommandMsgID = 0x453E;
 
