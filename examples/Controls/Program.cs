@@ -1,5 +1,5 @@
 // Example: one page holding each control of the ELBELIA and ObdeTix libraries, driven as a user would on the host stand-in.
-// Usage: dotnet run --project examples/Controls [-- OUTPUT_FOLDER]   (the PNG renderings go there, default controls-out)
+// Usage: dotnet run --project examples/Controls [-- OUTPUT_FOLDER]   (the PNG renderings go there, default controls-out beside the program)
 using System.Collections.ObjectModel;
 using ControlsExample;
 using ELBELIA.Components.Maui.Controls;
@@ -13,7 +13,7 @@ using CheckBox = ELBELIA.Components.Maui.Controls.CheckBox;
 using ImageButton = ELBELIA.Components.Maui.Controls.ImageButton;
 using Slider = ELBELIA.Components.Maui.Controls.Slider;
 
-var output = args.Length > 0 ? args[0] : "controls-out";
+var output = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "controls-out");
 Directory.CreateDirectory(output);
 var host = new Host();
 var icon = BlankIcon(Path.GetFullPath(Path.Combine(output, "icon.png")));
@@ -21,15 +21,13 @@ var icon = BlankIcon(Path.GetFullPath(Path.Combine(output, "icon.png")));
 // The controls, with their values.
 var combo = new HMComboBox { ItemsSource = new ObservableCollection<ItemModel> { new("Low"), new("Mid"), new("High") }, SelectedKey = "Low", WidthRequest = 240 };
 var treeItems = new ObservableCollection<TreeItem<string>> { new("Profiles") { IsFolder = true }, new("Macro A"), new("Macro B") };
-var tree = new TreeView<string>
+var tree = new TreeView
 {
     ItemsSource = treeItems,
     FolderTemplate = new DataTemplate(() => Row()),
     FileTemplate = new DataTemplate(() => Row()),
     HeightRequest = 160,
 };
-var treeHost = new TreeView { HeightRequest = 160 };
-treeHost.SetTree(tree);
 var switchable = new SwitchableView
 {
     ItemsSource = new List<string> { "One", "Two", "Three", "Four" },
@@ -45,34 +43,35 @@ var tabs = new TabView { ItemsSource = [new TabViewModel("General", new ContentV
 var slider = new Slider { Minimum = 0, Maximum = 100, Value = 20, HeightRequest = 30, WidthRequest = 300 };
 var levelSlider = new LevelSlider { ItemsSource = new List<LevelSliderModel> { new("Low", "1"), new("Mid", "2"), new("High", "3") }, CurrentModel = "1", HeightRequest = 60, WidthRequest = 300 };
 var iconLevel = new IconLevelSlider { Minimum = 0, Maximum = 10, Value = 4, HeightRequest = 60, WidthRequest = 300 };
-var bubbles = new LevelSliderWithBubbles { HeightRequest = 60, WidthRequest = 300 };
+var bubbles = new LevelSliderWithBubbles { Minimum = 0, Maximum = 10, Value = 7, HeightRequest = 60, WidthRequest = 300 };
 var switchButton = new HMSwitchButton { IsToggle = false, HeightRequest = 24, WidthRequest = 48 };
 var mixSwitch = new HMMixSwitchButton { IsToggle = true, HeightRequest = 24, WidthRequest = 48 };
 var gradientSwitch = new HMSwitchButtonWithGradient { IsToggle = true, HeightRequest = 24, WidthRequest = 48 };
 var checkBox = new CheckBox { IsChecked = false, HeightRequest = 24, WidthRequest = 24 };
 var classic = new ClassicButton { HeightRequest = 40, WidthRequest = 160 };
-var simple = new SimpleButton { HeightRequest = 40, WidthRequest = 160 };
-var iconButton = new IconButton { HeightRequest = 40, WidthRequest = 40 };
+var simple = new SimpleButton { Type = SimpleButtonType.LOTTIE_WITH_TEXT, Text = "Save", Source = "click.json", BindingContext = "save", HeightRequest = 40, WidthRequest = 160 };
+var iconButton = new IconButton { Source = icon, HeightRequest = 40, WidthRequest = 40 };
 var imageButton = new ImageButton { HeightRequest = 40, WidthRequest = 40 };
-var gif = new Gif { HeightRequest = 60, WidthRequest = 60 };
-var image = new HMImage { HeightRequest = 60, WidthRequest = 60 };
-var animator = new ImageAnimator { HeightRequest = 60, WidthRequest = 60 };
-var safeImage = new SafeImage { HeightRequest = 60, WidthRequest = 60 };
+var gif = new Gif { Source = icon, IsRunning = true, HeightRequest = 60, WidthRequest = 60 };
+var image = new HMImage { Source = icon, HeightRequest = 60, WidthRequest = 60 };
+var animator = new ImageAnimator { Source = icon, Speed = 2, HeightRequest = 60, WidthRequest = 60 };
+var safeImage = new SafeImage { Source = icon, HeightRequest = 60, WidthRequest = 60 };
 var scroll = new HMScrollView { MainArea = new VerticalStackLayout { Row(), Row(), Row() }, HeightRequest = 60, WidthRequest = 300 };
 var progress = new CircularProgressBar { HeightRequest = 80, WidthRequest = 80 };
-var levelBox = new LevelBox { HeightRequest = 40, WidthRequest = 120 };
-var rubberBand = new RubberBandSelectionView { HeightRequest = 100, WidthRequest = 200 };
+var levelBox = new LevelBox { Minimum = 0, Maximum = 4, Value = 3, HeightRequest = 40, WidthRequest = 120 };
+var rubberBand = new RubberBandSelectionView { MainContent = switchable, HeightRequest = 120 };
 var menu = new HMContextMenu();
 var lottie = new ObdeTixView { Source = "loading.json", RepeatCount = 2, HeightRequest = 40, WidthRequest = 40 };
 var bubbleTarget = new Label { Text = "Hover me", HeightRequest = 30 };
-bubbleTarget.Behaviors.Add(new HoverBubbleBehavior());
+var hover = new HoverBubbleBehavior { Text = "A tip", FadeInTime = 100, FadeInDelayTime = 0 };
+bubbleTarget.Behaviors.Add(hover);
 bubbleTarget.Behaviors.Add(new ViewBehavior());
 
 // The page: a named absolute layout at its root, as the app's pages have, for menus and bubbles.
 var stack = new VerticalStackLayout { Spacing = 8 };
-foreach (var view in new View[] { combo, treeHost, switchable, selector, tabs, slider, levelSlider, iconLevel, bubbles, switchButton, mixSwitch,
+foreach (var view in new View[] { combo, tree, rubberBand, selector, tabs, slider, levelSlider, iconLevel, bubbles, switchButton, mixSwitch,
              gradientSwitch, checkBox, classic, simple, iconButton, imageButton, gif, image, animator, safeImage, scroll, progress, levelBox,
-             rubberBand, lottie, bubbleTarget })
+             lottie, bubbleTarget })
     stack.Add(view);
 var root = new AbsoluteLayout { stack };
 AbsoluteLayout.SetLayoutFlags(stack, AbsoluteLayoutFlags.SizeProportional);
@@ -81,6 +80,7 @@ var page = new ContentPage { Content = root };
 var names = new Microsoft.Maui.Controls.Internals.NameScope();
 Microsoft.Maui.Controls.Internals.NameScope.SetNameScope(page, names);
 ((Microsoft.Maui.Controls.Internals.INameScope)names).RegisterName("AbsLayout", root);
+tabs.Show();
 host.Show(page, 900, 2600);
 host.Run(300);
 
@@ -89,15 +89,15 @@ Step("combo box: open and pick \"Mid\"", () =>
 {
     combo.SelectionChanged += (_, model) => Console.WriteLine($"  SelectionChanged {model.Name}");
     host.Tap(Host.Find<GraphicsView>(combo).First());
-    host.Run(600);
+    host.Run(1000);
     var item = Host.Find<HMComboBox.DropDownItem>(root).ElementAt(1);
     host.Drag(item, new Point(10, 10));
-    host.Run(600);
+    host.Run(1000);
     Console.WriteLine($"  SelectedKey={combo.SelectedKey} open={combo.IsOpened()}");
 });
 Step("tree: invoke \"Macro A\"", () =>
 {
-    tree.ItemInvoked += (_, e) => Console.WriteLine($"  ItemInvoked {e.Item.Data}");
+    tree.ItemInvoked += (_, e) => Console.WriteLine($"  ItemInvoked {((TreeItem<string>)e.Item).Data}");
     var row = Host.Find<View>(tree).First(v => v.GetType().Name.StartsWith("TreeViewRow") && v.BindingContext is TreeItem<string> { Data: "Macro A" });
     host.Tap(row);
     host.Run(300);
@@ -105,7 +105,8 @@ Step("tree: invoke \"Macro A\"", () =>
 Step("switchable view: touch the second tile", () =>
 {
     var canvas = Host.Find<SKCanvasView>(switchable).First();
-    host.Touch(canvas, SKTouchAction.Pressed, new SKPoint(switchable.ItemWidth * 1.5f + switchable.ItemPadding, switchable.ItemHeight / 2 + switchable.ItemPadding));
+    var second = Host.Find<Label>(switchable).ElementAt(1).Bounds;
+    host.Touch(canvas, SKTouchAction.Pressed, new SKPoint((float)second.Center.X, (float)second.Center.Y));
     host.Touch(canvas, SKTouchAction.Released, new SKPoint(0, 0));
     Console.WriteLine($"  SelectedIndices={string.Join(",", switchable.SelectedIndices)}");
 });
@@ -135,7 +136,7 @@ Step("tab view: pick \"Audio\"", () =>
 Step("selector button: tap \"Music\"", () =>
 {
     selector.SelectionModelChanged += (_, model) => Console.WriteLine($"  SelectionModelChanged {model}");
-    host.Tap(selector, new Point(300, 30));
+    host.Tap(selector, new Point(300, 12));
     Console.WriteLine($"  CurrentModel={selector.CurrentModel}");
 });
 Step("check box: tap", () =>
@@ -143,6 +144,17 @@ Step("check box: tap", () =>
     checkBox.CheckedChanged += (_, value) => Console.WriteLine($"  CheckedChanged {value}");
     host.Tap(checkBox);
     Console.WriteLine($"  IsChecked={checkBox.IsChecked}");
+});
+Step("buttons: click each", () =>
+{
+    int clicks = 0;
+    simple.Clicked += (_, _) => clicks++;
+    classic.Clicked += (_, _) => clicks++;
+    iconButton.Clicked += _ => clicks++;
+    foreach (var button in new View[] { simple, classic, iconButton })
+        host.Tap(button, new Point(5, 5));
+    host.Run(400);
+    Console.WriteLine($"  clicks={clicks} animation={Host.Find<ObdeTixView>(simple).FirstOrDefault()?.Source}");
 });
 Step("context menu: show under the check box, then close", () =>
 {
@@ -154,16 +166,24 @@ Step("context menu: show under the check box, then close", () =>
     host.Run();
     Console.WriteLine($"  open={menu.bOpend} in page={menu.Parent == root}");
 });
-Step("rubber band: drag a selection", () =>
+Step("rubber band: drag a selection over the first two tiles", () =>
 {
-    host.Pointer(rubberBand, "SendPointerPressed", new Point(10, 10));
-    host.Pointer(rubberBand, "SendPointerMoved", new Point(150, 80));
-    host.Run();
+    var second = Host.Find<Label>(switchable).ElementAt(1).Bounds;
+    host.Pan(rubberBand, new Point(2, 2), new Point(second.Right, second.Bottom),
+        () => host.SavePng(Host.Find<SKCanvasView>(rubberBand).Last(), Path.Combine(output, "rubberband.png")));
+    Console.WriteLine($"  SelectedIndices={string.Join(",", switchable.SelectedIndices.Order())}");
+});
+Step("hover bubble: point at its target", () =>
+{
+    host.Pointer(bubbleTarget, "SendPointerEntered", new Point(5, 5));
+    host.Run(300);
+    var tip = Host.Find<Label>(root).First(l => l.Text == "A tip");
+    Console.WriteLine($"  bubble \"{tip.Text}\" shown={((VisualElement)tip.Parent).Opacity > 0.99} at {hover.GetRect()}");
 });
 Step("progress: 65 %", () => progress.Progress = 65);
 
 // Each drawn control painted once through the canvas stand-in.
-foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), ("tabs", tabs), ("progress", progress), ("rubberband", rubberBand),
+foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), ("tabs", tabs), ("progress", progress),
              ("iconlevel", iconLevel), ("iconbutton", iconButton), ("image", image), ("gif", gif) })
 {
     var canvas = Host.Find<SKCanvasView>(view).FirstOrDefault();
@@ -178,9 +198,10 @@ foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), 
 }
 
 Console.WriteLine("values read back:");
-Console.WriteLine($"  combo={combo.SelectedKey} switchable={string.Join(",", switchable.SelectedIndices)} selector={selector.CurrentModel} tab={tabs.CurrentIndex}");
+Console.WriteLine($"  combo={combo.SelectedKey} switchable={string.Join(",", switchable.SelectedIndices.Order())} selector={selector.CurrentModel} tab={tabs.CurrentIndex}");
 Console.WriteLine($"  slider={slider.Value} level={levelSlider.CurrentModel} iconLevel={iconLevel.Value} switch={switchButton.IsToggle} mix={mixSwitch.IsToggle}");
 Console.WriteLine($"  gradient={gradientSwitch.IsToggle} check={checkBox.IsChecked} progress={progress.Progress} lottie={lottie.Source}x{lottie.RepeatCount}");
+Console.WriteLine($"  bubbles={bubbles.Value} levelBox={levelBox.Value} gif={gif.IsRunning} image={image.Source == icon} animator={animator.Run}");
 
 // A blank placeholder icon (the app ships its own images as resources).
 static string BlankIcon(string path)

@@ -1,5 +1,4 @@
 using QEDebug;
-using QEError;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -232,7 +231,7 @@ namespace QECommon.Feature
                 var curInfos = m_ActionInfoProf.Get().ToList();
                 for (int i = 0; i < curInfos.Count; ++i)
                 {
-                    if (curInfos[i].ID == info.ID && curInfos[i].Action == PRESET_COMPLETER.ACTION.ADD)
+                    if (curInfos[i].ID == info.ID && curInfos[i].Action == ProfileActionType.ADD)
                     {
                         curInfos[i] = new PROFILE_ACTION_ITEM_INFO
                         {
@@ -264,7 +263,7 @@ namespace QECommon.Feature
                 bool RetVal = false;
                 for (int i = 0; i < curInfos.Count; ++i)
                 {
-                    if (curInfos[i].ID == id && curInfos[i].Action == PRESET_COMPLETER.ACTION.ADD)
+                    if (curInfos[i].ID == id && curInfos[i].Action == ProfileActionType.ADD)
                     {
                         RetVal = true;
                         continue;

@@ -1,22 +1,16 @@
-using Cerberus.Events;
 using QESUI;
 using QEIPC;
 using static QECommon.UtilPath;
 using static QECommon.Feature.IOverlayControlListened;
 using QECommon;
 using static QESUI.SUIPlacer;
-using controldevice.Core.Data;
 using static QECommon.Feature.ProductControlFeature;
 using static QECommon.Feature.OverlayControlFeature;
-using SkiaSharp;
 using QuantumControl.Extensions;
-using QECommon.HidCore.Interaction;
 using QECommon.Feature;
 using System.Security.Cryptography;
 using System.Xml.Linq;
-using AF.PhoenixPresenter.SharedControl;
 using QuantumControl.Features;
-using QECommon.Control;
 using FeatureRoute;
 
 namespace QuantumControl.Products
@@ -238,14 +232,14 @@ namespace QuantumControl.Products
 			{
 				Boolean bEnabled = BYTE.Convert( value.Value );
 				BSControlProviderType providerType = value.ProviderType;
-				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.ANC : AmbientSoundControlState.NONE ); } );
+				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.ANC_ON : AmbientSoundControlState.OFF ); } );
 			}
 
 			public void OnAAChanged( in PRODUCT_AMBIENT value )
 			{
 				Boolean bEnabled = BYTE.Convert( value.Value );
 				BSControlProviderType providerType = value.ProviderType;
-				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.SA : AmbientSoundControlState.NONE ); } );
+				CallMethod( () => { Class.m_Window.GetRootObject<OverlayWindow>().Interface.SetAmbientSoundControl( providerType, bEnabled ? AmbientSoundControlState.AA_ON : AmbientSoundControlState.OFF ); } );
 			}
 
 			public void OnFootstepBoosterChanged( in PRODUCT_FOOTSTEP_BOOSTER value )
@@ -648,7 +642,7 @@ namespace QuantumControl.Products
 
 					public void ShowPage( in OVERLAY_PAGE_SHOW value )
 					{
-						if (value.Mode == BSControlMode.RADIAL && value.PageMode == PageShowMode.FEATURE)
+						if (value.Mode == BSControlMode.RADIAL && value.PageMode == PageShowMode.SELECTION)
 						{
 							FEATURE_SELECTION info = new FEATURE_SELECTION
 							{
@@ -665,7 +659,7 @@ namespace QuantumControl.Products
 						}
 						else
 						{
-							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.NONE && value.Feature != ControlFeature.NONE)
+							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.TYPE_EMPTY && value.Feature != ControlFeature.NONE)
 							{
 								if (m_pPageAnimator != null)
 								{
@@ -1724,11 +1718,11 @@ namespace QuantumControl.Products
 					{
 						switch (value.ProviderType)
 						{
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_Q950:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_X4H3:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_IZKP:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_32KP:
-							case FeatureRoute.FRBSControlFeature.BSControlProviderType.BS_D8PM:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_Q950:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_Q950X:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_QSTREAM:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_QSTREAM_TALK:
+							case FeatureRoute.FRBSControlFeature.BSControlProviderType.TYPE_QSTREAM_STUDIO:
 								break; // 支持的类型，继续执行后续逻辑
 							default:
 								QEDebug.Log.Info($"Unsupported page!, Mode:{value.Mode}   ProviderType:{value.ProviderType}   Feature:{value.Feature}   OperationMode:{value.OperationMode}");
