@@ -1,0 +1,10 @@
+namespace QECommon
+{
+    public class EqualizerDataProp : EqualizerConfigProp<EqualizerDataProp>
+    {
+        public class Service : BaseService
+        {
+            public Service() : base() { }
+        }
+    }
+}
