@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Runtime.CompilerServices;
 using static QEDebug.QE;
-using static QEIPC.QE;
 using PropertyItem = QECommon.PROPERTY_ITEM;
 using static QEDebug.Log;
 using System.Reflection;
@@ -63,7 +62,7 @@ namespace QECommon
             Verify( m_pProfile != null );
             Verify( value != null );
 
-            m_pProfile.SetProperty( GetID( ), value, this, bShared: false, m_bNotifyProfileDataChanged );
+            m_pProfile.SetProperty( GetID( ), value, this, bForceNotify: false, m_bNotifyProfileDataChanged );
         }
 
         [MethodImpl( MethodImplOptions.AggressiveInlining )]
