@@ -1113,10 +1113,10 @@ namespace QESUI
 			}
 
 			// Res ---------------------------------------------------------------------------------------------------------
-			protected SUIImage? LoadImage( string path, float centerXRate, float centerYRate )
+			protected SUIImage? LoadImage( string path, float centerX = 0.0f, float centerY = 0.0f )
 			{
 				Verify( m_hState != IntPtr.Zero );
-				IntPtr hImage = API.QESUILoadImageWithinState( m_hState, path, centerXRate, centerYRate );
+				IntPtr hImage = API.QESUILoadImageWithinState( m_hState, path, centerX, centerY );
 				if ( hImage == IntPtr.Zero )
 				{
 					return null;
