@@ -20,7 +20,7 @@ public partial class GameDetectionOverlay : SUIClass<GameDetectionOverlay>
     {
         private const string DEFAULT_LANGUAGE_CODE = "en";
         
-        private readonly Profile m_Profile = new Profile();
+        private readonly QEService.DeviceProfile m_Profile = new QEService.DeviceProfile();
         private readonly CurrentLanguageCodeProp m_CurrentLanguageCodeProp = new CurrentLanguageCodeProp();
 
         protected override bool OnEnter(in EmptyParam? pParam)

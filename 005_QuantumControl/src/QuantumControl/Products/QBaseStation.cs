@@ -4,8 +4,6 @@ using static QECommon.UtilPath;
 using static QECommon.Feature.IOverlayControlListened;
 using QECommon;
 using static QESUI.SUIPlacer;
-using static QECommon.Feature.ProductControlFeature;
-using static QECommon.Feature.OverlayControlFeature;
 using QuantumControl.Extensions;
 using QECommon.Feature;
 using System.Security.Cryptography;
@@ -60,7 +58,7 @@ namespace QuantumControl.Products
 			QECommon.Feature.OSCProductFeature.IOSCProductListened, QECommon.Feature.IOverlayIndicationListened, QECommon.Feature.IOverlayControlListened
 		{
 
-			private readonly QECommon.Profile m_Profile = new QECommon.Profile();
+			private readonly QEService.DeviceProfile m_Profile = new QEService.DeviceProfile();
 			private readonly CurrentLanguageCodeProp m_CurrentLanguageCodeProp = new CurrentLanguageCodeProp();
 
 			private		QECommon.Feature.OSCProductFeature.Client	m_pProductFeature;
