@@ -207,6 +207,12 @@ namespace FeatureRoute
             TYPE_BASIC = 8,  // * It's Basic action provider
             TYPE_SYSTEM = 9,  // * It's System provider
             TYPE_OBS = 10,            // * It's OBS Studio provider
+            TYPE_IP = 11,             // * Providers that the overlay names (menu, error tips)
+            TYPE_UBBDIRECT_H40 = 12,
+            TYPE_UBBDIRECT_K200 = 13,
+            TYPE_UBBRECEIVER_M101 = 14,
+            TYPE_UBBRECEIVER_M102 = 15,
+            TYPE_UBBRECEIVER_M103 = 16,
         }
         // Basic Control Provider Map
         public class BSControlProviderMap
