@@ -10,6 +10,7 @@ using System.Security.Cryptography;
 using System.Xml.Linq;
 using QuantumControl.Features;
 using FeatureRoute;
+using static FeatureRoute.FRBSControlFeature;
 
 namespace QuantumControl.Products
 {
@@ -657,7 +658,7 @@ namespace QuantumControl.Products
 						}
 						else
 						{
-							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.TYPE_EMPTY && value.Feature != ControlFeature.NONE)
+							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.TYPE_EMPTY && value.Feature != BSControlFeature.NONE)
 							{
 								if (m_pPageAnimator != null)
 								{
