@@ -4,14 +4,13 @@ using static QECommon.UtilPath;
 using static QECommon.Feature.IOverlayControlListened;
 using QECommon;
 using static QESUI.SUIPlacer;
-using static QECommon.Feature.ProductControlFeature;
-using static QECommon.Feature.OverlayControlFeature;
 using QuantumControl.Extensions;
 using QECommon.Feature;
 using System.Security.Cryptography;
 using System.Xml.Linq;
 using QuantumControl.Features;
 using FeatureRoute;
+using static FeatureRoute.FRBSControlFeature;
 
 namespace QuantumControl.Products
 {
@@ -60,7 +59,7 @@ namespace QuantumControl.Products
 			QECommon.Feature.OSCProductFeature.IOSCProductListened, QECommon.Feature.IOverlayIndicationListened, QECommon.Feature.IOverlayControlListened
 		{
 
-			private readonly QECommon.Profile m_Profile = new QECommon.Profile();
+			private readonly QEService.DeviceProfile m_Profile = new QEService.DeviceProfile();
 			private readonly CurrentLanguageCodeProp m_CurrentLanguageCodeProp = new CurrentLanguageCodeProp();
 
 			private		QECommon.Feature.OSCProductFeature.Client	m_pProductFeature;
@@ -659,7 +658,7 @@ namespace QuantumControl.Products
 						}
 						else
 						{
-							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.TYPE_EMPTY && value.Feature != ControlFeature.NONE)
+							if (value.PageMode == PageShowMode.CONFIG && value.ProviderType != BSControlProviderType.TYPE_EMPTY && value.Feature != BSControlFeature.NONE)
 							{
 								if (m_pPageAnimator != null)
 								{
