@@ -1,5 +1,6 @@
 // Host's part for the macro editor: starts the app from MauiProgram on the host stand-in, opens its
 // window and the macro page, and acts on the page as a user would (taps, buttons, text, keys).
+using System.Reflection;
 using ControlsExample;
 using ELBELIA.Components.Maui.Controls;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,6 +20,8 @@ public sealed class EditorHost
     public MacroEditPageView Page { get; private set; }
     public MacroEditPageViewModel ViewModel => App.MacroClient.GetEditPageViewModel();
 
+    private HashSet<VisualElement> m_Loaded = new();
+
     public EditorHost()
     {
         // The UI thread's synchronization context: awaits in handlers come back through the dispatcher.
@@ -30,14 +33,14 @@ public sealed class EditorHost
         Host.Show(MainPage, 1440, 900);
         // The platform reports the window as created: the app starts and connects to the service.
         ((IWindow)Window).Created();
-        Host.Run();
+        Run();
     }
 
     public void OpenMacroPage()
     {
         MainPage.OpenMacroEditor();
         Page = (MacroEditPageView)MainPage.RouterView.CurrentPage;
-        Host.Run();
+        Run();
     }
 
     private sealed class LoopContext(LoopDispatcher dispatcher) : SynchronizationContext
@@ -53,7 +56,7 @@ public sealed class EditorHost
         {
             if (DateTime.UtcNow > end)
                 return false;
-            Host.Run(20);
+            Run(20);
         }
         return true;
     }
@@ -72,7 +75,7 @@ public sealed class EditorHost
             list.AddLogicalChild(row);
             rows.Add(row);
         }
-        Host.Run();
+        Run();
         return rows;
     }
 
@@ -80,14 +83,34 @@ public sealed class EditorHost
 
     public T Find<T>(Element root = null) where T : Element => Host.Find<T>(root ?? MainPage).Last();
 
-    public void Tap(View view) => Host.Tap(view);
+    public void Tap(View view)
+    {
+        Host.Tap(view);
+        Run();
+    }
+
+    /// <summary>Runs the UI thread; then, as the platform does, the views that entered the window get
+    /// Loaded and those that left it Unloaded.</summary>
+    public void Run(int milliseconds = 50)
+    {
+        Host.Run(milliseconds);
+        var now = Host.Find<VisualElement>(MainPage).ToHashSet();
+        foreach (var view in m_Loaded.Except(now))
+            Send(view, "SendUnloaded");
+        foreach (var view in now.Except(m_Loaded))
+            Send(view, "SendLoaded");
+        m_Loaded = now;
+    }
+
+    private static void Send(VisualElement view, string name) =>
+        typeof(VisualElement).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, System.Type.EmptyTypes)!.Invoke(view, null);
 
     /// <summary>Clicks the button with this text inside the given view.</summary>
     public void Click(Element root, string text)
     {
         var button = Host.Find<Button>(root).First(b => b.Text == text && b.IsVisible);
         ((IButtonController)button).SendClicked();
-        Host.Run();
+        Run();
     }
 
     public void Type(Element root, string text)
@@ -95,14 +118,14 @@ public sealed class EditorHost
         var entry = Host.Find<Entry>(root).First(e => e.IsVisible);
         entry.Text = text;
         entry.SendCompleted();
-        Host.Run();
+        Run();
     }
 
     public void Keys(params (string key, bool pressed)[] keys)
     {
         foreach (var (key, pressed) in keys)
             MacroKeyboardMonitor.Input(key, pressed);
-        Host.Run();
+        Run();
     }
 
     public void CreateMacro(MacroType type)
