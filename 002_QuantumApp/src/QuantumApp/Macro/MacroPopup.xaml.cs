@@ -75,7 +75,7 @@ public partial class MacroPopup : QEPopup
     {
         // The true default of IsKeyboardSelected means confirming without tapping a card reports a
         // keyboard macro.
-        OnMacroSelected?.Invoke(IsKeyboardSelected ? MacroType.KEY_BOARD : MacroType.REDIRECT);
+        OnMacroSelected?.Invoke(IsKeyboardSelected ? MacroType.KeyboardMacro : MacroType.URLMacro);
         Close();
     }
 
