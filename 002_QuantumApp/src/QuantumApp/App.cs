@@ -12,7 +12,6 @@ namespace QuantumApp
     /// </summary>
     public class App : Application, IConfigListener
     {
-        private const string IPC_INFO = "QE_APP";
         private readonly QEConfig.Client m_Config = new QEConfig.Client();
         private readonly QEIPC.Client m_IPCClient = new QEIPC.Client();
         private readonly MacroClient m_MacroClient = new MacroClient();
@@ -73,7 +72,7 @@ namespace QuantumApp
 
         private void Connect()
         {
-            if (!m_IPCClient.Create(m_Config.IPCPort, Environment.ProcessId.ToString("X16"), IPC_INFO, true))
+            if (!m_IPCClient.Create(m_Config.IPCPort, Environment.ProcessId.ToString("X16"), IPCPath.APPLICATION_IPC_PATH, true))
             {
                 QEDebug.Log.Error($"IPC client create failed. {m_Config.IPCPort}");
             }
