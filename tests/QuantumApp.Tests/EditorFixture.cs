@@ -10,7 +10,7 @@ namespace QuantumApp.Tests;
 /// Runs the service as its own process (its build output beside this one's), then the app with its
 /// macro page open, connected to it.
 /// </summary>
-public sealed class EditorFixture : IDisposable
+public sealed class EditorFixture : IDisposable, IConfigListener
 {
     private readonly Process m_Service;
 
@@ -45,9 +45,11 @@ public sealed class EditorFixture : IDisposable
         var ipc = new QEIPC.Client();
         var client = new MacroClient();
         var config = new QEConfig.Client();
+        config.Initialize();
         try
         {
-            Assert.True(ipc.Create(5712, Guid.NewGuid().ToString("N")[..16], "QE_APP_TEST", true));
+            Assert.True(config.Start(this));
+            Assert.True(ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], "QE_APP_TEST", true));
             Assert.True(client.Start(ipc));
             var viewModel = client.GetEditPageViewModel();
             Assert.True(Editor.WaitFor(() => condition(viewModel.MacrosData)), "the service's list never showed the change");
@@ -57,7 +59,13 @@ public sealed class EditorFixture : IDisposable
         {
             client.Stop();
             ipc.Destroy();
+            config.Stop();
+            config.Uninitialize();
         }
+    }
+
+    public void OnIPCPortChanged(ushort ipcPort)
+    {
     }
 
     public void Dispose()
