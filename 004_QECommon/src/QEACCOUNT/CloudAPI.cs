@@ -409,7 +409,7 @@ namespace QEACCOUNT
             QEDebug.Log.Error($"response data error, api:{api}, resType:{response?.GetType().Name}");
         }
 
-        private static string BASE_URL = "https://apis.cloud-service.example/apps/v1/";
+        private static string BASE_URL = CloudServer.Url("https://apis.cloud-service.example/apps/v1/");
 
         public async Task<(CLOUD_RES, TRsp)> SendCloudRequest<TRsp>(HttpMethod method, string api, object? request,
             Dictionary<string, string>? httpHeader = null, CloudResponseDelegate<TRsp>? resDelegate = null)

@@ -10,7 +10,7 @@ using QEDebug;
 
 namespace QECommon {
     public class QERemoteConfig {
-        private const string REMOTE_CONFIG_URL = "https://remote-settings.example/quantum_platform/config/global.json";
+        private static readonly string REMOTE_CONFIG_URL = QEACCOUNT.CloudServer.Url("https://remote-settings.example/quantum_platform/config/global.json");
         private const int REFRESH_REMOTECONFIG_INTERVAL = 86400000;
         private const int REFRESH_REMOTECONFIG_ABORT_INTERVAL = 900000;
 

@@ -468,7 +468,7 @@ namespace QEService
             return "YOUR_APP_ID";
         }
 
-        private static string BASE_URL = "https://api.profile-store.example/apps/v1/customers";
+        private static string BASE_URL = CloudServer.Url("https://api.profile-store.example/apps/v1/customers");
 
         private static readonly object m_LockFileObj = new object();
     }

@@ -19,7 +19,7 @@ namespace QEService.Feature {
         private const int NETWORK_RETRY_INTERVAL_MS = 900000;
         private const int INCOMPATIBLE_RETRY_INTERVAL_MS = 900000;
         private const int DEFAULT_REFRESH_INTERVAL_SEC = 86400;
-        private const string CLOUD_CONFIG_URL = "https://appstorage.cloud.example/quantum_platform/config/game_detection.json";
+        private static readonly string CLOUD_CONFIG_URL = QEACCOUNT.CloudServer.Url("https://appstorage.cloud.example/quantum_platform/config/game_detection.json");
 
         // Profile 文件与 presets 落盘文件的路径来源。
         private readonly Func<string> m_ProfilePathProvider;
