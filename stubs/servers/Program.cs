@@ -1,4 +1,5 @@
-// Stand-in for the cloud servers (sign-in, profile store, files, uploads) that the service's cloud jobs call, on 127.0.0.1.
+// Stand-in for the cloud servers (sign-in, profile store, files, uploads) that the service's cloud jobs call, on 127.0.0.1,
+// and, with --light-port, for a networked light (Light.cs).
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -10,7 +11,12 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        Build(args).Run();
+        var cloud = Build(args);
+        if (cloud.Configuration["light-port"] != null)
+        {
+            Light.Build(args, out _).Start();
+        }
+        cloud.Run();
     }
 
     /// <summary>
