@@ -382,9 +382,10 @@ int QEIUnregisterService(void *h)
     for (CONN *c = s->conns; c; c = c->next)
         if (c->fd >= 0) shutdown(c->fd, SHUT_RDWR);
     while (s->readers > 0) pthread_cond_wait(&g_cond, &g_lock);
-    while (s->ipcs) { SIPC *i = s->ipcs; s->ipcs = i->next; free(i->name); free(i); }
+    int targetsLeft = s->targets != NULL;   /* targets still held by the caller keep the service */
+    while (!targetsLeft && s->ipcs) { SIPC *i = s->ipcs; s->ipcs = i->next; free(i->name); free(i); }
     pthread_mutex_unlock(&g_lock);
-    free(s);
+    if (!targetsLeft) free(s);
     return HM_TRUE;
 }
 
