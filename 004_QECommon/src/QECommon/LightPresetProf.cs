@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class LightPresetProf : ProfileProperty<EQUALIZER_PRESET_DATA[]>
+public class LightPresetProf : ProfileProperty<LIGHTING_PRESET_DATA[]>
 {
 	public const ushort ID = 156;
 	public const string NAME = "LightPresetProf";

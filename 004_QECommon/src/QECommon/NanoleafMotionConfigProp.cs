@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafMotionConfigProp : ClientBufferListRPropManaged<NANOLEAF_MOTION_CONFIG, NanoleafMotionConfigProp>

@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafPresetsProp : ClientBufferListRPropManaged<NANOLEAF_PRESET, NanoleafPresetsProp>

@@ -1,3 +1,5 @@
+using QECommon.Nanoleaf;
+
 namespace QECommon
 {
     public class NanoleafUpdateMotionConfigAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<UPDATE_MOTION_CONFIG>, NanoleafUpdateMotionConfigAckProp>

@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class ProfilePresetProf : ProfileProperty<EQUALIZER_PRESET_DATA[]>
+public class ProfilePresetProf : ProfileProperty<PROFILE_PRESET_DATA[]>
 {
 	public const ushort ID = 193;
 	public const string NAME = "ProfilePresetProf";
