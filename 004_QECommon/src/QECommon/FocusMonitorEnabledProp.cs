@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class FocusMonitorEnabledProp : ClientBufferRPropManaged<FOCUS_SOURCE_INFO, FocusMonitorEnabledProp>
+    public class FocusMonitorEnabledProp : ClientBufferListRPropManaged<FOCUS_SOURCE_INFO, FocusMonitorEnabledProp>
     {
         protected const ushort GetMsgID = 0x6018;
         protected const ushort NotifyMsgID = 0x6019;

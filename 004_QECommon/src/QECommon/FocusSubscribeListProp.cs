@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class FocusSubscribeListProp : ClientBufferRPropManaged<FOCUS_SUBSCRIBE_INFO, FocusSubscribeListProp>
+    public class FocusSubscribeListProp : ClientBufferListRPropManaged<FOCUS_SUBSCRIBE_INFO, FocusSubscribeListProp>
     {
         protected const ushort GetMsgID = 0x601D;
         protected const ushort NotifyMsgID = 0x601E;

@@ -2,7 +2,7 @@ using QECommon.Nanoleaf;
 
 namespace QECommon
 {
-    public class NanoleafScenePresetListProp : ClientBufferRPropManaged<NANOLEAF_PRESET, NanoleafScenePresetListProp>
+    public class NanoleafScenePresetListProp : ClientBufferListRPropManaged<NANOLEAF_PRESET, NanoleafScenePresetListProp>
     {
         protected const ushort GetMsgID = 0x503E;
         protected const ushort NotifyMsgID = 0x503F;
