@@ -95,10 +95,12 @@ static void on_changed(const DL_ENTRY *e, int arrived)
     if (d) {
         if (arrived) {
             tell_interface(d, e, 1);
-            if (d->lines++ == 0 && (d->announced = 1))
+            if (d->lines++ == 0)
                 for (int i = 0; i < g_binderCount; i++)
-                    if (g_binders[i]->active && g_binders[i]->vid == d->vid && g_binders[i]->pid == d->pid)
+                    if (g_binders[i]->active && g_binders[i]->vid == d->vid && g_binders[i]->pid == d->pid) {
+                        d->announced = 1;
                         g_binders[i]->callbacks.OnDeviceConnected(g_binders[i]->context, d);
+                    }
         } else {
             tell_interface(d, e, 0);
             if (--d->lines == 0) d->announced = 0;
