@@ -27,9 +27,15 @@ public sealed class EditorFixture : IDisposable, IConfigListener
             RedirectStandardOutput = true,
             WorkingDirectory = Path.GetDirectoryName(serviceDll)!,
         })!;
-        m_Service.OutputDataReceived += (_, _) => { };
+        var started = new ManualResetEventSlim();
+        m_Service.OutputDataReceived += (_, e) =>
+        {
+            if (e.Data?.StartsWith("Service started") == true)
+                started.Set();
+        };
         m_Service.BeginOutputReadLine();
-        Thread.Sleep(3000);
+        if (!started.Wait(TimeSpan.FromSeconds(60)))
+            throw new InvalidOperationException("the service did not start");
 
         Editor = new EditorHost();
         Editor.OpenMacroPage();

@@ -80,6 +80,22 @@ public class MacroEditPageTests : IClassFixture<EditorFixture>
     }
 
     [Fact]
+    public void DeletingTheSelectedMacroSelectsTheLastOne()
+    {
+        string name = CreateNamed(MacroType.KEY_BOARD, "Selected");
+        CreateNamed(MacroType.KEY_BOARD, "Last");
+        Editor.Tap(Editor.Row(name));
+
+        var row = Editor.Row(name);
+        Editor.Click(row, "...");
+        Editor.Click(row, "Delete");
+        Editor.Click(Editor.Find<DeleteMacroPopup>(), "Remove");
+
+        Assert.Equal(ViewModel.MacrosData.Last().Name, ViewModel.SelectedMacroName);
+        m_Fixture.ServiceList(l => l.All(m => m.DisplayName != name));
+    }
+
+    [Fact]
     public void RecordsKeysIntoAKeyboardMacroAndSavesIt()
     {
         string name = CreateNamed(MacroType.KEY_BOARD, "Recorded");
