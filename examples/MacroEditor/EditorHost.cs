@@ -21,11 +21,11 @@ public sealed class EditorHost
     public MacroEditPageViewModel ViewModel => App.MacroClient.GetEditPageViewModel();
 
     private HashSet<VisualElement> m_Loaded = new();
+    private readonly SynchronizationContext m_Context;
 
     public EditorHost()
     {
-        // The UI thread's synchronization context: awaits in handlers come back through the dispatcher.
-        SynchronizationContext.SetSynchronizationContext(new LoopContext(Host.Dispatcher));
+        m_Context = new LoopContext(Host.Dispatcher);
         var mauiApp = MauiProgram.CreateMauiApp();
         App = (App)mauiApp.Services.GetRequiredService<IApplication>();
         Window = (Window)((IApplication)App).CreateWindow(new ActivationState(Host.Context));
@@ -85,6 +85,7 @@ public sealed class EditorHost
 
     public void Tap(View view)
     {
+        SynchronizationContext.SetSynchronizationContext(m_Context);
         Host.Tap(view);
         Run();
     }
@@ -93,6 +94,8 @@ public sealed class EditorHost
     /// Loaded and those that left it Unloaded.</summary>
     public void Run(int milliseconds = 50)
     {
+        // The UI thread's synchronization context: awaits in handlers come back through the dispatcher.
+        SynchronizationContext.SetSynchronizationContext(m_Context);
         Host.Run(milliseconds);
         var now = Host.Find<VisualElement>(MainPage).ToHashSet();
         foreach (var view in m_Loaded.Except(now))
@@ -109,6 +112,7 @@ public sealed class EditorHost
     public void Click(Element root, string text)
     {
         var button = Host.Find<Button>(root).First(b => b.Text == text && b.IsVisible);
+        SynchronizationContext.SetSynchronizationContext(m_Context);
         ((IButtonController)button).SendClicked();
         Run();
     }
@@ -117,6 +121,7 @@ public sealed class EditorHost
     {
         var entry = Host.Find<Entry>(root).First(e => e.IsVisible);
         entry.Text = text;
+        SynchronizationContext.SetSynchronizationContext(m_Context);
         entry.SendCompleted();
         Run();
     }
