@@ -1,0 +1,70 @@
+using System.Runtime.InteropServices;
+using QECommon;
+using Xunit;
+
+namespace QECommon.Tests;
+
+/// <summary>
+/// Device information that a HID V3 device reports reaches the property registered for its feature.
+/// </summary>
+public class PropsHIDV3Tests
+{
+    // HIDV3MicMuteProp's feature on the device
+    private const ushort MIC_MUTE_FEATURE = 3075;
+
+    /// <summary>Feeds input reports as the device would send them.</summary>
+    private sealed class InputDevice : HIDV3Device
+    {
+        public void Input(params byte[] report)
+        {
+            IntPtr p = Marshal.AllocHGlobal(report.Length);
+            Marshal.Copy(report, 0, p, report.Length);
+            OnInputReport((uint)report.Length, p);
+            Marshal.FreeHGlobal(p);
+        }
+    }
+
+    // input report: id, identifier, command, packet count and index, payload length; then status and feature blocks
+    private static byte[] Report(ushort command, params byte[] payload)
+    {
+        var header = new byte[] { 134, 0x00, 0xDD, (byte)command, (byte)(command >> 8), 1, 0, (byte)payload.Length, (byte)(payload.Length >> 8) };
+        return [.. header, .. payload];
+    }
+
+    private static (InputDevice Device, HIDV3MicMuteProp.Service Prop, ServiceIPC IPC, List<byte> Inputs) Setup()
+    {
+        var device = new InputDevice();
+        var ipc = new ServiceIPC();
+        var prop = new HIDV3MicMuteProp.Service();
+        var inputs = new List<byte>();
+        prop.Register(ipc, device, pInputListener: (in HIDV3_STATE v) => inputs.Add(v.Info));
+        return (device, prop, ipc, inputs);
+    }
+
+    [Fact]
+    public void NotificationOfTheFeatureReachesTheProperty()
+    {
+        var (device, prop, ipc, inputs) = Setup();
+
+        // notify (command 3): status SUCCESS, another feature first, then the mic mute feature
+        device.Input(Report(3, 0, 0x01, 0x0C, 1, 0, 9, MIC_MUTE_FEATURE & 0xFF, MIC_MUTE_FEATURE >> 8, 1, 0, 1));
+
+        Assert.Equal([1], inputs);
+        Assert.Equal(1, prop.Get().Info);
+        prop.Unregister(ipc, device);
+    }
+
+    [Fact]
+    public void FailedStatusOrTruncatedFeatureIsNotDelivered()
+    {
+        var (device, prop, ipc, inputs) = Setup();
+
+        // a response with a failed status
+        device.Input(Report(1, 1, MIC_MUTE_FEATURE & 0xFF, MIC_MUTE_FEATURE >> 8, 1, 0, 1));
+        // a feature whose length runs past the payload
+        device.Input(Report(3, 0, MIC_MUTE_FEATURE & 0xFF, MIC_MUTE_FEATURE >> 8, 4, 0, 1));
+
+        Assert.Empty(inputs);
+        prop.Unregister(ipc, device);
+    }
+}
