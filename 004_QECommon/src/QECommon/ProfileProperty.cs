@@ -5,11 +5,11 @@ namespace QECommon
     /// </summary>
     public enum ProfileProperty
     {
-        CurrentProfileProf = CurrentProfileProf.ID,
-        ProfilePresetProf = ProfilePresetProf.ID,
-        ProfileCreateActionInfoProf = ProfileCreateActionInfoProf.ID,
-        ProfileCaptureEqActionInfoProf = ProfileCaptureEqActionInfoProf.ID,
-        ProfileLightingActionInfoProf = ProfileLightingActionInfoProf.ID,
-        ProfileRenderEqActionInfoProf = ProfileRenderEqActionInfoProf.ID,
+        CurrentProfileProf = QECommon.CurrentProfileProf.ID,
+        ProfilePresetProf = QECommon.ProfilePresetProf.ID,
+        ProfileCreateActionInfoProf = QECommon.ProfileCreateActionInfoProf.ID,
+        ProfileCaptureEqActionInfoProf = QECommon.ProfileCaptureEqActionInfoProf.ID,
+        ProfileLightingActionInfoProf = QECommon.ProfileLightingActionInfoProf.ID,
+        ProfileRenderEqActionInfoProf = QECommon.ProfileRenderEqActionInfoProf.ID,
     }
 }
