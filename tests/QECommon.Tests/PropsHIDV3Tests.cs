@@ -9,6 +9,9 @@ namespace QECommon.Tests;
 /// </summary>
 public class PropsHIDV3Tests
 {
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
     // HIDV3MicMuteProp's feature on the device
     private const ushort MIC_MUTE_FEATURE = 3075;
 
@@ -66,5 +69,39 @@ public class PropsHIDV3Tests
 
         Assert.Empty(inputs);
         prop.Unregister(ipc, device);
+    }
+
+    [Fact]
+    public void PropertyReadsAndWritesTheFeatureOfTheDevice()
+    {
+        string list = Path.Combine(Directory.CreateTempSubdirectory("props").FullName, "devices.txt");
+        File.WriteAllText(list, $"hid 0x03F0 0x0ABC /dev/hid-props usagepage=0xFF13 usage=1 v3.{MIC_MUTE_FEATURE}=01\n");
+        Assert.Equal(0, setenv("QE_DEVICE_LIST", list, 1));
+
+        var device = new HIDV3Device();
+        Assert.True(device.OpenSync("/dev/hid-props"));
+        var ipc = new ServiceIPC();
+        var prop = new HIDV3MicMuteProp.Service();
+        var inputs = new System.Collections.Concurrent.BlockingCollection<byte>();
+        prop.Register(ipc, device, pInputListener: (in HIDV3_STATE v) => inputs.Add(v.Info));
+        prop.Enable();
+        try
+        {
+            prop.Refresh();
+            Assert.True(inputs.TryTake(out byte first, 5000));
+            Assert.Equal(1, first);
+
+            prop.Set(new HIDV3_STATE(false));
+            prop.Refresh();
+            Assert.True(inputs.TryTake(out byte second, 5000));
+            Assert.Equal(0, second);
+            Assert.Equal(0, prop.Get().Info);
+        }
+        finally
+        {
+            prop.Disable();
+            prop.Unregister(ipc, device);
+            device.CloseSync();
+        }
     }
 }
