@@ -1113,7 +1113,7 @@ namespace QESUI
 			}
 
 			// Res ---------------------------------------------------------------------------------------------------------
-			protected SUIImage? LoadImage( string path, float centerX = 0.0f, float centerY = 0.0f )
+			protected SUIImage? LoadImage( string path, float centerX = 0.5f, float centerY = 0.5f )
 			{
 				Verify( m_hState != IntPtr.Zero );
 				IntPtr hImage = API.QESUILoadImageWithinState( m_hState, path, centerX, centerY );
