@@ -1033,6 +1033,7 @@ void QESUIDestroyWindow(Node *w)
     lock();
     trace("window#%u destroy", w->id);
     w->dying = 1;
+    if (w->root) object_destroy(w->root); /* the root first: it destroys what it created */
     destroy_owned(w);
     node_free(w);
     unlock();
