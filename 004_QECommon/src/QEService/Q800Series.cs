@@ -1,7 +1,6 @@
 using QECommon;
 
 using QEDebug;
-using QEFOTA;
 
 using QEQFP;
 using QEService.Feature;

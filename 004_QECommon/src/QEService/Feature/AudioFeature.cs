@@ -7,6 +7,7 @@ using QEAD;
 using QECommon;
 using QECommon.Feature;
 using QEDebug;
+using FeatureRoute;
 using static FeatureRoute.FRBSControlFeature;
 // ReSharper disable MemberCanBePrivate.Global
 // ReSharper disable UnusedMember.Global

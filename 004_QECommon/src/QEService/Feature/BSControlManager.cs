@@ -1,4 +1,5 @@
 using static FeatureRoute.FRBSControlFeature;
+using FeatureRoute;
 using QECommon;
 using QECommon.Feature;
 using System;
