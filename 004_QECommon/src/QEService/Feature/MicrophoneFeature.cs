@@ -605,15 +605,8 @@ namespace QEService.Feature
           public delegate void StateChange( bool value );
           public event Action ResetGain;
 
-          public HIDV3( 
-            IProfile profile,
-            MessageOwner messageOwner,
-            RCDevice rcDevice, 
-            ServiceIPC ipc,
-            HIDV3Device hid,
-            int delayTime = FeatureTemplate.ReadWriteHIDV3Service<HIDV3_STATE, HIDV3MicMuteProf, HIDV3MicMuteProp, HIDV3MicMuteProp.Service>.DelayDurationMilliseconds,
-            params SetResp<HIDV3_STATE>[] pListeners ):
-           base( profile, messageOwner, ipc, hid, delayTime, pListeners, BSControlFeature.CAPTURE_MIC_ON_OFF ) 
+          public HIDV3( ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice ):
+           base( ipc, hid, profile, messageOwner, featureID: BSControlFeature.CAPTURE_MIC_ON_OFF ) 
           {
              m_RCDevice = rcDevice;
           }
@@ -937,6 +930,13 @@ namespace QEService.Feature
         public event Action<bool> AssociationChanged;
         public event Action<bool> OnSideToneEnabledChanged;
 
+        public HIDV1( ServiceIPC ipc, HIDV1Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, int hidLength = 0 ) :
+          base( profile, messageOwner, ipc, hid, hidLength, featureID: BSControlFeature.SIDETONE_CONTROL )
+        {
+          m_RCDevice = rcDevice;
+          m_MicTestRunningProp = new MicTestRunningProp.Service();
+        }
+
         public override bool Register()
         {
           if( !base.Register() )
@@ -1164,6 +1164,13 @@ namespace QEService.Feature
       {
         public event Action<bool> AssociationChanged;
         public event Action<bool> OnSideToneEnabledChanged;
+
+        public HIDV3( ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice ) :
+          base( ipc, hid, profile, messageOwner, featureID: BSControlFeature.SIDETONE_CONTROL )
+        {
+          m_RCDevice = rcDevice;
+          m_MicTestRunningProp = new MicTestRunningProp.Service();
+        }
 
         public override bool Register()
         {
@@ -1442,6 +1449,12 @@ namespace QEService.Feature
         public class HIDV3:
         FeatureTemplate.ReadWriteHIDV3Service<HIDV3_STATUS_LEVEL, HIDV3GameChatBalanceProf, HIDV3GameChatBalanceProp, HIDV3GameChatBalanceProp.Service>
         {
+          public HIDV3( ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice ) :
+            base( ipc, hid, profile, messageOwner, featureID: BSControlFeature.RENDER_GC_BALANCE )
+          {
+            m_RCDevice = rcDevice;
+          }
+
           public override void OnProfileStarted()
           {
             base.OnProfileStarted();
