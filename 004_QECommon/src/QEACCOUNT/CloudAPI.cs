@@ -1,3 +1,4 @@
+using static QECommon.QERemoteConfig;
 using QECommon;
 using QECommon.UtilEncrypt;
 using QEDebug;

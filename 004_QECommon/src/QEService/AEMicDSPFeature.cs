@@ -1,3 +1,4 @@
+#define QE_DEBUG_L1
 using QECommon;
 using QECommon.Feature;
 

@@ -2,6 +2,7 @@ namespace QEService
 {
   using QECommon;
   using QEIPC;
+  using ServiceIPC = QECommon.ServiceIPC;
 
   // IPC path=QE_CALIBRATION
   internal partial class ProductManager

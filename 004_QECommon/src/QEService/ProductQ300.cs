@@ -25,6 +25,7 @@ using System.Net.Http;
 using System.Runtime.Versioning;
 using System.Diagnostics.CodeAnalysis;
 using static QEService.Feature.MicrophoneFeature.State.ReadOnly;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

@@ -7,6 +7,7 @@ using QEService.Platform.Windows;
 using QECommon;
 using QESE;
 using System.Reflection.Metadata;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

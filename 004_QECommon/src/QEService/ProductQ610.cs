@@ -23,6 +23,7 @@ using QESE;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

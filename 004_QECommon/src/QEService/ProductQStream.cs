@@ -1,3 +1,4 @@
+using static FeatureRoute.FRBSControlFeature;
 using QECommon;
 using QECommon.Feature;
 using QECommon.FOTA;
@@ -12,6 +13,9 @@ using static QEService.Feature.MicrophoneFeature.State.ReadWrite;
 using static QEService.Feature.MiscFeature;
 using static QEService.Feature.QuantumCaptureEqFeature;
 using QEService.Platform.Windows;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
+using PolarPattern = QEService.Feature.MicrophoneFeature.PolarPattern;
+using Brightness = QEService.Feature.Brightness;
 
 namespace QEService;
 

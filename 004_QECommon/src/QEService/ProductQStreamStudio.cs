@@ -23,6 +23,9 @@ using static QEService.Feature.VUMeter;
 using QEService;
 using QEService.Platform.Windows;
 using QESE;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
+using PolarPattern = QEService.Feature.MicrophoneFeature.PolarPattern;
+using Brightness = QEService.Feature.Brightness;
 
 namespace QEService
 {

@@ -18,6 +18,7 @@ using static QEService.Feature.QuantumCaptureEqFeature;
 using QEService;
 using QEService.Platform.Windows;
 using QESE;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

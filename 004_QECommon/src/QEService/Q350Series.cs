@@ -28,6 +28,7 @@ using System.Runtime.Versioning;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using static QEService.Feature.MicrophoneFeature.State.ReadOnly;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

@@ -19,6 +19,7 @@ using static QEService.Feature.SpatialSoundFeature;
 
 using QEService.Platform;
 using QEService.Platform.Windows;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

@@ -6,6 +6,7 @@ using static QEService.Feature.MiscFeature;
 using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
 using System.Linq;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

@@ -5,6 +5,7 @@ using static QEService.Feature.AudioFeature;
 using static QEService.Feature.MiscFeature;
 using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

@@ -22,6 +22,7 @@ using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
 using System;
 using System.Threading.Tasks;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

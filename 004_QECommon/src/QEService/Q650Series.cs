@@ -23,6 +23,7 @@ using static QEService.Feature.HIDV3SerialNumberFeature;
 using QECommon;
 using QECommon.Feature;
 using QESE;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

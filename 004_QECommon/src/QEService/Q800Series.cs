@@ -33,6 +33,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using QECommon.FOTA;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

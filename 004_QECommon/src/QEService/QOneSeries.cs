@@ -12,6 +12,8 @@ using static QEService.Feature.QuantumCaptureEqFeature;
 using static QEService.Feature.QuantumRenderEqFeature;
 using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
+using Brightness = QEService.Feature.Brightness;
 
 namespace QEService;
 

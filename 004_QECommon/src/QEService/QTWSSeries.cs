@@ -29,6 +29,7 @@ using static QEService.Feature.QuantumCaptureEqFeature;
 using static QEService.Feature.SpatialSoundFeature;
 using QEService.Platform.Windows;
 using Bool = System.Boolean;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {

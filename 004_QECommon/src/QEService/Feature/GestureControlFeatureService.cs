@@ -1,3 +1,4 @@
+using static QEDebug.QE;
 using QECommon;
 
 namespace QEService.Feature;

@@ -1,3 +1,4 @@
+using static FeatureRoute.FRBSControlFeature;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

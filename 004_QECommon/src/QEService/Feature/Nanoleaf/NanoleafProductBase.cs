@@ -7,6 +7,7 @@ using PRODUCT_INFO = QECommon.GameCentricLighting.PRODUCT_INFO;
 using QECommon.GameCentricLighting;
 using static QECommon.GameCentricLighting.ProductManagement;
 using QECommon.Nanoleaf;
+using DeviceStatus = QECommon.GameCentricLighting.DeviceStatus;
 
 namespace QEService.Feature.Nanoleaf
 {

@@ -6,6 +6,7 @@ using QECommon;
 using PRODUCT_INFO = QECommon.GameCentricLighting.PRODUCT_INFO;
 using QECommon.GameCentricLighting;
 using static QECommon.GameCentricLighting.ProductManagement;
+using DeviceStatus = QECommon.GameCentricLighting.DeviceStatus;
 
 namespace QEService.Feature.Nanoleaf
 {
