@@ -1,6 +1,6 @@
 using static QECommon.QERemoteConfig;
 using QECommon;
-using QECommon.UtilEncrypt;
+using static QECommon.UtilEncrypt;
 using QEDebug;
 using System;
 using System.Collections.Generic;

@@ -144,7 +144,7 @@ namespace QEService
         m_FOTAControllerStartCmd       .Unregister( m_ControlIPC );
       }
 
-      public bool Start( Service ipc )
+      public bool Start( QEIPC.Service ipc )
       {
         if( !m_ControlIPC.Start( ipc, IPC_CONTROL_PATH ) ) {
           QEDebug.Log.Error( "control ipc start failed. " + IPC_CONTROL_PATH );
@@ -159,7 +159,7 @@ namespace QEService
         return true;
       }
 
-      public void Stop( Service ipc )
+      public void Stop( QEIPC.Service ipc )
       {
         if( m_ProcessIPC.IsStarted() ) {
           ipc.UnbindClientConnectionListener( this );

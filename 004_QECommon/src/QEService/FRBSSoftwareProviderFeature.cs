@@ -1,3 +1,4 @@
+using QEMISC;
 using FeatureRoute;
 using static FeatureRoute.FRBSControlFeature;
 using MessagePack;

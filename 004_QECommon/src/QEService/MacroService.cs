@@ -47,7 +47,7 @@ public class MacroService : IClientConnectionListener
         m_MacroRecordStatusProp.Unregister(m_IPC);
     }
 
-    public bool Start(Service ipcService)
+    public bool Start(QEIPC.Service ipcService)
     {
         QEDebug.QE.Verify(!m_IPC.IsStarted());
 
@@ -73,7 +73,7 @@ public class MacroService : IClientConnectionListener
         return true;
     }
 
-    public void Stop(Service ipcService)
+    public void Stop(QEIPC.Service ipcService)
     {
         m_Manager.Reset();
 

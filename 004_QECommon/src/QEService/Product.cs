@@ -1,3 +1,5 @@
+using static QEService.Feature.MicrophoneFeature;
+using QECommon.Feature;
 using QECommon;
 using QECommon.FOTA;
 using QEService.Feature;

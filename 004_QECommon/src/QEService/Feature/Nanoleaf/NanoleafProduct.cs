@@ -16,12 +16,12 @@ namespace QEService.Feature.Nanoleaf
         private readonly AsyncServiceIPC m_IPC = new( null );
         private readonly Profile m_Profile = new();
         private readonly NanoleafAPIInfoProf m_NanoleafAPIInfoProf = new();
-        private readonly Service m_IPCService;
+        private readonly QEIPC.Service m_IPCService;
         private readonly SafeMessageOwner m_MessageOwner;
         private readonly NanoleafCrossControlFeature.Provider m_NanoleafCrossControlProvider;
         private readonly NanoleafProductFeature m_NanoleafProductFeature;
 
-        protected NanoleafProduct( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks, bool bUseHexPalette ) : base( manager, productInfo, callbacks )
+        protected NanoleafProduct( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, QEIPC.Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks, bool bUseHexPalette ) : base( manager, productInfo, callbacks )
         {
             m_IPCService = ipcService;
             m_MessageOwner = new SafeMessageOwner( new AsyncExecuteReady( m_MessageProcessorLifecycleHelper.IsRunning ), m_MessageProcessor );

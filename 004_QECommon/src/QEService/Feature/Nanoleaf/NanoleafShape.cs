@@ -5,7 +5,7 @@ namespace QEService.Feature.Nanoleaf
 {
     public sealed class NanoleafShape : NanoleafProduct
     {
-        public NanoleafShape( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks ) : base( crossControlManager, manager, productInfo, ipcService, callbacks, false )
+        public NanoleafShape( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, QEIPC.Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks ) : base( crossControlManager, manager, productInfo, ipcService, callbacks, false )
         {
         }
     }

@@ -5,7 +5,7 @@ namespace QEService.Feature.Nanoleaf
 {
     public sealed class NanoleafStrip : NanoleafProduct
     {
-        public NanoleafStrip( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks ) : base( crossControlManager, manager, productInfo, ipcService, callbacks, true )
+        public NanoleafStrip( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, QEIPC.Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks ) : base( crossControlManager, manager, productInfo, ipcService, callbacks, true )
         {
         }
     }
