@@ -331,6 +331,12 @@ namespace FeatureRoute
             // For Overlay UI to request specific FRBSFeatureProvider
             private FRBSControlFeature.BSControlProviderType m_ProviderType;
 
+            public FRBSProvider(FRBSControlFeature.BSControlProviderType providerType, FeatureRouteManager manager)
+                : base(manager, FeatureRouteType.TYPE_BS_CONTROL)
+            {
+                m_ProviderType = providerType;
+            }
+
             public void OnValueChanged(float value)
             {
                 m_Value = value;

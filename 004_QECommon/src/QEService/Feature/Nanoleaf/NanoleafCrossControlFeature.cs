@@ -289,10 +289,11 @@ namespace QEService.Feature.Nanoleaf
         }
 
         public sealed class Provider(
-            Func<NANOLEAF_DEVICE_API_INFO> findActiveDevice,
+            FeatureRouteManager crossControlManager,
             NanoleafManager getNanoManager,
+            Func<NANOLEAF_DEVICE_API_INFO> findActiveDevice,
             string productName,
-            MessageOwner messageOwner) : FRProvider, INanoleafCrossControlProvider, IProductFeature
+            MessageOwner messageOwner) : FRProvider(crossControlManager, FeatureRouteType.TYPE_GCL_CONTROL), INanoleafCrossControlProvider, IProductFeature
         {
             // [数据边界] 这里只负责把原始 FFT 转为 32 字节节奏输入和 2 字节 Energy，再交给 NanoleafManager 发送。
             // [默认标签] 默认交叉控制灵敏度 50%。
