@@ -690,7 +690,7 @@ namespace QEService
             }
         }
 
-        public _ValueType GetProperty<_ValueType>( string name, object? pDefaultValue = null )
+        public _ValueType GetProperty<_ValueType>( string name, _ValueType pDefaultValue = default )
         {
             lock ( m_JsonDataLock )
             {
