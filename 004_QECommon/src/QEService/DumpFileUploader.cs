@@ -47,7 +47,7 @@ namespace QEService
         private volatile bool m_bQuit;
 
         private readonly ServiceIPC m_ServiceIPC;
-        private readonly Service m_CrashDumpInfoProp;
+        private readonly CrashDumpInfoProp.Service m_CrashDumpInfoProp;
 
         private int m_SessionID;
         
@@ -63,7 +63,7 @@ namespace QEService
             m_DumpFileInfoProf = new DumpFileInfoProf();
 
             m_ServiceIPC = new ServiceIPC();
-            m_CrashDumpInfoProp = new Service();
+            m_CrashDumpInfoProp = new CrashDumpInfoProp.Service();
             m_scriptFile = Path.Combine(UtilPath.GetCurrentProcessFolder(), "log_dump.bat");
         }
 

@@ -1,4 +1,5 @@
 using QECommon;
+using QECommon.Feature;
 
 using QEDebug;
 

@@ -13,7 +13,7 @@ partial class BSControlManager : IBSFeatureRouteListened, IFeature, IFRBSProvide
 {
     #region 成员变量
 
-    private readonly Service m_BSControlService;
+    private readonly FRBSControlFeature.Service m_BSControlService;
     private readonly FRBSController m_Controler;
     private readonly Classic m_ClassicMode;
     private readonly Radial m_RadialMode;
@@ -42,7 +42,7 @@ partial class BSControlManager : IBSFeatureRouteListened, IFeature, IFRBSProvide
     {
         this.m_OverlayListener = overlayListener;
 
-        this.m_BSControlService = new Service(profile, messageOwner, ipc, this);
+        this.m_BSControlService = new FRBSControlFeature.Service(profile, messageOwner, ipc, this);
         this.m_Controler = new FRBSController(manager, this);
 
         this.m_ClassicMode = new Classic(overlayListener);
