@@ -3,9 +3,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using QECommon;
+using PRODUCT_INFO = QECommon.GameCentricLighting.PRODUCT_INFO;
 using QECommon.GameCentricLighting;
 using static QECommon.GameCentricLighting.ProductManagement;
 using QECommon.Nanoleaf;
+using DeviceStatus = QECommon.GameCentricLighting.DeviceStatus;
 
 namespace QEService.Feature.Nanoleaf
 {

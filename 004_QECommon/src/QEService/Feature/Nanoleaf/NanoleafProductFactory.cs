@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using FeatureRoute;
 using QECommon;
+using PRODUCT_INFO = QECommon.GameCentricLighting.PRODUCT_INFO;
 using QECommon.GameCentricLighting;
 using static QECommon.GameCentricLighting.ProductManagement;
+using DeviceStatus = QECommon.GameCentricLighting.DeviceStatus;
 
 namespace QEService.Feature.Nanoleaf
 {
