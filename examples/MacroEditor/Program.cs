@@ -64,3 +64,6 @@ editor.Type(editor.Editor, "https://example.org/unsaved");
 editor.Back();
 editor.Click(editor.Find<SwitchMacroPopup>(), "Don't save");
 Show($"left the page (on the page: {editor.MainPage.RouterView.CurrentPage != null}), unsaved change dropped");
+
+// The platform closes the window: the app disconnects from the service.
+((IWindow)editor.Window).Destroying();
