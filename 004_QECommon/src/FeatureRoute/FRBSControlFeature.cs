@@ -178,6 +178,7 @@ namespace FeatureRoute
             AUDIO_VOICE_MONITOR = 52,    // * AUDIO_VOICE_MONITOR
             POLAR_PATTERN = 53,          // * AUDIO_POLAR_PATTERN
             FOOTSTEP_SWITCH = 54,        // * FOOTSTEP_SWITCH
+            MUTE_KEY_L_R_EXCHANGE = 55,  // * MUTE_KEY_L_R_EXCHANGE
 
             // Basic Action feature route
             BASIC_LAUNCH_APP = 100,
@@ -330,6 +331,12 @@ namespace FeatureRoute
         {
             // For Overlay UI to request specific FRBSFeatureProvider
             private FRBSControlFeature.BSControlProviderType m_ProviderType;
+
+            public FRBSProvider(FRBSControlFeature.BSControlProviderType providerType, FeatureRouteManager manager)
+                : base(manager, FeatureRouteType.TYPE_BS_CONTROL)
+            {
+                m_ProviderType = providerType;
+            }
 
             public void OnValueChanged(float value)
             {

@@ -1,5 +1,5 @@
 using QECommon;
-using QECommon.UtilEncrypt;
+using static QECommon.UtilEncrypt;
 using QEDebug;
 using System;
 using System.Collections.Generic;

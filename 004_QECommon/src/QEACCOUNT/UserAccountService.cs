@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Text.Json;
 using QEIPC;
+using ServiceIPC = QECommon.ServiceIPC;
 using QECommon;
 using QEDebug;
 using System.Threading.Tasks;

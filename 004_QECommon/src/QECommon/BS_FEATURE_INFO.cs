@@ -19,5 +19,7 @@ namespace QECommon
         public readonly void MarshalValue(ref nint p) => FieldMarshaler.Write(this, ref p);
 
         public readonly BS_FEATURE_INFO UnmarshalValue(ref nint p) => FieldMarshaler.Read<BS_FEATURE_INFO>(ref p);
+
+        public static implicit operator BS_FEATURE_INFO(FEATURE_SELECTION selection) => new() { ProviderType = selection.ProviderType, FeatureID = selection.Feature };
     }
 }

@@ -243,9 +243,9 @@ namespace QECommon
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Register(ServiceIPC ipc, ProfileProperty<_ValueType> prop, IPropListened<_Property, _ValueType> listener,
                 SetResp<_ValueType>? pListener = null, SetResp<_ValueType>? pClientListener = null,
-                in _ValueType defaultValue = default)
+                in _ValueType value = default)
             {
-                m_FuncClientBuffer.Register(ipc, pListener, pClientListener, in defaultValue);
+                m_FuncClientBuffer.Register(ipc, pListener, pClientListener, in value);
                 m_FuncProfile.Register(prop);
                 m_FuncLocalListenedW.Register(listener);
             }

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingAddConnectedDeviceProp : ClientListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingAddConnectedDeviceProp>
+    public class GameCentricLightingAddConnectedDeviceProp : ClientListenedCPPropManaged<GameCentricLighting.PRODUCT_INFO, GameCentricLightingAddConnectedDeviceProp>
     {
         protected const ushort CommandMsgID = 0x4521;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingConnectDeviceAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<PRODUCT_INFO>, GameCentricLightingConnectDeviceAckProp>
+    public class GameCentricLightingConnectDeviceAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<GameCentricLighting.PRODUCT_INFO>, GameCentricLightingConnectDeviceAckProp>
     {
         protected const ushort CommandMsgID = 0x4525;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingConnectDeviceProp : ServiceListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingConnectDeviceProp>
+    public class GameCentricLightingConnectDeviceProp : ServiceListenedCPPropManaged<GameCentricLighting.PRODUCT_INFO, GameCentricLightingConnectDeviceProp>
     {
         protected const ushort CommandMsgID = 0x4524;
 

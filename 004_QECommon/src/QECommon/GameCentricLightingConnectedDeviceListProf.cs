@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class GameCentricLightingConnectedDeviceListProf : ProfileProperty<PRODUCT_INFO[]>
+public class GameCentricLightingConnectedDeviceListProf : ProfileProperty<GameCentricLighting.PRODUCT_INFO[]>
 {
 	public const ushort ID = 137;
 	public const string NAME = "GameCentricLightingConnectedDeviceListProf";

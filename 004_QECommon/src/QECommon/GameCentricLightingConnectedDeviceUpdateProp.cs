@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingConnectedDeviceUpdateProp : ClientListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingConnectedDeviceUpdateProp>
+    public class GameCentricLightingConnectedDeviceUpdateProp : ClientListenedCPPropManaged<GameCentricLighting.PRODUCT_INFO, GameCentricLightingConnectedDeviceUpdateProp>
     {
         protected const ushort CommandMsgID = 0x4523;
 

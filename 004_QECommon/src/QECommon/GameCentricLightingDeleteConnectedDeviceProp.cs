@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingDeleteConnectedDeviceProp : ClientListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingDeleteConnectedDeviceProp>
+    public class GameCentricLightingDeleteConnectedDeviceProp : ClientListenedCPPropManaged<GameCentricLighting.PRODUCT_INFO, GameCentricLightingDeleteConnectedDeviceProp>
     {
         protected const ushort CommandMsgID = 0x4522;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingDisconnectDeviceAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<PRODUCT_INFO>, GameCentricLightingDisconnectDeviceAckProp>
+    public class GameCentricLightingDisconnectDeviceAckProp : ClientListenedCPPropManaged<MANAGED_COMMAND_ACK<GameCentricLighting.PRODUCT_INFO>, GameCentricLightingDisconnectDeviceAckProp>
     {
         protected const ushort CommandMsgID = 0x4527;
 

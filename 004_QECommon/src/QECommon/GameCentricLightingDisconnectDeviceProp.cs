@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingDisconnectDeviceProp : ServiceListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingDisconnectDeviceProp>
+    public class GameCentricLightingDisconnectDeviceProp : ServiceListenedCPPropManaged<GameCentricLighting.PRODUCT_INFO, GameCentricLightingDisconnectDeviceProp>
     {
         protected const ushort CommandMsgID = 0x4526;
 

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class GameCentricLightingNotConnectedDeviceReceivedProp : ClientListenedCPPropManaged<PRODUCT_INFO, GameCentricLightingNotConnectedDeviceReceivedProp>
+    public class GameCentricLightingNotConnectedDeviceReceivedProp : ClientListenedCPPropManaged<GameCentricLighting.PRODUCT_INFO, GameCentricLightingNotConnectedDeviceReceivedProp>
     {
         protected const ushort CommandMsgID = 0x4529;
 

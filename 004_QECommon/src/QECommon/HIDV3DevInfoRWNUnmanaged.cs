@@ -93,12 +93,12 @@ public class HIDV3DevInfoRWNUnmanaged<_ValueType, _Property> where _ValueType : 
 		}
 
 		[MethodImpl( MethodImplOptions.AggressiveInlining )]
-		public void Register( ServiceIPC ipc, HIDV3Device device, SetResp<_ValueType> pListener = null, SetResp<_ValueType> pClientListener = null, in _ValueType defaultValue = default, ushort identifier = 56576, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType> pInputListener = null, Validator<_ValueType> pValidator = null, ILogOutputListener pLogListener = null )
+		public void Register( ServiceIPC ipc, HIDV3Device device, SetResp<_ValueType> pListener = null, SetResp<_ValueType> pClientListener = null, in _ValueType defaultValue = default, ushort identifier = 56576, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType> inputResponse = null, Validator<_ValueType> pValidator = null, ILogOutputListener pLogListener = null )
 		{
 			m_FuncClientBuffer.Register( ipc, pListener, pClientListener, in defaultValue );
 			m_FuncHIDV3SetDevInfo.Register( device, pListener, identifier, bSyncCommand, logInterval );
 			m_FuncHIDV3GetDevInfo.Register( device, identifier, logInterval );
-			m_FuncHIDV3InputDevInfo.Register( device, pInputListener, pValidator, identifier, logInterval, pLogListener );
+			m_FuncHIDV3InputDevInfo.Register( device, inputResponse, pValidator, identifier, logInterval, pLogListener );
 		}
 
 		[MethodImpl( MethodImplOptions.AggressiveInlining )]

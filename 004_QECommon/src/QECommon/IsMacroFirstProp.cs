@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class IsMacroFirstProp : ClientBufferPropUnmanaged<byte, IsMacroFirstProp>
+    public class IsMacroFirstProp : ClientBufferProfilePropUnmanaged<byte, IsMacroFirstProp>
     {
         protected const ushort GetMsgID = 0x5634;
         protected const ushort SetMsgID = 0x5635;

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class MacroItemListProp : ClientBufferRPropManaged<MACRO_ITEM, MacroItemListProp>
+    public class MacroItemListProp : ClientBufferListRPropManaged<MACRO_ITEM, MacroItemListProp>
     {
         protected const ushort GetMsgID = 0x5626;
         protected const ushort NotifyMsgID = 0x5627;

@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class MacroTreeNodeListProf : ProfileProperty<List<MACRO_TREE_NODE>>
+public class MacroTreeNodeListProf : ProfileProperty<MACRO_TREE_NODE[]>
 {
 	public const ushort ID = 163;
 	public const string NAME = "MacroTreeNodeListProf";

@@ -31,14 +31,14 @@ namespace QECommon
         }
 
         [MethodImpl( MethodImplOptions.AggressiveInlining )]
-        public void Register( IProfile profile, in _ValueType defaultValue, OnProfilePropertyChanged< _ValueType >? pOnValueChanged = null, bool bSharedProfile = false, MessageOwner? pMessageOwner = null, bool bForceNotifyProfileDataChanged = true )
+        public void Register( IProfile profile, in _ValueType defaultValue, OnProfilePropertyChanged< _ValueType >? pListener = null, bool bSharedProfile = false, MessageOwner? pMessageOwner = null, bool bForceNotifyProfileDataChanged = true )
         {
             Verify( profile != null );
             Verify( m_pProfile == null );
             Verify( m_pOnValueChanged == null );
 
             m_pProfile = profile;
-            m_pOnValueChanged = pOnValueChanged;
+            m_pOnValueChanged = pListener;
             m_pMessageOwner = pMessageOwner;
             m_bNotifyProfileDataChanged = bForceNotifyProfileDataChanged;
 

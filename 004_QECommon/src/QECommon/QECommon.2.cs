@@ -349,6 +349,8 @@ public enum EqualizerCategoryType : byte
     OVERWATCH_2 = 0x65, // 101           /** EQ for OVERWATCH2 Game */
     ESCAPE_FROM_TARKOV, // 102           /** Eqscape from Tarkov */
     CUSTOM_EQ = 193,     //             /** Equalizer category for the custom equalizer at the C file */
+    EQ_C10 = 194,        //             /** Custom equalizer category of the Q910 products */
+    EQ_C19 = 195,        //             /** Custom equalizer category of the Q350/Q360 products */
     CURRENT_EQ = 0xFF, // 255         /** Equalizer current band category. Default : FLAT // cpp */
     CUSTOM_FOR_HM_SPEC = 0xE6,
     CUSTOM_FOR_AIROHA = 0x67
@@ -390,7 +392,8 @@ public enum MacroActionType
     MOUSE_WHEEL,
     MOUSE_DELAY,
     REDIRECT_URL = 50,
-    REDIRECT_APP
+    REDIRECT_APP,
+    MEDIA_PLAY = MEDIA_PLAY_PAUSE
 }
 
 /// <summary>
@@ -480,6 +483,7 @@ public struct FEATURE_SELECTION
 {
     public FeatureRoute.FRBSControlFeature.BSControlProviderType ProviderType;
     public FeatureRoute.FRBSControlFeature.BSControlFeature Feature;
+    public FeatureRoute.FRBSControlFeature.BSControlFeature FeatureID { readonly get => Feature; set => Feature = value; }
     public Int32 Value;
     public Int32 Index;
 }

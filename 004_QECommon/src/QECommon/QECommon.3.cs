@@ -310,6 +310,10 @@ namespace QECommon
     {
         PRESS = 0,
         ROTATE = 1,
+        OPERATION_START = 2,
+        OPERATION_END = 3,
+        Press = OPERATION_START,
+        Release = OPERATION_END,
     }
 
     public enum OverlayPosition : byte

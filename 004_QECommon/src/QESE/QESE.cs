@@ -588,7 +588,7 @@ namespace QESE
 		{
 			QE.Verify( context != System.IntPtr.Zero );
 
-			AESpectrumEffect pThis = IntPtrToClass<AESpectrumEffect>(context);
+			AESpectrumEffect pThis = ClassConvert.IntPtrToClass<AESpectrumEffect>(context);
 			pThis.m_Callback(spectrum);
 		}
 
@@ -694,7 +694,7 @@ namespace QESE
 		{
 			QE.Verify( context != System.IntPtr.Zero );
 
-			FFTEffect pThis = IntPtrToClass<FFTEffect>(context);
+			FFTEffect pThis = ClassConvert.IntPtrToClass<FFTEffect>(context);
 			pThis.m_Callback( fft );
 		}
 

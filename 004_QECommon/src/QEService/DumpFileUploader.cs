@@ -14,7 +14,7 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using QECommon;
-using QECommon.UtilEncrypt;
+using static QECommon.UtilEncrypt;
 using QEDebug;
 
 

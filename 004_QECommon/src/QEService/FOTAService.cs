@@ -7,6 +7,7 @@ namespace QEService
   using QEDebug;
   using QEHID;
   using QEIPC;
+  using ServiceIPC = QECommon.ServiceIPC;
   using QEQFP;
   using System.IO;
   using System;

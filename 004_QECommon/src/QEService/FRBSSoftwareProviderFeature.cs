@@ -4,6 +4,7 @@ using MessagePack;
 using QECommon;
 using QECommon.Feature;
 using QEDebug;
+using QEMISC;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

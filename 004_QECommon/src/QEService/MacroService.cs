@@ -3,6 +3,7 @@
 using QECommon;
 using QEDebug;
 using QEIPC;
+using ServiceIPC = QECommon.ServiceIPC;
 
 namespace QEService;
 

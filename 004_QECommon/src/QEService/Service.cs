@@ -16,6 +16,7 @@ using static QECommon.QEConfig;
 using QEDebug;
 using QEDUMP;
 using QEIPC;
+using ServiceIPC = QECommon.ServiceIPC;
 using QEMISC;
 using QERC;
 using QESE;

@@ -14,7 +14,7 @@ using System.Runtime.InteropServices.JavaScript;
 using System.Text.Json.Nodes;
 using QECommon;
 using QEACCOUNT;
-using QECommon.UtilEncrypt;
+using static QECommon.UtilEncrypt;
 using QEDebug;
 
 namespace QEService

@@ -30,7 +30,7 @@ class AudioFFTFeature
 
         public bool Start(SEService service)
         {
-            m_pFFTEffect ??= new FFTEffect(HandleFFTChanged);
+            m_pFFTEffect ??= new FFTEffect(HandleFFTChanged, NOTIFY_INTERVAL);
             if (!m_pFFTEffect.Create(service))
             {
                 return false;

@@ -52,7 +52,7 @@ class AudioSpectrumFeature
     {
         public Service()
         {
-            m_AESpectrumEffect = new AESpectrumEffect(OnSpectrumChanged);
+            m_AESpectrumEffect = new AESpectrumEffect(OnSpectrumChanged, NOTIFY_INTERVAL);
             m_NotifyTimer.Interval = NOTIFY_INTERVAL;
             m_NotifyTimer.Elapsed += OnNotify;
         }

@@ -1,4 +1,6 @@
-namespace QECommon.UtilEncrypt
+namespace QECommon
+{
+public static partial class UtilEncrypt
 {
     /// <summary>
     /// Decryption of the protected cloud keys. The key material is not part of this build:
@@ -12,4 +14,5 @@ namespace QECommon.UtilEncrypt
             return false;
         }
     }
+}
 }

@@ -6,7 +6,7 @@ public class GestureControlFeatureService
 {
     public void Register(ServiceIPC serviceIPC, Action<GESTURE_CONTROL_ITEM> SetGestrolControlHIDDelegate)
     {
-        Verify(m_pSetDelegate == null);
+        QEDebug.QE.Verify(m_pSetDelegate == null);
         m_pSetDelegate = SetGestrolControlHIDDelegate;
 
         m_GestureControlGetProp.Register(serviceIPC);

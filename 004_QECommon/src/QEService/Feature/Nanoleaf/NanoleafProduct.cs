@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using QECommon;
+using PRODUCT_INFO = QECommon.GameCentricLighting.PRODUCT_INFO;
 using static QECommon.GameCentricLighting.ProductManagement;
 using QECommon.Nanoleaf;
 using QEIPC;

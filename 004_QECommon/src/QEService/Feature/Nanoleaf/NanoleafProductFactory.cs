@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FeatureRoute;
 using QECommon;
+using PRODUCT_INFO = QECommon.GameCentricLighting.PRODUCT_INFO;
 using QECommon.GameCentricLighting;
 using static QECommon.GameCentricLighting.ProductManagement;
 
