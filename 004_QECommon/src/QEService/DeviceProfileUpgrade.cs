@@ -879,7 +879,7 @@ namespace QEService
       AirohaEqExProfileInfoProf profileInfoAirohaEqEx = new AirohaEqExProfileInfoProf();
       ProfileInfoBaseStationExProf profileInfoBaseStationEx = new ProfileInfoBaseStationExProf();
 
-      Profile profile = new Profile();
+      DeviceProfile profile = new DeviceProfile();
       profileInfo.Register( profile, new ProfileInfo() );
       profileInfoAirohaEqEx.Register( profile, new ProfileInfoAirohaEqEx() );
       profileInfoBaseStationEx.Register( profile, new ProfileInfoBaseStationEx() );

@@ -36,7 +36,7 @@ namespace QEService
         private readonly SemaphoreSlim m_RefreshSem;
         private readonly SemaphoreSlim m_WaitConfigHandle;
 
-        private readonly Profile m_Profile;
+        private readonly DeviceProfile m_Profile;
         private readonly DumpFileInfoProf m_DumpFileInfoProf;
 
         private CancellationTokenSource? m_pCancellationTokenSource;
@@ -59,7 +59,7 @@ namespace QEService
             m_RefreshSem = new SemaphoreSlim(0);
             m_WaitConfigHandle = new SemaphoreSlim(0);
 
-            m_Profile = new Profile();
+            m_Profile = new DeviceProfile();
             m_DumpFileInfoProf = new DumpFileInfoProf();
 
             m_ServiceIPC = new ServiceIPC();

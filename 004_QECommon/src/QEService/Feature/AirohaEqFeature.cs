@@ -5,6 +5,7 @@ using System.Linq;
 using QECommon.Feature;
 using QEDebug;
 using QEAE;
+using QEAPE;
 
 namespace QEService.Feature
 {

@@ -1,3 +1,4 @@
+using FeatureRoute;
 using System;
 using System.Collections.Generic;
 using System.Linq;

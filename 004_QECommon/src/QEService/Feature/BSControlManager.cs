@@ -1,3 +1,4 @@
+using FeatureRoute;
 using static FeatureRoute.FRBSControlFeature;
 using QECommon;
 using QECommon.Feature;

@@ -30,7 +30,7 @@ namespace QEService.Feature {
 
         // Profile + RawProf 模组的持久化。Profile 由本控制器独占启停；
         // RawProf 是数据本体（原始 envelope JSON）。
-        private readonly Profile m_Profile = new Profile();
+        private readonly DeviceProfile m_Profile = new DeviceProfile();
         private readonly GameDetectionCloudConfigProf m_RawProf = new GameDetectionCloudConfigProf();
 
         // Profile 已启动标志（含「无文件时沿用默认 Get() 值」场景）。

@@ -10,7 +10,7 @@ namespace QEService.Feature
     internal class GameDetectionConfigure
     {
         private readonly Func<string> m_ProfilePathProvider;
-        private readonly Profile m_Profile = new Profile();
+        private readonly DeviceProfile m_Profile = new DeviceProfile();
         private readonly IsEnableGameDetectionProf m_IsEnableProf = new IsEnableGameDetectionProf();
         private readonly IsVisibleGameDetectionOverlayProf m_IsOverlayVisibleProf = new IsVisibleGameDetectionOverlayProf();
         private readonly GameListViewTypeProf m_GameListViewTypeProf = new GameListViewTypeProf();

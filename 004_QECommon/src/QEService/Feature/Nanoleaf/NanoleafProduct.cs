@@ -14,7 +14,7 @@ namespace QEService.Feature.Nanoleaf
         private readonly MessageProcessor m_MessageProcessor = new();
         private readonly MessageProcessorLifecycleHelper m_MessageProcessorLifecycleHelper = new();
         private readonly AsyncServiceIPC m_IPC = new( null );
-        private readonly Profile m_Profile = new();
+        private readonly DeviceProfile m_Profile = new();
         private readonly NanoleafAPIInfoProf m_NanoleafAPIInfoProf = new();
         private readonly Service m_IPCService;
         private readonly SafeMessageOwner m_MessageOwner;
