@@ -40,7 +40,7 @@ public class PropsHIDV3Tests
         var ipc = new ServiceIPC();
         var prop = new HIDV3MicMuteProp.Service();
         var inputs = new List<byte>();
-        prop.Register(ipc, device, pInputListener: (in HIDV3_STATE v) => inputs.Add(v.Info));
+        prop.Register(ipc, device, inputResponse: (in HIDV3_STATE v) => inputs.Add(v.Info));
         return (device, prop, ipc, inputs);
     }
 
@@ -83,7 +83,7 @@ public class PropsHIDV3Tests
         var ipc = new ServiceIPC();
         var prop = new HIDV3MicMuteProp.Service();
         var inputs = new System.Collections.Concurrent.BlockingCollection<byte>();
-        prop.Register(ipc, device, pInputListener: (in HIDV3_STATE v) => inputs.Add(v.Info));
+        prop.Register(ipc, device, inputResponse: (in HIDV3_STATE v) => inputs.Add(v.Info));
         prop.Enable();
         try
         {
