@@ -32,13 +32,11 @@ namespace QECommon
 
                 m_pHIDDevice = device;
                 m_Identifier = identifier;
-                device.InitLogInterval(HIDV3Device.HID_V3_HEADER.FormatCommand((ushort)HIDV3Device.HID_V3_ACTION.GET, identifier), m_FeatureID, logInterval);
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Unregister()
             {
-                m_pHIDDevice?.UninitLogInterval(HIDV3Device.HID_V3_HEADER.FormatCommand((ushort)HIDV3Device.HID_V3_ACTION.GET, m_Identifier), m_FeatureID);
                 m_pHIDDevice = null;
             }
 
