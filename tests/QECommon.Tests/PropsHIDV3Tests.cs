@@ -104,4 +104,45 @@ public class PropsHIDV3Tests
             device.CloseSync();
         }
     }
+
+    [Fact]
+    public void ClientGetAsksTheDeviceForItsValue()
+    {
+        string list = Path.Combine(Directory.CreateTempSubdirectory("props").FullName, "devices.txt");
+        File.WriteAllText(list, $"hid 0x03F0 0x0ABC /dev/hid-props-get usagepage=0xFF13 usage=1 v3.{MIC_MUTE_FEATURE}=01\n");
+        Assert.Equal(0, setenv("QE_DEVICE_LIST", list, 1));
+
+        var device = new HIDV3Device();
+        Assert.True(device.OpenSync("/dev/hid-props-get"));
+        var service = new QEIPC.Service();
+        ushort port = 0;
+        Assert.True(service.Create(ref port));
+        var serviceIPC = new ServiceIPC();
+        Assert.True(serviceIPC.Start(service, "QE_PROPS_GET_TEST"));
+        var prop = new HIDV3MicMuteProp.Service();
+        prop.Register(serviceIPC, device);
+        prop.Enable();
+
+        var client = new QEIPC.Client();
+        Assert.True(client.Create(port, "props-get-test", "test"));
+        var clientIPC = new ClientIPC();
+        Assert.True(clientIPC.Start(client, "QE_PROPS_GET_TEST"));
+        try
+        {
+            // the service asks the device (get, then its answer) before it replies
+            var value = new HIDV3_STATE(false);
+            Assert.True(new HIDV3MicMuteProp.Client().GetSync(clientIPC, ref value, 5000));
+            Assert.Equal(1, value.Info);
+        }
+        finally
+        {
+            clientIPC.Stop();
+            client.Destroy();
+            prop.Disable();
+            prop.Unregister(serviceIPC, device);
+            serviceIPC.Stop();
+            service.Destroy();
+            device.CloseSync();
+        }
+    }
 }
