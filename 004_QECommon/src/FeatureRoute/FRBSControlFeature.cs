@@ -178,6 +178,7 @@ namespace FeatureRoute
             AUDIO_VOICE_MONITOR = 52,    // * AUDIO_VOICE_MONITOR
             POLAR_PATTERN = 53,          // * AUDIO_POLAR_PATTERN
             FOOTSTEP_SWITCH = 54,        // * FOOTSTEP_SWITCH
+            MUTE_KEY_L_R_EXCHANGE = 55,  // * MUTE_KEY_L_R_EXCHANGE
 
             // Basic Action feature route
             BASIC_LAUNCH_APP = 100,

@@ -169,18 +169,18 @@ namespace QEService
                   lastTimestamp = new DateTimeOffset( fileInfo.LastWriteTimeUtc ).ToUnixTimeSeconds();
                 }
                 var nameTimestamp = UtilTime.GetLoaclTime();
-                var profilePath = ProfileManager.GetCustomProfilePath( productConfig.Key, profileName );
+                var customProfilePath = ProfileManager.GetCustomProfilePath( productConfig.Key, profileName );
 
                 var legacyProfilePath = GetLegacyProfilePath( currentProfile.Name, instanceID );
                 if ( System.IO.File.Exists( legacyProfilePath ) )
                 {
                   fileInfo = new FileInfo( legacyProfilePath );
                   nameTimestamp = new DateTimeOffset( fileInfo.CreationTimeUtc ).ToUnixTimeSeconds();
-                  if ( ParseProfile( sharedSetting, legacyProfilePath, profilePath, productConfig.Value.Config ) )
+                  if ( ParseProfile( sharedSetting, legacyProfilePath, customProfilePath, productConfig.Value.Config ) )
                   {
                     QEDebug.QE.Verify( ProductDefaultProfile.DEFAULT_SHERA_NAME_LIST.TryGetValue( productConfig.Key, out var sharedNameList ) );
                     QEDebug.QE.Verify( sharedNameList != null );
-                    var sharedProperties = DeviceProfile.LoadData( profilePath, sharedNameList );
+                    var sharedProperties = DeviceProfile.LoadData( customProfilePath, sharedNameList );
                     foreach ( var item in sharedProperties )
                     {
                       if ( !newProfile.ContainsProperty( item.Name ) )
@@ -190,7 +190,7 @@ namespace QEService
                     }
                   }
                 }
-                newProfile.SaveAs( profilePath );
+                newProfile.SaveAs( customProfilePath );
 
                 var isPresetProfile = PresetProfileExist( profileName, out var presetProfile );
                 var profileData = new PROFILE_PRESET_DATA()
@@ -241,7 +241,7 @@ namespace QEService
             if ( currentProducdDefaultProfile.Name == newProfileName )
               continue;
 
-            var profilePath = ProfileManager.GetCustomProfilePath( productConfig.Key, newProfileName );
+            var customProfilePath = ProfileManager.GetCustomProfilePath( productConfig.Key, newProfileName );
             var legacyProfilePath = GetLegacyProfilePath( profile.Name, instanceID );
 
             var productConfig_ = productConfig.Value.Config;
@@ -253,9 +253,9 @@ namespace QEService
               createdTimestamp = new DateTimeOffset( fileInfo.CreationTimeUtc ).ToUnixTimeSeconds();
               lastTimestamp = new DateTimeOffset( fileInfo.LastWriteTimeUtc ).ToUnixTimeSeconds();
             }
-            if ( !ParseProfile( sharedSetting, legacyProfilePath, profilePath, productConfig_ ) )
+            if ( !ParseProfile( sharedSetting, legacyProfilePath, customProfilePath, productConfig_ ) )
             {
-              QEDebug.Log.Warning( $"[ProfileUpgrade] Parse profile failed. Profile=" + profilePath );
+              QEDebug.Log.Warning( $"[ProfileUpgrade] Parse profile failed. Profile=" + customProfilePath );
               continue;
             }
 

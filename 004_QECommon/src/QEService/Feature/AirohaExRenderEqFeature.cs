@@ -357,7 +357,7 @@ namespace QEService.Feature
                 var addIndex = (FeatureRoute.FRBSControlFeature.BSFeatureSwitch)(value >= 0 ? 1 : 0);
                 switch( addIndex )
                 {
-                    case FeatureRoute.FRBSControlFeature.BSFeatureSwitch.PREV:
+                    case FeatureRoute.FRBSControlFeature.BSFeatureSwitch.PREVIOUS:
                         {
                             currentIndex--;
                         }

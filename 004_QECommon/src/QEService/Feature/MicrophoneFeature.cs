@@ -1579,6 +1579,16 @@ namespace QEService.Feature
       public class HIDV1:
       FeatureTemplate.ReadWriteNotifyProfileHIDV1Service<byte, AudioVoiceBalanceProf, AudioVoiceBalanceProp, AudioVoiceBalanceProp.Service, HIDV1GameChatBalanceProp, HIDV1GameChatBalanceProp.Service>
       {
+        public HIDV1( IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, ServiceIPC ipc, HIDV1Device hid,
+          CaptureSessionFeature captureSessionFeature, GetAudioVoiceMonitorColorsDelegate getAudioVoiceMonitorColors,
+          int hidLength = 0, byte defaultValue = 0, FeatureRoute.FRBSControlFeature.FRBSProvider crossControlProvider = null ) :
+          base( profile, messageOwner, ipc, hid, hidLength, defaultValue, pProvider: crossControlProvider, featureID: BSControlFeature.AUDIO_VOICE_MONITOR )
+        {
+          m_RCDevice = rcDevice;
+          m_CaptureSessionFeature = captureSessionFeature;
+          m_GetAudioVoiceMonitorColors = getAudioVoiceMonitorColors;
+        }
+
         public override bool Register()
         {
           if( !base.Register() )
@@ -1817,6 +1827,14 @@ namespace QEService.Feature
       public class HIDV1:
         FeatureTemplate.ReadWriteNotifyProfileHIDV1Service<POLAR_PATTERN, PolarPatternProf, PolarPatternProp, PolarPatternProp.Service, HIDV1PolarPatternProp, HIDV1PolarPatternProp.Service>
       {
+        public HIDV1( IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, ServiceIPC ipc, HIDV1Device hid, Flag flag, FeatureRoute.FRBSControlFeature.FRBSProvider pProvider = null ) :
+          base( profile, messageOwner, ipc, hid, pProvider: pProvider, featureID: BSControlFeature.POLAR_PATTERN )
+        {
+          m_RCDevice = rcDevice;
+          m_Flag = flag;
+          m_SupportedPatterns = BuildSupportedPatterns( flag );
+        }
+
         public override void OnProfileStarted()
         {
           base.OnProfileStarted();
