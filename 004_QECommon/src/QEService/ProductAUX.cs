@@ -258,13 +258,13 @@ namespace QEService
             {
                 if (!string.IsNullOrEmpty(m_CaptureDeviceID))
                 {
-                    StopAudioFeature(m_CaptureDeviceID, isCapture: true);
+                    StopAudioFeature(m_CaptureDeviceID, bCapture: true);
                     m_CaptureDeviceID = string.Empty;
                 }
 
                 if (!string.IsNullOrEmpty(m_RenderDeviceID))
                 {
-                    StopAudioFeature(m_RenderDeviceID, isCapture: false);
+                    StopAudioFeature(m_RenderDeviceID, bCapture: false);
                     m_RenderDeviceID = string.Empty;
                 }
             }
@@ -326,7 +326,7 @@ namespace QEService
                     QE.Verify(m_ProductManager != null);
                     QE.Verify(info.pRenderID != string.Empty);
                     m_RenderDeviceID = info.pRenderID;
-                    StartAudioFeature(info.pRenderID, isCapture: false);
+                    StartAudioFeature(info.pRenderID, bCapture: false);
                     SetSpecialEq(m_AUXBindStatusV2Prof.Get().Type);
                 }
                 if (info.pCaptureID != null)
@@ -334,7 +334,7 @@ namespace QEService
                     QE.Verify(m_ProductManager != null);
                     QE.Verify(info.pCaptureID != string.Empty);
                     m_CaptureDeviceID = info.pCaptureID;
-                    StartAudioFeature(info.pCaptureID, isCapture: true);
+                    StartAudioFeature(info.pCaptureID, bCapture: true);
                 }
                 m_RCDeviceCreateAndActivateFeature.Activate(
                         Feature.RCDevice.GetAuxCategory(AUXBindStatus.Type),

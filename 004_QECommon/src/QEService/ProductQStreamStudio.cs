@@ -139,7 +139,7 @@ namespace QEService
                     m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice,
                     LightDefaultPresets.QSTUDIO_DEFAULT_LIGHTING_PRESETS,
                     LightDefaultPresets.QSTUDIO_DEFAULT_LIGHTING_PRESET, LIGHT_SEND_INTERVAL_MS);
-                FactoryReset factoryReset = new FactoryReset.HIDV1(m_IPC, m_HID)
+                FactoryReset.HIDV1 factoryReset = new FactoryReset.HIDV1(m_IPC, m_HID)
                 {
                     OnPreFactoryReset = () =>
                     {
@@ -148,7 +148,7 @@ namespace QEService
                         m_Profile.RestoreFactorySetting();
                     }
                 };
-                AudioVoiceBalance audioVoiceBalance = new AudioVoiceBalance.HIDV1(
+                AudioVoiceBalance.HIDV1 audioVoiceBalance = new AudioVoiceBalance.HIDV1(
                     m_Profile, m_MessageOwner, rcDevice, m_IPC, m_HID,
                     captureAudioDevice, lighting.GetAudioVoiceMonitorColors,
                     HID_LENGTH, defaultValue: 8,

@@ -125,7 +125,7 @@ namespace QEService
                     m_BSCrossControlProvider);
                 CaptureSessionFeature captureAudioDevice = new CaptureSessionFeature();
                 RenderSessionFeature renderAudioDevice = new RenderSessionFeature();
-                FactoryReset factoryReset = new FactoryReset.HIDV1(m_IPC, m_HID)
+                FactoryReset.HIDV1 factoryReset = new FactoryReset.HIDV1(m_IPC, m_HID)
                 {
                     OnPreFactoryReset = () =>
                     {

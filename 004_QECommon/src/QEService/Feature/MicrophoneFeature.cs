@@ -316,9 +316,9 @@ namespace QEService.Feature
             CaptureSessionFeature captureSessionFeature, 
             bool bSoundCardSyncWithDevice = true,
             int hidLength = 0, 
-            SetResp<byte> pListener = null, 
-            FeatureRoute.FRBSControlFeature.FRBSProvider pProvider = null ) :
-            base( profile, messageOwner, ipc, hid, hidLength, 1, null, pListener, pProvider, BSControlFeature.CAPTURE_MIC_ON_OFF )
+            SetResp<byte> onChanged = null, 
+            FeatureRoute.FRBSControlFeature.FRBSProvider crossControlProvider = null ) :
+            base( profile, messageOwner, ipc, hid, hidLength, 1, null, onChanged, crossControlProvider, BSControlFeature.CAPTURE_MIC_ON_OFF )
           {
             m_CaptureSessionFeature = captureSessionFeature;
             m_RCDevice = rcDevice;
@@ -931,8 +931,9 @@ namespace QEService.Feature
         public event Action<bool> AssociationChanged;
         public event Action<bool> OnSideToneEnabledChanged;
 
-        public HIDV1( ServiceIPC ipc, HIDV1Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, int hidLength = 0 ) :
-          base( profile, messageOwner, ipc, hid, hidLength, featureID: BSControlFeature.SIDETONE_CONTROL )
+        public HIDV1( ServiceIPC ipc, HIDV1Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, int hidLength = 0,
+          FeatureRoute.FRBSControlFeature.FRBSProvider crossControlProvider = null ) :
+          base( profile, messageOwner, ipc, hid, hidLength, pProvider: crossControlProvider, featureID: BSControlFeature.SIDETONE_CONTROL )
         {
           m_RCDevice = rcDevice;
           m_MicTestRunningProp = new MicTestRunningProp.Service();
@@ -2041,10 +2042,10 @@ namespace QEService.Feature
           CaptureSessionFeature captureSessionFeature, 
           float defaultValue = DEFAULT_SCALE,
           SetResp<float> pListener = null,
-          FeatureRoute.FRBSControlFeature.FRBSProvider pProvider = null,
+          FeatureRoute.FRBSControlFeature.FRBSProvider crossControlProvider = null,
           bool bMonitorSystemMute = true,
-          Action<bool> pAssociation = null) : 
-          base( BSControlFeature.CAPTURE_MIC_GAIN, pProvider )
+          Action<bool> onResetGainCallback = null) : 
+          base( BSControlFeature.CAPTURE_MIC_GAIN, crossControlProvider )
         {
           m_Profile = profile;
           m_MessageOwner = messageOwner;
@@ -2053,7 +2054,7 @@ namespace QEService.Feature
           m_DefaultValue = defaultValue;
           m_SyncVolume = pListener;
           m_bMonitorSystemMute = bMonitorSystemMute;
-          m_Association = pAssociation;
+          m_Association = onResetGainCallback;
           m_MicDeviceVolumeProf = new MicDeviceVolumeProf();
         }
 
