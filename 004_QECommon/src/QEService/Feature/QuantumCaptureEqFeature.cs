@@ -226,10 +226,10 @@ namespace QEService.Feature
                 var currentIndex = (bDirectSwitch || !IsDelayRunning()) ? new List<string>(eqList).IndexOf(name) : m_DelayActionValue;
                 QEDebug.QE.Verify(currentIndex >= 0);
 
-                var operation = (value >= 0) ? BSFeatureSwitch.NEXT : BSFeatureSwitch.PREV;
+                var operation = (value >= 0) ? BSFeatureSwitch.NEXT : BSFeatureSwitch.PREVIOUS;
                 switch (operation)
                 {
-                    case BSFeatureSwitch.PREV:
+                    case BSFeatureSwitch.PREVIOUS:
                         --currentIndex;
                         break;
                     case BSFeatureSwitch.NEXT:
