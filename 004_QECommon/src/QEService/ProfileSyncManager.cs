@@ -168,7 +168,7 @@ namespace QEService
             return requestETagDiffrentResult!.Value.LastSyncTime;
         }
 
-        public async void GetCloudUserProfile(bool bAuto, SyncProfileMergeType type = SyncProfileMergeType.MERGE)
+        public async void GetCloudUserProfile(bool bAuto = false, SyncProfileMergeType type = SyncProfileMergeType.MERGE)
         {
             QEDebug.Log.Info($"[UserProfile] GetCloudUserProfile - bAuto: {bAuto}, type: {type}.");
 
