@@ -443,6 +443,12 @@ namespace QEService.Feature
             {
                 private RCDevice m_Device;
 
+                public HIDV3(ServiceIPC ipc, HIDV3Device hid, RCDevice rcDevice)
+                    : base(ipc, hid, new HIDV3_FEATURE_RAW_DATA(new byte[3]))
+                {
+                    m_Device = rcDevice;
+                }
+
                 public override bool Register()
                 {
                     if (!base.Register())
@@ -1077,6 +1083,14 @@ namespace QEService.Feature
                 private PowerFeature.SystemPowerWakupMonitor m_SystemPowerWakupMonitor;
 
                 private Action<bool> m_pListener;
+
+                public HIDV3(ServiceIPC ipc, HIDV3Device hid, MessageOwner messageOwner, PowerFeature.SystemPowerWakupMonitor systemPowerWakupMonitor,
+                    SetResp<HIDV3_CONNECTION_STATUS> pListener = null)
+                    : base(ipc, hid, pListener == null ? null : [pListener])
+                {
+                    m_MessageOwner = messageOwner;
+                    m_SystemPowerWakupMonitor = systemPowerWakupMonitor;
+                }
 
                 public override bool Register()
                 {
