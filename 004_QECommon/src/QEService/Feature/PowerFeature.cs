@@ -96,6 +96,28 @@ namespace QEService.Feature
                         )
                 { }
             }
+
+            public class HIDV3 :
+                FeatureTemplate.ReadWriteHIDV3Service<
+                    HIDV3_AUTO_POWER_OFF,
+                    HIDV3AutoPowerOffProf,
+                    HIDV3AutoPowerOffProp,
+                    HIDV3AutoPowerOffProp.Service>
+            {
+                public HIDV3(
+                    ServiceIPC ipc,
+                    HIDV3Device hid,
+                    IProfile profile,
+                    MessageOwner messageOwner
+                    ) :
+                    base(
+                        ipc,
+                        hid,
+                        profile,
+                        messageOwner
+                        )
+                { }
+            }
         }
 
         public class State
