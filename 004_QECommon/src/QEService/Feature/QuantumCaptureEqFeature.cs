@@ -191,8 +191,7 @@ namespace QEService.Feature
 
             public override void OnFeatureRouteAction(int value, bool bAction)
             {
-                var logger = QEDebug.Log;
-                logger.Info("OnFeatureRouteAction");
+                QEDebug.Log.Info("OnFeatureRouteAction");
 
                 var list = m_EqPresetFeature.GetEQPresetDisplayList();
                 var eqList = list.Select(preset => preset.Name);
