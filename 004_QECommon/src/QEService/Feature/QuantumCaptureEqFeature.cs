@@ -27,15 +27,15 @@ namespace QEService.Feature
             private readonly uint                           m_BandCount;
             private readonly float[]                        m_BandData;
             private int m_DelayActionValue = 0;
-            public Service(ServiceIPC ipc, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, SEService seService, EQUALIZER_PRESET_DATA[] defaultPresets, STRING currentPreset, FRBSProvider? pProvider = null) : base(FeatureRoute.FRBSControlFeature.BSControlFeature.CAPTURE_EQ_SWITCH, pProvider)
+            public Service(ServiceIPC ipc, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, SEService seService, EQUALIZER_PRESET_DATA[] productSpecificEqDefaultPresets, STRING productSpecificDefaultPreset, FRBSProvider? provider = null) : base(FeatureRoute.FRBSControlFeature.BSControlFeature.CAPTURE_EQ_SWITCH, provider)
             {
                 this.m_ServiceIPC = ipc;
                 this.m_ServiceProfile = profile;
                 this.m_ServiceMessageOwner = messageOwner;
                 this.m_RCDevice = rcDevice;
                 this.m_SEService = seService;
-                this.m_DefaultPresets = defaultPresets;
-                this.m_DefaultCurrPreset = currentPreset;
+                this.m_DefaultPresets = productSpecificEqDefaultPresets;
+                this.m_DefaultCurrPreset = productSpecificDefaultPreset;
 
                 m_EqPresetFeature = new CaptureEqPresetFeature.Service();
                 m_IsEffectEnableProp = new CaptureEqEffectEnableProp.Service();
