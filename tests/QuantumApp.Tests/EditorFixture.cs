@@ -7,7 +7,7 @@ using QECommon;
 namespace QuantumApp.Tests;
 
 /// <summary>
-/// Runs the service as its own process (its build output beside this one's), then the app with its
+/// Runs the service as its own process (from its build output, which the solution builds), then the app with its
 /// macro page open, connected to it.
 /// </summary>
 public sealed class EditorFixture : IDisposable, IConfigListener
