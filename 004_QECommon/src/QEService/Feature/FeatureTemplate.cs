@@ -115,8 +115,8 @@ namespace QEService.Feature
         public class ReadWriteUmanagedService<_ValueType, _ProfileProperty, _Property, _PropertyService> : IFeature
           where _ValueType : unmanaged
           where _ProfileProperty : ProfileProperty<_ValueType>, new()
-          where _Property : ReadWritePropUnmanaged<_ValueType, _Property>
-          where _PropertyService : ReadWritePropUnmanaged<_ValueType, _Property>.BaseService, new()
+          where _Property : ClientBufferPropUnmanaged<_ValueType, _Property>
+          where _PropertyService : ClientBufferPropUnmanaged<_ValueType, _Property>.BaseService, new()
         {
             readonly _PropertyService m_PropertyService;
             ServiceIPC m_IPC;
@@ -165,8 +165,8 @@ namespace QEService.Feature
         public class ReadWriteManagedService<_ValueType, _ProfileProperty, _Property, _PropertyService> : IFeature
           where _ValueType : struct
           where _ProfileProperty : ProfileProperty<_ValueType>, new()
-          where _Property : ReadWritePropManaged<_ValueType, _Property>
-          where _PropertyService : ReadWritePropManaged<_ValueType, _Property>.BaseService, new()
+          where _Property : ClientBufferPropManaged<_ValueType, _Property>
+          where _PropertyService : ClientBufferPropManaged<_ValueType, _Property>.BaseService, new()
         {
             readonly _PropertyService m_PropertyService;
             ServiceIPC m_IPC;
