@@ -44,6 +44,9 @@ void *QESECreateFFT(void *sp, void *context, void *callback, uint32_t interval, 
     return callback && bandCount ? create(8, sp) : NULL;
 }
 
+void *QESECreateAELimiter(void *sp, const void *info) { return info ? create(9, sp) : NULL; }
+void *QESECreateAEFootStep(void *sp, const void *info) { return info ? create(10, sp) : NULL; }
+
 int QESEEnableEffect(void *processor, int bEnabled) { if (!processor) return 0; ((EFFECT *)processor)->enabled = bEnabled != 0; return 1; }
 int QESESetEffectParam(void *processor, int paramID, void *value) { (void)paramID; if (!processor || !value) return 0; ((EFFECT *)processor)->params++; return 1; }
 void QESEDestroySoundEffect(void *processor) { free(processor); }
