@@ -1,49 +1,78 @@
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace QECommon
 {
     /// <summary>
-    /// Hashes and checksums of files, texts and firmware packages.
+    /// Checksums and hashes of files and texts, and the decryption of the protected cloud keys.
     /// </summary>
-    public static partial class UtilEncrypt
+    public static class UtilEncrypt
     {
-        public static string ComputeSHA256(string filePath)
+        private static readonly uint[] s_CRC32Table = CreateCRC32Table();
+
+        public static string ComputeSHA256(string path)
         {
-            using FileStream stream = File.OpenRead(filePath);
-            return Convert.ToHexStringLower(SHA256.HashData(stream));
+            using FileStream stream = File.OpenRead(path);
+            return Convert.ToHexString(SHA256.HashData(stream));
         }
 
         public static string TextSHA256(string text)
         {
-            return Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
         }
 
-        // CRC-32 (IEEE 802.3, reflected 0xEDB88320)
-        public static uint CRC32(byte[] data, int offset, int length)
+        /// <summary>CRC-32 (reflected polynomial 0xEDB88320) of size bytes from offset.</summary>
+        public static uint CRC32(byte[] content, int offset, int size)
         {
             uint crc = 0xFFFFFFFF;
-            for (int i = offset; i < offset + length; i++)
+            for (int i = offset; i < offset + size; i++)
             {
-                crc ^= data[i];
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                crc = (crc >> 8) ^ s_CRC32Table[(crc ^ content[i]) & 0xFF];
             }
             return ~crc;
         }
 
-        // CRC-16 (reflected 0xA001)
-        public static ushort CRC16(byte[] data, int offset, int length)
+        /// <summary>CRC-16/CCITT (polynomial 0x1021, initial value 0xFFFF) of size bytes from offset.</summary>
+        public static ushort CRC16(byte[] content, int offset, int size)
         {
-            ushort crc = 0;
-            for (int i = offset; i < offset + length; i++)
+            ushort crc = 0xFFFF;
+            for (int i = offset; i < offset + size; i++)
             {
-                crc ^= data[i];
+                crc ^= (ushort)(content[i] << 8);
                 for (int bit = 0; bit < 8; bit++)
-                    crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1);
+                {
+                    crc = (crc & 0x8000) != 0 ? (ushort)((crc << 1) ^ 0x1021) : (ushort)(crc << 1);
+                }
             }
             return crc;
+        }
+
+        private static uint[] CreateCRC32Table()
+        {
+            uint[] table = new uint[256];
+            for (uint i = 0; i < 256; i++)
+            {
+                uint crc = i;
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                }
+                table[i] = crc;
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// Decryption of the protected cloud keys. The key material is not part of this build:
+        /// every value stays protected, Decrypt reports failure and the callers take their own error path.
+        /// </summary>
+        public static class AesEncryption
+        {
+            public static bool Decrypt(string encrypted, out string value)
+            {
+                value = string.Empty;
+                return false;
+            }
         }
     }
 }

@@ -1,7 +1,7 @@
 using QECommon;
+using QECommon.Feature;
 
 using QEDebug;
-using QEFOTA;
 
 using QEQFP;
 using QEService.Feature;
@@ -34,6 +34,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using QECommon.FOTA;
+using AEMicDSPFeature = QEService.Feature.AudioFeature.AEMicDSPFeature;
 
 namespace QEService
 {
