@@ -1733,6 +1733,14 @@ namespace QEService.Feature
             readonly protected ServiceIPC m_IPC;
             readonly protected MessageOwner m_MessageOwner;
 
+            // Writes go to the device at once: no delay is applied.
+            public const int DelayDurationMilliseconds = 0;
+
+            public ReadWriteHIDV3Service(IProfile profile, MessageOwner messageOwner, ServiceIPC ipc, HIDV3Device hid, int delayTime, SetResp<_ValueType>[] pListeners, BSControlFeature featureID)
+                : this(ipc, hid, profile, messageOwner, default, null, (SetResp<_ValueType>)Delegate.Combine(pListeners), false, null, featureID)
+            {
+            }
+
             public ReadWriteHIDV3Service(ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, _ValueType defaultValue = default,
                                          Validator<_ValueType> pValidator = null, SetResp<_ValueType> pListener = null, bool bSyncCommand = false, FRBSProvider pProvider = null, BSControlFeature featureID = BSControlFeature.NONE)
                 : base(featureID, pProvider)
