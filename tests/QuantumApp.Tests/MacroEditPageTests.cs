@@ -133,7 +133,10 @@ public class MacroEditPageTests : IClassFixture<EditorFixture>
         Editor.Type(Editor.Editor, "https://example.org/switch");
 
         Editor.Tap(Editor.Row(first));
+        Editor.Click(Editor.Find<SwitchMacroPopup>(), "Cancel");
         Assert.Equal(name, ViewModel.MacrosData.Single(m => m.Name == ViewModel.SelectedMacroName).DisplayName);
+
+        Editor.Tap(Editor.Row(first));
         Editor.Click(Editor.Find<SwitchMacroPopup>(), "Save");
 
         Assert.Equal(first, ViewModel.MacrosData.Single(m => m.Name == ViewModel.SelectedMacroName).DisplayName);
