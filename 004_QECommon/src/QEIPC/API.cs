@@ -39,7 +39,6 @@ namespace QEIPC
     {
         public const int HM_TRUE = 1;
         public const int HM_FALSE = 0;
-        public const uint INVALID_ID = 0xFFFFFFFF;
 
         private const string DLL_NAME = "IPC";
 
