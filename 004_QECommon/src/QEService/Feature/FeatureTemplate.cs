@@ -115,8 +115,8 @@ namespace QEService.Feature
         public class ReadWriteUmanagedService<_ValueType, _ProfileProperty, _Property, _PropertyService> : IFeature
           where _ValueType : unmanaged
           where _ProfileProperty : ProfileProperty<_ValueType>, new()
-          where _Property : ReadWritePropUnmanaged<_ValueType, _Property>
-          where _PropertyService : ReadWritePropUnmanaged<_ValueType, _Property>.BaseService, new()
+          where _Property : ClientBufferPropUnmanaged<_ValueType, _Property>
+          where _PropertyService : ClientBufferPropUnmanaged<_ValueType, _Property>.BaseService, new()
         {
             readonly _PropertyService m_PropertyService;
             ServiceIPC m_IPC;
@@ -165,8 +165,8 @@ namespace QEService.Feature
         public class ReadWriteManagedService<_ValueType, _ProfileProperty, _Property, _PropertyService> : IFeature
           where _ValueType : struct
           where _ProfileProperty : ProfileProperty<_ValueType>, new()
-          where _Property : ReadWritePropManaged<_ValueType, _Property>
-          where _PropertyService : ReadWritePropManaged<_ValueType, _Property>.BaseService, new()
+          where _Property : ClientBufferPropManaged<_ValueType, _Property>
+          where _PropertyService : ClientBufferPropManaged<_ValueType, _Property>.BaseService, new()
         {
             readonly _PropertyService m_PropertyService;
             ServiceIPC m_IPC;
@@ -1732,6 +1732,14 @@ namespace QEService.Feature
             readonly protected _ProfileProperty m_ProfileProperty;
             readonly protected ServiceIPC m_IPC;
             readonly protected MessageOwner m_MessageOwner;
+
+            // Writes go to the device at once: no delay is applied.
+            public const int DelayDurationMilliseconds = 0;
+
+            public ReadWriteHIDV3Service(IProfile profile, MessageOwner messageOwner, ServiceIPC ipc, HIDV3Device hid, int delayTime, SetResp<_ValueType>[] pListeners, BSControlFeature featureID)
+                : this(ipc, hid, profile, messageOwner, default, null, (SetResp<_ValueType>)Delegate.Combine(pListeners), false, null, featureID)
+            {
+            }
 
             public ReadWriteHIDV3Service(ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, _ValueType defaultValue = default,
                                          Validator<_ValueType> pValidator = null, SetResp<_ValueType> pListener = null, bool bSyncCommand = false, FRBSProvider pProvider = null, BSControlFeature featureID = BSControlFeature.NONE)
