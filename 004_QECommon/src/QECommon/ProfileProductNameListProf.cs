@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class ProfileProductNameListProf : ProfileProperty<int>
+public class ProfileProductNameListProf : ProfileProperty<string[]>
 {
 	public const ushort ID = 195;
 	public const string NAME = "ProfileProductNameListProf";
