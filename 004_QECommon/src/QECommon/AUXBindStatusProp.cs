@@ -11,9 +11,31 @@ namespace QECommon
             public Client() : base(SetMsgID, GetMsgID, GetRespMsgID) { }
         }
 
-        public class Service : BaseService
+        /// <summary>
+        /// The client's set and get reach the product that serves the binding.
+        /// </summary>
+        public class Service
         {
-            public Service() : base(SetMsgID, GetMsgID, GetRespMsgID) { }
+            private readonly FuncClientManaged<AUX_BIND, AUXBindStatusProp>.Service m_FuncClient = new(SetMsgID, GetMsgID, GetRespMsgID);
+            private readonly FuncService<AUX_BIND, AUXBindStatusProp>.Service m_FuncService = new();
+
+            public Service()
+            {
+                m_FuncClient.BindSet(m_FuncService.Set);
+                m_FuncClient.BindGet(m_FuncService.Get);
+            }
+
+            public void Register(ServiceIPC ipc, IPropService<AUXBindStatusProp, AUX_BIND> service)
+            {
+                m_FuncService.Register(service);
+                m_FuncClient.Register(ipc);
+            }
+
+            public void Unregister(ServiceIPC ipc)
+            {
+                m_FuncService.Unregister();
+                m_FuncClient.Unregister(ipc);
+            }
         }
     }
 }
