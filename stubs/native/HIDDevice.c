@@ -117,7 +117,13 @@ static void on_changed(const DL_ENTRY *e, int arrived)
     pthread_mutex_lock(&g_lock);
     HID_STATE *s = state_of(e->path, 1);
     if (s) {
-        if (arrived && !s->entry.kind[0]) { s->entry = *e; preload(s); }
+        /* a device that comes back as it was listed keeps what was written to it; another listing starts anew */
+        if (arrived && (!s->entry.kind[0] || strcmp(s->entry.attrs, e->attrs) || s->entry.vid != e->vid || s->entry.pid != e->pid)) {
+            for (int i = 0; i < s->count; i++) free(s->items[i].data);
+            s->count = 0;
+            s->entry = *e;
+            preload(s);
+        }
         s->present = arrived;
     }
     pthread_mutex_unlock(&g_lock);
