@@ -16,6 +16,11 @@ namespace QECommon
             return Convert.ToHexString(SHA256.HashData(stream));
         }
 
+        public static string ComputeSHA256(this byte[] content)
+        {
+            return Convert.ToHexString(SHA256.HashData(content));
+        }
+
         public static string TextSHA256(string text)
         {
             return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));

@@ -1104,6 +1104,11 @@ namespace QESUI
 				return ClassConvert.IntPtrToClass<_BindClass>( API.QESUIGetObjectContext( hOject ) );
 			}
 
+			protected _BindClass? AddObject<_BindClass>() where _BindClass : SUIClass<_BindClass>, new()
+			{
+				return AddObject( SUIClass<_BindClass>.ID );
+			}
+
 			protected void RemoveObject<_BindClass>( SUIClass<_BindClass> obj ) where _BindClass : SUIClass<_BindClass>, new()
 			{
 				Verify( m_hState != IntPtr.Zero );
@@ -1264,6 +1269,12 @@ namespace QESUI
 				}
 				placer.Resource = obj.GetGraphResource();
 				return placer;
+			}
+
+			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
+			protected SUILocator? AddLocator<_BindClass>() where _BindClass : SUIClass<_BindClass>, new()
+			{
+				return AddLocator( SUIClass<_BindClass>.ID );
 			}
 
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
@@ -1726,7 +1737,7 @@ namespace QESUI
 		};
 
 		// States entered without a parameter
-		public class SUIState<_State> : SUIState<_State, EmptyParam> where _State : SUIState<_State>, new()
+		public class SUIState<_State> : SUIState<_State, EmptyParam> where _State : SUIState<_State, EmptyParam>, new()
 		{
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
 			new protected static bool Register( SUIEngine engine, string name )
@@ -1741,7 +1752,7 @@ namespace QESUI
 			}
 		};
 
-		public class SUIConstructState<_State> : SUIConstructState<_State, EmptyParam> where _State : SUIConstructState<_State>, new()
+		public class SUIConstructState<_State> : SUIConstructState<_State, EmptyParam> where _State : SUIConstructState<_State, EmptyParam>, new()
 		{
 			[ MethodImpl( MethodImplOptions.AggressiveInlining ) ]
 			private static bool Register( SUIEngine engine, string name )

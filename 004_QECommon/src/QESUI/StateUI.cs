@@ -517,6 +517,11 @@ namespace QESUI
             this.B = (byte)(argb & 0xFF);
         }
 
+        public static implicit operator SUICOLOR((int R, int G, int B) color)
+        {
+            return new SUICOLOR((byte)color.R, (byte)color.G, (byte)color.B);
+        }
+
         public SUICOLOR WithAlpha(byte alpha)
         {
             return new SUICOLOR(alpha, R, G, B);

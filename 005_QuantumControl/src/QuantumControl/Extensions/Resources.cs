@@ -29,7 +29,7 @@ namespace QuantumControl.Extensions
 
             public string RadialProductIcon;
             public FEATURE_INFO(FRBSControlFeature.BSControlProviderType type, FRBSControlFeature.BSControlFeature feature,
-                string? customIcon, string? titleName, string? displayName, string? extendedName, bool bIsLoop = false)
+                string? customIcon, string? titleName = null, string? displayName = null, string? extendedName = null, bool bIsLoop = false)
             {
                 ProviderType = type;
                 Feature = feature;

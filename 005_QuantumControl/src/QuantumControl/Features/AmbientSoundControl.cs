@@ -106,33 +106,33 @@ namespace QuantumControl.Features
                 }
 
                 var animation = new MULTI_ANIMATION_FLOAT(
-                    from: 0,
-                    to: 0,
-                    items: new List<ANIMATION_ITEM_FLOAT>
+                    0,
+                    0,
+                    new List<ANIMATION_ITEM_FLOAT>
                     {
                             new ANIMATION_ITEM_FLOAT(
-                                to: 0.6f,
-                                ratio: 0.1f),
+                                0.6f,
+                                0.1f),
                             new ANIMATION_ITEM_FLOAT(
-                               to:0.6f,
-                               ratio: 0.2f),
+                               0.6f,
+                               0.2f),
                             new ANIMATION_ITEM_FLOAT(
-                                to: 1f,
-                                ratio: 0.4f),
+                                1f,
+                                0.4f),
                             new ANIMATION_ITEM_FLOAT(
-                                to: 0.6f,
-                                ratio: 0.6f),
+                                0.6f,
+                                0.6f),
                             new ANIMATION_ITEM_FLOAT(
-                                to: 1f,
-                                ratio: 0.8f),
+                                1f,
+                                0.8f),
                             new ANIMATION_ITEM_FLOAT(
-                                to: 0.6f,
-                                ratio: 1f),
+                                0.6f,
+                                1f),
                     });
                 associationImage.TriggerTransparencyAnimation(
-                    animation: animation,
-                    from: 60,
-                    millisecond: 1000);
+                    animation,
+                    60,
+                    1000);
                 associationLocator.X = 180f;
                 associationLocator.Y = 89f;
                 associationLocator.Resource = associationImage.GetGraphResource();
@@ -488,16 +488,16 @@ namespace QuantumControl.Features
                     }
 
                     var animation = new MULTI_ANIMATION_FLOAT(
-                        from: 0,
-                        to: 1,
-                        items: new List<ANIMATION_ITEM_FLOAT>
+                        0,
+                        1,
+                        new List<ANIMATION_ITEM_FLOAT>
                         {
                             new ANIMATION_ITEM_FLOAT(
-                                to: 0.95f,
-                                ratio: 0.5f),
+                                0.95f,
+                                0.5f),
                             new ANIMATION_ITEM_FLOAT(
-                                to: 1f,
-                                ratio: 1f),
+                                1f,
+                                1f),
                         });
                     contentLocator.X = 180f;
                     contentLocator.Y = 180f;

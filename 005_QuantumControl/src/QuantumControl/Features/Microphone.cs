@@ -248,7 +248,7 @@ namespace QuantumControl.Features
                 pTitleText.VerticalTextAlignment = Layout.QESUI_L_CENTER; pTitleText.HorizontalTextAlignment = Layout.QESUI_L_CENTER;
                 pTitleText.LineBreakMode = LineBreakMode.QESUI_LBM_WORD_WRAP;
                 pTitleText.TextColor = new SUICOLOR(255, 255, 255); pTitleText.DynamicFont = new FONT("Bai Jamjuree", 24);
-                _ = BindTimer(100, () => { EnterExcessive(); });
+                BindTimer(100, () => { EnterExcessive(); });
 
                 SUIOpacityStylist? pOldOpacityStylist = AddOpacityStylist(100);
                 if (pOldOpacityStylist == null) { QEDebug.Log.Error("Failed to create microphone old transition stylist."); return false; }

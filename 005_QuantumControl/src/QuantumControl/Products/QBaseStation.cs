@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using QuantumControl.Features;
 using FeatureRoute;
 using static FeatureRoute.FRBSControlFeature;
+using Client = QEIPC.Client;
 
 namespace QuantumControl.Products
 {
@@ -1057,7 +1058,7 @@ namespace QuantumControl.Products
 				public void SetDuration( in OVERLAY_DURATION value )
 				{
 					QEDebug.Log.Info( $"Set duration:{value.Duration}" );
-					m_Duration = value.Duration * 1000;
+					m_Duration = value.Duration * 1000u;
 				}
 
 				public void SetOpacity( in OVERLAY_OPACITY value )
@@ -1525,7 +1526,7 @@ namespace QuantumControl.Products
 							return true;
 						}
 
-						SUIOpacityStylist? pOpacityStylist = AddOpacityStylist( duration: 250, onAnimationFinished: () => Enter( SShow.ID ) );
+						SUIOpacityStylist? pOpacityStylist = AddOpacityStylist( 250, () => Enter( SShow.ID ) );
 						if (pOpacityStylist == null) 
 						{
 							QEDebug.Log.Error( "Failed to create base station fade-in opacity stylist." );
@@ -1595,7 +1596,7 @@ namespace QuantumControl.Products
 							return true;
 						}
 
-						SUIOpacityStylist? pOpacityStylist = AddOpacityStylist( duration: 250, onAnimationFinished: () => Enter( SHide.ID ) );
+						SUIOpacityStylist? pOpacityStylist = AddOpacityStylist( 250, () => Enter( SHide.ID ) );
 						if (pOpacityStylist == null) 
 						{
 							QEDebug.Log.Error( "Failed to create base station fade-out opacity stylist." );

@@ -2294,7 +2294,7 @@ namespace QuantumControl.Views
                                 // 初始状态与报警后恢复状态必须一致，统一遵循当前产品在线性和音频/通信可用性。
                                 view.DynamicText = !bReady
                                     ? "PRODUCT OFFLINE"
-                                    : (!bCommunicationReady && Class.m_FeatureInfo.Feature != FRBSControlFeature.BSControlFeatureType.TYPE_CALL)
+                                    : (!bCommunicationReady && Class.m_FeatureInfo.Feature != FRBSControlFeature.BSControlFeature.NONE)
                                         ? "MICROPHONE UNAVAILABLE"
                                         : Class.m_FeatureInfo.FeatureName;
                                 view.X = 93;
@@ -2419,7 +2419,7 @@ namespace QuantumControl.Views
                             }
                             titleTextBox.DynamicText = !bReady
                                 ? "PRODUCT OFFLINE"
-                                : (!bCommunicationReady && Class.m_FeatureInfo.Feature != FRBSControlFeature.BSControlFeatureType.TYPE_CALL)
+                                : (!bCommunicationReady && Class.m_FeatureInfo.Feature != FRBSControlFeature.BSControlFeature.NONE)
                                     ? "MICROPHONE UNAVAILABLE"
                                     : Class.m_FeatureInfo.FeatureName;
                             titleTextBox.X = 93;

@@ -146,7 +146,11 @@ public sealed partial class DetectorManager : IDisposable, IWindowFocusMonitorBi
 			}
 			else if (bStarted)
 			{
-				m_StorageLocationMonitor.Start();
+				// The drive watcher is a WinRT device watcher, as the Xbox detector needs Windows 10.
+				if (OperatingSystem.IsWindowsVersionAtLeast(10, 0, 10240))
+					m_StorageLocationMonitor.Start();
+				else
+					QEDebug.Log.Warning("[GameDetection] Skipping drive watcher: requires Windows 10.");
 				QEDebug.Log.Info("[GameDetection] IPC client started.");
 			}
 		}

@@ -70,7 +70,7 @@ public sealed partial class EpicStrategy
                     manifestDirectoryName,
                     EPIC_ITEM_FILE_PATTERN,
                     HandleInventoryMonitorEvent,
-                    monitorTargetDirectoryRenames: true);
+                    true);
                 if (!monitor.Start())
                 {
                     monitor.Dispose();

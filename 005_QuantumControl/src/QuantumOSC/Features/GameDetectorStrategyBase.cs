@@ -285,7 +285,7 @@ namespace QuantumOSC.Features
 
 		public void Rescan(
 			CancellationToken ct,
-			Action? onFinished )
+			Action? onFinished = null )
 		{
 			lock ( m_StateLock )
 			{

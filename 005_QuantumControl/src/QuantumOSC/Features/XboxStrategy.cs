@@ -101,7 +101,7 @@ namespace QuantumOSC.Features
       private Dictionary<string, TrackedXboxGame> CollectTrackedGames( CancellationToken ct )
       {
          var trackedGames = new Dictionary<string, TrackedXboxGame>( StringComparer.OrdinalIgnoreCase );
-         var bUseCloudArt = GetCloudArtFlag() != CloudArtFlag.Off;
+         var bUseCloudArt = GetCloudArtFlag() != CloudArtFlag.Disable;
 
          foreach ( var packageInfo in m_EnumeratePackages() )
          {
@@ -125,7 +125,7 @@ namespace QuantumOSC.Features
 
       internal void ApplyPackageChange( XboxPackageInfo packageInfo )
       {
-         var trackedGameOpt = TryCreateTrackedGame( packageInfo, GetCloudArtFlag() != CloudArtFlag.Off );
+         var trackedGameOpt = TryCreateTrackedGame( packageInfo, GetCloudArtFlag() != CloudArtFlag.Disable );
          if ( trackedGameOpt.HasValue == false )
          {
             RemoveTrackedGameByPackageIdentifier( packageInfo.PackageIdentifier );
