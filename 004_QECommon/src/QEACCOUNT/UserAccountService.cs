@@ -426,7 +426,7 @@ public class UserAccountService : IClientConnectionListener,
             }
             else
             {
-                eAccountError = (cloudRes.statusCode == 408) ? AccountError.HTTP_TIMED_OUT : AccountError.CLOUD_API_ERROR;
+                eAccountError = (cloudRes.statusCode == 408) ? AccountError.HTTP_TIMEOUT : AccountError.HTTP_NET_RES_ERROR;
                 errMsg = cloudRes.exceptionMsg;
             }
         }
