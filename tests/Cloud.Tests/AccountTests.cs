@@ -9,6 +9,13 @@ namespace Cloud.Tests
     [Collection("cloud")]
     public class AccountTests
     {
+        private sealed class StateListener : IPropListened<AccountStateInfoProp, ACCOUNT_STATE_INFO>
+        {
+            public readonly System.Collections.Concurrent.BlockingCollection<ACCOUNT_STATE_INFO> States = new();
+
+            public void OnChanged(in ACCOUNT_STATE_INFO value) => States.Add(value);
+        }
+
         // The client's own transport and message types, with a key of the test's: the program's key stays protected (see below).
         private const string KEY = "test-key";
 
@@ -64,16 +71,52 @@ namespace Cloud.Tests
         }
 
         [Fact]
-        public async Task ProgramKeyStaysProtectedSoNoRequestLeaves()
+        public async Task LoginCommandFromAClientEndsWithTheCloudErrorInTheAccountState()
         {
+            string folder = Directory.CreateTempSubdirectory("qe-account-").FullName;
+            var service = new QEIPC.Service();
+            ushort port = 0;
+            Assert.True(service.Create(ref port));
+            var profile = new QEService.DeviceProfile();
+            Assert.True(profile.Start(Path.Combine(folder, "account.json")));
             var remoteConfig = new QERemoteConfig();
             remoteConfig.Initialize();
-            Assert.True(await remoteConfig.TryGetRemoteConfig(false));
-            var api = new CloudAPI(remoteConfig);
-            var (res, _) = await api.Login("someone@mail.test", "any");
-            remoteConfig.Uninitialize();
-            Assert.False(api.IsEnable());
-            Assert.Equal((false, 401, "apiKey is empty"), (res.bSuccess, res.statusCode, res.exceptionMsg));
+            var account = new UserAccountService(remoteConfig);
+            Assert.True(account.Register(profile, service));
+            Assert.True(account.Start(service));
+
+            var client = new QEIPC.Client();
+            Assert.True(client.Create(port, "account-test", "test"));
+            var clientIPC = new ClientIPC();
+            Assert.True(clientIPC.Start(client, "QE_USER_ACCOUNT"));
+            try
+            {
+                var listener = new StateListener();
+                var state = new AccountStateInfoProp.Client();
+                Assert.True(state.Subscribe(clientIPC, listener));
+                new LoginAccountProp.Client().Set(clientIPC, new ACCOUNT_LOGIN_INFO { Account = "someone@mail.test", Password = "any" });
+
+                ACCOUNT_STATE_INFO last;
+                do
+                {
+                    Assert.True(listener.States.TryTake(out last, 10000));
+                }
+                while (last.ePreStatus != AccountStatus.LOGGING);
+                Assert.Equal((AccountStatus.IDLE, false, AccountError.HTTP_NET_RES_ERROR, "apiKey is empty"),
+                    (last.eStatus, last.bLoggedIn, last.ePreStatusError, last.PreStatusMsg));
+                state.Unsubscribe(clientIPC);
+            }
+            finally
+            {
+                clientIPC.Stop();
+                client.Destroy();
+                account.Stop(service);
+                account.Unregister(service);
+                remoteConfig.Uninitialize();
+                profile.Stop();
+                service.Destroy();
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
