@@ -1,3 +1,5 @@
+using QECommon.FOTA;
+
 namespace QECommon
 {
     public class FOTAControllerDamageInfoProp : ClientBufferRPropManaged<FOTA_CLIENT_DAMAGE_INFO, FOTAControllerDamageInfoProp>

@@ -1,3 +1,5 @@
+using QECommon.FOTA;
+
 namespace QECommon
 {
     public class FOTAControllerStatusProp : ClientBufferRPropManaged<FOTA_STATUS_INFO, FOTAControllerStatusProp>
