@@ -152,7 +152,8 @@ namespace FeatureRoute
         public enum BSFeatureSwitch
         {
             PREVIOUS,
-            NEXT
+            NEXT,
+            PREV = PREVIOUS
         }
 
         /// <summary>

@@ -16,6 +16,6 @@ namespace QECommon
             Info = on ? (byte)1 : (byte)0;
         }
 
-        public readonly bool On => Info == 1;
+        public bool On { readonly get => Info == 1; set => Info = value ? (byte)1 : (byte)0; }
     }
 }

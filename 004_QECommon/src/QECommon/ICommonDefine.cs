@@ -288,6 +288,8 @@ namespace QECommon
         ACCOUNT_OPERATE_ERROR,
         API_KEY_EMPTY_ERROR,
         REFRESH_TOKEN_TIMEOUT,
+        HTTP_TIMED_OUT = HTTP_TIMEOUT,
+        CLOUD_API_ERROR = HTTP_SERVER_RES_ERROR,
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace QECommon
         public const byte FALSE = 0;
         public const byte TRUE = 1;
 
-        public static bool Convert(byte value)
+        public static bool Convert(this byte value)
         {
             return value == TRUE;
         }

@@ -16,6 +16,8 @@ namespace QECommon
             Name = name;
         }
 
+        public static implicit operator STRING(string name) => new STRING(name);
+
         public readonly int GetLength()
         {
             return MarshalString.Len(Name);

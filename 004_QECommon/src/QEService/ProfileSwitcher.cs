@@ -8,6 +8,7 @@ namespace QEService
     {
         ENCODE_NONE,
         ENCODE_QFP,
+        ENCODE_NORMAL = ENCODE_NONE,
     }
 
     public enum ProfileSwitchError
