@@ -9,7 +9,7 @@ var editor = new EditorHost();
 editor.OpenMacroPage();
 var vm = editor.ViewModel;
 void Show(string step) =>
-    Console.WriteLine($"{step}: [{string.Join(", ", vm.MacrosData.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => a.StringValue ?? $"{a.IntValue}ms"))})"))}] selected={vm.MacrosData.FirstOrDefault(m => m.Name == vm.SelectedMacroName).DisplayName}");
+    Console.WriteLine($"{step}: [{string.Join(", ", vm.MacrosData.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => string.IsNullOrEmpty(a.StringValue) ? $"{a.IntValue}ms" : a.StringValue))})"))}] selected={vm.MacrosData.FirstOrDefault(m => m.Name == vm.SelectedMacroName).DisplayName}");
 
 editor.WaitFor(() => vm.MacrosData.Count > 0, 2000);
 Show("received");

@@ -1,45 +1,40 @@
-using System.Diagnostics;
-using Xunit;
 using MacroEditorExample;
 using QEClient;
 using QECommon;
+using QEService;
+using Xunit;
 
 namespace QuantumApp.Tests;
 
 /// <summary>
-/// Runs the service as its own process (from its build output, which the solution builds), then the app with its
-/// macro page open, connected to it.
+/// Starts the service's macro job in-process, as the service joins it (its macro profile, its IPC
+/// service on the port that the shared config publishes, MacroService registered and started on it),
+/// then the app with its macro page open, connected to it.
 /// </summary>
 public sealed class EditorFixture : IDisposable, IConfigListener
 {
-    private readonly Process m_Service;
+    private readonly QEConfig.Service m_Config = new();
+    private readonly QEIPC.Service m_IPCService = new();
+    private readonly MacroService m_MacroService = new();
 
     public EditorHost Editor { get; }
 
     public EditorFixture()
     {
-        string output = AppContext.BaseDirectory;
-        string serviceDll = Path.GetFullPath(Path.Combine(output, "../../../../../004_QECommon/service/bin",
-            new DirectoryInfo(output).Parent!.Name, new DirectoryInfo(output).Name, "QuantumService.dll"));
-        m_Service = Process.Start(new ProcessStartInfo("dotnet", $"\"{serviceDll}\"")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            WorkingDirectory = Path.GetDirectoryName(serviceDll)!,
-        })!;
-        var started = new ManualResetEventSlim();
-        m_Service.OutputDataReceived += (_, e) =>
-        {
-            if (e.Data?.StartsWith("Service started") == true)
-                started.Set();
-        };
-        m_Service.BeginOutputReadLine();
-        if (!started.Wait(TimeSpan.FromSeconds(60)))
-            throw new InvalidOperationException("the service did not start");
+        string logFolder = Path.Combine(Path.GetTempPath(), "QuantumApp.Tests");
+        Directory.CreateDirectory(logFolder);
+        QEDebug.Log.Initialize(Path.Combine(logFolder, "service.log"), "QuantumService");
+        Assert.True(QESHM.Global.Initialize(Path.Combine(logFolder, "shm.log")));
+        Assert.True(QEIPC.Global.Initialize(Path.Combine(logFolder, "ipc.log")));
+        Assert.True(m_Config.Initialize());
+        ushort port = m_Config.IPCPort;
+        Assert.True(m_IPCService.Create(ref port));
+        m_Config.IPCPort = port;
+        Assert.True(m_MacroService.Register(new DeviceProfile()));
+        Assert.True(m_MacroService.Start(m_IPCService));
 
         Editor = new EditorHost();
         Editor.OpenMacroPage();
-        Editor.WaitFor(() => Editor.ViewModel.MacrosData.Count > 0, 2000);
     }
 
     /// <summary>
@@ -76,8 +71,10 @@ public sealed class EditorFixture : IDisposable, IConfigListener
 
     public void Dispose()
     {
-        m_Service.StandardInput.WriteLine("exit");
-        if (!m_Service.WaitForExit(10000))
-            m_Service.Kill();
+        ((IWindow)Editor.Window).Destroying();
+        m_MacroService.Stop(m_IPCService);
+        m_MacroService.Unregister();
+        m_IPCService.Destroy();
+        m_Config.Uninitialize();
     }
 }
