@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace QECommon.FOTA
 {
     /// <summary>
-    /// What a client asks the service's firmware job to start with: the product, its package and the upgrade mode.
+    /// A client's request to update a product's firmware: the product, the firmware package and how to run.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct FOTA_CLIENT_START_INFO

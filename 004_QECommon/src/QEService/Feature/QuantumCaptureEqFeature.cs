@@ -27,15 +27,15 @@ namespace QEService.Feature
             private readonly uint                           m_BandCount;
             private readonly float[]                        m_BandData;
             private int m_DelayActionValue = 0;
-            public Service(ServiceIPC ipc, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, SEService seService, EQUALIZER_PRESET_DATA[] defaultPresets, STRING currentPreset, FRBSProvider? pProvider = null) : base(FeatureRoute.FRBSControlFeature.BSControlFeature.CAPTURE_EQ_SWITCH, pProvider)
+            public Service(ServiceIPC ipc, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, SEService seService, EQUALIZER_PRESET_DATA[] productSpecificEqDefaultPresets, STRING productSpecificDefaultPreset, FRBSProvider? provider = null) : base(FeatureRoute.FRBSControlFeature.BSControlFeature.CAPTURE_EQ_SWITCH, provider)
             {
                 this.m_ServiceIPC = ipc;
                 this.m_ServiceProfile = profile;
                 this.m_ServiceMessageOwner = messageOwner;
                 this.m_RCDevice = rcDevice;
                 this.m_SEService = seService;
-                this.m_DefaultPresets = defaultPresets;
-                this.m_DefaultCurrPreset = currentPreset;
+                this.m_DefaultPresets = productSpecificEqDefaultPresets;
+                this.m_DefaultCurrPreset = productSpecificDefaultPreset;
 
                 m_EqPresetFeature = new CaptureEqPresetFeature.Service();
                 m_IsEffectEnableProp = new CaptureEqEffectEnableProp.Service();
@@ -191,8 +191,7 @@ namespace QEService.Feature
 
             public override void OnFeatureRouteAction(int value, bool bAction)
             {
-                var logger = QEDebug.Log;
-                logger.Info("OnFeatureRouteAction");
+                QEDebug.Log.Info("OnFeatureRouteAction");
 
                 var list = m_EqPresetFeature.GetEQPresetDisplayList();
                 var eqList = list.Select(preset => preset.Name);
@@ -226,10 +225,10 @@ namespace QEService.Feature
                 var currentIndex = (bDirectSwitch || !IsDelayRunning()) ? new List<string>(eqList).IndexOf(name) : m_DelayActionValue;
                 QEDebug.QE.Verify(currentIndex >= 0);
 
-                var operation = (value >= 0) ? BSFeatureSwitch.NEXT : BSFeatureSwitch.PREV;
+                var operation = (value >= 0) ? BSFeatureSwitch.NEXT : BSFeatureSwitch.PREVIOUS;
                 switch (operation)
                 {
-                    case BSFeatureSwitch.PREV:
+                    case BSFeatureSwitch.PREVIOUS:
                         --currentIndex;
                         break;
                     case BSFeatureSwitch.NEXT:
