@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class AESpatialSoundTypeProf : ProfileProperty<HX_SPATIAL_SOUND_TYPE>
+public class AESpatialSoundTypeProf : ProfileProperty<AE_SPATIAL_SOUND_TYPE>
 {
 	public const ushort ID = 104;
 	public const string NAME = "AESpatialSoundTypeProf";

@@ -1,6 +1,6 @@
 namespace QECommon;
 
-public class SoftwareSidetoneLevelProf : ProfileProperty<byte>
+public class SoftwareSidetoneLevelProf : ProfileProperty<SIDETONE_LEVEL>
 {
 	public const ushort ID = 207;
 	public const string NAME = "SoftwareSidetoneLevelProf";

@@ -1,6 +1,6 @@
 namespace QECommon
 {
-    public class SoftwareSidetoneLevelProp : ClientBufferPropManaged<SIDETONE_LEVEL, SoftwareSidetoneLevelProp>
+    public class SoftwareSidetoneLevelProp : ClientBufferProfilePropManaged<SIDETONE_LEVEL, SoftwareSidetoneLevelProp>
     {
         protected const ushort GetMsgID = 0x5014;
         protected const ushort SetMsgID = 0x5015;

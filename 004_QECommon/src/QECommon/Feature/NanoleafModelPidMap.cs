@@ -119,6 +119,7 @@ namespace QECommon.Feature
         public enum NanoleafShapeType
         {
             Unknown = 0,
+            None = Unknown,
             Shape = 1,
             Block = 2,
             Line = 3,

@@ -13,7 +13,8 @@ namespace QECommon.Nanoleaf
     {
         SCENE,
         AUDIO_REACTIVE,
-        DISPLAY_SYNC
+        DISPLAY_SYNC,
+        STATIC
     }
     public enum AudioReactiveChannel
     {
