@@ -1,5 +1,3 @@
-using QECommon.FOTA;
-
 namespace QECommon
 {
     public class FOTAControllerDamageInfoProp : ClientBufferRPropManaged<FOTA_CLIENT_DAMAGE_INFO, FOTAControllerDamageInfoProp>
