@@ -40,6 +40,89 @@ namespace QEService
             private bool m_bIsCalibrating;
             private ProductQ850Calibration.Product m_pCalibrationProduct;
 
+            public ProductQ850Base(USB_PRODUCT_BASE_INFO baseInfo, string calibrationProductName,
+                string hx3DEQFile, string aeLimiterFile, string footstepConfig, RCCategoryID rcCategoryID) : base(baseInfo)
+            {
+                m_CalibrationProductName = calibrationProductName;
+                var renderSession = new QESE.SEService();
+                var captureSession = new QESE.SEService();
+
+                m_RCDevice = new QEService.Feature.RCDevice(m_BaseInfo.Device, m_MessageOwner, rcCategoryID, m_RCManager);
+                m_CaptureAudioDevice = new QECommon.Feature.CaptureSessionFeature();
+                m_CalibrationCaptureDeviceProp = new QEService.Feature.AudioFeature.CalibrationCaptureDevice(m_IPC);
+                m_CalibrationRenderDeviceProp = new QEService.Feature.AudioFeature.CalibrationRenderDevice(m_IPC);
+
+                m_AirohaExRenderEqFeature = new QEService.Feature.AirohaExRenderEqFeature.Service(
+                    m_IPC, m_HID, m_Profile, m_MessageOwner, m_RCDevice,
+                    EqDefaultPresets.Q850_SERIES_DEFAULT_RENDER_EQ_CATEGORY_IDS, EqDefaultPresets.Q850_SERIES_DEFAULT_RENDER_EQ_PRESETS,
+                    EqDefaultPresets.Q850_SERIES_DEFAULT_RENDER_EQ_PRESET, OnEQPresetSelectionChanged, ValidatorEQData);
+
+                var quantumCaptureFeature = new QEService.Feature.QuantumCaptureEqFeature.Service(
+                    m_IPC, m_Profile, m_MessageOwner, m_RCDevice, captureSession,
+                    EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESETS, EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESET, null);
+
+                var sidetoneState = new QEService.Feature.MicrophoneFeature.SideTone.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, m_RCDevice);
+
+                var factoryReset = new QEService.Feature.MiscFeature.FactoryReset.HIDV3(m_IPC, m_HID)
+                {
+                    OnPreFactoryReset = () =>
+                    {
+                        m_AirohaExRenderEqFeature.Reset();
+                        quantumCaptureFeature.Reset();
+                        m_Profile.RestoreFactorySetting();
+                    }
+                };
+
+                IFeature[] features =
+                [
+                    new QEService.Feature.CardLayoutFeature.Service(m_IPC, m_Profile, m_MessageOwner, in CardLayoutOrder.Q850_SERIES_DEFAULT_CARD_LAYOUT_ORDER, CardLayoutOrderType.V1, true),
+                    sidetoneState,
+                    new QEService.Feature.MicrophoneFeature.Availability.HIDV3(m_IPC, m_HID, m_RCDevice, [sidetoneState.OnAvailabilityChanged]),
+                    new QEService.Feature.MicrophoneFeature.State.ReadWrite.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, m_RCDevice),
+                    new QEService.Feature.MicrophoneFeature.GameChatBalance.ReadOnly.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.PowerFeature.AutoPowerOff.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner),
+                    new QEService.Feature.PowerFeature.Battery.HIDV3Left(m_IPC, m_HID, m_RCDevice),
+                    new QEService.Feature.MiscFeature.FunctionAvailable(m_IPC),
+                    new QEService.Feature.MiscFeature.DeviceColor.HIDV3(m_IPC, m_HID, m_RCDevice),
+                    new QEService.Feature.MiscFeature.DeviceName.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.MiscFeature.MTU.HIDV3(m_IPC, m_HID, m_HID.UpdateMTUSize),
+                    new QEService.Feature.MiscFeature.ProductID.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.MiscFeature.FirmwareVersion.HIDV3(m_IPC, m_HID, m_RCDevice),
+                    new QEService.Feature.MiscFeature.FullFirmwareVersion.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.MiscFeature.Bluetooth.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.MiscFeature.Heartbeat.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice, null, 0xDD00),
+                    new QEService.Feature.SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
+                    m_CalibrationCaptureDeviceProp,
+                    m_CalibrationRenderDeviceProp,
+                    factoryReset,
+                    m_AirohaExRenderEqFeature,
+                    new QEService.Feature.AudioFeature.RenderAudioEffectFeature(renderSession, m_BaseInfo.ProductManager.GetIPCService(), 0,
+                        [
+                            new QEService.Feature.AudioFeature.RenderAudioSpectrumFeature(m_IPC, renderSession),
+                            new QEService.Feature.SpatialSoundFeature.TalvitraX(m_Profile, m_MessageOwner, m_RCDevice, m_IPC,
+                                new QESE.Hx3DSpatialEffect(), renderSession, hx3DEQFile),
+                            new QEService.Feature.AudioFeature.RenderAEFootStepFeature(m_Profile, m_MessageOwner, m_IPC, renderSession, m_FootstepManager, footstepConfig, m_BaseInfo.ProductType),
+                            new QEService.Feature.AudioFeature.RenderAELimiterFeature(renderSession, aeLimiterFile),
+                            new QEService.Feature.Nanoleaf.NanoleafCrossControlFeature.Controler(m_BaseInfo.Service.CrossControlManager, renderSession),
+                            new QEService.Feature.AudioFeature.RenderStreamDumpFeature(m_IPC, renderSession),
+                            new QEService.Feature.AudioFeature.RenderPlaybackSessionFeature(IsStartedUpgrade),
+                            new QEService.Feature.AudioFeature.GameRenderDevicePathFeature(m_IPC, m_RCDevice),
+                        ]),
+                    new QEService.Feature.AudioFeature.CaptureAudioEffectFeature(captureSession, m_BaseInfo.ProductManager.GetIPCService(), 2,
+                        [
+                            quantumCaptureFeature,
+                            new QEService.Feature.AudioFeature.CaptureDeviceFeature(m_CaptureAudioDevice, false),
+                            new QEService.Feature.MicrophoneFeature.Gain.SystemGain(m_Profile, m_MessageOwner, m_RCDevice, m_CaptureAudioDevice, MIC_VOLUME_RATE),
+                            new QEService.Feature.AudioFeature.AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, captureSession, m_CaptureAudioDevice, 7),
+                            new QEService.Feature.AudioFeature.CaptureStreamDumpFeature(m_IPC, captureSession),
+                            new QEService.Feature.AudioFeature.CaptureDevicePathFeature(m_IPC),
+                        ]),
+                    new QEService.Feature.AudioFeature.GameDefaultDeviceFeature(2),
+                ];
+                ApplyFeatureList(features);
+            }
+
             protected override void OnDestroy()
             {
                 m_BaseInfo.ProductManager.UnsubscribeProduct(m_CalibrationProductName);

@@ -69,6 +69,105 @@ namespace QEService
                 private readonly string m_CalibrationProductName;
 
 
+                protected Product( USB_PRODUCT_BASE_INFO baseInfo,
+                                   string calibrationProductName,
+                                   string hx3DEQName,
+                                   string aeLimiterFile,
+                                   string footstepConfig,
+                                   QECommon.LIGHTING_PRESET_DATA[] defaultPresets,
+                                   int minVersionToSupportGesture,
+                                   QEService.Feature.RCCategoryID rcCategoryID,
+                                   bool bSupportDTS )
+                    : base( baseInfo, 0xFF13 )
+                {
+                    m_CalibrationProductName = calibrationProductName;
+                    ProductContext productContext = new ProductContext
+                    {
+                        bSupportDTS = bSupportDTS,
+                        product = this,
+                        minVersionToSupportGesture = minVersionToSupportGesture
+                    };
+                    QEService.Feature.RCDevice rcDevice = new QEService.Feature.RCDevice( m_BaseInfo.Device, m_MessageOwner, rcCategoryID, m_RCManager );
+                    QESE.SEService renderService = new QESE.SEService();
+                    QESE.SEService captureService = new QESE.SEService();
+                    QESE.Hx3DSpatialEffect hx3d = new QESE.Hx3DSpatialEffect();
+
+                    FeatureContext featureContext = new FeatureContext
+                    {
+                        productContext = productContext,
+                        surroundSound = new QEService.Feature.SpatialSoundFeature.SurroundSound.HIDV1( m_IPC, m_HID ),
+                        talvitraXSpatialSound = new QEService.Feature.SpatialSoundFeature.TalvitraX( m_Profile, m_MessageOwner, rcDevice, m_IPC, hx3d, renderService, hx3DEQName, null, bSupportDTS ),
+                        airohaEqFeature = new QEService.Feature.AirohaEqFeature.Service( m_BaseInfo.VendorID, m_BaseInfo.ProductID, m_Info.DeviceSerialNumber, m_HID,
+                                                                                         m_IPC, m_Profile, m_MessageOwner, rcDevice,
+                                                                                         QECommon.EqDefaultPresets.Q910_SERIES_DEFAULT_RENDER_EQ_PRESETS,
+                                                                                         QECommon.EqDefaultPresets.Q910_SERIES_DEFAULT_RENDER_EQ_PRESET,
+                                                                                         QECommon.EqDefaultPresets.Q910_SERIES_DEFAULT_RENDER_EQ_CATEGORY_IDS ),
+                        quantumCaptureFeature = new QEService.Feature.QuantumCaptureEqFeature.Service( m_IPC, m_Profile, m_MessageOwner, rcDevice, captureService,
+                                                                                                      QECommon.EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESETS,
+                                                                                                      QECommon.EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESET ),
+                        lighting = new QEService.Feature.HIDV1LightingFeature.Service( m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice, defaultPresets,
+                                                                                      QECommon.LightDefaultPresets.Q910_SERIES_DEFAULT_LIGHTING_PRESET,
+                                                                                      LIGHT_SEND_INTERVAL_MS ),
+                        supportGesture = new QEService.Feature.MiscFeature.SupportGesture( m_IPC )
+                    };
+                    featureContext.surroundSound.OnSurroundSoundChanged = featureContext.OnSurroundSoundChanged;
+                    featureContext.talvitraXSpatialSound.OnSpatialSoundTypeChanged = featureContext.OnHXSpatialSoundTypeChanged;
+
+                    m_CalibrationCaptureDeviceProp = new QEService.Feature.AudioFeature.CalibrationCaptureDevice( m_IPC );
+                    m_CalibrationRenderDeviceProp = new QEService.Feature.AudioFeature.CalibrationRenderDevice( m_IPC );
+                    QECommon.Feature.CaptureSessionFeature captureSessionFeature = new QECommon.Feature.CaptureSessionFeature();
+                    QEService.Feature.PowerFeature.SystemPowerWakupMonitor wakupMonitor = new QEService.Feature.PowerFeature.SystemPowerWakupMonitor( m_BaseInfo.Service, m_HID );
+                    m_WirelessConnection = new QEService.Feature.MiscFeature.WirelessConnection.HIDV1( m_IPC, m_HID, m_MessageOwner, wakupMonitor, productContext.OnWirelessConnectionChanged );
+
+                    QECommon.Feature.IFeature[] featureList = new QECommon.Feature.IFeature[]
+                    {
+                        new QEService.Feature.MiscFeature.RCWirelessDeviceCreateFeature( m_RCManager, rcDevice, GetProductInfo(), m_WirelessConnection ),
+                        new QEService.Feature.CardLayoutFeature.Service( m_IPC, m_Profile, m_MessageOwner, QECommon.CardLayoutOrder.Q910_SERIES_DEFAULT_CARD_LAYOUT_ORDER, QECommon.CardLayoutOrderType.V1, true ),
+                        new QEService.Feature.MicrophoneFeature.State.ReadOnly.HIDV1( m_IPC, m_HID, captureSessionFeature, rcDevice, true ),
+                        new QEService.Feature.MicrophoneFeature.GameChatBalance.ReadOnly.HIDV1( m_IPC, m_HID ),
+                        new QEService.Feature.MicrophoneFeature.SideTone.HIDV1( m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice ),
+                        new QEService.Feature.PowerFeature.AutoPowerOff.HIDV1( m_IPC, m_HID, m_Profile, m_MessageOwner ),
+                        new QEService.Feature.PowerFeature.Battery.HIDV1( m_IPC, m_HID, rcDevice ),
+                        new QEService.Feature.MiscFeature.FunctionAvailable( m_IPC ),
+                        new QEService.Feature.MiscFeature.FirmwareVersion.HIDV1( m_IPC, m_HID, rcDevice, 0, featureContext.OnFirmwareVersionChanged ),
+                        new QEService.Feature.MiscFeature.Bluetooth.HIDV1( m_IPC, m_HID ),
+                        new QEService.Feature.MiscFeature.FactoryReset.HIDV1( m_IPC, m_HID ) { OnPreFactoryReset = featureContext.OnRestoreFactorySetting },
+                        new QEService.Feature.HIDV1GestureControlFeature( m_Profile, m_MessageOwner, m_IPC, m_HID, DEFAULT_GESTURE_VALUE ),
+                        new QEService.Feature.SpatialSoundFeature.CalibrationMode.HIDV1( m_IPC, m_HID, OnSetCalibrationMode ),
+                        m_CalibrationCaptureDeviceProp,
+                        m_CalibrationRenderDeviceProp,
+                        featureContext.supportGesture,
+                        featureContext.surroundSound,
+                        featureContext.airohaEqFeature,
+                        featureContext.lighting,
+                        wakupMonitor,
+                        m_WirelessConnection,
+                        new QEService.Feature.AudioFeature.RenderAudioEffectFeature( renderService, m_BaseInfo.ProductManager.GetIPCService(), 0u, new QEService.Feature.IAudioFeature[]
+                        {
+                            new QEService.Feature.AudioFeature.RenderAudioSpectrumFeature( m_IPC, renderService ),
+                            featureContext.talvitraXSpatialSound,
+                            new QEService.Feature.AudioFeature.RenderAEFootStepFeature( m_Profile, m_MessageOwner, m_IPC, renderService, m_FootstepManager, footstepConfig, m_BaseInfo.ProductType ),
+                            new QEService.Feature.AudioFeature.RenderAELimiterFeature( renderService, aeLimiterFile ),
+                            new QEService.Feature.Nanoleaf.NanoleafCrossControlFeature.Controler( m_BaseInfo.Service.CrossControlManager, renderService ),
+                            new QEService.Feature.AudioFeature.RenderStreamDumpFeature( m_IPC, renderService ),
+                            new QEService.Feature.AudioFeature.RenderPlaybackSessionFeature( IsStartedUpgrade ),
+                            new QEService.Feature.AudioFeature.GameRenderDevicePathFeature( m_IPC, rcDevice )
+                        } ),
+                        new QEService.Feature.AudioFeature.CaptureAudioEffectFeature( captureService, m_BaseInfo.ProductManager.GetIPCService(), 2u, new QEService.Feature.IAudioFeature[]
+                        {
+                            featureContext.quantumCaptureFeature,
+                            new QEService.Feature.AudioFeature.CaptureDeviceFeature( captureSessionFeature ),
+                            new QEService.Feature.MicrophoneFeature.Gain.SystemGain( m_Profile, m_MessageOwner, rcDevice, captureSessionFeature ),
+                            new QEService.Feature.AudioFeature.AEMicDSPFeature( m_Profile, m_MessageOwner, m_IPC, captureService, captureSessionFeature, 7 ),
+                            new QEService.Feature.AudioFeature.CaptureStreamDumpFeature( m_IPC, captureService ),
+                            new QEService.Feature.AudioFeature.CaptureDevicePathFeature( m_IPC )
+                        } ),
+                        new QEService.Feature.AudioFeature.GameDefaultDeviceFeature( 2u )
+                    };
+                    ApplyFeatureList( featureList );
+                }
+
+
                 protected override void OnDestroy()
                 {
                     m_BaseInfo.ProductManager.UnsubscribeProduct( m_CalibrationProductName );
