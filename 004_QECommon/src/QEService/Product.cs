@@ -170,7 +170,7 @@ namespace QEService
                 PacketProductName = PACKAGE_PRODUCT_NAME,
                 ChipConfigs = [
                         new(
-                        	FWTypeValueDef.FirmwareTypeValue.USB_WIRELESS_TX,
+                        	QEQFP.FirmwareTypeValue.USB_WIRELESS_TX,
                         	100,
                         	"qstream_wireless",
                         	"bin"),

@@ -103,7 +103,7 @@ namespace QEService
                     new RCDeviceCreateFeature(m_RCManager, rcDevice,GetProductInfo()),
                     new QEService.Feature.CardLayoutFeature.Service(m_IPC, m_Profile, m_MessageOwner, QECommon.CardLayoutOrder.Q50C_DEFAULT_CARD_LAYOUT_ORDER, CardLayoutOrderType.V1,true),
                     new QEService.Feature.MicrophoneFeature.SideTone.Software(m_IPC,m_Profile,m_MessageOwner,rcDevice),
-                    new RenderAudioEffectFeature(renderSEUnit, m_BaseInfo.ProductManager.GetIPCService(), QEConstance.AudioSubSystemID.SPATIAL_SOUND_RENDER, new IAudioFeature[]
+                    new RenderAudioEffectFeature(renderSEUnit, m_BaseInfo.ProductManager.GetIPCService(), 0u, new IAudioFeature[]
                     {
                         new RenderAudioSpectrumFeature(m_IPC, renderSEUnit),
                         spatialFeature,

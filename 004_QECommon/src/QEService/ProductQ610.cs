@@ -167,8 +167,8 @@ namespace QEService
                     LightDefaultPresets.Q610_DEFAULT_LIGHTING_PRESETS,
                     LightDefaultPresets.Q610_DEFAULT_LIGHTING_PRESET,
                     LIGHT_SEND_INTERVAL_MS,
-                    autoCloseConnection: true,
-                    enableSlaveHardwareSync: true // Lightingにマスターがいないので有効化
+                    true,
+                    true // Lightingにマスターがいないので有効化
                 );
 
                 var factoryReset = new FactoryReset.HIDV1(m_IPC, m_HID)
@@ -205,7 +205,7 @@ namespace QEService
 
                 IFeature[] features = {
                     new RCWirelessDeviceCreateFeature(m_RCManager, rcDevice, GetProductInfo(), m_WirelessConnection),
-                    new CardLayoutFeature.Service(m_IPC, m_Profile, m_MessageOwner, CardLayoutOrder.Q610_DEFAULT_CARD_LAYOUT_ORDER, CardLayoutOrderType.V1, autoCloseConnection: true),
+                    new CardLayoutFeature.Service(m_IPC, m_Profile, m_MessageOwner, CardLayoutOrder.Q610_DEFAULT_CARD_LAYOUT_ORDER, CardLayoutOrderType.V1, true),
                     microphoneStateFrature,
                     new GameChatBalance.ReadOnly.HIDV1(m_IPC, m_HID),
                     new SideTone.HIDV1(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice),
@@ -274,7 +274,7 @@ namespace QEService
                                 captureSessionFeature,
                                 7,
                                 MIC_DSP_INFO,
-                                forceHIDControll: false
+                                false
                             ),
                             new CaptureStreamDumpFeature(
                                 m_IPC,

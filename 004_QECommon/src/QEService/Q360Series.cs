@@ -225,7 +225,7 @@ namespace QEService
                     {
                         QE.Verify(m_BaseInfo.ProductManager != null);
 
-                        if (connection.Convert())
+                        if (BYTE.Convert(connection))
                         {
                             TryNotifyFOTAFinished();
 
@@ -387,7 +387,7 @@ namespace QEService
                                     m_IPC,
                                     spatialSoundSECapture,
                                     captureSessionFeature,
-                                    DSP_PRESET_TYPE.FOURTH_GEN_MIC,
+                                    7,
                                     MIC_DSP_INFO),
                                 new CaptureStreamDumpFeature(
                                     m_IPC,

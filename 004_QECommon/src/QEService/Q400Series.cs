@@ -151,7 +151,7 @@ namespace QEService
                             
                             lighting,
 
-                            new RenderAudioEffectFeature(SEService, m_BaseInfo.ProductManager.GetIPCService(), QEConstance.AudioSubSystemID.SPATIAL_SOUND_RENDER, new IAudioFeature[]
+                            new RenderAudioEffectFeature(SEService, m_BaseInfo.ProductManager.GetIPCService(), 0u, new IAudioFeature[]
                             {
                                 new RenderAudioSpectrumFeature(m_IPC,SEService),
                                 spatialFeature,
@@ -164,7 +164,7 @@ namespace QEService
                                 new GameRenderDevicePathFeature(m_IPC, rcDevice),
                             }),
                             
-                            new CaptureAudioEffectFeature(SEUnit, m_BaseInfo.ProductManager.GetIPCService(), QEConstance.AudioSubSystemID.MIXING, new IAudioFeature[]
+                            new CaptureAudioEffectFeature(SEUnit, m_BaseInfo.ProductManager.GetIPCService(), 2u, new IAudioFeature[]
                             {
                                 quantumCaptureFeature,
                                 new CaptureDeviceFeature(capture),
@@ -175,7 +175,7 @@ namespace QEService
                                 new CaptureDevicePathFeature(m_IPC),
                             }),
 
-                            new GameDefaultDeviceFeature(QEConstance.AudioSubSystemID.MIXING),
+                            new GameDefaultDeviceFeature(2u),
 
                             new QEService.Feature.MiscFeature.FunctionAvailable(m_IPC, m_MessageOwner, OnMadrixAvailable)
 

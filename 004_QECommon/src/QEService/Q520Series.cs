@@ -116,7 +116,7 @@ namespace QEService
 
                     new HIDV3GestureControlFeature(m_IPC, m_HID, m_Profile, m_MessageOwner, GESTURE_CONTROL_TYPE_LIST, DEFAULT_GESTURE_VALUE),
 
-                    new RenderAudioEffectFeature(renderSEUnit, m_BaseInfo.ProductManager.GetIPCService(), QEConstance.AudioSubSystemID.SPATIAL_SOUND_RENDER, new IAudioFeature[]
+                    new RenderAudioEffectFeature(renderSEUnit, m_BaseInfo.ProductManager.GetIPCService(), 0u, new IAudioFeature[]
                     {
                         new RenderAudioSpectrumFeature(m_IPC, renderSEUnit),
                         new TalvitraX(m_Profile, m_MessageOwner, m_RCDevice, m_IPC, new Hx3DSpatialEffect(), renderSEUnit, hx3DEQFile, null, false, false),
@@ -126,7 +126,7 @@ namespace QEService
                         new GameRenderDevicePathFeature(m_IPC,m_RCDevice),
                     }),
 
-                    new CaptureAudioEffectFeature(captureSEUnit, m_BaseInfo.ProductManager.GetIPCService(), QEConstance.AudioSubSystemID.MIXING, new IAudioFeature[]
+                    new CaptureAudioEffectFeature(captureSEUnit, m_BaseInfo.ProductManager.GetIPCService(), 2u, new IAudioFeature[]
                     {
                         quantumCaptureFeature,
                         new CaptureDeviceFeature(m_CaptureAudioDevice),
@@ -136,7 +136,7 @@ namespace QEService
                         new CaptureDevicePathFeature(m_IPC),
                     }),
 
-                    new GameDefaultDeviceFeature(QEConstance.AudioSubSystemID.MIXING),
+                    new GameDefaultDeviceFeature(2u),
                 };
 
                 ApplyFeatureList(features);

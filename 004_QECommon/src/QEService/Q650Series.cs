@@ -149,7 +149,7 @@ namespace QEService
                                 new QEService.Feature.MicrophoneFeature.Gain.SystemGain(m_Profile, m_MessageOwner, m_RCDevice, m_CaptureAudioDevice, 100),
 
                                 new AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, captureSession, m_CaptureAudioDevice,
-                                    HIDV2MicDSPIdentifier: 7, MIC_DSP_INFO,
+                                    7, MIC_DSP_INFO,
                                     false //new design, remove effect state policy.
                                 ),
 

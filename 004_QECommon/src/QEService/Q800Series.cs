@@ -240,7 +240,7 @@ namespace QEService
 
                                 new AEMicDSPFeature(
                                     m_Profile, m_MessageOwner, m_IPC, captureSession, captureSessionInfo,
-                                    HIDV2MicDSPIdentifier: 5, default,
+                                    5, default,
                                     true // old design.
                                 ),
 
@@ -256,7 +256,7 @@ namespace QEService
                 private void OnWirelessConnectionChanged(in byte connection)
                 {
                     QE.Verify(m_BaseInfo.ProductManager != null);
-                    if (connection.Convert())
+                    if (BYTE.Convert(connection))
                     {
                         // custom EQ 在添加在 RKF 时，底层 APP 需要有一定的时间来处理接收到的数据并写入.
                         // 连接成功，先延时一段时间，等待底层 APP 处理数据，再回复 custom EQ.

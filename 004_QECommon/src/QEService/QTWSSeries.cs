@@ -315,12 +315,12 @@ namespace QEService
                     PacketProductName = PACKAGE_PRODUCT_NAME,
                     ChipConfigs = [
                         new(
-                            FWTypeValueDef.FirmwareTypeValue.USB_WIRED,
+                            QEQFP.FirmwareTypeValue.USB_WIRED,
                             80,
                             "qtws_rx",
                             "bin"),
                         new(
-                            FWTypeValueDef.FirmwareTypeValue.USB_WIRELESS_TX,
+                            QEQFP.FirmwareTypeValue.USB_WIRELESS_TX,
                             20,
                             "qtws_tx",
                             "bin")
@@ -380,12 +380,12 @@ namespace QEService
                     PacketProductName = PACKAGE_PRODUCT_NAME,
                     ChipConfigs = [
                         new(
-                            FWTypeValueDef.FirmwareTypeValue.USB_WIRED,
+                            QEQFP.FirmwareTypeValue.USB_WIRED,
                             80,
                             "qtws_rx",
                             "bin"),
                         new(
-                            FWTypeValueDef.FirmwareTypeValue.USB_WIRELESS_TX,
+                            QEQFP.FirmwareTypeValue.USB_WIRELESS_TX,
                             20,
                             "qtws_tx",
                             "bin"),
@@ -451,12 +451,12 @@ namespace QEService
                     PacketProductName = PACKAGE_PRODUCT_NAME,
                     ChipConfigs = [
                         new(
-                            FWTypeValueDef.FirmwareTypeValue.USB_WIRED,
+                            QEQFP.FirmwareTypeValue.USB_WIRED,
                             80,
                             "qtws_rx",
                             "bin"),
                         new(
-                            FWTypeValueDef.FirmwareTypeValue.USB_WIRELESS_TX,
+                            QEQFP.FirmwareTypeValue.USB_WIRELESS_TX,
                             20,
                             "qtws_tx",
                             "bin"),
