@@ -104,7 +104,7 @@ namespace QEService
                 var hq = new QESE.SEService();
                 var hx3d = new QESE.HX3DAndDTSEffect();
                 bool systemFeaturePrioritySupported = true;
-                var talvitraXSpatialSound = new SpatialSoundFeature.TalvitraX(m_Profile, m_MessageOwner, rcDevice, m_IPC, hx3d, qsea, UtilPath.GetHX3DPath("EqConfig-Q810.xml"), preferredDevice: null, systemFeaturePrioritySupported: systemFeaturePrioritySupported, enableDTSNonHeadtrackingMode: false, preferredFormat: null);
+                var talvitraXSpatialSound = new SpatialSoundFeature.TalvitraX(m_Profile, m_MessageOwner, rcDevice, m_IPC, hx3d, qsea, UtilPath.GetHX3DPath("EqConfig-Q810.xml"));
                 var renderEqFeature = new QuantumRenderEqFeature.Service(m_IPC, m_Profile, m_MessageOwner, rcDevice, qsea, EqDefaultPresets.Q810_DEFAULT_RENDER_EQ_PRESETS, EqDefaultPresets.Q810_DEFAULT_RENDER_EQ_PRESET);
 
                 var quantumCaptureFeature = new QuantumCaptureEqFeature.Service(m_IPC, m_Profile, m_MessageOwner, rcDevice, hq,
@@ -146,14 +146,14 @@ namespace QEService
                     lighting,
                     wakupMonitor,
                     m_WirelessConnection,
-                    new AmbientSoundControlFeature.HIDV1(m_Profile, m_MessageOwner, rcDevice, m_IPC, m_HID, AmbientSoundControlFlags.SingleAANC, 0, new ANC_STATE(), ANC_STATE.Validate),
+                    new AmbientSoundControlFeature.HIDV1(m_Profile, m_MessageOwner, rcDevice, m_IPC, m_HID, AmbientSoundControlFlags.ANC, 0, new ANC_STATE(), ANC_STATE.Validate),
                     new AudioFeature.RenderAudioEffectFeature(qsea, m_BaseInfo.ProductManager.GetIPCService(), 0x0, [
                         new AudioFeature.RenderAudioSpectrumFeature(m_IPC, qsea),
                         talvitraXSpatialSound,
                         renderEqFeature,
                         new AudioFeature.RenderAEFootStepFeature(m_Profile, m_MessageOwner, m_IPC, qsea, m_FootstepManager, ProductAEFootStepConfig.Q810, m_BaseInfo.ProductType),
                         new AudioFeature.RenderAELimiterFeature(qsea, "QELimiter-Q810.xml"),
-                        new Nanoleaf.NanoleafCrossControlFeature.Controler(m_BaseInfo.Service.CrossControlManager, qsea),
+                        new QEService.Feature.Nanoleaf.NanoleafCrossControlFeature.Controler(m_BaseInfo.Service.CrossControlManager, qsea),
                         new AudioFeature.RenderStreamDumpFeature(m_IPC, qsea),
                         new AudioFeature.RenderPlaybackSessionFeature(IsStartedUpgrade),
                         new AudioFeature.GameRenderDevicePathFeature(m_IPC,rcDevice)
@@ -161,8 +161,8 @@ namespace QEService
                     new AudioFeature.CaptureAudioEffectFeature(hq, m_BaseInfo.ProductManager.GetIPCService(), 0x2, [
                         quantumCaptureFeature,
                         new AudioFeature.CaptureDeviceFeature(captureSessionFeature, false),
-                        new MicrophoneFeature.Gain.SystemGain(m_Profile, m_MessageOwner, rcDevice, captureSessionFeature, 100, usageIndependent: true, preferredValue: null),
-                        new AudioFeature.AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, hq, captureSessionFeature, AudioFeature.AEMicDSPFeature.DSPMuteBehavior.Fixed, default(MIC_DSP), device_unmute_enabled: true),
+                        new MicrophoneFeature.Gain.SystemGain(m_Profile, m_MessageOwner, rcDevice, captureSessionFeature, 100),
+                        new AudioFeature.AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, hq, captureSessionFeature, 5, default(MIC_DSP)),
                         new AudioFeature.CaptureStreamDumpFeature(m_IPC, hq),
                         new AudioFeature.CaptureDevicePathFeature(m_IPC)
                     ]),

@@ -86,8 +86,8 @@ namespace QEService
             {
                 var chipGroup = new FOTA_CHIP_GROUP_CONFIG
                 {
-                    HardwareIDList = new List<VID_PID>(1) { new VID_PID(VenderID: m_venderID, ProductID: m_productID) },
-                    ChipGroupType = FOTA.ChipGroupType.CHIP_DONGLE,
+                    HardwareIDList = new List<VID_PID>(1) { new VID_PID(m_venderID, m_productID) },
+                    ChipGroupType = ChipGroupType.CHIP_DONGLE,
                     eProcessorType = ProcessorType.PROCESSOR_LEGACY,
                     PacketProductName = PACKAGE_PRODUCT_NAME,
                     ChipConfigs =
@@ -95,7 +95,7 @@ namespace QEService
                         new(FirmwareTypeValue.USB_WIRELESS_TX, 100, "q800_tx", "bin"),
                     ],
                 };
-                m_Manager.BindProduct(ProductName: m_productName, chipGroup);
+                m_Manager.BindProduct(m_productName, chipGroup);
             }
 
             public override void OnUnregister() => m_Manager.UnbindProduct(m_productName, m_venderID, m_productID);
