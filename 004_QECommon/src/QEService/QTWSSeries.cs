@@ -93,9 +93,9 @@ namespace QEService
                             rcCategoryID,
                             m_RCManager);
 
-                    var renderHX = new SEService();
-                    var captureHX = new SEService();
-                    var hx3DConfig = new Hx3DSpatialEffect();
+                    var renderHX = new QESE.SEService();
+                    var captureHX = new QESE.SEService();
+                    var hx3DConfig = new QESE.Hx3DSpatialEffect();
 
                     var spatialSoundFeature = new TalvitraX(m_Profile,
                                                         m_MessageOwner,
@@ -140,7 +140,7 @@ namespace QEService
                     };
 
                     var captureAudioDevice = new CaptureSessionFeature();
-                    var captureStateChanged = new ReadOnly.HIDV1(
+                    var captureStateChanged = new QEService.Feature.MicrophoneFeature.State.ReadOnly.HIDV1(
                         m_IPC,
                         m_HID,
                         captureAudioDevice,
@@ -203,11 +203,11 @@ namespace QEService
 							m_IPC,
 							m_HID,
 							supportedASCFlags,
-							ValidateFunc: (in ANC_STATE state) => ANCStateValidate(in state)),
+							pDeviceValidator: (in ANC_STATE state) => ANCStateValidate(in state)),
 						new RenderAudioEffectFeature(
 							                renderHX,
                             m_BaseInfo.ProductManager.GetIPCService(),
-                            AudioDeviceFeature.ProcessFlags.NONE,
+                            0u,
 							[
                             new RenderAudioSpectrumFeature(
                                 m_IPC,
@@ -240,7 +240,7 @@ namespace QEService
 						new CaptureAudioEffectFeature(
 							captureHX,
                             m_BaseInfo.ProductManager.GetIPCService(),
-                            AudioDeviceFeature.ProcessFlags.NONE,
+                            0u,
 							[
 							quantumCaptureFeature,
                             new CaptureDeviceFeature(
@@ -260,7 +260,7 @@ namespace QEService
 								m_IPC,
 								captureHX,
 								captureAudioDevice,
-								mode: QEService.Feature.AudioFeature.MICROPHONE_AUDIO_EFFECT_MODE.TALVITRA,
+								7,
 								default(QEService.Feature.MIC_DSP),
 								false),
 							new CaptureStreamDumpFeature(
