@@ -39,6 +39,99 @@ namespace QEService
             readonly FRBSProvider m_BSCrossControlProvider = null;
             protected readonly CaptureSessionFeature m_CaptureAudioDevice = null;
 
+            public ProductQ950Base(USB_PRODUCT_BASE_INFO baseInfo, string calibrationProductName, string hx3DEQFile, string aeLimiterFile,
+                string footstepConfig, RCCategoryID rcCategoryID, IOverlayControlPropertyListened overlayControlPropertyListened,
+                IProxyProductListener pProxyListener) : base(baseInfo)
+            {
+                m_CalibrationProductName = calibrationProductName;
+                m_pIOverlayControlPropertyListened = overlayControlPropertyListened;
+                m_pProxyListener = pProxyListener;
+                m_BSCrossControlProvider = new FRBSProvider(BSControlProviderMap.GetProviderType(baseInfo.ProductType), baseInfo.Service.CrossControlManager);
+
+                var renderSession = new QESE.SEService();
+                var captureSession = new QESE.SEService();
+                var hx3d = new QESE.Hx3DSpatialEffect();
+                var rcDevice = new RCDevice(m_BaseInfo.Device, m_MessageOwner, rcCategoryID, m_RCManager);
+                m_CaptureAudioDevice = new CaptureSessionFeature();
+                m_CalibrationCaptureDeviceProp = new CalibrationCaptureDevice(m_IPC);
+                m_CalibrationRenderDeviceProp = new CalibrationRenderDevice(m_IPC);
+
+                m_AirohaExRenderEqFeature = new Feature.AirohaExRenderEqFeature.Service(
+                    m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice,
+                    EqDefaultPresets.Q950_SERIES_DEFAULT_RENDER_EQ_CATEGORY_IDS, EqDefaultPresets.Q950_SERIES_DEFAULT_RENDER_EQ_PRESETS,
+                    EqDefaultPresets.Q950_SERIES_DEFAULT_RENDER_EQ_PRESET, OnEQPresetSelectionChanged, ValidatorEQData, true, m_BSCrossControlProvider);
+
+                var quantumCaptureFeature = new QEService.Feature.QuantumCaptureEqFeature.Service(
+                    m_IPC, m_Profile, m_MessageOwner, rcDevice, captureSession,
+                    EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESETS, EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESET, null);
+
+                var sidetoneState = new QEService.Feature.MicrophoneFeature.SideTone.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice);
+                var headTrackingData = new HeadTrackingData.HIDV3(m_Profile, m_MessageOwner, m_IPC, m_HID, default, hx3d);
+                var recenterConfirm = new Recenter.Confirm(m_IPC, m_Profile);
+
+                var factoryReset = new FactoryReset.HIDV3(m_IPC, m_HID)
+                {
+                    OnPreFactoryReset = () =>
+                    {
+                        m_AirohaExRenderEqFeature.Reset();
+                        quantumCaptureFeature.Reset();
+                        m_Profile.RestoreFactorySetting();
+                    }
+                };
+
+                IFeature[] features =
+                [
+                    m_BSCrossControlProvider,
+                    new QEService.Feature.CardLayoutFeature.Service(m_IPC, m_Profile, m_MessageOwner, in CardLayoutOrder.Q950_SERIES_DEFAULT_CARD_LAYOUT_ORDER, CardLayoutOrderType.V1, true),
+                    sidetoneState,
+                    new QEService.Feature.MicrophoneFeature.Availability.HIDV3(m_IPC, m_HID, rcDevice, [sidetoneState.OnAvailabilityChanged]),
+                    new QEService.Feature.MicrophoneFeature.State.ReadWrite.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice),
+                    new QEService.Feature.MicrophoneFeature.GameChatBalance.ReadOnly.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.PowerFeature.AutoPowerOff.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner),
+                    new QEService.Feature.PowerFeature.Battery.HIDV3Left(m_IPC, m_HID, rcDevice),
+                    new FunctionAvailable(m_IPC),
+                    new DeviceColor.HIDV3(m_IPC, m_HID, rcDevice),
+                    new DeviceName.HIDV3(m_IPC, m_HID),
+                    new MTU.HIDV3(m_IPC, m_HID, m_HID.UpdateMTUSize),
+                    new ProductID.HIDV3(m_IPC, m_HID),
+                    new FirmwareVersion.HIDV3(m_IPC, m_HID, rcDevice),
+                    new FullFirmwareVersion.HIDV3(m_IPC, m_HID),
+                    new Bluetooth.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, rcDevice, null, 0xDD00),
+                    new QEService.Feature.HIDV3GestureControlFeature(m_IPC, m_HID, m_Profile, m_MessageOwner, GESTURE_CONTROL_TYPE_LIST, DEFAULT_GESTURE_VALUE),
+                    new SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
+                    headTrackingData,
+                    recenterConfirm,
+                    new Recenter.HIDV3(m_IPC, m_HID, headTrackingData.Recenter, recenterConfirm.ConfirmRecenter),
+                    m_CalibrationCaptureDeviceProp,
+                    m_CalibrationRenderDeviceProp,
+                    factoryReset,
+                    m_AirohaExRenderEqFeature,
+                    new RenderAudioEffectFeature(renderSession, m_BaseInfo.ProductManager.GetIPCService(), 0,
+                        [
+                            new RenderAudioSpectrumFeature(m_IPC, renderSession),
+                            new TalvitraX(m_Profile, m_MessageOwner, rcDevice, m_IPC, hx3d, renderSession, hx3DEQFile, null, false, true, m_BSCrossControlProvider),
+                            new RenderAEFootStepFeature(m_Profile, m_MessageOwner, m_IPC, renderSession, m_FootstepManager, footstepConfig, m_BaseInfo.ProductType),
+                            new RenderAELimiterFeature(renderSession, aeLimiterFile),
+                            new QEService.Feature.Nanoleaf.NanoleafCrossControlFeature.Controler(m_BaseInfo.Service.CrossControlManager, renderSession),
+                            new RenderStreamDumpFeature(m_IPC, renderSession),
+                            new RenderPlaybackSessionFeature(IsStartedUpgrade),
+                            new GameRenderDevicePathFeature(m_IPC, rcDevice),
+                        ]),
+                    new CaptureAudioEffectFeature(captureSession, m_BaseInfo.ProductManager.GetIPCService(), 2,
+                        [
+                            quantumCaptureFeature,
+                            new CaptureDeviceFeature(m_CaptureAudioDevice, false),
+                            new QEService.Feature.MicrophoneFeature.Gain.SystemGain(m_Profile, m_MessageOwner, rcDevice, m_CaptureAudioDevice, MIC_VOLUME_RATE, null, m_BSCrossControlProvider),
+                            new AudioFeature.AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, captureSession, m_CaptureAudioDevice, 7),
+                            new CaptureStreamDumpFeature(m_IPC, captureSession),
+                            new CaptureDevicePathFeature(m_IPC),
+                        ]),
+                    new GameDefaultDeviceFeature(2),
+                ];
+                ApplyFeatureList(features);
+            }
+
             protected override void OnDestroy()
             {
                 m_BaseInfo.ProductManager.UnsubscribeProduct(m_CalibrationProductName);
