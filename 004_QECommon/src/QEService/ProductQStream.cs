@@ -190,7 +190,7 @@ internal class ProductQStream : USBProductFactory
                 ]),
 
                 new CaptureAudioEffectFeature(
-                    captureSessionFeature: catpureAudioEffect,
+                    catpureAudioEffect,
                     ipcService: m_BaseInfo.ProductManager.GetIPCService(),
                     0,
                     [

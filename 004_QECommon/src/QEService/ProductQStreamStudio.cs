@@ -185,7 +185,7 @@ namespace QEService
                         quantumCaptureFeature,
                         new CaptureDeviceFeature(captureAudioDevice),
                         gain,
-                        new AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, se, captureAudioDevice, AEFeature.MIC_DSP,
+                        new AEMicDSPFeature(m_Profile, m_MessageOwner, m_IPC, se, captureAudioDevice, 7,
                                             MIC_DSP_INFO),
                         new CaptureStreamDumpFeature(m_IPC, se),
                         new CaptureDevicePathFeature(m_IPC)

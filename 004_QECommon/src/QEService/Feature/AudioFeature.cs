@@ -127,7 +127,7 @@ internal class AudioFeature
 
     public class RenderAudioDeviceFeature : AudioDeviceFeature
     {
-        public RenderAudioDeviceFeature(uint targetMediaInterface, IAudioFeature[] childFeatureList)
+        public RenderAudioDeviceFeature(uint targetMediaInterface, params IAudioFeature[] childFeatureList)
             : base(targetMediaInterface, false, childFeatureList)
         {
         }
@@ -135,7 +135,7 @@ internal class AudioFeature
 
     public class CaptureAudioDeviceFeature : AudioDeviceFeature
     {
-        public CaptureAudioDeviceFeature(uint targetMediaInterface, IAudioFeature[] childFeatureList)
+        public CaptureAudioDeviceFeature(uint targetMediaInterface, params IAudioFeature[] childFeatureList)
             : base(targetMediaInterface, true, childFeatureList)
         {
         }
@@ -176,7 +176,7 @@ internal class AudioFeature
     public class RenderAudioEffectFeature : AudioEffectFeature
     {
         public RenderAudioEffectFeature(QESE.SEService service, QEIPC.Service ipcService,
-            uint targetMediaInterface, IAudioFeature[] childFeatureList)
+            uint targetMediaInterface, params IAudioFeature[] childFeatureList)
             : base(service, ipcService, "RENDER", targetMediaInterface, false, childFeatureList)
         {
         }
@@ -185,7 +185,7 @@ internal class AudioFeature
     public class CaptureAudioEffectFeature : AudioEffectFeature
     {
         public CaptureAudioEffectFeature(QESE.SEService service, QEIPC.Service ipcService,
-            uint targetMediaInterface, IAudioFeature[] childFeatureList)
+            uint targetMediaInterface, params IAudioFeature[] childFeatureList)
             : base(service, ipcService, "CAPTURE", targetMediaInterface, true, childFeatureList)
         {
         }

@@ -521,6 +521,11 @@ namespace QEService.Feature
         }
         public class Software : FeatureTemplate.ReadWriteProfileService<VUMETER_STATE, VUMeterStateProf, VUMeterStateProp, VUMeterStateProp.Service>, IHIDFeature
         {
+            public Software(IProfile profile, MessageOwner messageOwner, ServiceIPC ipc, SetResp<VUMETER_STATE> pListener)
+                : base(profile, messageOwner, ipc, default, pListener)
+            {
+            }
+
             public bool OnHIDOpened()
             {
                 m_pListener?.Invoke(m_ProfileProperty.Get());
@@ -540,6 +545,12 @@ namespace QEService.Feature
         public class HIDV1 : FeatureTemplate.ReadWriteProfileHIDV1Service<VUMETER_STATE, VUMeterStateProf, VUMeterStateProp, VUMeterStateProp.Service, HIDV1VUMeterStateProp, HIDV1VUMeterStateProp.Service>
         {
             const int VUMETER_HID_LENGTH = 16;
+
+            public HIDV1(IProfile profile, MessageOwner messageOwner, ServiceIPC ipc, HIDV1Device hid)
+                : base(profile, messageOwner, ipc, hid, VUMETER_HID_LENGTH, default, VUMeterValidator, VUMeterIPCValidator)
+            {
+            }
+
             static VUMETER_STATE VUMeterValidator(in VUMETER_STATE value)
             {
                 VUMETER_STATE data = default;
