@@ -100,7 +100,7 @@ namespace QEService
                     new QEService.Feature.PowerFeature.AutoPowerOff.HIDV2(m_IPC, m_HID, m_Profile, m_MessageOwner),
                     captureEqFeature,
                     new AudioDeviceFeature(
-                        AudioDeviceFeature.ProcessFlags.CAPTURE_ONLY,
+                        0u,
                         true,
                         new IAudioFeature[]{
                             new CaptureDeviceFeature(

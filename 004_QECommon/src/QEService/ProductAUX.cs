@@ -105,7 +105,7 @@ namespace QEService
                         m_MessageOwner,
                         CardLayoutOrder.QAUX_DEFAULT_CARD_LAYOUT_ORDER,
                         CardLayoutOrderType.V2,
-                        HasKeyMacro: false),
+                        false),
 
                     new Feature.MicrophoneFeature.SideTone.Software(
                         m_IPC,
@@ -146,7 +146,7 @@ namespace QEService
 
                             new Feature.AudioFeature.CaptureDeviceFeature(
                                    captureSession,
-                                  HasSourceTerminal: false),
+                                  false),
 
                             new Feature.MicrophoneFeature.Gain.SystemGain(
                                 m_Profile,
