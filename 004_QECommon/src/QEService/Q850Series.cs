@@ -62,6 +62,7 @@ namespace QEService
                     EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESETS, EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESET, null);
 
                 var sidetoneState = new QEService.Feature.MicrophoneFeature.SideTone.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, m_RCDevice);
+                var audioSignalDetect = new QEService.Feature.SpatialSoundFeature.AudioSignalDetect.HIDV3(m_IPC, m_HID);
 
                 var factoryReset = new QEService.Feature.MiscFeature.FactoryReset.HIDV3(m_IPC, m_HID)
                 {
@@ -93,6 +94,8 @@ namespace QEService
                     new QEService.Feature.MiscFeature.Heartbeat.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice, null, 0xDD00),
                     new QEService.Feature.SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
+                    audioSignalDetect,
+                    new QEService.Feature.SpatialSoundFeature.AudioSignalDetect.Refresh(m_IPC, audioSignalDetect.Execute),
                     m_CalibrationCaptureDeviceProp,
                     m_CalibrationRenderDeviceProp,
                     factoryReset,

@@ -134,6 +134,7 @@ namespace QEService
                         new QEService.Feature.MiscFeature.FactoryReset.HIDV1( m_IPC, m_HID ) { OnPreFactoryReset = featureContext.OnRestoreFactorySetting },
                         new QEService.Feature.HIDV1GestureControlFeature( m_Profile, m_MessageOwner, m_IPC, m_HID, DEFAULT_GESTURE_VALUE ),
                         new QEService.Feature.SpatialSoundFeature.CalibrationMode.HIDV1( m_IPC, m_HID, OnSetCalibrationMode ),
+                        new QEService.Feature.SpatialSoundFeature.CalibrationState.HIDV1( m_IPC, m_HID ),
                         m_CalibrationCaptureDeviceProp,
                         m_CalibrationRenderDeviceProp,
                         featureContext.supportGesture,

@@ -68,6 +68,7 @@ namespace QEService
                 var sidetoneState = new QEService.Feature.MicrophoneFeature.SideTone.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice);
                 var headTrackingData = new HeadTrackingData.HIDV3(m_Profile, m_MessageOwner, m_IPC, m_HID, default, hx3d);
                 var recenterConfirm = new Recenter.Confirm(m_IPC, m_Profile);
+                var audioSignalDetect = new AudioSignalDetect.HIDV3(m_IPC, m_HID);
 
                 var factoryReset = new FactoryReset.HIDV3(m_IPC, m_HID)
                 {
@@ -100,6 +101,8 @@ namespace QEService
                     new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, rcDevice, null, 0xDD00),
                     new QEService.Feature.HIDV3GestureControlFeature(m_IPC, m_HID, m_Profile, m_MessageOwner, GESTURE_CONTROL_TYPE_LIST, DEFAULT_GESTURE_VALUE),
                     new SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
+                    audioSignalDetect,
+                    new AudioSignalDetect.Refresh(m_IPC, audioSignalDetect.Execute),
                     headTrackingData,
                     recenterConfirm,
                     new Recenter.HIDV3(m_IPC, m_HID, headTrackingData.Recenter, recenterConfirm.ConfirmRecenter),
