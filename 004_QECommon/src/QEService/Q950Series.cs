@@ -69,6 +69,10 @@ namespace QEService
                 var headTrackingData = new HeadTrackingData.HIDV3(m_Profile, m_MessageOwner, m_IPC, m_HID, default, hx3d);
                 var recenterConfirm = new Recenter.Confirm(m_IPC, m_Profile);
                 var audioSignalDetect = new AudioSignalDetect.HIDV3(m_IPC, m_HID);
+                var spatialSoundMode = new SurroundSound.HIDV3(m_IPC, m_HID);
+                var talvitraX = new TalvitraX(m_Profile, m_MessageOwner, rcDevice, m_IPC, hx3d, renderSession, hx3DEQFile, null, false, true, m_BSCrossControlProvider);
+                talvitraX.OnSpatialSoundTypeChanged = (in HX_SPATIAL_SOUND_TYPE type) =>
+                    spatialSoundMode.SpatialSoundMode = HIDV3_SPATIAL_SOUND_MODE.ConvertToDeviceSptailSoundType(type);
 
                 var factoryReset = new FactoryReset.HIDV3(m_IPC, m_HID)
                 {
@@ -102,6 +106,7 @@ namespace QEService
                     new QEService.Feature.HIDV3GestureControlFeature(m_IPC, m_HID, m_Profile, m_MessageOwner, GESTURE_CONTROL_TYPE_LIST, DEFAULT_GESTURE_VALUE),
                     new SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
                     audioSignalDetect,
+                    spatialSoundMode,
                     new AudioSignalDetect.Refresh(m_IPC, audioSignalDetect.Execute),
                     headTrackingData,
                     recenterConfirm,
@@ -113,7 +118,7 @@ namespace QEService
                     new RenderAudioEffectFeature(renderSession, m_BaseInfo.ProductManager.GetIPCService(), 0,
                         [
                             new RenderAudioSpectrumFeature(m_IPC, renderSession),
-                            new TalvitraX(m_Profile, m_MessageOwner, rcDevice, m_IPC, hx3d, renderSession, hx3DEQFile, null, false, true, m_BSCrossControlProvider),
+                            talvitraX,
                             new RenderAEFootStepFeature(m_Profile, m_MessageOwner, m_IPC, renderSession, m_FootstepManager, footstepConfig, m_BaseInfo.ProductType),
                             new RenderAELimiterFeature(renderSession, aeLimiterFile),
                             new QEService.Feature.Nanoleaf.NanoleafCrossControlFeature.Controler(m_BaseInfo.Service.CrossControlManager, renderSession),
