@@ -86,8 +86,8 @@ namespace QEService
             {
                 var chipGroup = new FOTA_CHIP_GROUP_CONFIG
                 {
-                    HardwareIDList = new List<VID_PID>(1) { new VID_PID(VenderID: m_venderID, ProductID: m_productID) },
-                    ChipGroupType = FOTA.ChipGroupType.CHIP_DONGLE,
+                    HardwareIDList = new List<VID_PID>(1) { new VID_PID(m_venderID, m_productID) },
+                    ChipGroupType = ChipGroupType.CHIP_DONGLE,
                     eProcessorType = ProcessorType.PROCESSOR_LEGACY,
                     PacketProductName = PACKAGE_PRODUCT_NAME,
                     ChipConfigs =
@@ -95,7 +95,7 @@ namespace QEService
                         new(FirmwareTypeValue.USB_WIRELESS_TX, 100, "q800_tx", "bin"),
                     ],
                 };
-                m_Manager.BindProduct(ProductName: m_productName, chipGroup);
+                m_Manager.BindProduct(m_productName, chipGroup);
             }
 
             public override void OnUnregister() => m_Manager.UnbindProduct(m_productName, m_venderID, m_productID);
@@ -240,7 +240,7 @@ namespace QEService
 
                                 new AEMicDSPFeature(
                                     m_Profile, m_MessageOwner, m_IPC, captureSession, captureSessionInfo,
-                                    HIDV2MicDSPIdentifier: 5, default,
+                                    5, default,
                                     true // old design.
                                 ),
 
@@ -256,7 +256,7 @@ namespace QEService
                 private void OnWirelessConnectionChanged(in byte connection)
                 {
                     QE.Verify(m_BaseInfo.ProductManager != null);
-                    if (connection.Convert())
+                    if (BYTE.Convert(connection))
                     {
                         // custom EQ 在添加在 RKF 时，底层 APP 需要有一定的时间来处理接收到的数据并写入.
                         // 连接成功，先延时一段时间，等待底层 APP 处理数据，再回复 custom EQ.
