@@ -98,7 +98,7 @@ namespace QEService
                     new DeviceColor.HIDV3(m_IPC, m_HID, rcDevice),
                     new DeviceName.HIDV3(m_IPC, m_HID),
                     new MTU.HIDV3(m_IPC, m_HID, m_HID.UpdateMTUSize),
-                    new ProductID.HIDV3(m_IPC, m_HID),
+                    new QEService.Feature.MiscFeature.ProductID.HIDV3(m_IPC, m_HID),
                     new FirmwareVersion.HIDV3(m_IPC, m_HID, rcDevice),
                     new FullFirmwareVersion.HIDV3(m_IPC, m_HID),
                     new Bluetooth.HIDV3(m_IPC, m_HID),

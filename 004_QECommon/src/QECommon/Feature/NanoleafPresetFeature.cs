@@ -44,20 +44,20 @@ namespace QECommon.Feature
                 m_OnCurrentPresetCommand = onCurrentPresetCommand;
                 m_OnCurrentPresetDataCommand = onCurrentPresetDataCommand;
                 m_GetCurrentModeType = getCurrentModeType;
-                m_PresetsProf.Register(profile, NanoleafPresetHelper.DEFAULT_PRESETS, OnProfilePresetsChanged, startImmediatlly: false, messageOwner: pMessageOwner);
-                m_SceneCurrentPresetProf.Register(profile, ResolveCurrentPresetId(NanoleafPresetHelper.DEFAULT_PRESETS,"4679A753-128C-48B3-AD9C-D1B4C5044C6D", ModeType.SCENE), OnProfileSceneCurrentPresetChanged, startImmediatlly: false, messageOwner: pMessageOwner);
-                m_AudioReactiveCurrentPresetProf.Register(profile, ResolveCurrentPresetId(NanoleafPresetHelper.DEFAULT_PRESETS,"8B5D388A-7CE5-4867-B41A-79C2B54CFDFD", ModeType.AUDIO_REACTIVE),OnProfileAudioReactiveCurrentPresetChanged, startImmediatlly: false, messageOwner: pMessageOwner);
+                m_PresetsProf.Register(profile, NanoleafPresetHelper.DEFAULT_PRESETS, OnProfilePresetsChanged, pMessageOwner: pMessageOwner);
+                m_SceneCurrentPresetProf.Register(profile, ResolveCurrentPresetId(NanoleafPresetHelper.DEFAULT_PRESETS,"4679A753-128C-48B3-AD9C-D1B4C5044C6D", ModeType.SCENE), OnProfileSceneCurrentPresetChanged, pMessageOwner: pMessageOwner);
+                m_AudioReactiveCurrentPresetProf.Register(profile, ResolveCurrentPresetId(NanoleafPresetHelper.DEFAULT_PRESETS,"8B5D388A-7CE5-4867-B41A-79C2B54CFDFD", ModeType.AUDIO_REACTIVE),OnProfileAudioReactiveCurrentPresetChanged, pMessageOwner: pMessageOwner);
 
-                m_ScenePresetListProp.Register(ipc,onReadComplete: null);
+                m_ScenePresetListProp.Register(ipc,pListener: null);
                 m_ScenePresetListProp.UpdateBuffer(m_PresetsProf.Get());
 
-                m_CurrentSceneModePresetProp.Register(ipc,onReadComplete: null);
+                m_CurrentSceneModePresetProp.Register(ipc,pListener: null);
                 m_CurrentSceneModePresetProp.UpdateBuffer(new STRING(m_SceneCurrentPresetProf.Get()));
 
-                m_CurrentAudioReactiveModePresetProp.Register(ipc, onReadComplete: null);
+                m_CurrentAudioReactiveModePresetProp.Register(ipc, pListener: null);
                 m_CurrentAudioReactiveModePresetProp.UpdateBuffer(new STRING(m_AudioReactiveCurrentPresetProf.Get()));
 
-                m_PresetsProp.Register(ipc,onReadComplete: null);
+                m_PresetsProp.Register(ipc,pListener: null);
                 m_PresetsProp.UpdateBuffer(m_PresetsProf.Get());
                 m_CopyPresetProp.Register(ipc, OnIPCCopyPreset);
                 m_CopyPresetAckProp.Register(ipc);

@@ -28,7 +28,7 @@ internal partial class GameDetectionCloudConfigController {
         if (m_bProfileStarted) {
             return true;
         }
-        m_RawProf.Register(m_Profile, in string.Empty, null, false, null, bAsyncLoad: true);
+        m_RawProf.Register(m_Profile, in string.Empty, null, false, null);
         var profilePath = m_ProfilePathProvider();
         if (!m_Profile.Start(profilePath, false)) {
             m_RawProf.Unregister();

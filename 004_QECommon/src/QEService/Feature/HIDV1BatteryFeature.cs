@@ -24,3 +24,9 @@ class HIDV1BatteryFeature
         public void Refresh() => m_BatteryLevelProp.Refresh();
     }
 }
+
+static class HIDV1_VALIDATE
+{
+    // a battery level read from the device is a percentage
+    public static byte BatteryLevel(in byte value) => Math.Min(value, (byte)100);
+}

@@ -47,11 +47,11 @@ namespace QEService.Feature
                 }
                 );
 
-                m_LightingOnProf.Register(m_Profile, 1, OnProfileLightingOnChanged, messageOwner: m_MessageOwner);
+                m_LightingOnProf.Register(m_Profile, 1, OnProfileLightingOnChanged, pMessageOwner: m_MessageOwner);
 
-                m_LightingOnProp.Register(m_IPC, SetResp: OnIPCLightingStateChanged);
+                m_LightingOnProp.Register(m_IPC, pListener: OnIPCLightingStateChanged);
 
-                m_LightingStateProp.Register(m_HID, SetResp: OnHIDLightingStateChanged);
+                m_LightingStateProp.Register(m_HID, pInputListener: OnHIDLightingStateChanged);
                 m_LightingAnimationProp.Register(m_HID);
                 m_LightingKeyFrameProp.Register(m_HID);
 

@@ -51,10 +51,10 @@ namespace QEService.Feature
                 (
                     ipc: this.m_ServiceIPC,
                     profile: this.m_ServiceProfile,
-                    messageOwner: this.m_ServiceMessageOwner,
+                    pMessageOwner: this.m_ServiceMessageOwner,
                     defaultPresets: this.m_DefaultPresets,
-                    defaultCurrPreset: this.m_DefaultCurrPreset,
-                    listener: new CaptureEqPresetFeature.Service.LISTENER
+                    defaultPreset: this.m_DefaultCurrPreset,
+                    pListener: new CaptureEqPresetFeature.LISTENER
                     {
                         OnCurrentPresetDataChanged = SetEqToEffect,
                         OnCurrentPresetChanged = OnCurrentPresetChanged,

@@ -30,7 +30,7 @@ internal class QuantumRenderEqFeature
 
         public bool Register()
         {
-            m_PresetFeature.Register(m_IPC, m_Profile, m_MessageOwner, m_DefaultPresetList, in m_CurrentPreset, new RenderEqPresetsProp.LISTENER
+            m_PresetFeature.Register(m_IPC, m_Profile, m_MessageOwner, m_DefaultPresetList, in m_CurrentPreset, new RenderEqPresetFeature.LISTENER
             {
                 OnCurrentPresetDataChanged = SetEqToEffect,
                 OnCurrentPresetChanged = OnCurrentPresetChanged,

@@ -435,7 +435,7 @@ namespace QEService.Feature
                 {
                     if (m_RCManager.IsCreated())
                     {
-                        m_RCManager.Disconnect(drop: true);
+                        m_RCManager.Disconnect(bUnpair: true);
                     }
                 }
             }

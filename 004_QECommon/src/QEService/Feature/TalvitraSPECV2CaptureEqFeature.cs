@@ -36,7 +36,7 @@ namespace QEService.Feature
                     return false;
                 }
 
-                m_CaptureEqPresetFeature.Register(m_IPC, m_Profile, m_MessageOwner, mDefaultPresets, mDefaultCurrPreset, new CaptureEqPresetFeature.Service.LISTENER
+                m_CaptureEqPresetFeature.Register(m_IPC, m_Profile, m_MessageOwner, mDefaultPresets, mDefaultCurrPreset, new CaptureEqPresetFeature.LISTENER
                 {
                     OnCurrentPresetDataChanged = SetEqToDevice,
                     OnCurrentPresetChanged = OnCurrentPresetChanged,

@@ -135,7 +135,7 @@ internal class TelinkEqFeature
 
         public bool Register()
         {
-            m_RenderEqPresetFeature.Register(m_IPC, m_Profile, m_MessageOwner, m_DefaultPresetList, in m_CurrentPreset, new RenderEqPresetsProp.LISTENER
+            m_RenderEqPresetFeature.Register(m_IPC, m_Profile, m_MessageOwner, m_DefaultPresetList, in m_CurrentPreset, new RenderEqPresetFeature.LISTENER
             {
                 OnCurrentPresetDataChanged = SetEqToDevice,
                 OnCurrentPresetChanged = OnCurrentPresetChanged,

@@ -24,7 +24,7 @@ namespace QEService.Feature.Nanoleaf
         protected NanoleafProduct( FeatureRoute.FeatureRouteManager crossControlManager, NanoleafManager manager, in QECommon.GameCentricLighting.PRODUCT_INFO productInfo, QEIPC.Service ipcService, in PRODUCT_FACTORY_CALLBACKS callbacks, bool bUseHexPalette ) : base( manager, productInfo, callbacks )
         {
             m_IPCService = ipcService;
-            m_MessageOwner = new SafeMessageOwner( new AsyncExecuteReady( m_MessageProcessorLifecycleHelper.IsRunning ), m_MessageProcessor );
+            m_MessageOwner = new SafeMessageOwner( m_MessageProcessorLifecycleHelper.IsRunning, m_MessageProcessor );
             m_IPC = new AsyncServiceIPC( m_MessageProcessor );
             m_NanoleafCrossControlProvider = new NanoleafCrossControlFeature.Provider( crossControlManager, m_Manager, GetAPIInfo, m_ProductInfo.ID, m_MessageOwner );
             m_NanoleafProductFeature = new NanoleafProductFeature( m_IPC, m_Profile, m_MessageOwner, m_Manager, GetAPIInfo, m_ProductInfo.ID, bUseHexPalette, m_NanoleafCrossControlProvider );

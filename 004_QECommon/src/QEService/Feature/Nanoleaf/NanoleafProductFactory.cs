@@ -148,7 +148,7 @@ namespace QEService.Feature.Nanoleaf
 				FirmwareVersion = device.FirmwareVersion,
 			};
 
-			_ = m_pMessageOwner?.AsyncExecute( () =>
+			m_pMessageOwner?.AsyncExecute( () =>
 			{
 				var productPid = QECommon.Feature.NanoleafModelPidMap.NanoleafModel2PID( device.Model );
 				if( QECommon.Feature.NanoleafModelPidMap.NanoleafPid2ShapeType( productPid ) == QECommon.Feature.NanoleafModelPidMap.NanoleafShapeType.None )
