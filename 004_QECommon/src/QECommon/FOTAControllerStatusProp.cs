@@ -1,5 +1,3 @@
-using QECommon.FOTA;
-
 namespace QECommon
 {
     public class FOTAControllerStatusProp : ClientBufferRPropManaged<FOTA_STATUS_INFO, FOTAControllerStatusProp>

@@ -100,7 +100,7 @@ namespace QEService
                     new QEService.Feature.PowerFeature.AutoPowerOff.HIDV2(m_IPC, m_HID, m_Profile, m_MessageOwner),
                     captureEqFeature,
                     new AudioDeviceFeature(
-                        AudioDeviceFeature.ProcessFlags.CAPTURE_ONLY,
+                        0u,
                         true,
                         new IAudioFeature[]{
                             new CaptureDeviceFeature(
@@ -170,7 +170,7 @@ namespace QEService
                 PacketProductName = PACKAGE_PRODUCT_NAME,
                 ChipConfigs = [
                         new(
-                        	FWTypeValueDef.FirmwareTypeValue.USB_WIRELESS_TX,
+                        	QEQFP.FirmwareTypeValue.USB_WIRELESS_TX,
                         	100,
                         	"qstream_wireless",
                         	"bin"),
