@@ -190,9 +190,10 @@ namespace QEService
                 new QTWSSeries.TWS(m_ProductManager),
                 new QTWSSeries.TWSCN(m_ProductManager),
                 new QTWSSeries.TWSAir(m_ProductManager),
-                new QOneSeries.QOne(m_ProductManager),
-                new QOneSeries.QOne_V2(m_ProductManager),
-                new QOneSeries.QOne_P1(m_ProductManager),
+                // QOneSeries.cs is a product of another layout and stays out of the build (see README):
+                // new QOneSeries.QOne(m_ProductManager),
+                // new QOneSeries.QOne_V2(m_ProductManager),
+                // new QOneSeries.QOne_P1(m_ProductManager),
                 new ProductQ50C(m_ProductManager),
                 new ProductQ300(m_ProductManager),
                 new Q400Series.Q400(m_ProductManager),
