@@ -162,7 +162,7 @@ internal static class UtilPath
 	public static string GetHX3DFolder()
 	{
 		string path = Path.Combine(Environment.SystemDirectory, "DRADETIAQuantumENGINE\\apo");
-		var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DRADETIA\HX3D");
+		var key = Microsoft.Win32.Registry.LocalMachine?.OpenSubKey(@"SOFTWARE\DRADETIA\HX3D");
 		if (key != null)
 		{
 			if (key.GetValue("SettingsDir") is string path2)

@@ -371,7 +371,7 @@ namespace QECommon.Feature
 
             void InitializeLocalConfig()
             {
-                RegistryKey qEKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\DRADETIA\\QuantumENGINE", true);
+                RegistryKey qEKey = Registry.LocalMachine?.OpenSubKey("SOFTWARE\\DRADETIA\\QuantumENGINE", true);
                 if (qEKey != null)
                 {
                     object value = qEKey.GetValue("InstallStatus");
