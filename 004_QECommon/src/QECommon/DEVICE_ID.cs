@@ -7,7 +7,7 @@ namespace QECommon
     public struct DEVICE_ID : ICustomMarshalType<DEVICE_ID>
     {
         [JsonInclude] public string DeviceID;
-        [JsonInclude] public string InstanceID;
+        [JsonInclude] public uint InstanceID;
         [JsonInclude] public string ProductType;
 
         public readonly int GetLength() => FieldMarshaler.Len(this);

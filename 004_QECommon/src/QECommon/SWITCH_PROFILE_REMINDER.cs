@@ -7,5 +7,6 @@ namespace QECommon
     public struct SWITCH_PROFILE_REMINDER
     {
         [JsonInclude] public byte Reminder;
+        [JsonInclude] public ProfileSwitchStatus Status;
     }
 }

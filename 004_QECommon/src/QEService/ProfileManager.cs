@@ -47,7 +47,7 @@ namespace QEService {
             m_StandaloneProfiles.Initialize( m_GlobalNotify );
             m_ProfilePresetFeature.Register(
                 m_IPC, profile, m_MessageOwner, ProfilePreset.PRESETS, ProfilePreset.DEFAULT_SELECTED,
-                new QECommon.Feature.ProfilePresetFeature.Service.LISTENER {
+                new QECommon.Feature.ProfilePresetFeature.LISTENER {
                     OnSwitchPreset = OnProfileChanged,
                     OnAddPreset = OnProfileAdded,
                     OnSavePreset = OnProfileSaved,

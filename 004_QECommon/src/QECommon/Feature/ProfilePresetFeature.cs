@@ -1136,6 +1136,10 @@ namespace QECommon.Feature
                                                               , IPropListened<ProfileBackupCurrentSettingProp, PROFILE_PRESET_DATA>
         {
             private IProfilePresetFeatureClientListend m_pClientListener;
+            public Client(IProfilePresetFeatureClientListend listener) : base(listener)
+            {
+                m_pClientListener = listener;
+            }
             #region
             public override void Register(ClientIPC ipc)
             {
