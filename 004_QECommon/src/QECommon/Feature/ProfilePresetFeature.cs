@@ -78,7 +78,7 @@ namespace QECommon.Feature
                 QEDebug.Log.Info($"[ProfileDataChange] {value}");
                 m_ProfileDataChangedProp.Notify(value);
 
-                if (m_BackupCurrentProfileSettingProf.Get().Id.Length == 0)
+                if (string.IsNullOrEmpty(m_BackupCurrentProfileSettingProf.Get().Id))
                 {
                     m_BackupCurrentProfileSettingProf.Set(GetCurrenPreset());
                 }
