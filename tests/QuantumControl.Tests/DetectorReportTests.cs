@@ -47,7 +47,7 @@ public sealed class DetectorReportTests : IDisposable
         {
             Assert.True(detectors.Start(client));
             control.NotifyDetectorEnabled(1);
-            Thread.Sleep(1000);
+            Thread.Sleep(2000);
 
             File.Delete(second);
 
