@@ -1,4 +1,5 @@
-/* Stand-in for the shared memory library: named memory that processes share through a file under /dev/shm. */
+/* Stand-in for the shared memory library: named memory that processes share through a file under /dev/shm
+   (named /qe_<name>, or /qe_<scope>_<name> when the setting QE_SHM_SCOPE is set). */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -19,7 +20,9 @@ static void shm_name(const uint16_t *name, char *out, size_t n)
     u16_to_utf8(name, u8, sizeof u8);
     for (char *p = u8; *p; p++)
         if (*p == '/' || *p == '\\') *p = '_';
-    snprintf(out, n, "/qe_%s", u8);
+    const char *scope = getenv("QE_SHM_SCOPE");
+    if (scope && *scope) snprintf(out, n, "/qe_%s_%s", scope, u8);
+    else snprintf(out, n, "/qe_%s", u8);
 }
 
 static SHM *map(int fd, uint32_t size)
