@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text.Json.Serialization;
 
 namespace QECommon
 {
@@ -9,7 +10,7 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct STRING : ICustomMarshalType<STRING>, IEquatable<STRING>
     {
-        public string Name;
+        [JsonInclude] public string Name;
 
         public STRING(string name)
         {
@@ -54,7 +55,7 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct STRING_LIST : ICustomMarshalType<STRING_LIST>, IEquatable<STRING_LIST>
     {
-        public STRING[] Value;
+        [JsonInclude] public STRING[] Value;
 
         public STRING_LIST(STRING[] value)
         {
