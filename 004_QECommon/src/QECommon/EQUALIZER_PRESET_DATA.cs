@@ -47,6 +47,13 @@ namespace QECommon
                 && DataList.Take(DataCount).SequenceEqual(other.DataList.Take(other.DataCount));
         }
 
+        // The settings compare presets by value: the bands by their contents.
+        public override readonly bool Equals(object obj) => obj is EQUALIZER_PRESET_DATA o && Name == o.Name && Id == o.Id
+            && IsSystem == o.IsSystem && IsModify == o.IsModify && LastTimestamp == o.LastTimestamp && CreatedTimestamp == o.CreatedTimestamp
+            && DataCount == o.DataCount && (DataList ?? []).SequenceEqual(o.DataList ?? []);
+
+        public override readonly int GetHashCode() => HashCode.Combine(Name, Id, DataCount);
+
         public readonly bool Valid()
         {
             return !string.IsNullOrEmpty(Name) && DataList != null && DataCount > 0 && DataCount <= DataList.Length;
