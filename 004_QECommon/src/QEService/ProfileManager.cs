@@ -728,7 +728,7 @@ namespace QEService {
         }
         public static string GetProfileSouceProfileName( string profileName, string sourceID ) {
             string sourceName = ProfilePreset.GetSystemPresetFileName( sourceID );
-            return sourceName.Length == 0 ? sourceName : profileName;
+            return sourceName.Length == 0 ? profileName : sourceName;
         }
         public PROPERTY_ITEM[] GetProductProfileCustomData( string productName, string profileName ) {
             string sourceID = m_ProfilePresetFeature.GetSystemPresetId( profileName );
