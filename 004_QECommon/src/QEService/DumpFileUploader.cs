@@ -507,7 +507,7 @@ namespace QEService
                 var logContent = new StreamContent(logStream);
                 var url = "";
                 var sentryApiInfo = m_QERemoteConfig.Sentry.ApiInfo;
-                if (AesEncryption.Decrypt(sentryApiInfo.Url, out url) == false)
+                if (QEACCOUNT.CloudServer.DumpUploadUrl(out url) == false && AesEncryption.Decrypt(sentryApiInfo.Url, out url) == false)
                 {
                     Log.Warning("[DumpFileUploader] Remote url invalid.");
                     return false;
@@ -714,7 +714,6 @@ namespace QEService
             public string Level { get => m_level; set => m_level = value; }
 
             [JsonPropertyName("tags")]
-            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
             public SENTRY_DUMP_CUSTOM_CONFIG Custom { get => m_custom; set => m_custom = value; }
         }
     }
