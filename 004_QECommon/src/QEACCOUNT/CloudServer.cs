@@ -22,5 +22,16 @@ namespace QEACCOUNT
         {
             return Array.ConvertAll(urls, Url);
         }
+
+        /// <summary>
+        /// The crash dump upload address is a protected value of the remote config; with the setting given,
+        /// the dump upload goes to the setting's server instead (its "/uploads/dump").
+        /// </summary>
+        public static bool DumpUploadUrl(out string url)
+        {
+            string server = Environment.GetEnvironmentVariable(SETTING);
+            url = string.IsNullOrWhiteSpace(server) ? "" : server.TrimEnd('/') + "/uploads/dump";
+            return url.Length != 0;
+        }
     }
 }
