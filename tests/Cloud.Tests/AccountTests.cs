@@ -7,7 +7,7 @@ using Xunit;
 namespace Cloud.Tests
 {
     [Collection("cloud")]
-    public class AccountTests
+    public class AccountTests(CloudServerFixture server)
     {
         private sealed class StateListener : IPropListened<AccountStateInfoProp, ACCOUNT_STATE_INFO>
         {
@@ -71,22 +71,10 @@ namespace Cloud.Tests
         }
 
         [Fact]
-        public async Task LoginCommandFromAClientEndsWithTheCloudErrorInTheAccountState()
+        public void LoginCommandToTheRunningServiceEndsWithTheCloudErrorInTheAccountState()
         {
-            string folder = Directory.CreateTempSubdirectory("qe-account-").FullName;
-            var service = new QEIPC.Service();
-            ushort port = 0;
-            Assert.True(service.Create(ref port));
-            var profile = new QEService.DeviceProfile();
-            Assert.True(profile.Start(Path.Combine(folder, "account.json")));
-            var remoteConfig = new QERemoteConfig();
-            remoteConfig.Initialize();
-            var account = new UserAccountService(remoteConfig);
-            Assert.True(account.Register(profile, service));
-            Assert.True(account.Start(service));
-
             var client = new QEIPC.Client();
-            Assert.True(client.Create(port, "account-test", "test"));
+            Assert.True(client.Create(server.ServicePort(), "account-test", "test"));
             var clientIPC = new ClientIPC();
             Assert.True(clientIPC.Start(client, "QE_USER_ACCOUNT"));
             try
@@ -110,12 +98,6 @@ namespace Cloud.Tests
             {
                 clientIPC.Stop();
                 client.Destroy();
-                account.Stop(service);
-                account.Unregister(service);
-                remoteConfig.Uninitialize();
-                profile.Stop();
-                service.Destroy();
-                Directory.Delete(folder, true);
             }
         }
     }
