@@ -114,7 +114,7 @@ public sealed class FirmwarePassTests : IDisposable
 
         string bin = AppContext.BaseDirectory;
         using var updater = Process.Start(new ProcessStartInfo("dotnet",
-            ["exec", "--runtimeconfig", Path.Combine(bin, "QEFOTA.Tests.runtimeconfig.json"), Path.Combine(bin, "QEFOTA.dll")])
+            ["exec", "--runtimeconfig", Path.Combine(bin, "QEFOTA.Tests.runtimeconfig.json"), Path.Combine(bin, "QuantumFWUpdater.dll")])
         {
             Environment = { ["QE_DEVICE_LIST"] = list },
             UseShellExecute = false,
