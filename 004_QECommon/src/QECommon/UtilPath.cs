@@ -196,7 +196,7 @@ internal static class UtilPath
 
 	public static string GetCurrentProcessFolder()
 	{
-		var path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule?.FileName);
+		var path = Path.GetDirectoryName(AppContext.BaseDirectory);
 		QE.Verify(path != null);
 		return path;
 	}
