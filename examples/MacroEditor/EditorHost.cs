@@ -4,6 +4,7 @@ using System.Reflection;
 using ControlsExample;
 using ELBELIA.Components.Maui.Controls;
 using Microsoft.Extensions.DependencyInjection;
+using QEClient;
 using QECommon;
 using QuantumApp;
 using QuantumApp.Controls;
@@ -11,7 +12,7 @@ using QuantumApp.Macro;
 
 namespace MacroEditorExample;
 
-public sealed class EditorHost
+public sealed class EditorHost : IConfigListener
 {
     public Host Host { get; } = new();
     public App App { get; }
@@ -59,6 +60,37 @@ public sealed class EditorHost
             Run(20);
         }
         return true;
+    }
+
+    /// <summary>
+    /// The macro list as the service hands it to a second client, once it satisfies the condition (or
+    /// the time is out); and the macro that client selected.
+    /// </summary>
+    public (List<MACRO_ITEM> items, string selected, bool satisfied) ServiceList(Func<List<MACRO_ITEM>, bool> condition)
+    {
+        var ipc = new QEIPC.Client();
+        var client = new MacroClient();
+        var config = new QEConfig.Client();
+        config.Initialize();
+        try
+        {
+            if (!config.Start(this) || !ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], "QE_MACRO_LIST", true) || !client.Start(ipc))
+                throw new InvalidOperationException("no service to connect to");
+            var viewModel = client.GetEditPageViewModel();
+            bool satisfied = WaitFor(() => condition(viewModel.MacrosData));
+            return (viewModel.MacrosData.ToList(), viewModel.SelectedMacroName, satisfied);
+        }
+        finally
+        {
+            client.Stop();
+            ipc.Destroy();
+            config.Stop();
+            config.Uninitialize();
+        }
+    }
+
+    public void OnIPCPortChanged(ushort ipcPort)
+    {
     }
 
     /// <summary>The rows of the macro list, made from its item template as the platform list does.</summary>

@@ -8,8 +8,16 @@ using QuantumApp.Macro;
 var editor = new EditorHost();
 editor.OpenMacroPage();
 var vm = editor.ViewModel;
-void Show(string step) =>
-    Console.WriteLine($"{step}: [{string.Join(", ", vm.MacrosData.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => string.IsNullOrEmpty(a.StringValue) ? $"{a.IntValue}ms" : a.StringValue))})"))}] selected={vm.MacrosData.FirstOrDefault(m => m.Name == vm.SelectedMacroName).DisplayName}");
+string Text(IEnumerable<MACRO_ITEM> items, string selected) =>
+    $"[{string.Join(", ", items.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => string.IsNullOrEmpty(a.StringValue) ? $"{a.IntValue}ms" : a.StringValue))})"))}] selected={items.FirstOrDefault(m => m.Name == selected).DisplayName}";
+// Each step prints the list that the service hands to a second client, once it matches the page's.
+void Show(string step)
+{
+    var (items, selected, same) = editor.ServiceList(l => Text(l, "") == Text(vm.MacrosData, ""));
+    Console.WriteLine($"{step}: service {Text(items, selected)}{(same ? "" : $"; page differs: {Text(vm.MacrosData, vm.SelectedMacroName)}")}");
+}
+// A name of this run: the service keeps the macros of earlier runs.
+var greeting = $"Greeting {DateTime.Now:HHmmss}";
 
 editor.WaitFor(() => vm.MacrosData.Count > 0, 2000);
 Show("received");
@@ -26,20 +34,20 @@ editor.Type(row, "");
 Show("rename to an empty name (refused)");
 editor.Click(row, "...");
 editor.Click(row, "Rename");
-editor.Type(row, "Greeting");
+editor.Type(row, greeting);
 Show("renamed");
 
-row = editor.Row("Greeting");
+row = editor.Row(greeting);
 editor.Click(row, "...");
 editor.Click(row, "Duplicate");
 Show("duplicated");
-row = editor.Row("Greeting (1)");
+row = editor.Row(greeting + " (1)");
 editor.Click(row, "...");
 editor.Click(row, "Delete");
 editor.Click(editor.Find<DeleteMacroPopup>(), "Remove");
 Show("deleted the copy");
 
-editor.Tap(editor.Row("Greeting"));
+editor.Tap(editor.Row(greeting));
 editor.Click(editor.Editor, "Record");
 editor.Keys(("h", true), ("h", false), ("i", true), ("i", false));
 editor.Click(editor.Editor, "Save");
@@ -54,7 +62,7 @@ Show("edited the URL");
 
 editor.Click(editor.Editor, "Modify");
 editor.Type(editor.Editor, "https://example.org/macros");
-editor.Tap(editor.Row("Greeting"));
+editor.Tap(editor.Row(greeting));
 editor.Click(editor.Find<SwitchMacroPopup>(), "Save");
 Show("switched with unsaved changes, saved");
 
@@ -64,6 +72,11 @@ editor.Type(editor.Editor, "https://example.org/unsaved");
 editor.Back();
 editor.Click(editor.Find<SwitchMacroPopup>(), "Don't save");
 Show($"left the page (on the page: {editor.MainPage.RouterView.CurrentPage != null}), unsaved change dropped");
+
+// Playback: the service hands the macro to the overlay process (run it with USER32_INPUT_LOG set to see the keys).
+vm.MacroItemOperateAction?.Invoke(new MACRO_ITEM_OPERATE { Type = MacroOperateType.START, Item = vm.MacrosData.First(m => m.DisplayName == greeting) });
+editor.Run(1000);
+Console.WriteLine($"asked the service to play {greeting}");
 
 // The platform closes the window: the app disconnects from the service.
 ((IWindow)editor.Window).Destroying();
