@@ -56,6 +56,7 @@ namespace Cloud.Tests
             }
             finally
             {
+                new SotaModeProp.Client().Set(ipc, new SOTAMode { Mode = UpgradeMode.UPDATE_PUBLIC });
                 version.Unsubscribe(ipc);
                 percent.Unsubscribe(ipc);
                 status.Unsubscribe(ipc);
