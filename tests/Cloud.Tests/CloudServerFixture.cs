@@ -19,7 +19,8 @@ namespace Cloud.Tests
     public sealed class CloudServerFixture : IAsyncLifetime, QECommon.IConfigListener
     {
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), $"qe-cloud-{Guid.NewGuid():N}");
-        public static readonly string ServiceDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "QuantumENGINE");
+        public static readonly string ServiceDataRoot = Path.Combine(Path.GetTempPath(), $"qe-cloud-root-{Guid.NewGuid():N}");
+        public static readonly string ServiceDataFolder = Path.Combine(ServiceDataRoot, "QuantumENGINE");
         public string RulesVersion { get; } = Guid.NewGuid().ToString("N");
         public string PackageFile { get; } = $"tool-{Guid.NewGuid():N}.txt";
         public string DumpFile { get; } = Path.Combine(Path.GetTempPath(), $"crash-{Guid.NewGuid():N}.dmp");
@@ -34,6 +35,7 @@ namespace Cloud.Tests
             await m_App.StartAsync();
             string address = m_App.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             Environment.SetEnvironmentVariable(QEACCOUNT.CloudServer.SETTING, address);
+            Environment.SetEnvironmentVariable("QE_SERVICE_DATA_ROOT", ServiceDataRoot);
             WriteSoftwareUpdate();
             File.WriteAllText(Path.Combine(DataFolder, "quantum_platform", "config", "game_detection.json"),
                 $$"""{ "schema_version": 1, "config_version": "{{RulesVersion}}", "refresh_interval": 86400, "detect_rule": {} }""");
@@ -123,6 +125,7 @@ namespace Cloud.Tests
             var profile = new QEService.DeviceProfile();
             var queue = new DumpFileInfoProf();
             queue.Register(profile, new Queue<DUMP_FILE_INFO_EX>());
+            Directory.CreateDirectory(ServiceDataFolder);
             Assert.True(profile.Start(Path.Combine(ServiceDataFolder, "DumpFileInfo.json")));
             var pending = queue.Get();
             pending.Enqueue(new DUMP_FILE_INFO_EX

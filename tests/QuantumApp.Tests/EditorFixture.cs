@@ -18,6 +18,7 @@ public sealed class EditorFixture : IDisposable, IServicePowerEventListener
 
     public EditorFixture()
     {
+        Environment.SetEnvironmentVariable("QE_SERVICE_DATA_ROOT", Directory.CreateTempSubdirectory("QuantumApp.Tests").FullName);
         StartService();
         Editor = new EditorHost();
         Editor.OpenMacroPage();

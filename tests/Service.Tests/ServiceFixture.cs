@@ -44,6 +44,7 @@ public sealed class ServiceFixture : IDisposable, IServicePowerEventListener, IC
         SetEnvironment("QE_SHM_SCOPE", (Environment.GetEnvironmentVariable("QE_SHM_SCOPE") ?? "") + "ServiceTests");
         SetEnvironment("TMPDIR", Path.Combine(Folder, "tmp"));
         SetEnvironment("QE_DEVICE_LIST", DeviceListPath);
+        SetEnvironment("QE_SERVICE_DATA_ROOT", Path.Combine(Folder, "data"));
 
         QEService.Service.ProgramExitCode exitCode = m_Service.Initialize();
         Assert.Equal(QEService.Service.ProgramExitCode.SUCCESS, exitCode);

@@ -29,7 +29,7 @@ internal static class UtilPath
 
 	public static string GetServiceDataFolder()
 	{
-		string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+		string folder = Path.Combine(Environment.GetEnvironmentVariable("QE_SERVICE_DATA_ROOT") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
 			PROJECT_FOLDER_NAME);
 		if (!Directory.Exists(folder))
 		{
