@@ -63,6 +63,7 @@ namespace Cloud.Tests
             }
             await m_App.StopAsync();
             Directory.Delete(DataFolder, true);
+            Directory.Delete(ServiceDataRoot, true);
         }
 
         /// <summary>The service's IPC port, as its shared config publishes it to the clients.</summary>
