@@ -9,7 +9,7 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct STRING : ICustomMarshalType<STRING>, IEquatable<STRING>
     {
-        public string Name;
+        [System.Text.Json.Serialization.JsonInclude] public string Name;
 
         public STRING(string name)
         {
