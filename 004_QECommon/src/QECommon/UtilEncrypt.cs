@@ -12,6 +12,8 @@ namespace QECommon
 
         public static string ComputeSHA256(string path)
         {
+            // A file that is not there has no hash: callers check for the empty one.
+            if (!File.Exists(path)) return string.Empty;
             using FileStream stream = File.OpenRead(path);
             return Convert.ToHexString(SHA256.HashData(stream));
         }
