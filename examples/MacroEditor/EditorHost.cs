@@ -68,14 +68,12 @@ public sealed class EditorHost : IConfigListener
     /// </summary>
     public (List<MACRO_ITEM> items, string selected, bool satisfied) ServiceList(Func<List<MACRO_ITEM>, bool> condition)
     {
-        var ipc = new QEIPC.Client();
+        var ipc = Connect("QE_MACRO_LIST");
         var client = new MacroClient();
-        var config = new QEConfig.Client();
-        config.Initialize();
         try
         {
-            if (!config.Start(this) || !ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], "QE_MACRO_LIST", true) || !client.Start(ipc))
-                throw new InvalidOperationException("no service to connect to");
+            if (!client.Start(ipc))
+                throw new InvalidOperationException("the macro channel did not start");
             var viewModel = client.GetEditPageViewModel();
             bool satisfied = WaitFor(() => condition(viewModel.MacrosData));
             return (viewModel.MacrosData.ToList(), viewModel.SelectedMacroName, satisfied);
@@ -84,6 +82,23 @@ public sealed class EditorHost : IConfigListener
         {
             client.Stop();
             ipc.Destroy();
+        }
+    }
+
+    /// <summary>A client of the service on the port that the shared config publishes; the caller destroys it.</summary>
+    public QEIPC.Client Connect(string info)
+    {
+        var ipc = new QEIPC.Client();
+        var config = new QEConfig.Client();
+        config.Initialize();
+        try
+        {
+            if (!config.Start(this) || !ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], info, true))
+                throw new InvalidOperationException("no service to connect to");
+            return ipc;
+        }
+        finally
+        {
             config.Stop();
             config.Uninitialize();
         }

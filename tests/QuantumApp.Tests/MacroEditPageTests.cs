@@ -6,10 +6,11 @@ using Xunit;
 namespace QuantumApp.Tests;
 
 /// <summary>
-/// The macro page's jobs, on the app as MauiProgram builds it, against the service running as its
-/// own process; each change is checked in the list that the service hands to a second client.
+/// The macro page's jobs, on the app as MauiProgram builds it, against the service started
+/// in-process as its program starts it; each change is checked in the list that the service hands to a second client.
 /// </summary>
-public class MacroEditPageTests : IClassFixture<EditorFixture>
+[Collection("Service")]
+public class MacroEditPageTests
 {
     private readonly EditorFixture m_Fixture;
     private EditorHost Editor => m_Fixture.Editor;
@@ -54,8 +55,9 @@ public class MacroEditPageTests : IClassFixture<EditorFixture>
         Rename(name, other);
         Assert.Contains(ViewModel.MacrosData, m => m.DisplayName == name);
 
-        Rename(name, "Renamed macro");
-        m_Fixture.ServiceList(l => l.Any(m => m.DisplayName == "Renamed macro") && l.All(m => m.DisplayName != name));
+        string renamed = name.Replace("Rename me", "Renamed");
+        Rename(name, renamed);
+        m_Fixture.ServiceList(l => l.Any(m => m.DisplayName == renamed) && l.All(m => m.DisplayName != name));
     }
 
     [Fact]
