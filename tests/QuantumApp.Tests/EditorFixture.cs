@@ -1,80 +1,132 @@
 using MacroEditorExample;
-using QEClient;
 using QECommon;
+using QEMISC;
 using QEService;
 using Xunit;
 
 namespace QuantumApp.Tests;
 
-/// <summary>
-/// Starts the service's macro job in-process, as the service joins it (its macro profile, its IPC
-/// service on the port that the shared config publishes, MacroService registered and started on it),
-/// then the app with its macro page open, connected to it.
-/// </summary>
-public sealed class EditorFixture : IDisposable, IConfigListener
+[CollectionDefinition("Service")]
+public sealed class ServiceCollection : ICollectionFixture<EditorFixture>
 {
-    private readonly QEConfig.Service m_Config = new();
-    private readonly QEIPC.Service m_IPCService = new();
-    private readonly MacroService m_MacroService = new();
+}
+
+/// <summary>
+/// Starts the service in-process as its program does (Service.Initialize, then Service.Start), then
+/// the app with its macro page open, connected to it.
+/// </summary>
+public sealed class EditorFixture : IDisposable, IServicePowerEventListener
+{
+    private Service m_Service;
+    private readonly HashSet<string> m_StoredMacros;
 
     public EditorHost Editor { get; }
 
     public EditorFixture()
     {
-        string logFolder = Path.Combine(Path.GetTempPath(), "QuantumApp.Tests");
-        Directory.CreateDirectory(logFolder);
-        QEDebug.Log.Initialize(Path.Combine(logFolder, "service.log"), "QuantumService");
-        Assert.True(QESHM.Global.Initialize(Path.Combine(logFolder, "shm.log")));
-        Assert.True(QEIPC.Global.Initialize(Path.Combine(logFolder, "ipc.log")));
-        Assert.True(m_Config.Initialize());
-        ushort port = m_Config.IPCPort;
-        Assert.True(m_IPCService.Create(ref port));
-        m_Config.IPCPort = port;
-        Assert.True(m_MacroService.Register(new DeviceProfile()));
-        Assert.True(m_MacroService.Start(m_IPCService));
-
+        Environment.SetEnvironmentVariable("QE_SERVICE_DATA_ROOT", Directory.CreateTempSubdirectory("QuantumApp.Tests").FullName);
+        StartService();
         Editor = new EditorHost();
         Editor.OpenMacroPage();
+        using var channel = new MacroChannel(Editor);
+        m_StoredMacros = channel.StoredItems().Select(m => m.Name).ToHashSet();
     }
 
-    /// <summary>
-    /// The macro list as the service hands it to a second client, once it satisfies the condition;
-    /// and the macro that client selected.
-    /// </summary>
+    private void StartService()
+    {
+        m_Service = new Service();
+        Assert.Equal(Service.ProgramExitCode.SUCCESS, m_Service.Initialize());
+        Assert.Equal(Service.ProgramExitCode.SUCCESS, m_Service.Start(this));
+    }
+
+    private void StopService()
+    {
+        m_Service.Stop();
+        m_Service.Uninitialize();
+    }
+
+    /// <summary>Stops the service and starts it again, as a restart of its program does.</summary>
+    public void RestartService()
+    {
+        StopService();
+        StartService();
+    }
+
+    /// <summary>The macro list as the service hands it to a second client, once it satisfies the condition.</summary>
     public (List<MACRO_ITEM> items, string selected) ServiceList(Func<List<MACRO_ITEM>, bool> condition)
     {
-        var ipc = new QEIPC.Client();
-        var client = new MacroClient();
-        var config = new QEConfig.Client();
-        config.Initialize();
-        try
-        {
-            Assert.True(config.Start(this));
-            Assert.True(ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], "QE_APP_TEST", true));
-            Assert.True(client.Start(ipc));
-            var viewModel = client.GetEditPageViewModel();
-            Assert.True(Editor.WaitFor(() => condition(viewModel.MacrosData)), "the service's list never showed the change");
-            return (viewModel.MacrosData.ToList(), viewModel.SelectedMacroName);
-        }
-        finally
-        {
-            client.Stop();
-            ipc.Destroy();
-            config.Stop();
-            config.Uninitialize();
-        }
+        var (items, selected, satisfied) = Editor.ServiceList(condition);
+        Assert.True(satisfied, "the service's list never showed the change");
+        return (items, selected);
     }
 
-    public void OnIPCPortChanged(ushort ipcPort)
+    public void Register(Action<QEPowerState> onPowerStateChanged)
+    {
+    }
+
+    public void Unregister(Action<QEPowerState> onPowerStateChanged)
     {
     }
 
     public void Dispose()
     {
+        // The service keeps its macros: the macros of this run go again.
+        using (var channel = new MacroChannel(Editor))
+        {
+            foreach (var item in channel.StoredItems().Where(m => !m_StoredMacros.Contains(m.Name)))
+                channel.Item(MacroOperateType.DELETE, item);
+            Editor.WaitFor(() => channel.StoredItems().All(m => m_StoredMacros.Contains(m.Name)));
+        }
         ((IWindow)Editor.Window).Destroying();
-        m_MacroService.Stop(m_IPCService);
-        m_MacroService.Unregister();
-        m_IPCService.Destroy();
-        m_Config.Uninitialize();
+        StopService();
+    }
+}
+
+/// <summary>A client of the service's QE_MACRO channel, subscribed to the macro list and tree.</summary>
+public sealed class MacroChannel : IDisposable
+{
+    private sealed class Subscriber<P, T> : IPropListListened<P, T> where T : struct
+    {
+        public void OnChanged(in T[] valueList)
+        {
+        }
+    }
+
+    private readonly QEIPC.Client m_Client;
+    private readonly ClientIPC m_IPC = new();
+    public readonly MacroItemListProp.Client Items = new();
+    public readonly MacroTreeNodeListProp.Client Nodes = new();
+    private readonly MacroItemOperateProp.Client m_ItemOperate = new();
+    private readonly MacroNodeOperateProp.Client m_NodeOperate = new();
+
+    public MacroChannel(EditorHost editor)
+    {
+        m_Client = editor.Connect("QE_MACRO_TEST");
+        Assert.True(m_IPC.Start(m_Client, "QE_MACRO"));
+        Assert.True(Items.Subscribe(m_IPC, new Subscriber<MacroItemListProp, MACRO_ITEM>()));
+        Assert.True(Nodes.Subscribe(m_IPC, new Subscriber<MacroTreeNodeListProp, MACRO_TREE_NODE>()));
+    }
+
+    public void Item(MacroOperateType type, MACRO_ITEM item) => m_ItemOperate.Set(m_IPC, new MACRO_ITEM_OPERATE { Type = type, Item = item });
+
+    public void Node(MacroNodeOperateType type, MACRO_TREE_NODE node, string relativeId = "") =>
+        m_NodeOperate.Set(m_IPC, new MACRO_NODE_OPERATE { Type = type, Node = node, ParentId = "", RelativeNodeId = relativeId });
+
+    /// <summary>The service's list, asked for and waited on.</summary>
+    public MACRO_ITEM[] StoredItems()
+    {
+        MACRO_ITEM[] items = [];
+        Assert.True(Items.GetSync(m_IPC, ref items, 2000));
+        return items;
+    }
+
+    public MACRO_TREE_NODE? Folder(string id) => Nodes.Get().Where(n => n.Id == id).Select(n => (MACRO_TREE_NODE?)n).FirstOrDefault();
+
+    public void Dispose()
+    {
+        Items.Unsubscribe(m_IPC);
+        Nodes.Unsubscribe(m_IPC);
+        m_IPC.Stop();
+        m_Client.Destroy();
     }
 }

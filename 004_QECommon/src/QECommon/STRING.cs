@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Text.Json.Serialization;
 
 namespace QECommon
 {
@@ -10,7 +9,7 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct STRING : ICustomMarshalType<STRING>, IEquatable<STRING>
     {
-        [JsonInclude] public string Name;
+        [System.Text.Json.Serialization.JsonInclude] public string Name;
 
         public STRING(string name)
         {
@@ -55,7 +54,7 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct STRING_LIST : ICustomMarshalType<STRING_LIST>, IEquatable<STRING_LIST>
     {
-        [JsonInclude] public STRING[] Value;
+        public STRING[] Value;
 
         public STRING_LIST(STRING[] value)
         {
