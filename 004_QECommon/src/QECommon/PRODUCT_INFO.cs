@@ -6,9 +6,9 @@ namespace QECommon
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
     public struct PRODUCT_INFO : ICustomMarshalType<PRODUCT_INFO>, IEquatable<PRODUCT_INFO>
     {
-        [JsonInclude] public string DeviceID;
-        [JsonInclude] public string ProductType;
-        [JsonInclude] public string DeviceSerialNumber;
+        [JsonInclude, MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)] public string DeviceID;
+        [JsonInclude, MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string ProductType;
+        [JsonInclude, MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)] public string DeviceSerialNumber;
         [JsonInclude] public ushort VendorID;
         [JsonInclude] public ushort ProductID;
         [JsonInclude] public DeviceConnectType eConnectType;
