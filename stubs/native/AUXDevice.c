@@ -90,6 +90,11 @@ int QEAUXStopListener(void *hListener)
 {
     if (!hListener) return 0;
     pthread_mutex_lock(&g_lock);
+    /* the devices present leave the listener that stops */
+    pthread_mutex_lock(&g_dlLock);
+    for (int i = 0; i < g_dlCount; i++)
+        if (g_dl[i].present && !strcmp(g_dl[i].kind, "aux")) tell(hListener, &g_dl[i], 0);
+    pthread_mutex_unlock(&g_dlLock);
     ((AUX_LISTENER *)hListener)->active = 0;
     pthread_mutex_unlock(&g_lock);
     return 1;

@@ -75,6 +75,7 @@ static void tell_interface(USB_DEVICE *d, const DL_ENTRY *e, int arrived)
     else memmove(at, at + strlen(line), strlen(at + strlen(line)) + 1);
     uint16_t *id = dl_u16(e->path);
     uint32_t mi = (uint32_t)dl_attr_num(e, "interface", 0);
+    pthread_mutex_unlock(&g_lock);      /* the callee may wait for a thread that calls us */
     if (!strcmp(e->kind, "hid")) {
         if (arrived) d->callbacks.OnHIDDeviceConnected(d->context, id, mi, (uint16_t)dl_attr_num(e, "usagepage", 0), (uint16_t)dl_attr_num(e, "usage", 0));
         else d->callbacks.OnHIDDeviceDisconnected(d->context, id);
@@ -83,7 +84,15 @@ static void tell_interface(USB_DEVICE *d, const DL_ENTRY *e, int arrived)
         if (arrived) d->callbacks.OnAudioDeviceConnected(d->context, id, mi, capture);
         else d->callbacks.OnAudioDeviceDisconnected(d->context, id, capture);
     }
+    pthread_mutex_lock(&g_lock);
     free(id);
+}
+
+static void disconnect(USB_DEVICE *d)
+{
+    pthread_mutex_unlock(&g_lock);
+    d->callbacks.OnDeviceDisconnected(d->context);
+    pthread_mutex_lock(&g_lock);
 }
 
 /* Runs on the watcher thread for each line that arrives or leaves. */
@@ -106,7 +115,7 @@ static void on_changed(const DL_ENTRY *e, int arrived)
             if (--d->lines == 0) d->announced = 0;
             if (d->lines == 0 && d->registered) {
                 d->registered = 0;
-                d->callbacks.OnDeviceDisconnected(d->context);
+                disconnect(d);
             }
         }
     }
@@ -157,12 +166,37 @@ void *QEUDBindUSB(void *hListener, uint16_t vendorID, uint16_t productID, const 
     return b;
 }
 
+/* A device whose last binder is gone is released: its interfaces and then the device leave. */
+static void release_binder(void *arg)
+{
+    USB_BINDER *b = arg;
+    pthread_mutex_lock(&g_lock);
+    for (int i = 0; i < g_deviceCount; i++) {
+        USB_DEVICE *d = g_devices[i];
+        int bound = 0;
+        for (int j = 0; j < g_binderCount; j++)
+            bound |= g_binders[j]->active && g_binders[j]->vid == d->vid && g_binders[j]->pid == d->pid;
+        if (d->vid != b->vid || d->pid != b->pid || bound || !d->announced) continue;
+        d->announced = 0;
+        pthread_mutex_lock(&g_dlLock);
+        for (int k = 0; k < g_dlCount; k++)
+            if (g_dl[k].present && is_usb_kind(g_dl[k].kind) && find_device(&g_dl[k], 0) == d) tell_interface(d, &g_dl[k], 0);
+        pthread_mutex_unlock(&g_dlLock);
+        if (d->registered) {
+            d->registered = 0;
+            disconnect(d);
+        }
+    }
+    pthread_mutex_unlock(&g_lock);
+}
+
 int QEUDUnbindUSB(void *hBinder)
 {
     if (!hBinder) return 0;
     pthread_mutex_lock(&g_lock);
     ((USB_BINDER *)hBinder)->active = 0;
     pthread_mutex_unlock(&g_lock);
+    dl_post(release_binder, hBinder);
     return 1;
 }
 
