@@ -3,7 +3,8 @@
  * kept by report id (and command, for the 0xAA protocol); HID V3 properties (report 136, identifier
  * 0xDD00/0xDD01) by feature id: a SET (command 2, blocks of feature id, length, value) stores them and a
  * GET (command 1, feature ids) reads them; both are answered by an input report (status 0, then a
- * block for each feature held; a GET of nothing held gets no answer).
+ * block for each feature held; a GET of nothing held gets no answer), and a SET is followed by a
+ * notification (command 3) of the features written.
  * Attributes of a hid line preload what the device holds: report=<hex> (a whole report) and
  * v3.<feature>=<hex> (a V3 property value); fwsize=<bytes> and fwout=<file> are the size of the
  * firmware image that the device takes over the V3 OTA exchange (start 257, data 258 = offset + bytes,
@@ -16,7 +17,7 @@ typedef void (*ON_INPUT_REPORT)(void *context, uint32_t dataLength, void *data);
 typedef struct { ON_INPUT_REPORT OnInputReport; } DEVICE_CALLBACKS;
 
 enum { V3_INPUT = 134, V3_OUTPUT = 135, V3_FEATURE = 136, V3_DIRECT = 0xDD00, V3_FORWARD = 0xDD01 };
-enum { V3_GET = 1, V3_SET = 2, OTA_START = 257, OTA_DATA = 258, OTA_STOP = 259, OTA_NOTIFY = 260 };
+enum { V3_GET = 1, V3_SET = 2, V3_NOTIFY = 3, OTA_START = 257, OTA_DATA = 258, OTA_STOP = 259, OTA_NOTIFY = 260 };
 enum { OTA_FAILED = 1, OTA_SUCCESS = 2, OTA_ERASING = 3 };        /* HIDV3Status, and erasing */
 
 typedef struct { uint32_t key; uint32_t len; uint8_t *data; } STORED;
@@ -253,6 +254,8 @@ static void v3_message(HID_STATE *s, uint16_t identifier, uint16_t cmd, const ui
             r += 4 + it->len;
         }
         if (r > reply + 1) send_v3(s, identifier, cmd, reply, (uint16_t)(r - reply));
+        /* the device tells the features that changed */
+        if (r > reply + 1 && cmd == V3_SET) send_v3(s, identifier, V3_NOTIFY, reply, (uint16_t)(r - reply));
         free(reply);
     } else if (cmd == OTA_START) {
         if (s->otaFile) fclose(s->otaFile);
