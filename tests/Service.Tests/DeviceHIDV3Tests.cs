@@ -1,0 +1,63 @@
+using QECommon;
+using Xunit;
+
+namespace Service.Tests;
+
+/// <summary>
+/// A HID V3 headset (Q850 dongle in dongle mode, its microphone present) listed for the device stand-ins:
+/// the service binds it, its product comes online over QE_PRODUCT_MANAGEMENT, and its settings set by one
+/// client on the product's channel reach the device and come back to that client and to another one; it
+/// goes offline when its lines leave the list.
+/// </summary>
+[Collection("Service")]
+public sealed class DeviceHIDV3Tests(ServiceFixture service)
+{
+    private static readonly string[] Q850 =
+    [
+        "hid 0x0ECB 0x219A /dev/hid-q850 usagepage=0xFF12 usage=1 serial=SN850 v3.63=01 v3.3072=01",
+        "render 0x0ECB 0x219A q850-game interface=0",
+        "render 0x0ECB 0x219A q850-chat interface=1",
+        "capture 0x0ECB 0x219A q850-mic interface=2",
+    ];
+
+    [Fact]
+    public void HeadsetSettingsAreSetReadBackAndNotified()
+    {
+        foreach (var line in Q850)
+        {
+            service.AddDevice(line);
+        }
+        using var first = new ProductClient(service);
+        using var second = new ProductClient(service);
+        string id = first.WaitOnline("Q850");
+        ClientIPC a = first.Open(id), b = second.Open(id);
+
+        var otherMute = new Notified<HIDV3MicMuteProp, HIDV3_STATE>();
+        var mute = new Notified<HIDV3MicMuteProp, HIDV3_STATE>();
+        var sidetone = new Notified<HIDV3SidetoneProp, HIDV3_STATUS_LEVEL>();
+        var autoOff = new Notified<HIDV3AutoPowerOffProp, HIDV3_AUTO_POWER_OFF>();
+        var muteProp = new HIDV3MicMuteProp.Client();
+        var sidetoneProp = new HIDV3SidetoneProp.Client();
+        var autoOffProp = new HIDV3AutoPowerOffProp.Client();
+        Assert.True(new HIDV3MicMuteProp.Client().Subscribe(a, otherMute));
+        Assert.True(muteProp.Subscribe(b, mute));
+        Assert.True(sidetoneProp.Subscribe(b, sidetone));
+        Assert.True(autoOffProp.Subscribe(b, autoOff));
+
+        muteProp.Set(b, new HIDV3_STATE(true));
+        sidetoneProp.Set(b, new HIDV3_STATUS_LEVEL(true, 3));
+        autoOffProp.Set(b, new HIDV3_AUTO_POWER_OFF(true, 900));
+
+        Assert.True(mute.WaitFor(v => v.Info == 1), "mute not read back");
+        Assert.True(sidetone.WaitFor(v => v.Enable && v.Level == 3), "sidetone not read back");
+        Assert.True(autoOff.WaitFor(v => v.Info == 900), "auto power off not read back");
+        Assert.True(otherMute.WaitFor(v => v.Info == 1), "the other client was not told of the mute");
+
+        service.RemoveDevice("/dev/hid-q850");
+        foreach (var path in new[] { "q850-game", "q850-chat", "q850-mic" })
+        {
+            service.RemoveDevice(path);
+        }
+        Assert.True(ServiceFixture.WaitFor(() => !first.IsOnline(id), 10000), "the product stayed online");
+    }
+}
