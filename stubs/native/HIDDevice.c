@@ -6,9 +6,10 @@
  * block for each feature held; a GET of nothing held gets no answer), and a SET is followed by a
  * notification (command 3) of the features written.
  * Attributes of a hid line preload what the device holds: report=<hex> (a whole report) and
- * v3.<feature>=<hex> (a V3 property value); fwsize=<bytes> and fwout=<file> are the size of the
- * firmware image that the device takes over the V3 OTA exchange (start 257, data 258 = offset + bytes,
- * stop 259, notification 260) and where it stores what it receives. */
+ * v3.<feature>=<hex> (a V3 property value); v1=<get>:<set>[:<input>] names a HID V1 setting (v1_setting);
+ * fwsize=<bytes> and fwout=<file> are the size of the firmware image that the device takes over the V3
+ * OTA exchange (start 257, data 258 = offset + bytes, stop 259, notification 260) and where it stores
+ * what it receives. */
 #include "devlist.h"
 #include <ctype.h>
 #include <time.h>
@@ -301,13 +302,33 @@ static int v3_packet(HID_STATE *s, const uint8_t *d, uint32_t len)
     return 1;
 }
 
+/* A HID V1 setting of the list line, v1=<get>:<set>[:<input>] (hex report ids): what report <set> writes,
+ * report <get> reads back, and the device tells it in input report <input>. */
+static void v1_setting(HID_STATE *s, const uint8_t *data, uint32_t len)
+{
+    for (const char *p = strstr(s->entry.attrs, "v1="); p; p = strstr(p + 3, "v1=")) {
+        unsigned get = 0, set = 0, input = 0;
+        int n = sscanf(p + 3, "%x:%x:%x", &get, &set, &input);
+        if (n < 2 || set != data[0]) continue;
+        uint8_t *copy = malloc(len);
+        memcpy(copy, data, len);
+        copy[0] = (uint8_t)get;
+        store(s, get, copy, len);
+        if (n == 3) { copy[0] = (uint8_t)input; send_input(s, copy, len); }
+        free(copy);
+    }
+}
+
 static int write_report(void *hDevice, uint32_t len, const uint8_t *data)
 {
     HID_HANDLE *h = hDevice;
     if (!h || !data || !len) return 0;
     pthread_mutex_lock(&g_lock);
     int ok = h->open && h->state->present;
-    if (ok && !v3_packet(h->state, data, len)) store(h->state, report_key(data, len), data, len);
+    if (ok && !v3_packet(h->state, data, len)) {
+        store(h->state, report_key(data, len), data, len);
+        v1_setting(h->state, data, len);
+    }
     pthread_mutex_unlock(&g_lock);
     return ok;
 }
