@@ -171,8 +171,14 @@ namespace QESE
 		{
 			QE.Verify( m_hEffect != IntPtr.Zero );
 
-			IntPtr pPtr = Marshal.AllocHGlobal( Marshal.SizeOf<_ParamType>() );
-			Marshal.StructureToPtr<_ParamType>( value, pPtr, false );
+			// a value of variable length (EQUALIZER_DATA) is written as it marshals itself
+			ICustomMarshalType<_ParamType>? custom = RuntimeHelpers.IsReferenceOrContainsReferences<_ParamType>() ? value as ICustomMarshalType<_ParamType> : null;
+			IntPtr pPtr = Marshal.AllocHGlobal( custom != null ? custom.GetLength() : Marshal.SizeOf<_ParamType>() );
+			IntPtr pWrite = pPtr;
+			if ( custom != null )
+				custom.MarshalValue( ref pWrite );
+			else
+				Marshal.StructureToPtr<_ParamType>( value, pPtr, false );
 			bool pResult = API.QESESetEffectParam( m_hEffect, paramID, pPtr ) != 0;
 			Marshal.FreeHGlobal( pPtr );
 			return pResult;
