@@ -16,7 +16,7 @@ public sealed class DeviceHIDV1Tests(ServiceFixture service)
     [
         "hid 0x0ECB 0x2069 /dev/hid-q810 usagepage=0xFF13 usage=1 serial=SN810 v1=C8:C9:21 v1=C6:C7:20 v1=45:46:02",
         "render 0x0ECB 0x2069 q810-game interface=0",
-        "render 0x0ECB 0x2069 q810-chat interface=1",
+        "render 0x0ECB 0x2069 q810-chat interface=2",
         "capture 0x0ECB 0x2069 q810-mic interface=2",
         "aux 0 0 jack-out hwid=JACK1 name=Wired capture=0",
     ];

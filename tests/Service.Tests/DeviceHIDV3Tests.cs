@@ -16,7 +16,7 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
     [
         "hid 0x0ECB 0x219A /dev/hid-q850 usagepage=0xFF12 usage=1 serial=SN850 v3.63=01 v3.3072=01",
         "render 0x0ECB 0x219A q850-game interface=0",
-        "render 0x0ECB 0x219A q850-chat interface=1",
+        "render 0x0ECB 0x219A q850-chat interface=2",
         "capture 0x0ECB 0x219A q850-mic interface=2",
     ];
 

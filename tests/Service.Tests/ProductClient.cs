@@ -29,6 +29,12 @@ public sealed class ProductClient : IDisposable
             Online[info.DeviceID] = info;
         }
 
+        protected override void OnProductReady(in PRODUCT_INFO info)
+        {
+            base.OnProductReady(in info);
+            Online[info.DeviceID] = info;
+        }
+
         protected override void OnProductOffline(in PRODUCT_INFO info)
         {
             base.OnProductOffline(in info);
@@ -46,12 +52,12 @@ public sealed class ProductClient : IDisposable
         Assert.True(m_Products.Start(m_IPC));
     }
 
-    /// <summary>Waits for a product of the type to be online; its device id.</summary>
+    /// <summary>Waits for a product of the type to be online with all its device interfaces (ready); its device id.</summary>
     public string WaitOnline(string productType)
     {
         string? id = null;
-        Assert.True(ServiceFixture.WaitFor(() => (id = m_Products.Online.Values.FirstOrDefault(p => p.ProductType == productType).DeviceID) != null, 10000),
-            $"{productType} never came online");
+        Assert.True(ServiceFixture.WaitFor(() => (id = m_Products.Online.Values.FirstOrDefault(p => p.ProductType == productType && p.eStatus == DeviceStatus.READY).DeviceID) != null, 10000),
+            $"{productType} never came online ready");
         return id!;
     }
 
