@@ -14,20 +14,6 @@ namespace QECommon.Feature
 		private const UInt16 PRODUST_LIST_MSG = 4;
 		private const UInt16 PRODUST_ONLINE_MSG = 5;
 
-		[StructLayout( LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode )]
-		private struct PRODUCT_NOTIFY_MSG
-		{
-			public QEIPC.IPC_MSG Header;
-			public PRODUCT_INFO Device;
-
-			public PRODUCT_NOTIFY_MSG( UInt16 msgID, in PRODUCT_INFO device )
-			{
-				this.Header.MsgID = msgID;
-				this.Header.Length = (UInt32)Marshal.SizeOf<PRODUCT_NOTIFY_MSG>();
-				this.Device = device;
-			}
-		}
-
 		public class Service : IIPCService
 		{
 			private QEIPC.Service m_pIPCService;
@@ -126,7 +112,7 @@ namespace QECommon.Feature
 				QEDebug.QE.Verify( client != null );
 				QEDebug.QE.Verify( sizeof( UInt32 ) + sizeof( UInt32 ) == Marshal.SizeOf<QEIPC.IPC_MSG>() );
 
-				int msgLength = Marshal.SizeOf<QEIPC.IPC_MSG>()	+ Marshal.SizeOf<UInt32>() + Marshal.SizeOf<PRODUCT_INFO>() * this.m_ValidProducts.Count;
+				int msgLength = Marshal.SizeOf<QEIPC.IPC_MSG>()	+ Marshal.SizeOf<UInt32>() + this.m_ValidProducts.Sum( info => info.GetLength() );
 				QEDebug.QE.Verify( msgLength > 0 );
 
 				var pMsg = Marshal.AllocHGlobal( msgLength );
@@ -139,8 +125,7 @@ namespace QECommon.Feature
 					Marshal.WriteInt32( pCurrent, (Int32)this.m_ValidProducts.Count ); pCurrent += sizeof( UInt32 );
 
 					foreach( var info in this.m_ValidProducts ) {
-						Marshal.StructureToPtr( info, pCurrent, false );
-						pCurrent += Marshal.SizeOf<PRODUCT_INFO>();
+						info.MarshalValue( ref pCurrent );
 					}
 
 					lock( this ) {
@@ -158,8 +143,12 @@ namespace QECommon.Feature
 					}
 				}
 
-				var pMsg = Marshal.AllocHGlobal( Marshal.SizeOf<PRODUCT_NOTIFY_MSG>() );
-				Marshal.StructureToPtr( new PRODUCT_NOTIFY_MSG( msgID, in value ), pMsg, false );
+				// PRODUCT_INFO holds strings: its fields follow the header as FieldMarshaler writes them
+				int msgLength = Marshal.SizeOf<QEIPC.IPC_MSG>() + value.GetLength();
+				var pMsg = Marshal.AllocHGlobal( msgLength );
+				Marshal.StructureToPtr( new QEIPC.IPC_MSG { MsgID = msgID, Length = (UInt32)msgLength }, pMsg, false );
+				var pValue = pMsg + Marshal.SizeOf<QEIPC.IPC_MSG>();
+				value.MarshalValue( ref pValue );
 				lock( this ) {
 					foreach( var subscriber in this.m_Subscribers ) {
 						subscriber.SendMessage( pMsg );
@@ -314,19 +303,17 @@ namespace QECommon.Feature
 
 					UInt32 msgLength = (UInt32)Marshal.ReadInt32( msgBuf + sizeof( UInt32 ) );
 					UInt32 deviceCount = (UInt32)Marshal.ReadInt32( msgBuf + sizeof( UInt32 ) + sizeof( UInt32 ) );
-					long expectedLength = (long)Marshal.SizeOf<QEIPC.IPC_MSG>() + sizeof( UInt32 ) + (long)Marshal.SizeOf<PRODUCT_INFO>() * deviceCount;
-					if( msgLength != expectedLength ) {
-						QEDebug.Log.Error( "Invalid product list message. length=" + msgLength + " count=" + deviceCount );
-						return;
-					}
-
 					var infoList = new PRODUCT_INFO[deviceCount];
 
+					var pEnd = msgBuf + (nint)msgLength;
 					msgBuf += Marshal.SizeOf<QEIPC.IPC_MSG>() + sizeof( UInt32 );
 
 					for( UInt32 i = 0 ; i < deviceCount ; i++ ) {
-						infoList[i] = Marshal.PtrToStructure<PRODUCT_INFO>( msgBuf );
-						msgBuf += Marshal.SizeOf<PRODUCT_INFO>();
+						infoList[i] = default( PRODUCT_INFO ).UnmarshalValue( ref msgBuf );
+					}
+					if( msgBuf != pEnd ) {
+						QEDebug.Log.Error( "Invalid product list message. length=" + msgLength + " count=" + deviceCount );
+						return;
 					}
 
 					OnProductList( in infoList );
@@ -350,8 +337,8 @@ namespace QECommon.Feature
 			[MethodImpl( MethodImplOptions.AggressiveInlining )]
 			protected static PRODUCT_INFO GetProduct( IntPtr notifyMsg )
 			{
-				var notify = Marshal.PtrToStructure<PRODUCT_NOTIFY_MSG>( notifyMsg );
-				return notify.Device;
+				var p = notifyMsg + Marshal.SizeOf<QEIPC.IPC_MSG>();
+				return default( PRODUCT_INFO ).UnmarshalValue( ref p );
 			}
 		}
 	}
