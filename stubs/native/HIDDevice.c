@@ -309,11 +309,56 @@ static int write_report(void *hDevice, uint32_t len, const uint8_t *data)
     return ok;
 }
 
+/* Injected input: each line appended to <list>.input, "path hex", is an input report that the device
+ * at path sends once to its open handles (a run or test plays the device's own controls this way). */
+static void inject_line(char *line)
+{
+    char path[512];
+    int used = 0;
+    uint8_t buf[4096];
+    if (sscanf(line, "%511s %n", path, &used) < 1 || !used) return;
+    int n = hex_bytes(line + used, buf, sizeof buf);
+    pthread_mutex_lock(&g_lock);
+    HID_STATE *s = state_of(path, 0);
+    if (s && s->present && n > 0) send_input(s, buf, (uint32_t)n);
+    pthread_mutex_unlock(&g_lock);
+}
+
+static void *inject_watch(void *arg)
+{
+    char file[1024], line[8192];
+    long done = -1;
+    (void)arg;
+    snprintf(file, sizeof file, "%s.input", getenv("QE_DEVICE_LIST"));
+    for (;; usleep(20000)) {
+        FILE *f = fopen(file, "r");
+        if (!f) { done = 0; continue; }
+        fseek(f, 0, SEEK_END);
+        long size = ftell(f);
+        if (done < 0 || size < done) done = done < 0 ? size : 0;    /* what stood before the start is past */
+        fseek(f, done, SEEK_SET);
+        while (fgets(line, sizeof line, f) && strchr(line, '\n')) {
+            done += (long)strlen(line);
+            inject_line(line);
+        }
+        fclose(f);
+    }
+    return NULL;
+}
+
+static void inject_start(void)
+{
+    pthread_t t;
+    if (!getenv("QE_DEVICE_LIST")) return;
+    pthread_create(&t, NULL, inject_watch, NULL);
+    pthread_detach(t);
+}
+
 static void listen_once(void)
 {
     static int listening;
     pthread_mutex_lock(&g_lock);
-    if (!listening) { listening = 1; dl_listen(on_changed); }
+    if (!listening) { listening = 1; dl_listen(on_changed); inject_start(); }
     pthread_mutex_unlock(&g_lock);
 }
 
