@@ -123,7 +123,7 @@ namespace QEService
                             new RenderAELimiterFeature(renderSession, aeLimiterFile),
                             new QEService.Feature.Nanoleaf.NanoleafCrossControlFeature.Controler(m_BaseInfo.Service.CrossControlManager, renderSession),
                             new RenderStreamDumpFeature(m_IPC, renderSession),
-                            new RenderPlaybackSessionFeature(IsStartedUpgrade),
+                            new RenderPlaybackSessionFeature(IsStartedUpgrade, m_BSCrossControlProvider),
                             new GameRenderDevicePathFeature(m_IPC, rcDevice),
                         ]),
                     new CaptureAudioEffectFeature(captureSession, m_BaseInfo.ProductManager.GetIPCService(), 2,
