@@ -4,6 +4,7 @@ using System.Reflection;
 using ControlsExample;
 using ELBELIA.Components.Maui.Controls;
 using Microsoft.Extensions.DependencyInjection;
+using QEClient;
 using QECommon;
 using QuantumApp;
 using QuantumApp.Controls;
@@ -11,7 +12,7 @@ using QuantumApp.Macro;
 
 namespace MacroEditorExample;
 
-public sealed class EditorHost
+public sealed class EditorHost : IConfigListener
 {
     public Host Host { get; } = new();
     public App App { get; }
@@ -59,6 +60,52 @@ public sealed class EditorHost
             Run(20);
         }
         return true;
+    }
+
+    /// <summary>
+    /// The macro list as the service hands it to a second client, once it satisfies the condition (or
+    /// the time is out); and the macro that client selected.
+    /// </summary>
+    public (List<MACRO_ITEM> items, string selected, bool satisfied) ServiceList(Func<List<MACRO_ITEM>, bool> condition)
+    {
+        var ipc = Connect("QE_MACRO_LIST");
+        var client = new MacroClient();
+        try
+        {
+            if (!client.Start(ipc))
+                throw new InvalidOperationException("the macro channel did not start");
+            var viewModel = client.GetEditPageViewModel();
+            bool satisfied = WaitFor(() => condition(viewModel.MacrosData));
+            return (viewModel.MacrosData.ToList(), viewModel.SelectedMacroName, satisfied);
+        }
+        finally
+        {
+            client.Stop();
+            ipc.Destroy();
+        }
+    }
+
+    /// <summary>A client of the service on the port that the shared config publishes; the caller destroys it.</summary>
+    public QEIPC.Client Connect(string info)
+    {
+        var ipc = new QEIPC.Client();
+        var config = new QEConfig.Client();
+        config.Initialize();
+        try
+        {
+            if (!config.Start(this) || !ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], info, true))
+                throw new InvalidOperationException("no service to connect to");
+            return ipc;
+        }
+        finally
+        {
+            config.Stop();
+            config.Uninitialize();
+        }
+    }
+
+    public void OnIPCPortChanged(ushort ipcPort)
+    {
     }
 
     /// <summary>The rows of the macro list, made from its item template as the platform list does.</summary>

@@ -29,7 +29,7 @@ internal static class UtilPath
 
 	public static string GetServiceDataFolder()
 	{
-		string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+		string folder = Path.Combine(Environment.GetEnvironmentVariable("QE_SERVICE_DATA_ROOT") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
 			PROJECT_FOLDER_NAME);
 		if (!Directory.Exists(folder))
 		{
@@ -196,7 +196,7 @@ internal static class UtilPath
 
 	public static string GetCurrentProcessFolder()
 	{
-		var path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule?.FileName);
+		var path = Path.GetDirectoryName(AppContext.BaseDirectory);
 		QE.Verify(path != null);
 		return path;
 	}
