@@ -23,20 +23,17 @@ public sealed class DialMenuTests : IDisposable, IConfigListener, IBSFeatureRout
             + "render 0x0ECB 0x2127 dial-render default=1 volume=40\n"
             + "render 0x0ECB 0x2127 dial-chat\n"
             + "capture 0x0ECB 0x2127 dial-capture default=1\n");
-        Environment.SetEnvironmentVariable("QE_DEVICE_LIST", m_List);
     }
 
     public void Dispose()
     {
-        Environment.SetEnvironmentVariable("QE_DEVICE_LIST", null);
         Directory.Delete(m_Root, true);
     }
 
     [Fact]
     public void DialEventsMoveThroughTheMenusAndSetTheVolumeOnTheProduct()
     {
-        string uiLog = Path.Combine(Path.GetTempPath(), "QuantumENGINE", "QuantumOSCStateUI.log");
-        File.Delete(uiLog);
+        string uiLog = Path.Combine(m_Root, "tmp", "QuantumENGINE", "QuantumOSCStateUI.log");
         using Process service = Start("QuantumService", true);
         Assert.Contains("Service started", ReadUntil(service, "Service started"));
         var config = new QEConfig.Client();
@@ -81,12 +78,20 @@ public sealed class DialMenuTests : IDisposable, IConfigListener, IBSFeatureRout
         }
     }
 
-    private static Process Start(string program, bool console) => Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, program))
+    // Each program runs with the device list, temp folder (logs) and service data folder of this test.
+    private Process Start(string program, bool console)
     {
-        UseShellExecute = false,
-        RedirectStandardInput = console,
-        RedirectStandardOutput = console,
-    })!;
+        var info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, program))
+        {
+            UseShellExecute = false,
+            RedirectStandardInput = console,
+            RedirectStandardOutput = console,
+        };
+        info.Environment["QE_DEVICE_LIST"] = m_List;
+        info.Environment["TMPDIR"] = Directory.CreateDirectory(Path.Combine(m_Root, "tmp")).FullName;
+        info.Environment["QE_SERVICE_DATA_ROOT"] = Path.Combine(m_Root, "data");
+        return Process.Start(info)!;
+    }
 
     private static string ReadUntil(Process process, string part)
     {
