@@ -12,7 +12,7 @@ using QuantumApp.Macro;
 
 namespace MacroEditorExample;
 
-public sealed class EditorHost : IConfigListener
+public sealed class EditorHost
 {
     public Host Host { get; } = new();
     public App App { get; }
@@ -86,14 +86,14 @@ public sealed class EditorHost : IConfigListener
     }
 
     /// <summary>A client of the service on the port that the shared config publishes; the caller destroys it.</summary>
-    public QEIPC.Client Connect(string info)
+    public static QEIPC.Client Connect(string info)
     {
         var ipc = new QEIPC.Client();
         var config = new QEConfig.Client();
         config.Initialize();
         try
         {
-            if (!config.Start(this) || !ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], info, true))
+            if (!config.Start(new PortListener()) || !ipc.Create(config.IPCPort, Guid.NewGuid().ToString("N")[..16], info, true))
                 throw new InvalidOperationException("no service to connect to");
             return ipc;
         }
@@ -104,8 +104,11 @@ public sealed class EditorHost : IConfigListener
         }
     }
 
-    public void OnIPCPortChanged(ushort ipcPort)
+    private sealed class PortListener : IConfigListener
     {
+        public void OnIPCPortChanged(ushort ipcPort)
+        {
+        }
     }
 
     /// <summary>The rows of the macro list, made from its item template as the platform list does.</summary>

@@ -4,32 +4,23 @@ using QEMISC;
 using QEService;
 using Xunit;
 
+// One service at a time in this process: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace QuantumApp.Tests;
 
-[CollectionDefinition("Service")]
-public sealed class ServiceCollection : ICollectionFixture<EditorFixture>
-{
-}
-
 /// <summary>
-/// Starts the service in-process as its program does (Service.Initialize, then Service.Start), then
-/// the app with its macro page open, connected to it.
+/// Starts the service in-process as its program does (Service.Initialize, then Service.Start), on a
+/// data folder of its own.
 /// </summary>
-public sealed class EditorFixture : IDisposable, IServicePowerEventListener
+public class ServiceFixture : IDisposable, IServicePowerEventListener
 {
     private Service m_Service;
-    private readonly HashSet<string> m_StoredMacros;
 
-    public EditorHost Editor { get; }
-
-    public EditorFixture()
+    public ServiceFixture()
     {
         Environment.SetEnvironmentVariable("QE_SERVICE_DATA_ROOT", Directory.CreateTempSubdirectory("QuantumApp.Tests").FullName);
         StartService();
-        Editor = new EditorHost();
-        Editor.OpenMacroPage();
-        using var channel = new MacroChannel(Editor);
-        m_StoredMacros = channel.StoredItems().Select(m => m.Name).ToHashSet();
     }
 
     private void StartService()
@@ -39,25 +30,21 @@ public sealed class EditorFixture : IDisposable, IServicePowerEventListener
         Assert.Equal(Service.ProgramExitCode.SUCCESS, m_Service.Start(this));
     }
 
-    private void StopService()
-    {
-        m_Service.Stop();
-        m_Service.Uninitialize();
-    }
-
     /// <summary>Stops the service and starts it again, as a restart of its program does.</summary>
     public void RestartService()
     {
-        StopService();
+        m_Service.Stop();
+        m_Service.Uninitialize();
         StartService();
     }
 
-    /// <summary>The macro list as the service hands it to a second client, once it satisfies the condition.</summary>
-    public (List<MACRO_ITEM> items, string selected) ServiceList(Func<List<MACRO_ITEM>, bool> condition)
+    /// <summary>Waits until the condition holds, at most five seconds.</summary>
+    public static bool WaitFor(Func<bool> condition)
     {
-        var (items, selected, satisfied) = Editor.ServiceList(condition);
-        Assert.True(satisfied, "the service's list never showed the change");
-        return (items, selected);
+        var end = DateTime.UtcNow.AddSeconds(5);
+        while (!condition() && DateTime.UtcNow < end)
+            Thread.Sleep(20);
+        return condition();
     }
 
     public void Register(Action<QEPowerState> onPowerStateChanged)
@@ -68,17 +55,36 @@ public sealed class EditorFixture : IDisposable, IServicePowerEventListener
     {
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
-        // The service keeps its macros: the macros of this run go again.
-        using (var channel = new MacroChannel(Editor))
-        {
-            foreach (var item in channel.StoredItems().Where(m => !m_StoredMacros.Contains(m.Name)))
-                channel.Item(MacroOperateType.DELETE, item);
-            Editor.WaitFor(() => channel.StoredItems().All(m => m_StoredMacros.Contains(m.Name)));
-        }
+        m_Service.Stop();
+        m_Service.Uninitialize();
+    }
+}
+
+/// <summary>The service, then the app with its macro page open, connected to it.</summary>
+public sealed class EditorFixture : ServiceFixture
+{
+    public EditorHost Editor { get; }
+
+    public EditorFixture()
+    {
+        Editor = new EditorHost();
+        Editor.OpenMacroPage();
+    }
+
+    /// <summary>The macro list as the service hands it to a second client, once it satisfies the condition.</summary>
+    public (List<MACRO_ITEM> items, string selected) ServiceList(Func<List<MACRO_ITEM>, bool> condition)
+    {
+        var (items, selected, satisfied) = Editor.ServiceList(condition);
+        Assert.True(satisfied, "the service's list never showed the change");
+        return (items, selected);
+    }
+
+    public override void Dispose()
+    {
         ((IWindow)Editor.Window).Destroying();
-        StopService();
+        base.Dispose();
     }
 }
 
@@ -99,9 +105,9 @@ public sealed class MacroChannel : IDisposable
     private readonly MacroItemOperateProp.Client m_ItemOperate = new();
     private readonly MacroNodeOperateProp.Client m_NodeOperate = new();
 
-    public MacroChannel(EditorHost editor)
+    public MacroChannel()
     {
-        m_Client = editor.Connect("QE_MACRO_TEST");
+        m_Client = EditorHost.Connect("QE_MACRO_TEST");
         Assert.True(m_IPC.Start(m_Client, "QE_MACRO"));
         Assert.True(Items.Subscribe(m_IPC, new Subscriber<MacroItemListProp, MACRO_ITEM>()));
         Assert.True(Nodes.Subscribe(m_IPC, new Subscriber<MacroTreeNodeListProp, MACRO_TREE_NODE>()));

@@ -9,8 +9,7 @@ namespace QuantumApp.Tests;
 /// The macro page's jobs, on the app as MauiProgram builds it, against the service started
 /// in-process as its program starts it; each change is checked in the list that the service hands to a second client.
 /// </summary>
-[Collection("Service")]
-public class MacroEditPageTests
+public class MacroEditPageTests : IClassFixture<EditorFixture>
 {
     private readonly EditorFixture m_Fixture;
     private EditorHost Editor => m_Fixture.Editor;
@@ -25,10 +24,9 @@ public class MacroEditPageTests
     public void ReceivesTheServiceListAndSelectsTheFirst()
     {
         string name = CreateNamed(MacroType.KEY_BOARD, "Received");
-        var (items, selected) = m_Fixture.ServiceList(l => l.Any(m => m.DisplayName == name));
+        var (items, selected) = m_Fixture.ServiceList(l => l.Any(m => m.DisplayName == name) && l.Select(m => m.Name).SequenceEqual(ViewModel.MacrosData.Select(m => m.Name)));
 
         Assert.Equal(items[0].Name, selected);
-        Assert.Equal(ViewModel.MacrosData.Select(m => m.Name), items.Select(m => m.Name));
     }
 
     [Fact]

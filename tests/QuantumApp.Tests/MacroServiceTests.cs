@@ -1,3 +1,4 @@
+using MacroEditorExample;
 using System.Runtime.InteropServices;
 using QECommon;
 using QECommon.Macro;
@@ -10,17 +11,23 @@ namespace QuantumApp.Tests;
 /// to a subscribed client, read back after a restart, and a macro handed to the overlay's macro feature,
 /// whose key input reaches the user32 stand-in's log.
 /// </summary>
-[Collection("Service")]
-public class MacroServiceTests
+public class MacroServiceTests : IClassFixture<ServiceFixture>, QEIPC.IServiceConnectionListened
 {
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
 
-    private readonly EditorFixture m_Fixture;
+    private readonly ServiceFixture m_Fixture;
+    private volatile bool m_bOverlayConnected;
 
-    public MacroServiceTests(EditorFixture fixture)
+    public MacroServiceTests(ServiceFixture fixture)
     {
         m_Fixture = fixture;
+    }
+
+    public void OnServiceConnected() => m_bOverlayConnected = true;
+
+    public void OnServiceDisconnected()
+    {
     }
 
     private static MACRO_ITEM Keys(string name, string displayName, params string[] keys) =>
@@ -32,7 +39,7 @@ public class MacroServiceTests
     public void KeepsMacrosAndTreeAcrossARestartAndHandsPlaybackToTheOverlay()
     {
         string id = Guid.NewGuid().ToString("N")[..8], kept = "kept" + id, gone = "gone" + id, folder = "folder" + id;
-        using (var channel = new MacroChannel(m_Fixture.Editor))
+        using (var channel = new MacroChannel())
         {
             channel.Item(MacroOperateType.ADD, Keys(kept, "Kept", "a"));
             channel.Item(MacroOperateType.ADD, Keys(gone, "Gone", "b"));
@@ -40,43 +47,45 @@ public class MacroServiceTests
             channel.Item(MacroOperateType.ADD, Keys(kept, "Same name again", "c"));
             channel.Node(MacroNodeOperateType.ADD, new(false, kept, "Renamed", [], ""));
             channel.Node(MacroNodeOperateType.ADD, new(true, folder, "Folder", [], ""), relativeId: kept);
-            Assert.True(m_Fixture.Editor.WaitFor(() => channel.Folder(folder) != null));
+            Assert.True(ServiceFixture.WaitFor(() => channel.Folder(folder) != null));
             channel.Node(MacroNodeOperateType.MODIFY, channel.Folder(folder)!.Value with { Name = "Renamed folder" });
             channel.Item(MacroOperateType.DELETE, Keys(gone, "Gone"));
-            Assert.True(m_Fixture.Editor.WaitFor(() => channel.Folder(folder)?.Name == "Renamed folder" && channel.Items.Get().All(m => m.Name != gone)));
+            Assert.True(ServiceFixture.WaitFor(() => channel.Folder(folder)?.Name == "Renamed folder" && channel.Items.Get().All(m => m.Name != gone)));
         }
 
         m_Fixture.RestartService();
 
-        using var restarted = new MacroChannel(m_Fixture.Editor);
-        Assert.True(m_Fixture.Editor.WaitFor(() => restarted.Folder(folder) != null));
-        var item = restarted.Items.Get().Single(m => m.Name == kept);
-        Assert.Equal("Renamed", item.DisplayName);
-        Assert.Equal(4, item.ActionList.Count);
-        Assert.DoesNotContain(restarted.Items.Get(), m => m.Name == gone);
-        Assert.Equal([kept], restarted.Folder(folder)!.Value.ChildList.Select(n => n.Id));
-
-        // The overlay's macro feature plays what the service hands it; its keys reach user32.
+        // The overlay's macro feature, as the overlay program starts it, plays what the service hands it.
         string inputLog = Path.Combine(Path.GetTempPath(), $"input-{id}.log");
         Assert.Equal(0, setenv("USER32_INPUT_LOG", inputLog, 1));
-        var overlayClient = m_Fixture.Editor.Connect("QE_CONTROL");
+        var overlayClient = EditorHost.Connect("QE_CONTROL");
+        overlayClient.BindServiceConnectionListener(this);
         var overlay = new QuantumControlMacroFeature.Client();
+        using var restarted = new MacroChannel();
         try
         {
             Assert.True(overlay.Start(overlayClient));
-            Assert.True(m_Fixture.Editor.WaitFor(() => overlay.IsStarted()));
+            Assert.True(ServiceFixture.WaitFor(() => restarted.Folder(folder) != null));
+            var item = restarted.Items.Get().Single(m => m.Name == kept);
+            Assert.Equal("Renamed", item.DisplayName);
+            Assert.Equal(4, item.ActionList.Count);
+            Assert.DoesNotContain(restarted.Items.Get(), m => m.Name == gone);
+            Assert.Equal([kept], restarted.Folder(folder)!.Value.ChildList.Select(n => n.Id));
+
+            Assert.True(ServiceFixture.WaitFor(() => m_bOverlayConnected));
             restarted.Item(MacroOperateType.START, new MACRO_ITEM(MacroType.NONE, kept, ""));
             string[] expected = ["key vk=0x41 down", "key vk=0x41 up", "key vk=0x42 down", "key vk=0x42 up"];
-            Assert.True(m_Fixture.Editor.WaitFor(() => File.Exists(inputLog) && File.ReadAllLines(inputLog).SequenceEqual(expected)));
+            Assert.True(ServiceFixture.WaitFor(() => File.Exists(inputLog) && File.ReadAllLines(inputLog).SequenceEqual(expected)));
         }
         finally
         {
             overlay.Stop();
+            overlayClient.UnbindServiceConnectionListener(this);
             overlayClient.Destroy();
         }
 
         // Removing the folder removes the macros in it.
         restarted.Node(MacroNodeOperateType.DELETE, restarted.Folder(folder)!.Value);
-        Assert.True(m_Fixture.Editor.WaitFor(() => restarted.Folder(folder) == null && restarted.StoredItems().All(m => m.Name != kept)));
+        Assert.True(ServiceFixture.WaitFor(() => restarted.Folder(folder) == null && restarted.StoredItems().All(m => m.Name != kept)));
     }
 }
