@@ -8,13 +8,13 @@ using QuantumApp.Macro;
 var editor = new EditorHost();
 editor.OpenMacroPage();
 var vm = editor.ViewModel;
-string Text(IEnumerable<MACRO_ITEM> items, string selected) =>
-    $"[{string.Join(", ", items.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => string.IsNullOrEmpty(a.StringValue) ? $"{a.IntValue}ms" : a.StringValue))})"))}] selected={items.FirstOrDefault(m => m.Name == selected).DisplayName}";
+string Text(IEnumerable<MACRO_ITEM> items) =>
+    $"[{string.Join(", ", items.Select(m => $"{m.DisplayName} ({m.Type}, {string.Join(" ", (m.ActionList ?? []).Select(a => string.IsNullOrEmpty(a.StringValue) ? $"{a.IntValue}ms" : a.StringValue))})"))}]";
 // Each step prints the list that the service hands to a second client, once it matches the page's.
 void Show(string step)
 {
-    var (items, selected, same) = editor.ServiceList(l => Text(l, "") == Text(vm.MacrosData, ""));
-    Console.WriteLine($"{step}: service {Text(items, selected)}{(same ? "" : $"; page differs: {Text(vm.MacrosData, vm.SelectedMacroName)}")}");
+    var (items, _, same) = editor.ServiceList(l => Text(l) == Text(vm.MacrosData));
+    Console.WriteLine($"{step}: service {Text(items)}{(same ? "" : $"; page differs: {Text(vm.MacrosData)}")}; page selects {vm.MacrosData.FirstOrDefault(m => m.Name == vm.SelectedMacroName).DisplayName}");
 }
 // A name of this run: the service keeps the macros of earlier runs.
 var greeting = $"Greeting {DateTime.Now:HHmmss}";
