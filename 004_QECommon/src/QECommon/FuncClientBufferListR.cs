@@ -110,7 +110,7 @@ namespace QECommon
                 QE.Verify(m_pListener != null);
                 QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
                 lock (this) { m_ValueList = GetListData(msgBuf); }
-                m_pListener.OnChanged(m_ValueList);
+                m_pListener?.OnChanged(m_ValueList);
             }
         }
 
