@@ -285,7 +285,7 @@ namespace QEService {
                 var profileId = string.Empty;
                 var nameID = m_ProfilePresetFeature.GetPresetDataByName( profileName );
                 if( nameID.HasValue ) {
-                    profileId = nameID.Value.Id;
+                    profileId = nameID.Value.IsSystem ? nameID.Value.Id : nameID.Value.SourceId;
                 }
                 string backupProfilePath = GetDatBackupProfilePath( productName );
                 var sharedProperties = GetProductProfileSharedData( productName, backupProfilePath );
