@@ -1,0 +1,94 @@
+using System.Net;
+using QECommon;
+using QEService;
+using Xunit;
+
+namespace Service.Tests;
+
+/// <summary>
+/// The service's own app jobs: settings and feedback on QE_SERVICE_APP, the single instance, and the local web service.
+/// </summary>
+[Collection("Service")]
+public sealed class JobsAppTests(ServiceFixture service)
+{
+    [Fact]
+    public void AppSettingsReachTheOverlayAndTheSettingsFile()
+    {
+        QEIPC.Client ipc = service.Connect();
+        var app = new ClientIPC();
+        var osc = new ClientIPC();
+        try
+        {
+            Assert.True(app.Start(ipc, "QE_SERVICE_APP"));
+            Assert.True(osc.Start(ipc, "QE_OSC_PRODUCTS"));
+            var language = new APPLanguageCodeProp.Client();
+            var overlayLanguage = new LanguageCodeProp.Client();
+            foreach (string code in new[] { "ja", "ko" })
+            {
+                language.Set(app, new STRING(code));
+                STRING read = default;
+                Assert.True(ServiceFixture.WaitFor(() => overlayLanguage.GetSync(osc, ref read, 500) && read.Name == code), "overlay language: " + read.Name);
+            }
+
+            var card = new AlwaysShowLightingCardProp.Client();
+            string settings = ProfileManager.GetGlobalProfilePath();
+            foreach (byte show in new byte[] { 1, 0 })
+            {
+                card.Set(app, show);
+                byte read = 0xFF;
+                Assert.True(ServiceFixture.WaitFor(() => card.GetSync(app, ref read, 500) && read == show));
+                Assert.True(ServiceFixture.WaitFor(() => DeviceProfile.LoadData(settings, []).Any(p => p.Name == "AlwaysShowLightingCardProf" && p.Value?.ToString() == show.ToString())));
+            }
+
+            // A feedback whose folder name the service refuses ('%') makes no folder.
+            string feedbackFolder = Directory.CreateDirectory(Path.Combine(service.Folder, "feedback")).FullName;
+            new FeedbackReqProp.Client().Set(app, new FEEDBACK { Guid = Guid.NewGuid().ToString(), Name = "bad%name", Path = feedbackFolder });
+            Thread.Sleep(500);
+            Assert.Empty(Directory.GetFileSystemEntries(feedbackFolder));
+        }
+        finally
+        {
+            osc.Stop();
+            app.Stop();
+            ipc.Destroy();
+        }
+    }
+
+    [Fact]
+    public void ASecondServiceRefusesToStartAndHandsItsCommandLineToTheFirst()
+    {
+        string share = Path.Combine(Path.GetDirectoryName(ProfileManager.GetGlobalProfilePath())!, "QUANTUM_SERVER_LOCK.share");
+        File.WriteAllBytes(share, []);
+        var second = new QEService.Service();
+        Assert.Equal(QEService.Service.ProgramExitCode.DUAL_INSTANCE, second.Initialize());
+        byte[] data = File.ReadAllBytes(share);
+        Assert.True(data.Length > 12);
+        Assert.Contains(Environment.GetCommandLineArgs()[0], System.Text.Encoding.UTF8.GetString(data, 12, data.Length - 12));
+    }
+
+    private sealed class NoListener : IConfigListener
+    {
+        public void OnIPCPortChanged(ushort ipcPort) { }
+    }
+
+    [Fact]
+    public async Task LocalWebServiceServesThePageAndItsScript()
+    {
+        var config = new QEConfig.Client();
+        config.Initialize();
+        Assert.True(config.Start(new NoListener()));
+        string url = config.LocalWebServiceUrl;
+        config.Stop();
+        config.Uninitialize();
+        Assert.StartsWith("http://127.0.0.1:", url);
+
+        using var http = new HttpClient { BaseAddress = new Uri(url) };
+        var page = await http.GetAsync("/firebase");
+        Assert.Equal("text/html", page.Content.Headers.ContentType?.MediaType);
+        Assert.Contains("/firebase/bundle.js", await page.Content.ReadAsStringAsync());
+        var script = await http.GetAsync("/firebase/bundle.js");
+        Assert.Equal("text/javascript", script.Content.Headers.ContentType?.MediaType);
+        Assert.Contains("logEvent", await script.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync("/firebase/missing.js")).StatusCode);
+    }
+}
