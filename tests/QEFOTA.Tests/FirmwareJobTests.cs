@@ -59,7 +59,7 @@ public sealed class FirmwareJobTests : IDisposable, IConfigListener,
         while ((line = m_Service.StandardOutput.ReadLine()) != null && !line.StartsWith("Service started."))
         {
         }
-        Assert.NotNull(line);
+        Assert.True(line != null, "the service did not start (one service a machine: is another running?)");
         _ = m_Service.StandardOutput.ReadToEndAsync();
 
         Assert.True(QESHM.Global.Initialize(Path.Combine(m_Folder, "client-shm.log")));
