@@ -51,7 +51,7 @@ public sealed class FirmwareJobTests : IDisposable, IConfigListener,
         string program = Path.Combine(root, "004_QECommon", "service", "bin", output.Parent.Name, output.Name, "QuantumService");
         m_Service = Process.Start(new ProcessStartInfo(program)
         {
-            Environment = { ["TMPDIR"] = Directory.CreateDirectory(Path.Combine(m_Folder, "tmp")).FullName, ["QE_DEVICE_LIST"] = Path.Combine(m_Folder, "devices.txt") },
+            Environment = { ["TMPDIR"] = Directory.CreateDirectory(Path.Combine(m_Folder, "tmp")).FullName, ["QE_DEVICE_LIST"] = Path.Combine(m_Folder, "devices.txt"), ["QE_SERVICE_DATA_ROOT"] = Path.Combine(m_Folder, "data") },
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         })!;
@@ -59,7 +59,7 @@ public sealed class FirmwareJobTests : IDisposable, IConfigListener,
         while ((line = m_Service.StandardOutput.ReadLine()) != null && !line.StartsWith("Service started."))
         {
         }
-        Assert.True(line != null, "the service did not start (one service a machine: is another running?)");
+        Assert.True(line != null, "the service did not start");
         _ = m_Service.StandardOutput.ReadToEndAsync();
 
         Assert.True(QESHM.Global.Initialize(Path.Combine(m_Folder, "client-shm.log")));
