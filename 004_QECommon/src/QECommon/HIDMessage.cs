@@ -379,10 +379,18 @@ namespace QECommon
             QE.Verify(context != IntPtr.Zero);
 
             var device = context.IntPtrToClass<HIDDevice>();
+            device.OnInputReportArrived(dataLength, data);
             device.m_MessageOwner.AsyncExecute(() => device.OnInputReport(dataLength, data),
                 () => device.ReleaseMessage(data));
         }
 
+
+        /// <summary>
+        /// An input report as it arrives, before it waits for the message thread (which may be waiting for it).
+        /// </summary>
+        protected virtual void OnInputReportArrived(uint dataLength, nint data)
+        {
+        }
 
         /// <summary>
         /// Verify that device id exists

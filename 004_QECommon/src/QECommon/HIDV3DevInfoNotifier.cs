@@ -71,6 +71,35 @@ namespace QECommon
             }
         }
 
+        /// <summary>
+        /// Keeps the values of a payload for the requests that wait for them, without dispatching them.
+        /// </summary>
+        public void Keep(IntPtr data, int dataLength)
+        {
+            if (dataLength < Marshal.SizeOf<HID_V3_DEV_INFO_PAYLOAD_INFO>()
+                || Marshal.PtrToStructure<HID_V3_DEV_INFO_PAYLOAD_INFO>(data).StatusCode != HID_V3_DEV_INFO_STATUS_CODE.SUCCESS)
+            {
+                return;
+            }
+            for (int offset = Marshal.SizeOf<HID_V3_DEV_INFO_PAYLOAD_INFO>(); offset + FEATURE_HEAD_LENGTH <= dataLength;)
+            {
+                var head = Marshal.PtrToStructure<HID_V3_DEV_INFO_FEATURE_HEAD>(data + offset);
+                offset += FEATURE_HEAD_LENGTH;
+                if (offset + head.FeatureLength > dataLength)
+                {
+                    return;
+                }
+                var copy = new byte[head.FeatureLength];
+                Marshal.Copy(data + offset, copy, 0, copy.Length);
+                offset += head.FeatureLength;
+                lock (m_LastValues)
+                {
+                    m_LastValues[head.FeatureID] = (copy, ++m_Version);
+                    Monitor.PulseAll(m_LastValues);
+                }
+            }
+        }
+
         private static bool Run(Action action)
         {
             action();

@@ -448,6 +448,23 @@ namespace QECommon
             return ret;
         }
 
+        /// <summary>
+        /// A one-packet answer of the device information is kept at once for the request that waits for it.
+        /// </summary>
+        protected override void OnInputReportArrived(uint dataLength, nint data)
+        {
+            if (dataLength < HID_V3_HEADER_LENGTH)
+            {
+                return;
+            }
+            var header = Marshal.PtrToStructure<HID_V3_HEADER>(data);
+            if (header.BaseHeader.MsgID == INPUT_ID && header.PacketCount == 1 && header.PayloadLength <= dataLength - HID_V3_HEADER_LENGTH
+                && m_HIDCommandPayload.TryGetValue(HID_V3_HEADER.FormatCommand(header.CommandID, header.Identifier), out var p) && p is HIDV3DevInfoNotifier notifier)
+            {
+                notifier.Keep(data + HID_V3_HEADER_LENGTH, header.PayloadLength);
+            }
+        }
+
         protected override void OnInputReport(uint dataLength, IntPtr data)
         {
             QEDebug.QE.Verify(data != IntPtr.Zero);
