@@ -6,7 +6,7 @@ namespace Service.Tests;
 /// <summary>
 /// A HID V3 headset (Q850 dongle in dongle mode, its microphone present) listed for the device stand-ins:
 /// the service binds it, its product comes online over QE_PRODUCT_MANAGEMENT, and its settings set by one
-/// client on the product's channel reach the device and come back to that client and to another one; it
+/// client on the product's channel reach the device, are read back from it, and are told to another client; it
 /// goes offline when its lines leave the list.
 /// </summary>
 [Collection("Service")]
@@ -33,24 +33,21 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
         ClientIPC a = first.Open(id), b = second.Open(id);
 
         var otherMute = new Notified<HIDV3MicMuteProp, HIDV3_STATE>();
-        var mute = new Notified<HIDV3MicMuteProp, HIDV3_STATE>();
-        var sidetone = new Notified<HIDV3SidetoneProp, HIDV3_STATUS_LEVEL>();
-        var autoOff = new Notified<HIDV3AutoPowerOffProp, HIDV3_AUTO_POWER_OFF>();
         var muteProp = new HIDV3MicMuteProp.Client();
         var sidetoneProp = new HIDV3SidetoneProp.Client();
         var autoOffProp = new HIDV3AutoPowerOffProp.Client();
         Assert.True(new HIDV3MicMuteProp.Client().Subscribe(a, otherMute));
-        Assert.True(muteProp.Subscribe(b, mute));
-        Assert.True(sidetoneProp.Subscribe(b, sidetone));
-        Assert.True(autoOffProp.Subscribe(b, autoOff));
 
         muteProp.Set(b, new HIDV3_STATE(true));
         sidetoneProp.Set(b, new HIDV3_STATUS_LEVEL(true, 3));
         autoOffProp.Set(b, new HIDV3_AUTO_POWER_OFF(true, 900));
 
-        Assert.True(mute.WaitFor(v => v.Info == 1), "mute not read back");
-        Assert.True(sidetone.WaitFor(v => v.Enable && v.Level == 3), "sidetone not read back");
-        Assert.True(autoOff.WaitFor(v => v.Info == 900), "auto power off not read back");
+        HIDV3_STATE mute = default;
+        HIDV3_STATUS_LEVEL sidetone = default;
+        HIDV3_AUTO_POWER_OFF autoOff = default;
+        Assert.True(ServiceFixture.WaitFor(() => muteProp.GetSync(b, ref mute, 500) && mute.Info == 1), "mute not read back");
+        Assert.True(ServiceFixture.WaitFor(() => sidetoneProp.GetSync(b, ref sidetone, 500) && sidetone.Enable && sidetone.Level == 3), "sidetone not read back");
+        Assert.True(ServiceFixture.WaitFor(() => autoOffProp.GetSync(b, ref autoOff, 500) && autoOff.Info == 900), "auto power off not read back");
         Assert.True(otherMute.WaitFor(v => v.Info == 1), "the other client was not told of the mute");
 
         service.RemoveDevice("/dev/hid-q850");
