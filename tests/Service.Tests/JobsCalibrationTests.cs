@@ -19,6 +19,34 @@ public sealed class JobsCalibrationTests(ServiceFixture service)
         "capture 0x0ECB 0x2129 q950cal-capture",
     ];
 
+    /// <summary>The headset's side: the features that it tells it was set (HID V3 notifications, command 3).</summary>
+    private sealed class HeadsetListener : QEHID.Device
+    {
+        public readonly System.Collections.Concurrent.BlockingCollection<(ushort Feature, byte[] Value)> Set = new();
+
+        protected override void OnInputReport(uint dataLength, IntPtr data)
+        {
+            byte[] d = new byte[dataLength];
+            System.Runtime.InteropServices.Marshal.Copy(data, d, 0, d.Length);
+            if (d.Length < 10 || d[0] != 134 || (d[3] | d[4] << 8) != 3)
+            {
+                return;
+            }
+            for (int o = 10; o + 4 <= d.Length;)
+            {
+                int len = d[o + 2] | d[o + 3] << 8;
+                Set.Add(((ushort)(d[o] | d[o + 1] << 8), d[(o + 4)..Math.Min(d.Length, o + 4 + len)]));
+                o += 4 + len;
+            }
+        }
+
+        public (ushort Feature, byte[] Value) Next()
+        {
+            Assert.True(Set.TryTake(out var item, 5000), "the headset was not set");
+            return item;
+        }
+    }
+
     [Fact]
     public void CalibrationHeadsetIsReadyDrivenAndCalibrated()
     {
@@ -42,11 +70,23 @@ public sealed class JobsCalibrationTests(ServiceFixture service)
             CALIBRATION_DEVICE_INFO info = default;
             Assert.True(ServiceFixture.WaitFor(() => audio.GetSync(cal, ref info, 500) && !string.IsNullOrEmpty(info.RenderDevicePath) && !string.IsNullOrEmpty(info.CaptureDevicePath)));
 
+            var headset = new HeadsetListener();
+            Assert.True(headset.Open("/dev/hid-q950cal"));
             new CalibrationStartProp.Client().Execute(cal);
+            var set = headset.Next();
+            Assert.Equal(7424, set.Feature);   // head tracking calibration started
+            Assert.Equal(1, set.Value[0]);
             new CalibrationLeftEarPlaybackProp.Client().Execute(cal);
+            Assert.Equal((ushort)7428, headset.Next().Feature);
             new CalibrationRightEarPlaybackProp.Client().Execute(cal);
-            new CalibrationRequestAudioSignalDetectProp.Client().Execute(cal);
+            set = headset.Next();
+            Assert.Equal(7428, set.Feature);   // microphone calibration: the right ear
+            Assert.Equal(2, set.Value[0]);
             new CalibrationStopProp.Client().Execute(cal);
+            set = headset.Next();
+            Assert.Equal(7424, set.Feature);
+            Assert.Equal(0, set.Value[0]);
+            headset.Close();
 
             // The client measures its recordings of both sides and writes the calibration file.
             string folder = Directory.CreateDirectory(Path.Combine(service.Folder, "calibration")).FullName;
