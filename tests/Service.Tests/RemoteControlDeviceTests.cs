@@ -9,7 +9,8 @@ namespace Service.Tests;
 /// <summary>
 /// The phone paired through the QuantumRC stand-in (its lines: README, remote control) while a Q850 comes online:
 /// it hears the product's DEVICE_ONLINE, asks GET_DEVICE_INFO and gets the answer, mutes the microphone with
-/// SET_DEVICE_INFO (read back on the product's channel), and hears DEVICE_OFFLINE when the product leaves.
+/// SET_DEVICE_INFO (read back on the product's channel), is told by SET_DEVICE_INFO of the unmute made on that
+/// channel, and hears DEVICE_OFFLINE when the product leaves.
 /// </summary>
 [Collection("Service")]
 public sealed class RemoteControlDeviceTests(ServiceFixture service) : IPropListened<RCQRCodeInfoProp, STRING>
@@ -108,6 +109,10 @@ public sealed class RemoteControlDeviceTests(ServiceFixture service) : IPropList
             }));
             Assert.Equal(uid, NextMessage(reader, SET_DEVICE_INFO_RESP)["uid"]!.GetValue<long>());
             Assert.True(ServiceFixture.WaitFor(() => mute.GetSync(channel, ref state, 500) && state.Info == 1), "the mute did not reach the product");
+            // and the other way: unmuted on the product's channel, the phone is told
+            mute.Set(channel, new HIDV3_STATE(false));
+            JsonNode told = NextMessage(reader, SET_DEVICE_INFO);
+            Assert.Equal((uid, 1), (told["uid"]!.GetValue<long>(), told["microphone"]?["status"]?["status"]?.GetValue<int>()));
 
             foreach (var line in Q850)
             {
