@@ -1,5 +1,6 @@
-/* Stand-in for the Windows user32 calls of the control program: no window system runs here, so no
- * window has the focus; the input that the code injects (SendInput) is kept, one line an event, in
+/* Stand-in for the Windows user32 calls of the control program: no window system runs here; the
+ * window that has the focus is the one of the process whose id stands in the file that the environment
+ * variable USER32_FOREGROUND names (none when it names none, or the file is empty); the input that the code injects (SendInput) is kept, one line an event, in
  * the file that the environment variable USER32_INPUT_LOG names. */
 #include <stdio.h>
 #include <stdlib.h>
@@ -12,12 +13,20 @@ typedef struct { uint32_t type; union { MOUSEINPUT mi; KEYBDINPUT ki; } u; } INP
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 
-void *GetForegroundWindow(void) { return NULL; }
+/* A window handle here is the id of the process that owns it. */
+void *GetForegroundWindow(void)
+{
+    const char *path = getenv("USER32_FOREGROUND");
+    FILE *f = path && *path ? fopen(path, "r") : NULL;
+    unsigned long pid = 0;
+    if (f) { if (fscanf(f, "%lu", &pid) != 1) pid = 0; fclose(f); }
+    return (void *)(uintptr_t)pid;
+}
 
 uint32_t GetWindowThreadProcessId(void *hWnd, uint32_t *processId)
 {
-    if (processId) *processId = 0;
-    return 0;
+    if (processId) *processId = (uint32_t)(uintptr_t)hWnd;
+    return hWnd ? 1 : 0;
 }
 
 uint32_t SendInput(uint32_t count, const INPUT *inputs, int size)
