@@ -4,7 +4,7 @@ using static FeatureRoute.FRBSControlFeature;
 
 namespace QuantumControl.Tests;
 
-// The base station's dial against the service and the control program, each started as its own process: the
+// The base station's dial against the running service and the control program that the service starts: the
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
 // overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
 public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
@@ -35,7 +35,6 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             route.Register(channel);
             route.SetControlMode(new CONTROL_MODE { Mode = BSControlMode.RADIAL });
 
-            run.StartControl();
             run.WaitFor(UI_LOG, "Views.SBattery");
             Thread.Sleep(1000);
 

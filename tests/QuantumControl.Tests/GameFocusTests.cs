@@ -7,15 +7,16 @@ using Xunit;
 
 namespace QuantumControl.Tests;
 
-// Game detection between the service and the control program, each started as its own process: two custom games
-// added through the service's game-detection channel; when the window of one game's process has the focus, the
-// control program reports it and the service switches to the profile linked to that game.
+// Game detection between the running service and the control program that the service starts: two custom games
+// added through the service's game-detection channel are watched; one taken from disk is reported uninstalled; a
+// rescan is answered; when the window of the other game's process has the focus, the control program reports it
+// and the service switches to the profile linked to that game.
 public sealed class GameFocusTests : IConfigListener, IPropListened<ProfileCurrentPresetProp, STRING>
 {
     private readonly BlockingCollection<string> m_CurrentPresets = new();
 
     [Fact]
-    public void TheFocusOfALinkedGameSwitchesTheServiceToItsProfile()
+    public void GamesAreWatchedAndTheFocusOfALinkedGameSwitchesTheServiceToItsProfile()
     {
         using var run = new ProgramRun(string.Empty);
         string foreground = Path.Combine(run.Root, "foreground");
@@ -25,7 +26,6 @@ public sealed class GameFocusTests : IConfigListener, IPropListened<ProfileCurre
         string second = CreateGame(run.Root, "Second");
         PROFILE_PRESET_DATA linked = ProfilePreset.PRESETS[1];
         run.StartService();
-        run.StartControl();
 
         var config = new QEConfig.Client();
         var client = new QEIPC.Client();
@@ -33,6 +33,8 @@ public sealed class GameFocusTests : IConfigListener, IPropListened<ProfileCurre
         var currentPreset = new ProfileCurrentPresetProp.Client();
         var games = new GameDetectionAppClientIPC();
         var added = new BlockingCollection<string>();
+        var updated = new BlockingCollection<GAME_INFO>();
+        var rescanned = new BlockingCollection<bool>();
         try
         {
             config.Initialize();
@@ -48,9 +50,9 @@ public sealed class GameFocusTests : IConfigListener, IPropListened<ProfileCurre
                 OnGameListViewTypeChanged = (in byte _) => { },
                 OnGameInfoAdded = (in GAME_INFO game) => added.Add(game.Path),
                 OnGameInfoDeleted = (in GAME_INFO _) => { },
-                OnGameInfoUpdated = (in GAME_INFO _) => { },
+                OnGameInfoUpdated = (in GAME_INFO game) => updated.Add(game),
                 OnCloudAppConfigChanged = (in STRING _) => { },
-                OnRescanGameInfoListControlAck = () => { },
+                OnRescanGameInfoListControlAck = () => rescanned.Add(true),
                 OnAddGameResponse = (in ADD_GAME_RESP _) => { },
                 OnRemoveGameResponse = (in STRING_LIST _) => { },
             }));
@@ -61,12 +63,17 @@ public sealed class GameFocusTests : IConfigListener, IPropListened<ProfileCurre
             Assert.True(added.TryTake(out path, 20000));
             Assert.Equal(second, path);
             Assert.DoesNotContain(linked.Name, m_CurrentPresets);
-            run.WaitFor("QuantumControl.log", "[WindowFocus] Monitor started");
+            run.WaitFor("QuantumControl.log", "[Focus] Watch GAME_DETECTION", second);
 
-            var game = run.Start(first, false, "60");
-            File.WriteAllText(foreground, game.Id.ToString());
-
+            File.Delete(second);
             DateTime end = DateTime.UtcNow.AddSeconds(30);
+            while (!(updated.TryTake(out GAME_INFO game, 200) && game.Path == second && game.Uninstalled))
+                Assert.True(DateTime.UtcNow < end, "the game taken from disk was not reported");
+            games.ExecuteRescanGameInfoListControl();
+            Assert.True(rescanned.TryTake(out _, 20000));
+
+            File.WriteAllText(foreground, run.Start(first, false, "60").Id.ToString());
+            end = DateTime.UtcNow.AddSeconds(30);
             while (!m_CurrentPresets.Contains(linked.Name))
             {
                 Assert.True(DateTime.UtcNow < end, "the profile did not switch");

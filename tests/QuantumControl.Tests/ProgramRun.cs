@@ -22,7 +22,7 @@ internal sealed class ProgramRun : IDisposable
         Directory.CreateDirectory(Path.Combine(Root, "tmp"));
     }
 
-    /// <summary>Starts the service and waits until it says it started.</summary>
+    /// <summary>Starts the service and waits until it says it started; the service starts the control program beside it.</summary>
     public void StartService()
     {
         Process service = Start("QuantumService", true);
@@ -31,8 +31,6 @@ internal sealed class ProgramRun : IDisposable
             line = next;
         Assert.Contains("Service started", line);
     }
-
-    public void StartControl() => Start("QuantumControl", false);
 
     public Process Start(string program, bool console, string arguments = "")
     {
@@ -71,14 +69,18 @@ internal sealed class ProgramRun : IDisposable
         }
     }
 
-    /// <summary>The service stops on "exit"; the others are ended, last started first.</summary>
+    /// <summary>The service stops on "exit", after the programs that it started; the others are ended, last started first.</summary>
     public void Dispose()
     {
         for (int i = m_Processes.Count - 1; i >= 0; i--)
         {
             Process process = m_Processes[i];
             if (process.StartInfo.RedirectStandardInput && !process.HasExited)
+            {
+                foreach (int child in ChildrenOf(process.Id))
+                    Process.GetProcessById(child).Kill(true);
                 process.StandardInput.WriteLine("exit");
+            }
             if (!process.WaitForExit(process.StartInfo.RedirectStandardInput ? 20000 : 0))
                 process.Kill();
             process.WaitForExit();
@@ -86,4 +88,9 @@ internal sealed class ProgramRun : IDisposable
         }
         Directory.Delete(Root, true);
     }
+
+    private static IEnumerable<int> ChildrenOf(int parent) =>
+        Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(name => name!.All(char.IsDigit)).Select(int.Parse!)
+            .Where(pid => { try { return File.ReadAllText($"/proc/{pid}/stat").Split(')')[1].Split(' ')[2] == parent.ToString(); } catch (IOException) { return false; } })
+            .ToList();
 }
