@@ -7,12 +7,13 @@ namespace QECommon
     public struct HIDV3_BS_OPERATION_INFO
     {
         [JsonInclude] public HIDV3BSOpreationType ActionType;
-        [JsonInclude] public byte ActionInfo;
+        // The knob's steps, signed as its callers take them: below zero counter-clockwise.
+        [JsonInclude] public sbyte ActionInfo;
 
         public readonly HIDV3BSRotateType GetRotateType()
         {
-            return ActionType == HIDV3BSOpreationType.KNOB_ROTATE && Enum.IsDefined((HIDV3BSRotateType)ActionInfo)
-                ? (HIDV3BSRotateType)ActionInfo : HIDV3BSRotateType.INVALID;
+            return ActionType != HIDV3BSOpreationType.KNOB_ROTATE || ActionInfo == 0 ? HIDV3BSRotateType.INVALID
+                : ActionInfo < 0 ? HIDV3BSRotateType.LEFT : HIDV3BSRotateType.RIGHT;
         }
     }
 }
