@@ -65,7 +65,7 @@ namespace QEService
                     m_IPC, m_Profile, m_MessageOwner, rcDevice, captureSession,
                     EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESETS, EqDefaultPresets.QUANTUM_DEFAULT_CAPTURE_EQ_PRESET, null);
 
-                var sidetoneState = new QEService.Feature.MicrophoneFeature.SideTone.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice);
+                var sidetoneState = new QEService.Feature.MicrophoneFeature.SideTone.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice, m_BSCrossControlProvider);
                 var headTrackingData = new HeadTrackingData.HIDV3(m_Profile, m_MessageOwner, m_IPC, m_HID, default, hx3d);
                 var recenterConfirm = new Recenter.Confirm(m_IPC, m_Profile);
                 var audioSignalDetect = new AudioSignalDetect.HIDV3(m_IPC, m_HID);

@@ -1167,8 +1167,8 @@ namespace QEService.Feature
         public event Action<bool> AssociationChanged;
         public event Action<bool> OnSideToneEnabledChanged;
 
-        public HIDV3( ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice ) :
-          base( ipc, hid, profile, messageOwner, featureID: BSControlFeature.SIDETONE_CONTROL )
+        public HIDV3( ServiceIPC ipc, HIDV3Device hid, IProfile profile, MessageOwner messageOwner, RCDevice rcDevice, FeatureRoute.FRBSControlFeature.FRBSProvider pProvider = null ) :
+          base( ipc, hid, profile, messageOwner, pProvider: pProvider, featureID: BSControlFeature.SIDETONE_CONTROL )
         {
           m_RCDevice = rcDevice;
           m_MicTestRunningProp = new MicTestRunningProp.Service();
