@@ -50,6 +50,19 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
         Assert.True(ServiceFixture.WaitFor(() => autoOffProp.GetSync(b, ref autoOff, 500) && autoOff.Info == 900), "auto power off not read back");
         Assert.True(otherMute.WaitFor(v => v.Info == 1), "the other client was not told of the mute");
 
+        // the equalizer preset chosen on the channel is written to the device: read its bands back on a handle of our own
+        new RenderEqSwitchPresetProp.Client().Set(b, new STRING(EqDefaultPresets.BASS_BOOST));
+        var hid = new HIDV3Device();
+        Assert.True(hid.OpenSync("/dev/hid-q850"));
+        var eqInfo = new FuncHIDV3GetDevInfoManaged<HIDV3_EQ_INFO, HIDV3EQInfoProp>.Service(3586);
+        eqInfo.Register(hid);
+        eqInfo.Enable();
+        var gains = EqDefaultPresets.BASS_BOOST_RENDER_EQ_BAND10.DataList.Select(band => band.Gain);
+        bool held = ServiceFixture.WaitFor(() => eqInfo.Get().BandInfo?.Select(band => band.BandGain).SequenceEqual(gains) == true);
+        eqInfo.Unregister();
+        hid.CloseSync();
+        Assert.True(held, "the device does not hold the equalizer bands of the preset chosen");
+
         service.RemoveDevice("/dev/hid-q850");
         foreach (var path in new[] { "q850-game", "q850-chat", "q850-mic" })
         {

@@ -13,6 +13,8 @@ namespace QECommon
         {
             if (value is ICustomMarshalTypeHID<_ValueType> custom)
                 return custom.GetHidDataLength();
+            if (value is ICustomMarshalTypeEx<_ValueType> ex)
+                return ex.GetLength();
             return RuntimeHelpers.IsReferenceOrContainsReferences<_ValueType>()
                 ? Marshal.SizeOf<_ValueType>() : Unsafe.SizeOf<_ValueType>();
         }
@@ -21,6 +23,8 @@ namespace QECommon
         {
             if (value is ICustomMarshalTypeHID<_ValueType> custom)
                 custom.MarshalHidValue(ref p);
+            else if (value is ICustomMarshalTypeEx<_ValueType> ex)
+                ex.MarshalValue(ref p);
             else if (RuntimeHelpers.IsReferenceOrContainsReferences<_ValueType>())
                 Marshal.StructureToPtr(value, p, false);
             else
