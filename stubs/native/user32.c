@@ -1,7 +1,8 @@
 /* Stand-in for the Windows user32 calls of the control program: no window system runs here; the
  * window that has the focus is the one of the process whose id stands in the file that the environment
  * variable USER32_FOREGROUND names (none when it names none, or the file is empty); the input that the code injects (SendInput) is kept, one line an event, in
- * the file that the environment variable USER32_INPUT_LOG names. */
+ * the file that the environment variable USER32_INPUT_LOG names, and so is a system setting that the code applies
+ * (SystemParametersInfoW, e.g. the cursors reset). */
 #include <stdio.h>
 #include <stdlib.h>
 #include <stdint.h>
@@ -44,4 +45,15 @@ uint32_t SendInput(uint32_t count, const INPUT *inputs, int size)
     if (f) fclose(f);
     pthread_mutex_unlock(&g_lock);
     return count;
+}
+
+int SystemParametersInfoW(uint32_t action, uint32_t param, void *pvParam, uint32_t winIni)
+{
+    (void)pvParam; (void)winIni;
+    const char *path = getenv("USER32_INPUT_LOG");
+    pthread_mutex_lock(&g_lock);
+    FILE *f = path && *path ? fopen(path, "a") : NULL;
+    if (f) { fprintf(f, "spi action=0x%04X param=%u\n", action, param); fclose(f); }
+    pthread_mutex_unlock(&g_lock);
+    return 1;
 }

@@ -1,4 +1,5 @@
 using QECommon;
+using QEMISC;
 using Xunit;
 using static FeatureRoute.FRBSControlFeature;
 
@@ -7,6 +8,8 @@ namespace QuantumControl.Tests;
 // The base station's dial against the running service and the control program that the service starts: the
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
 // overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
+// Then the overlay bridge: the language set on the service reaches the overlay's window, a power state reported on
+// the overlay's power channel reaches the service's listeners, and the product going offline reaches the overlay.
 public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 {
     private const string DEVICE_PATH = "/dev/hid-dial-test";
@@ -46,6 +49,22 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             run.WaitFor(UI_LOG, "SVolumeContent/SIdle", "\"40\"");
             Dial(run, "0301");       // one step clockwise: the product's volume, as the service reports it, is shown
             run.WaitFor(UI_LOG, "SVolumeContent/SIdle", "\"42\"");
+
+            var app = new ClientIPC();
+            Assert.True(app.Start(client, "QE_SERVICE_APP"));
+            int switched = run.WaitFor(UI_LOG, "dynamic text");
+            new APPLanguageCodeProp.Client().Set(app, new STRING("ja"));
+            run.WaitFor(UI_LOG, "dynamic text", times: switched + 1);
+            app.Stop();
+
+            var power = new ClientIPC();
+            Assert.True(power.Start(client, "QE_OSC_POWER_STATE_LISTEN"));
+            new PCPowerStateProp.Client().Set(power, new POWER_STATE { eState = QEPowerState.POWER_SLEEP });
+            run.WaitFor("QuantumServer.log", "OnPowerStateChanged state=POWER_SLEEP");
+            power.Stop();
+
+            File.WriteAllText(run.DeviceList, string.Empty);      // the base station unplugged
+            run.WaitFor("QuantumControl.log", "OnProductOffline");
         }
         finally
         {

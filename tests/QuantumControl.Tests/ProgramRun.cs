@@ -50,8 +50,8 @@ internal sealed class ProgramRun : IDisposable
         return process;
     }
 
-    /// <summary>Waits for a line of the log that holds both parts.</summary>
-    public void WaitFor(string logName, string part, string value = "", int seconds = 30)
+    /// <summary>Waits for as many lines of the log (a name in the log folder, or a path) that hold both parts; returns their count.</summary>
+    public int WaitFor(string logName, string part, string value = "", int seconds = 30, int times = 1)
     {
         string log = Path.Combine(LogFolder, logName);
         DateTime end = DateTime.UtcNow.AddSeconds(seconds);
@@ -61,8 +61,9 @@ internal sealed class ProgramRun : IDisposable
             {
                 using var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 string text = new StreamReader(stream).ReadToEnd();
-                if (text.Split('\n').Any(line => line.Contains(part) && line.Contains(value)))
-                    return;
+                int count = text.Split('\n').Count(line => line.Contains(part) && line.Contains(value));
+                if (count >= times)
+                    return count;
             }
             Assert.True(DateTime.UtcNow < end, $"no line with {part} {value} in {logName}");
             Thread.Sleep(50);
