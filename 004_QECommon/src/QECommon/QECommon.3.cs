@@ -603,11 +603,17 @@ namespace QECommon
         public HIDV3SpatialSoundMode Mode;
     }
 
-    public struct SPECIAL_EQ
+    public struct SPECIAL_EQ : ICustomMarshalType<SPECIAL_EQ>
     {
         public uint bEnable;
         public float PreGain;
         public EQUALIZER_DATA Data;
+
+        public readonly int GetLength() => FieldMarshaler.Len(this);
+
+        public readonly void MarshalValue(ref nint p) => FieldMarshaler.Write(this, ref p);
+
+        public readonly SPECIAL_EQ UnmarshalValue(ref nint p) => FieldMarshaler.Read<SPECIAL_EQ>(ref p);
     }
 
     public struct UPDATE_USER_INFO
