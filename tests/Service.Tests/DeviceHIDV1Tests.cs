@@ -6,7 +6,8 @@ namespace Service.Tests;
 /// <summary>
 /// A HID V1 headset (Q810 dongle) and a wired (AUX) headset listed for the device stand-ins: both come
 /// online as their products; the HID V1 settings set by one client on the product's channel reach the
-/// device, which tells them back to both clients; the products go offline when their lines leave the list.
+/// device, which tells them back to both clients; the wired headset, bound on its channel, starts its audio
+/// devices and reads back its setting; the products go offline when their lines leave the list.
 /// </summary>
 [Collection("Service")]
 public sealed class DeviceHIDV1Tests(ServiceFixture service)
@@ -19,6 +20,7 @@ public sealed class DeviceHIDV1Tests(ServiceFixture service)
         "render 0x0ECB 0x2069 q810-chat interface=2",
         "capture 0x0ECB 0x2069 q810-mic interface=2",
         "aux 0 0 jack-out hwid=JACK1 name=Wired capture=0",
+        "aux 0 0 jack-in hwid=JACK1 name=Wired capture=1",
     ];
 
     [Fact]
@@ -52,7 +54,18 @@ public sealed class DeviceHIDV1Tests(ServiceFixture service)
         Assert.True(ServiceFixture.WaitFor(() => ancProp.GetSync(b, ref anc, 500) && anc.eValue == ANCState.ANC), "ANC not read back");
         Assert.True(otherSidetone.WaitFor(v => v.eValue == SidetoneLevel.HIGH), "the other client was not told of the sidetone");
 
-        foreach (var path in new[] { "/dev/hid-q810", "q810-game", "q810-chat", "q810-mic", "jack-out" })
+        // the wired headset bound on its channel: its render and then its capture device start, and its setting reads back
+        ClientIPC wired = first.Open(aux);
+        new AUXBindReqProp.Client().Set(wired, new AUX_BIND { bBind = true, Type = AuxDeviceType.UNKNOWN_DEVICE });
+        var capture = new ChatCaptureDeviceProp.Client();
+        AUDIO_DEVICE_PATH capturePath = default;
+        Assert.True(ServiceFixture.WaitFor(() => capture.GetSync(wired, ref capturePath, 500) && capturePath.bConnected && capturePath.DevicePath == "jack-in"), "the wired headset's capture device did not start");
+        var wiredSidetoneProp = new SoftwareSidetoneLevelProp.Client();
+        wiredSidetoneProp.Set(wired, new SIDETONE_LEVEL { eValue = SidetoneLevel.LOW });
+        SIDETONE_LEVEL wiredSidetone = default;
+        Assert.True(ServiceFixture.WaitFor(() => wiredSidetoneProp.GetSync(wired, ref wiredSidetone, 500) && wiredSidetone.eValue == SidetoneLevel.LOW), "wired sidetone not read back");
+
+        foreach (var path in new[] { "/dev/hid-q810", "q810-game", "q810-chat", "q810-mic", "jack-out", "jack-in" })
         {
             service.RemoveDevice(path);
         }
