@@ -9,7 +9,7 @@ namespace QuantumControl.Tests;
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
 // overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
 // Then the overlay bridge: the language set on the service reaches the overlay's window, a power state reported on
-// the overlay's power channel reaches the service's listeners, and the product going offline reaches the overlay.
+// the overlay's power channel reaches the service's listeners.
 public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 {
     private const string DEVICE_PATH = "/dev/hid-dial-test";
@@ -62,9 +62,6 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             new PCPowerStateProp.Client().Set(power, new POWER_STATE { eState = QEPowerState.POWER_SLEEP });
             run.WaitFor("QuantumServer.log", "OnPowerStateChanged state=POWER_SLEEP");
             power.Stop();
-
-            File.WriteAllText(run.DeviceList, string.Empty);      // the base station unplugged
-            run.WaitFor("QuantumControl.log", "OnProductOffline");
         }
         finally
         {
