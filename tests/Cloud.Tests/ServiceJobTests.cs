@@ -38,7 +38,7 @@ namespace Cloud.Tests
             {
                 Assert.True(status.Subscribe(ipc, listener) && percent.Subscribe(ipc, listener) && version.Subscribe(ipc, listener));
                 // the start's own check finds 1.1.0 and (auto update is on) downloads it
-                Assert.True(CloudServerFixture.WaitFor(() => listener.Statuses.LastOrDefault() == SOTAManager.SOTAStatus.STATUS_READY));
+                Assert.True(CloudServerFixture.WaitFor(() => listener.Statuses.LastOrDefault() == SOTAManager.SOTAStatus.STATUS_READY && listener.Version != null));
                 Assert.Equal("1.1.0", listener.Version);
 
                 // another update server (all of them point at the stand-in): checked and downloaded again, with its progress
