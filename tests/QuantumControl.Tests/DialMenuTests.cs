@@ -9,7 +9,8 @@ namespace QuantumControl.Tests;
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
 // overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
 // Then the overlay bridge: the language set on the service reaches the overlay's window, a power state reported on
-// the overlay's power channel reaches the service's listeners.
+// the overlay's power channel reaches the service's listeners, and a client that leaves with the cursor changed has
+// the overlay reset the system cursors.
 public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 {
     private const string DEVICE_PATH = "/dev/hid-dial-test";
@@ -24,6 +25,7 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             + "render 0x0ECB 0x2127 dial-render default=1 volume=40\n"
             + "render 0x0ECB 0x2127 dial-chat\n"
             + "capture 0x0ECB 0x2127 dial-capture default=1\n");
+        run.Environment["USER32_INPUT_LOG"] = Path.Combine(run.Root, "input.log");
         run.StartService();
         var config = new QEConfig.Client();
         var client = new QEIPC.Client();
@@ -56,6 +58,17 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             new APPLanguageCodeProp.Client().Set(app, new STRING("ja"));
             run.WaitFor(UI_LOG, "dynamic text", times: switched + 1);
             app.Stop();
+
+            // A client that leaves with the cursor changed: the service has the overlay reset the system cursors.
+            var other = new QEIPC.Client();
+            var cursor = new ClientIPC();
+            Assert.True(other.Create(config.IPCPort, "dial-cursor-test", "test"));
+            Assert.True(cursor.Start(other, "QE_CURSOR"));
+            new IsCursorModifiedProp.Client().Set(cursor, 1);
+            Thread.Sleep(300);
+            cursor.Stop();
+            other.Destroy();
+            run.WaitFor(Path.Combine(run.Root, "input.log"), "spi action=0x0057");
 
             var power = new ClientIPC();
             Assert.True(power.Start(client, "QE_OSC_POWER_STATE_LISTEN"));

@@ -1,3 +1,4 @@
+#define QE_DEBUG_L1
 using QEDebug;
 
 namespace QECommon.Feature
@@ -73,7 +74,7 @@ namespace QECommon.Feature
         {
             private const uint SPI_SETCURSORS = 0x0057;
 
-            [System.Runtime.InteropServices.DllImport("user32.dll")]
+            [System.Runtime.InteropServices.DllImport("user32")]
             private static extern int SystemParametersInfoW(uint uiAction, uint uiParam, IntPtr pvParam, uint fWinIni);
 
             private readonly ClientIPC m_IPC = new ClientIPC();
