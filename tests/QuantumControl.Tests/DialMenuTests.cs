@@ -9,8 +9,8 @@ namespace QuantumControl.Tests;
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
 // overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
 // Then the overlay bridge: the language set on the service reaches the overlay's window, a power state reported on
-// the overlay's power channel reaches the service's listeners, and a client that leaves with the cursor changed has
-// the overlay reset the system cursors.
+// the overlay's power channel reaches the service's listeners, a client that leaves with the cursor changed has
+// the overlay reset the system cursors, and the base station unplugged reaches the overlay as its product offline.
 public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 {
     private const string DEVICE_PATH = "/dev/hid-dial-test";
@@ -23,8 +23,8 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
         using var run = new ProgramRun(
             $"hid 0x0ECB 0x2127 {DEVICE_PATH} usagepage=0xFF12 usage=1 serial=DIAL1 v3.53=01\n"
             + "render 0x0ECB 0x2127 dial-render default=1 volume=40\n"
-            + "render 0x0ECB 0x2127 dial-chat\n"
-            + "capture 0x0ECB 0x2127 dial-capture default=1\n");
+            + "render 0x0ECB 0x2127 dial-chat interface=2\n"
+            + "capture 0x0ECB 0x2127 dial-capture default=1 interface=2\n");
         run.Environment["USER32_INPUT_LOG"] = Path.Combine(run.Root, "input.log");
         run.StartService();
         var config = new QEConfig.Client();
@@ -75,6 +75,9 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             new PCPowerStateProp.Client().Set(power, new POWER_STATE { eState = QEPowerState.POWER_SLEEP });
             run.WaitFor("QuantumServer.log", "OnPowerStateChanged state=POWER_SLEEP");
             power.Stop();
+
+            File.WriteAllText(run.DeviceList, string.Empty);      // the base station unplugged
+            run.WaitFor("QuantumControl.log", "OnProductOffline");
         }
         finally
         {
