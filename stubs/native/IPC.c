@@ -17,7 +17,7 @@
 #define HM_TRUE 1
 #define HM_FALSE 0
 
-enum { F_HELLO = 1, F_OPEN, F_CLOSE, F_MSG, F_REPLY };
+enum { F_HELLO = 1, F_OPEN, F_CLOSE, F_MSG, F_REPLY, F_RESEND };
 
 typedef struct { uint32_t type, chan, len; } FRAME;   /* followed by len bytes */
 typedef struct { uint32_t MsgID, Length; } IPC_MSG;   /* Length counts the header too */
@@ -389,6 +389,8 @@ int QEIUnregisterService(void *h)
     return HM_TRUE;
 }
 
+static int send_to_target(TARGET *t, uint32_t type, const void *msg);
+
 void *QEIStartIPC(void *hService, const uint16_t *name, void *ctx, const SERVICE_IPC_CALLBACKS *cb, int autoRelease)
 {
     SERVICE *s = hService;
@@ -399,6 +401,16 @@ void *QEIStartIPC(void *hService, const uint16_t *name, void *ctx, const SERVICE
     i->service = s; i->name = u16_dup(name); i->ctx = ctx; i->cb = *cb; i->autoRelease = autoRelease;
     i->next = s->ipcs;
     s->ipcs = i;
+    TARGET *list[1024];   /* the clients that opened the channel before it started send their consistent messages again */
+    int n = 0;
+    for (CONN *c = s->conns; c; c = c->next)
+        for (CHAN *h = c->chans; h && c->alive && n < 1024; h = h->next)
+            if (u16_eq(h->name, name)) list[n++] = target_get(c, h->id);
+    pthread_mutex_unlock(&g_lock);
+    static const IPC_MSG none;
+    for (int k = 0; k < n; k++) send_to_target(list[k], F_RESEND, &none);
+    pthread_mutex_lock(&g_lock);
+    for (int k = 0; k < n; k++) target_release(list[k]);
     pthread_mutex_unlock(&g_lock);
     return i;
 }
@@ -609,6 +621,21 @@ static void client_introduce(CLIENT *c, int fd)
     for (int k = 0; k < n; k++) free(out[k].data);
 }
 
+/* Sends the consistent messages of one channel again, oldest first: the service side of the channel has just started. */
+static void client_resend(CLIENT *c, uint32_t chan)
+{
+    void *out[256];
+    int n = 0;
+    pthread_mutex_lock(&g_lock);
+    for (CMSG *m = c->cmsgs; m && n < 256; m = m->next)
+        if (m->ipc->chan == chan && !m->ipc->closed) {
+            out[n] = malloc(msg_len(m->msg));
+            memcpy(out[n++], m->msg, msg_len(m->msg));
+        }
+    pthread_mutex_unlock(&g_lock);
+    while (n-- > 0) { send_frame(&c->fd, &c->wlock, F_MSG, chan, out[n], msg_len(out[n]), NULL, 0); free(out[n]); }
+}
+
 static void *client_reader(void *arg)
 {
     CLIENT *c = arg;
@@ -628,6 +655,7 @@ static void *client_reader(void *arg)
         FRAME f;
         char *p;
         while ((p = read_frame(fd, &f))) {
+            if (f.type == F_RESEND) { free(p); client_resend(c, f.chan); continue; }
             if ((f.type != F_MSG && f.type != F_REPLY) || f.len < sizeof(IPC_MSG)) { free(p); continue; }
             pthread_mutex_lock(&g_lock);
             CIPC *ipc = c->ipcs;
