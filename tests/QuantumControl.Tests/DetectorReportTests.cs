@@ -19,6 +19,7 @@ public sealed class DetectorReportTests : IDisposable
     {
         string first = CreateExecutable("First", "first.exe");
         string second = CreateExecutable("Second", "second.exe");
+        var installed = new BlockingCollection<string>();
         var uninstalled = new BlockingCollection<string>();
 
         var service = new QEIPC.Service();
@@ -33,7 +34,7 @@ public sealed class DetectorReportTests : IDisposable
             CloudControlConfig = new STRING(string.Empty),
         }, new GameDetectionControlServiceCallbacks
         {
-            OnAddControlGame = (in GAME_INFO _) => { },
+            OnAddControlGame = (in GAME_INFO game) => installed.Add(game.Path),
             OnUninstalledGame = (in STRING path) => uninstalled.Add(path.Name),
             OnRescanGameInfoListManageAck = () => { },
         });
@@ -47,11 +48,15 @@ public sealed class DetectorReportTests : IDisposable
         {
             Assert.True(detectors.Start(client));
             control.NotifyDetectorEnabled(1);
-            Thread.Sleep(2000);
+            // The detector reports each game that it watches and finds on disk: the second one is watched from then on.
+            string? path;
+            do
+                Assert.True(installed.TryTake(out path, 20000), "the watched game was not reported installed");
+            while (path != second);
 
             File.Delete(second);
 
-            Assert.True(uninstalled.TryTake(out string? path, 20000));
+            Assert.True(uninstalled.TryTake(out path, 20000));
             Assert.Equal(second, path);
         }
         finally
