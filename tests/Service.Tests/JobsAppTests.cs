@@ -42,9 +42,26 @@ public sealed class JobsAppTests(ServiceFixture service)
 
             // A feedback whose folder name the service refuses ('%') makes no folder.
             string feedbackFolder = Directory.CreateDirectory(Path.Combine(service.Folder, "feedback")).FullName;
-            new FeedbackReqProp.Client().Set(app, new FEEDBACK { Guid = Guid.NewGuid().ToString(), Name = "bad%name", Path = feedbackFolder });
+            var feedback = new FeedbackReqProp.Client();
+            feedback.Set(app, new FEEDBACK { Guid = Guid.NewGuid().ToString(), Name = "bad%name", Path = feedbackFolder });
             Thread.Sleep(500);
             Assert.Empty(Directory.GetFileSystemEntries(feedbackFolder));
+
+            // Two valid ones: each task folder, with the Result.txt of its cmd.exe run (the stand-in beside the tests), is zipped and removed.
+            ServiceFixture.SetEnvironment("PATH", AppContext.BaseDirectory + ":" + Environment.GetEnvironmentVariable("PATH"));
+            string guid = Guid.NewGuid().ToString();
+            string[] names = ["first", "second"];
+            foreach (string name in names)
+            {
+                feedback.Set(app, new FEEDBACK { Guid = guid, Name = name, Path = feedbackFolder });
+            }
+            Assert.True(ServiceFixture.WaitFor(() => Directory.GetDirectories(feedbackFolder).Length == 0 && Directory.GetFiles(feedbackFolder).Length == 2));
+            foreach (string name in names)
+            {
+                string zip = Assert.Single(Directory.GetFiles(feedbackFolder, "*_" + guid + "_" + name + ".zip"));
+                using var archive = System.IO.Compression.ZipFile.OpenRead(zip);
+                Assert.Contains(archive.Entries, e => e.Name == "Result.txt");
+            }
         }
         finally
         {

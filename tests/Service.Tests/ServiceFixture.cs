@@ -56,7 +56,7 @@ public sealed class ServiceFixture : IDisposable, IServicePowerEventListener, IC
         Assert.Equal(QEService.Service.ProgramExitCode.SUCCESS, exitCode);
     }
 
-    private static void SetEnvironment(string name, string value)
+    internal static void SetEnvironment(string name, string value)
     {
         Environment.SetEnvironmentVariable(name, value);
         Assert.Equal(0, setenv(name, value, 1));
