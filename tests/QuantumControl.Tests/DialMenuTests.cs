@@ -8,9 +8,10 @@ namespace QuantumControl.Tests;
 // The base station's dial against the running service and the control program that the service starts: the
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
 // overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
-// Then the overlay bridge: the language set on the service reaches the overlay's window, a power state reported on
-// the overlay's power channel reaches the service's listeners, a client that leaves with the cursor changed has
-// the overlay reset the system cursors, and the base station unplugged reaches the overlay as its product offline.
+// Then the overlay bridge: the overlay reports its power state on connecting, the language set on the service reaches
+// the overlay's window, a power state reported on the overlay's power channel reaches the service's listeners, a client
+// that leaves with the cursor changed has the overlay reset the system cursors, and the base station unplugged reaches
+// the overlay as its product offline.
 public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 {
     private const string DEVICE_PATH = "/dev/hid-dial-test";
@@ -41,6 +42,7 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             route.SetControlMode(new CONTROL_MODE { Mode = BSControlMode.RADIAL });
 
             run.WaitFor(UI_LOG, "Views.SBattery");
+            run.WaitFor("QuantumServer.log", "OnPowerStateChanged state=POWER_WEAKUP");   // the overlay's own report on connecting
             Thread.Sleep(1000);
 
             Dial(run, "0301");       // the primary menu opens on its first item
