@@ -24,16 +24,29 @@ namespace QECommon
 
         public override void OnMessage(uint dataLength, IntPtr data)
         {
+            Walk(dataLength, data, true);
+        }
+
+        /// <summary>
+        /// Keeps the values of a payload for the requests that wait for them, without dispatching them.
+        /// </summary>
+        public void Keep(IntPtr data, int dataLength)
+        {
+            Walk((uint)dataLength, data, false);
+        }
+
+        private void Walk(uint dataLength, IntPtr data, bool dispatch)
+        {
             if (dataLength < Marshal.SizeOf<HID_V3_DEV_INFO_PAYLOAD_INFO>())
             {
-                QEDebug.Log.Warning($"Handle={m_GetHandle()} [HIDV3] [DevInfo] 0x{m_CommandID:X8} empty payload.");
+                if (dispatch) QEDebug.Log.Warning($"Handle={m_GetHandle()} [HIDV3] [DevInfo] 0x{m_CommandID:X8} empty payload.");
                 return;
             }
 
             var info = Marshal.PtrToStructure<HID_V3_DEV_INFO_PAYLOAD_INFO>(data);
             if (info.StatusCode != HID_V3_DEV_INFO_STATUS_CODE.SUCCESS)
             {
-                QEDebug.Log.Warning($"Handle={m_GetHandle()} [HIDV3] [DevInfo] 0x{m_CommandID:X8} status={info.StatusCode}.");
+                if (dispatch) QEDebug.Log.Warning($"Handle={m_GetHandle()} [HIDV3] [DevInfo] 0x{m_CommandID:X8} status={info.StatusCode}.");
                 return;
             }
 
@@ -44,7 +57,7 @@ namespace QECommon
                 offset += FEATURE_HEAD_LENGTH;
                 if (offset + head.FeatureLength > dataLength)
                 {
-                    QEDebug.Log.Warning($"Handle={m_GetHandle()} [HIDV3] [DevInfo] feature 0x{head.FeatureID:X4} length {head.FeatureLength} exceeds the payload.");
+                    if (dispatch) QEDebug.Log.Warning($"Handle={m_GetHandle()} [HIDV3] [DevInfo] feature 0x{head.FeatureID:X4} length {head.FeatureLength} exceeds the payload.");
                     return;
                 }
 
@@ -59,7 +72,7 @@ namespace QECommon
                     Monitor.PulseAll(m_LastValues);
                 }
 
-                if (m_Dispatchers.TryGetValue(head.FeatureID, out var process))
+                if (dispatch && m_Dispatchers.TryGetValue(head.FeatureID, out var process))
                 {
                     void log() => QEDebug.Log.Info($"Handle={m_GetHandle()} [HIDV3] [DevInfo] 0x{m_CommandID:X8} feature=0x{head.FeatureID:X4} 0x{StringConvert.IntptrToHexString(value, head.FeatureLength)}");
                     if (process.LogProcessor == null ? Run(log) : process.LogProcessor.OutputLog(log))
@@ -67,35 +80,6 @@ namespace QECommon
                         process.LogListener?.OutputLog();
                     }
                     process.Dispatcher.OnMessage(head.FeatureLength, value);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Keeps the values of a payload for the requests that wait for them, without dispatching them.
-        /// </summary>
-        public void Keep(IntPtr data, int dataLength)
-        {
-            if (dataLength < Marshal.SizeOf<HID_V3_DEV_INFO_PAYLOAD_INFO>()
-                || Marshal.PtrToStructure<HID_V3_DEV_INFO_PAYLOAD_INFO>(data).StatusCode != HID_V3_DEV_INFO_STATUS_CODE.SUCCESS)
-            {
-                return;
-            }
-            for (int offset = Marshal.SizeOf<HID_V3_DEV_INFO_PAYLOAD_INFO>(); offset + FEATURE_HEAD_LENGTH <= dataLength;)
-            {
-                var head = Marshal.PtrToStructure<HID_V3_DEV_INFO_FEATURE_HEAD>(data + offset);
-                offset += FEATURE_HEAD_LENGTH;
-                if (offset + head.FeatureLength > dataLength)
-                {
-                    return;
-                }
-                var copy = new byte[head.FeatureLength];
-                Marshal.Copy(data + offset, copy, 0, copy.Length);
-                offset += head.FeatureLength;
-                lock (m_LastValues)
-                {
-                    m_LastValues[head.FeatureID] = (copy, ++m_Version);
-                    Monitor.PulseAll(m_LastValues);
                 }
             }
         }
