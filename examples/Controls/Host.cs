@@ -185,6 +185,64 @@ public class HostCanvas : DispatchProxy
     }
 }
 
+/// <summary>A canvas that paints onto a SkiaSharp raster canvas, as a platform canvas does: the fills, strokes and lines of the graphics views.</summary>
+public class RasterCanvas : DispatchProxy
+{
+    private SKCanvas m_Canvas;
+    private Color m_FillColor = Colors.White, m_StrokeColor = Colors.Black;
+    private float m_StrokeSize = 1;
+    private LineCap m_LineCap;
+
+    public static ICanvas Create(SKCanvas target)
+    {
+        var canvas = Create<ICanvas, RasterCanvas>();
+        ((RasterCanvas)(object)canvas).m_Canvas = target;
+        return canvas;
+    }
+
+    protected override object Invoke(MethodInfo method, object[] args)
+    {
+        switch (method.Name)
+        {
+            case "set_FillColor": m_FillColor = (Color)args[0]; break;
+            case "set_StrokeColor": m_StrokeColor = (Color)args[0]; break;
+            case "set_StrokeSize": m_StrokeSize = (float)args[0]; break;
+            case "set_StrokeLineCap": m_LineCap = (LineCap)args[0]; break;
+            case nameof(ICanvas.FillRectangle): Paint(false, paint => m_Canvas.DrawRect(Rect(args), paint)); break;
+            case nameof(ICanvas.DrawRectangle): Paint(true, paint => m_Canvas.DrawRect(Rect(args), paint)); break;
+            case nameof(ICanvas.FillRoundedRectangle) when args.Length == 5:
+                Paint(false, paint => m_Canvas.DrawRoundRect(Rect(args), (float)args[4], (float)args[4], paint));
+                break;
+            case nameof(ICanvas.DrawRoundedRectangle) when args.Length == 5:
+                Paint(true, paint => m_Canvas.DrawRoundRect(Rect(args), (float)args[4], (float)args[4], paint));
+                break;
+            case nameof(ICanvas.DrawLine):
+                Paint(true, paint => m_Canvas.DrawLine((float)args[0], (float)args[1], (float)args[2], (float)args[3], paint));
+                break;
+        }
+        return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+    }
+
+    private static SKRect Rect(object[] args) => SKRect.Create((float)args[0], (float)args[1], (float)args[2], (float)args[3]);
+
+    /// <summary>A fill in the fill colour or a stroke in the stroke colour; nothing without a colour or with a stroke of no width.</summary>
+    private void Paint(bool stroke, Action<SKPaint> draw)
+    {
+        var color = stroke ? m_StrokeColor : m_FillColor;
+        if (color == null || (stroke && m_StrokeSize <= 0))
+            return;
+        using var paint = new SKPaint
+        {
+            IsAntialias = true,
+            Color = color.ToSKColor(),
+            Style = stroke ? SKPaintStyle.Stroke : SKPaintStyle.Fill,
+            StrokeWidth = m_StrokeSize,
+            StrokeCap = m_LineCap switch { LineCap.Round => SKStrokeCap.Round, LineCap.Square => SKStrokeCap.Square, _ => SKStrokeCap.Butt },
+        };
+        draw(paint);
+    }
+}
+
 /// <summary>Shows a page in a window of a given size and drives it as a platform would.</summary>
 public sealed class Host
 {
@@ -304,6 +362,17 @@ public sealed class Host
         {
             view.PaintSurface -= Save;
         }
+    }
+
+    /// <summary>Paints the graphics view's drawing once onto a raster surface of its size and writes it into a PNG file.</summary>
+    public void SavePng(GraphicsView view, string path)
+    {
+        using var surface = SKSurface.Create(new SKImageInfo((int)Math.Ceiling(view.Width), (int)Math.Ceiling(view.Height)));
+        surface.Canvas.Clear();
+        view.Drawable.Draw(RasterCanvas.Create(surface.Canvas), new RectF(0, 0, (float)view.Width, (float)view.Height));
+        using var image = surface.Snapshot();
+        using var data = image.Encode(SKEncodedImageFormat.Png, 100);
+        File.WriteAllBytes(path, data.ToArray());
     }
 
     public static IEnumerable<T> Find<T>(Element root) where T : Element =>

@@ -57,7 +57,7 @@ var image = new HMImage { Source = icon, HeightRequest = 60, WidthRequest = 60 }
 var animator = new ImageAnimator { Source = icon, Speed = 2, HeightRequest = 60, WidthRequest = 60 };
 var safeImage = new SafeImage { Source = icon, HeightRequest = 60, WidthRequest = 60 };
 var scroll = new HMScrollView { MainArea = new VerticalStackLayout { Row(), Row(), Row() }, HeightRequest = 60, WidthRequest = 300 };
-var progress = new CircularProgressBar { HeightRequest = 80, WidthRequest = 80 };
+var progress = new CircularProgressBar { Maximum = 100, HeightRequest = 80, WidthRequest = 80 };
 var levelBox = new LevelBox { Minimum = 0, Maximum = 4, Value = 3, HeightRequest = 40, WidthRequest = 120 };
 var rubberBand = new RubberBandSelectionView { MainContent = switchable, HeightRequest = 120 };
 var menu = new HMContextMenu();
@@ -182,18 +182,21 @@ Step("hover bubble: point at its target", () =>
 });
 Step("progress: 65 %", () => progress.Progress = 65);
 
-// Each drawn control painted once through the canvas stand-in.
+// Each drawn control painted once through the canvas stand-in; of the icon level slider, its graphics view that draws the level.
 foreach (var (name, view) in new (string, View)[] { ("switchable", switchable), ("tabs", tabs), ("progress", progress),
-             ("iconlevel", iconLevel), ("iconbutton", iconButton), ("image", image), ("gif", gif) })
+             ("iconlevel", Host.Find<GraphicsView>(iconLevel).First()), ("iconbutton", iconButton), ("image", image), ("gif", gif) })
 {
-    var canvas = Host.Find<SKCanvasView>(view).FirstOrDefault();
+    View canvas = view as GraphicsView ?? (View)Host.Find<SKCanvasView>(view).FirstOrDefault();
     if (canvas == null || canvas.Width <= 0 || canvas.Height <= 0)
     {
         Console.WriteLine($"{name}: no canvas laid out");
         continue;
     }
     var file = Path.Combine(output, name + ".png");
-    host.SavePng(canvas, file);
+    if (canvas is GraphicsView graphics)
+        host.SavePng(graphics, file);
+    else
+        host.SavePng((SKCanvasView)canvas, file);
     Console.WriteLine($"{name}: {canvas.Width}x{canvas.Height} -> {file}");
 }
 
