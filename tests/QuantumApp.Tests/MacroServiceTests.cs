@@ -9,7 +9,7 @@ namespace QuantumApp.Tests;
 /// <summary>
 /// The service's macro job over QE_MACRO as its clients use it: items and their tree changed, published
 /// to a subscribed client, read back after a restart, and a macro handed to the overlay's macro feature,
-/// whose key input reaches the user32 stand-in's log.
+/// whose key input reaches the user32 stand-in's log; a URL and an application macro reach the URL opener and the named program.
 /// </summary>
 public class MacroServiceTests : IClassFixture<ServiceFixture>, QEIPC.IServiceConnectionListened
 {
@@ -35,12 +35,23 @@ public class MacroServiceTests : IClassFixture<ServiceFixture>, QEIPC.IServiceCo
             keys.SelectMany(k => new[] { new MACRO_ACTION { Type = MacroActionType.KEY_PRESS, StringValue = k }, new MACRO_ACTION { Type = MacroActionType.KEY_RELEASE, StringValue = k } }).ToList(),
             displayName, "", false, 0);
 
+    // A URL or application macro as the app's redirect editor writes it.
+    private static MACRO_ITEM Redirect(string name, MacroActionType type, string target) =>
+        new(MacroType.REDIRECT, name, false, [new MACRO_ACTION { Type = type, StringValue = target }], name, "", false, 0);
+
     [Fact]
     public void KeepsMacrosAndTreeAcrossARestartAndHandsPlaybackToTheOverlay()
     {
         string id = Guid.NewGuid().ToString("N")[..8], kept = "kept" + id, gone = "gone" + id, folder = "folder" + id;
+        // The program that the application macro names, and the machine's URL opener, log what they were started with.
+        string launchDir = Directory.CreateTempSubdirectory("launch").FullName, program = Path.Combine(launchDir, "program");
+        File.WriteAllText(program, $"#!/bin/sh\necho $(basename \"$0\") \"$@\" >> {launchDir}/launched.log\n");
+        File.SetUnixFileMode(program, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        File.CreateSymbolicLink(Path.Combine(launchDir, "xdg-open"), program);
         using (var channel = new MacroChannel())
         {
+            channel.Item(MacroOperateType.ADD, Redirect("url" + id, MacroActionType.REDIRECT_URL, "https://example.org/site"));
+            channel.Item(MacroOperateType.ADD, Redirect("app" + id, MacroActionType.REDIRECT_APP, program));
             channel.Item(MacroOperateType.ADD, Keys(kept, "Kept", "a"));
             channel.Item(MacroOperateType.ADD, Keys(gone, "Gone", "b"));
             channel.Item(MacroOperateType.MODIFY, Keys(kept, "Renamed", "a", "b"));
@@ -62,6 +73,7 @@ public class MacroServiceTests : IClassFixture<ServiceFixture>, QEIPC.IServiceCo
         overlayClient.BindServiceConnectionListener(this);
         var overlay = new QuantumControlMacroFeature.Client();
         using var restarted = new MacroChannel();
+        string path = Environment.GetEnvironmentVariable("PATH")!;
         try
         {
             Assert.True(overlay.Start(overlayClient));
@@ -76,9 +88,17 @@ public class MacroServiceTests : IClassFixture<ServiceFixture>, QEIPC.IServiceCo
             restarted.Item(MacroOperateType.START, new MACRO_ITEM(MacroType.NONE, kept, ""));
             string[] expected = ["key vk=0x41 down", "key vk=0x41 up", "key vk=0x42 down", "key vk=0x42 up"];
             Assert.True(ServiceFixture.WaitFor(() => File.Exists(inputLog) && File.ReadAllLines(inputLog).SequenceEqual(expected)));
+
+            // The application macro starts its program; the URL macro hands its URL to the machine's opener.
+            Environment.SetEnvironmentVariable("PATH", launchDir + ":" + path);
+            restarted.Item(MacroOperateType.START, new MACRO_ITEM(MacroType.NONE, "app" + id, ""));
+            restarted.Item(MacroOperateType.START, new MACRO_ITEM(MacroType.NONE, "url" + id, ""));
+            string launched = Path.Combine(launchDir, "launched.log");
+            Assert.True(ServiceFixture.WaitFor(() => File.Exists(launched) && File.ReadAllLines(launched).Order().SequenceEqual(["program", "xdg-open https://example.org/site"])));
         }
         finally
         {
+            Environment.SetEnvironmentVariable("PATH", path);
             overlay.Stop();
             overlayClient.UnbindServiceConnectionListener(this);
             overlayClient.Destroy();
