@@ -7,7 +7,8 @@ namespace QuantumControl.Tests;
 
 // The base station's dial against the running service and the control program that the service starts: the
 // device sends its dial reports, the service moves its radial menu and sets the volume on the product, and the
-// overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume.
+// overlay's shown text (read back from the UI engine's log) follows: primary menu, volume page, the new volume. The
+// headset's battery level, then its charging, shows on the overlay's status view with the image for it.
 // Then the overlay bridge: the overlay reports its power state on connecting, the language set on the service reaches
 // the overlay's window, a power state reported on the overlay's power channel reaches the service's listeners, a client
 // that leaves with the cursor changed has the overlay reset the system cursors, and the base station unplugged reaches
@@ -22,7 +23,7 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
     public void DialEventsMoveThroughTheMenusAndSetTheVolumeOnTheProduct()
     {
         using var run = new ProgramRun(
-            $"hid 0x0ECB 0x2127 {DEVICE_PATH} usagepage=0xFF12 usage=1 serial=DIAL1 v3.53=01\n"
+            $"hid 0x0ECB 0x2127 {DEVICE_PATH} usagepage=0xFF12 usage=1 serial=DIAL1 v3.53=01 v3.13=55\n"
             + "render 0x0ECB 0x2127 dial-render default=1 volume=40\n"
             + "render 0x0ECB 0x2127 dial-chat interface=2\n"
             + "capture 0x0ECB 0x2127 dial-capture default=1 interface=2\n");
@@ -42,6 +43,9 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
             route.SetControlMode(new CONTROL_MODE { Mode = BSControlMode.RADIAL });
 
             run.WaitFor(UI_LOG, "Views.SBattery");
+            run.WaitFor(UI_LOG, "SStatusView/SIdle", "res/battery/battery_80.png");     // the headset's 85 %
+            File.AppendAllText(run.DeviceList + ".input", $"{DEVICE_PATH} 8600DD030001000600000D000100D5\n");   // feature 13: charging, 85 %
+            run.WaitFor(UI_LOG, "SStatusView/SIdle", "res/battery/charging_battery_80.png");
             run.WaitFor("QuantumServer.log", "OnPowerStateChanged state=POWER_WEAKUP");   // the overlay's own report on connecting
             Thread.Sleep(1000);
 
@@ -80,6 +84,8 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 
             File.WriteAllText(run.DeviceList, string.Empty);      // the base station unplugged
             run.WaitFor("QuantumControl.log", "OnProductOffline");
+            using var log = new FileStream(Path.Combine(run.LogFolder, "QuantumControl.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            Assert.DoesNotContain("Failed to load", new StreamReader(log).ReadToEnd());
         }
         finally
         {

@@ -93,7 +93,7 @@ namespace QEService
                     new QEService.Feature.MicrophoneFeature.State.ReadWrite.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner, rcDevice),
                     new QEService.Feature.MicrophoneFeature.GameChatBalance.ReadOnly.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.PowerFeature.AutoPowerOff.HIDV3(m_IPC, m_HID, m_Profile, m_MessageOwner),
-                    new QEService.Feature.PowerFeature.Battery.HIDV3Left(m_IPC, m_HID, rcDevice),
+                    new QEService.Feature.PowerFeature.Battery.HIDV3Left(m_IPC, m_HID, rcDevice, OnBatteryChanged, m_BSCrossControlProvider),
                     new FunctionAvailable(m_IPC),
                     new DeviceColor.HIDV3(m_IPC, m_HID, rcDevice),
                     new DeviceName.HIDV3(m_IPC, m_HID),
@@ -243,6 +243,12 @@ namespace QEService
                 new GESTURE_CONTROL_ITEM{ eControl = GestureControlType.BUTTON2_DOUBLE_PRESS, eAction = GestureActionType.NONE }
                 ];
 
+
+            void OnBatteryChanged(BSControlProviderType providerType, HIDV3_DEVICE_BATTERY_STATUS value)
+            {
+                m_pIOverlayControlPropertyListened?.OnBatteryLevelChanged(providerType, value);
+                m_pProxyListener?.OnPairedProductBatteryChanged(value);
+            }
 
             protected virtual void OnEQPresetSelectionChanged(GESTURE_ROTATE_INFO value)
             {
