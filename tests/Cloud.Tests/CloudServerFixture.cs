@@ -13,8 +13,9 @@ namespace Cloud.Tests
     /// <summary>
     /// The stand-in servers on a free port of 127.0.0.1, with a data folder of their own; the cloud addresses point at them.
     /// The data folder gets the run's own software update (version 1.1.0, one delta package) and game-detection rules, the
-    /// service data folder one crash dump left pending by an earlier run; then the service starts as a process of its own
-    /// (its program folder holds the files that it reads beside itself), as `dotnet run --project 004_QECommon/service`.
+    /// service data folder two crash dumps left pending by an earlier run; then the service starts as a process of its own
+    /// (its program folder holds the files that it reads beside itself, the cmd.exe stand-in beside the tests is on its
+    /// PATH), as `PATH=$PWD/stubs:$PATH dotnet run --project 004_QECommon/service`.
     /// </summary>
     public sealed class CloudServerFixture : IAsyncLifetime, QECommon.IConfigListener
     {
@@ -25,6 +26,7 @@ namespace Cloud.Tests
         public string PackageFile { get; } = $"tool-{Guid.NewGuid():N}.txt";
         public string DumpFile { get; } = Path.Combine(Path.GetTempPath(), $"crash-{Guid.NewGuid():N}.dmp");
         public string DumpLogFile { get; private set; }
+        public string DumpWithoutLogsFile { get; } = Path.Combine(Path.GetTempPath(), $"crash-{Guid.NewGuid():N}.dmp");
         private WebApplication m_App;
         private Process m_Service;
 
@@ -45,7 +47,9 @@ namespace Cloud.Tests
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string root = output.Parent.Parent.Parent.Parent.Parent.FullName;
             string program = Path.Combine(root, "004_QECommon", "service", "bin", output.Parent.Name, output.Name, "QuantumService");
-            m_Service = Process.Start(new ProcessStartInfo(program) { RedirectStandardInput = true, RedirectStandardOutput = true });
+            var start = new ProcessStartInfo(program) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["PATH"] = AppContext.BaseDirectory + ":" + Environment.GetEnvironmentVariable("PATH");
+            m_Service = Process.Start(start);
             string line;
             while ((line = m_Service.StandardOutput.ReadLine()) != null && !line.StartsWith("Service started."))
             {
@@ -113,7 +117,10 @@ namespace Cloud.Tests
             File.WriteAllText(Path.Combine(sota, "1.1.0", "whats_new", "1.1.0.json"), """{ "whats_new": { "en": [ "Faster start" ] } }""");
         }
 
-        /// <summary>A dump that an earlier run queued, its logs already collected: the uploader sends it once the remote config is in.</summary>
+        /// <summary>
+        /// Two dumps that an earlier run queued, the first with its logs already collected, the second (as a crashed service
+        /// leaves it) without them yet: the uploader sends them once the remote config is in.
+        /// </summary>
         private void SeedPendingDump()
         {
             File.WriteAllText(DumpFile, "MDMP dump of the run");
@@ -135,6 +142,14 @@ namespace Cloud.Tests
                 Info = new DUMP_FILE_INFO { Source = DumpSource.SERVER, FilePath = DumpFile },
                 Timestamp = DateTime.Now,
                 LogPath = DumpLogFile
+            });
+            File.WriteAllText(DumpWithoutLogsFile, "MDMP dump of the crashed service");
+            pending.Enqueue(new DUMP_FILE_INFO_EX
+            {
+                SessionID = 2,
+                Info = new DUMP_FILE_INFO { Source = DumpSource.SERVER, FilePath = DumpWithoutLogsFile },
+                Timestamp = DateTime.Now,
+                LogPath = Path.ChangeExtension(DumpWithoutLogsFile, ".zip")
             });
             queue.Set(pending);
             profile.Stop();

@@ -66,17 +66,63 @@ namespace Cloud.Tests
         }
 
         [Fact]
-        public void PendingCrashDumpIsUploadedWithItsLogsOnceTheRemoteConfigIsIn()
+        public void CrashDumpsAreUploadedWithTheirLogsOnceTheRemoteConfigIsInAndTheServiceKeepsRunning()
         {
             string uploads = Path.Combine(server.DataFolder, "uploads");
-            Assert.True(CloudServerFixture.WaitFor(() => Directory.Exists(uploads) && Directory.GetDirectories(uploads).Any(
-                folder => File.Exists(Path.Combine(folder, "sentry.txt")))));
-            string upload = Directory.GetDirectories(uploads).Single();
+            string Upload(string dump) => Directory.Exists(uploads) ? Directory.GetDirectories(uploads).FirstOrDefault(folder =>
+                File.Exists(Path.Combine(folder, "upload_file_minidump_" + Path.GetFileName(dump))) && File.Exists(Path.Combine(folder, "sentry.txt"))) : null;
+
+            // the pending dump whose logs were collected: sent with them
+            Assert.True(CloudServerFixture.WaitFor(() => Upload(server.DumpFile) != null));
+            string upload = Upload(server.DumpFile);
             Assert.Equal("MDMP dump of the run", File.ReadAllText(Path.Combine(upload, "upload_file_minidump_" + Path.GetFileName(server.DumpFile))));
             Assert.True(File.Exists(Path.Combine(upload, "log_file_" + Path.GetFileName(server.DumpLogFile))));
             Assert.Contains("\"source\":\"SERVER\"", File.ReadAllText(Path.Combine(upload, "sentry.txt")));
             // sent: the uploader removes the dump and its logs
             Assert.True(CloudServerFixture.WaitFor(() => !File.Exists(server.DumpFile) && !File.Exists(server.DumpLogFile)));
+
+            // a dump that a process reports on the crash dump channel
+            string reported = Path.Combine(Path.GetTempPath(), $"crash-{Guid.NewGuid():N}.dmp");
+            File.WriteAllText(reported, "MDMP dump of the app");
+            var client = new QEIPC.Client();
+            Assert.True(client.Create(server.ServicePort(), "dump-test", "test"));
+            var ipc = new ClientIPC();
+            var sota = new ClientIPC();
+            try
+            {
+                Assert.True(ipc.Start(client, "QE_IPC_CRASH_DUMP"));
+                new CrashDumpInfoProp.Client().Set(ipc, new DUMP_FILE_INFO { Source = DumpSource.APP, FilePath = reported });
+
+                // the pending dump without its logs, then the reported one, one upload every 10 s: the logs are collected
+                // first; the cmd.exe stand-in writes nothing into the collect folder (it gets the empty temp folder as a
+                // stray quote), so the zip holds that folder alone
+                foreach (var (dump, source) in new[] { (server.DumpWithoutLogsFile, "SERVER"), (reported, "APP") })
+                {
+                    Assert.True(CloudServerFixture.WaitFor(() => Upload(dump) != null, 60000), dump);
+                    upload = Upload(dump);
+                    Assert.Contains($"\"source\":\"{source}\"", File.ReadAllText(Path.Combine(upload, "sentry.txt")));
+                    string logs = Directory.GetFiles(upload, "log_file_*.zip").Single();
+                    using (var zip = System.IO.Compression.ZipFile.OpenRead(logs))
+                    {
+                        var folder = zip.Entries.Single();
+                        Assert.Equal("", folder.Name);
+                        Assert.StartsWith(Path.GetFileNameWithoutExtension(dump), folder.FullName);
+                    }
+                    Assert.True(CloudServerFixture.WaitFor(() => !File.Exists(dump)));
+                }
+
+                // the service still answers a client
+                Assert.True(sota.Start(client, "SOTAManager"));
+                var version = new SOTAVersion();
+                Assert.True(new SOTAVersionProp.Client().GetSync(sota, ref version, 5000));
+            }
+            finally
+            {
+                sota.Stop();
+                ipc.Stop();
+                client.Destroy();
+                File.Delete(reported);
+            }
         }
 
         [Fact]
