@@ -347,12 +347,7 @@ public sealed class Host
     /// <summary>Paints the canvas view once and writes what it drew into a PNG file.</summary>
     public void SavePng(SKCanvasView view, string path)
     {
-        void Save(object sender, SKPaintSurfaceEventArgs e)
-        {
-            using var image = e.Surface.Snapshot();
-            using var data = image.Encode(SKEncodedImageFormat.Png, 100);
-            File.WriteAllBytes(path, data.ToArray());
-        }
+        void Save(object sender, SKPaintSurfaceEventArgs e) => WritePng(e.Surface, path);
         view.PaintSurface += Save;
         try
         {
@@ -370,6 +365,11 @@ public sealed class Host
         using var surface = SKSurface.Create(new SKImageInfo((int)Math.Ceiling(view.Width), (int)Math.Ceiling(view.Height)));
         surface.Canvas.Clear();
         view.Drawable.Draw(RasterCanvas.Create(surface.Canvas), new RectF(0, 0, (float)view.Width, (float)view.Height));
+        WritePng(surface, path);
+    }
+
+    private static void WritePng(SKSurface surface, string path)
+    {
         using var image = surface.Snapshot();
         using var data = image.Encode(SKEncodedImageFormat.Png, 100);
         File.WriteAllBytes(path, data.ToArray());

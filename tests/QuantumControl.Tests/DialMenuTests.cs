@@ -84,8 +84,7 @@ public sealed class DialMenuTests : IConfigListener, IBSFeatureRouteListened
 
             File.WriteAllText(run.DeviceList, string.Empty);      // the base station unplugged
             run.WaitFor("QuantumControl.log", "OnProductOffline");
-            using var log = new FileStream(Path.Combine(run.LogFolder, "QuantumControl.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            Assert.DoesNotContain("Failed to load", new StreamReader(log).ReadToEnd());
+            Assert.Equal(0, run.WaitFor("QuantumControl.log", "Failed to load", times: 0));
         }
         finally
         {
