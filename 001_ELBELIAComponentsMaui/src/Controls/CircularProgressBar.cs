@@ -435,6 +435,7 @@ namespace ELBELIA.Components.Maui.Controls
                 case nameof(Minimum):
                 case nameof(Maximum):
                 case nameof(DisplayText):
+                case nameof(EnableDisplayText):
                     UpdateDisplayText();
                     InvalidateTextMetrics();
                     break;
