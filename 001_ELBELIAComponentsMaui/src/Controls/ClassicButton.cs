@@ -79,6 +79,11 @@ namespace ELBELIA.Components.Maui.Controls
             if( IsEnabled == false )
                 return;
 
+            if( m_bHovered )
+                ExecuteEnterAnimation( pSender, new Microsoft.Maui.Controls.PointerEventArgs() );
+            else
+                ExecuteExitAnimation( pSender, new Microsoft.Maui.Controls.PointerEventArgs() );
+
             Clicked?.Invoke( pSender, e );
 
             if( Command?.CanExecute( CommandParameter ) == true )
@@ -226,6 +231,10 @@ namespace ELBELIA.Components.Maui.Controls
             else if( propertyName == nameof( Text ) )
             {
                 m_Label.Text = Text;
+            }
+            else if( propertyName == nameof( FontFamily ) )
+            {
+                m_Label.FontFamily = FontFamily;
             }
             else if( propertyName == nameof( FontStyle ) )
             {
