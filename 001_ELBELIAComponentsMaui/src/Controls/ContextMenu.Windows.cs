@@ -20,12 +20,12 @@ namespace ELBELIA.Components.Maui.Controls
         static HMContextMenu()
         {
             m_FlyoutStyle = new Style(typeof(FlyoutPresenter));
-            m_FlyoutStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, 0));
-            m_FlyoutStyle.Setters.Add(new Setter(Control.PaddingProperty, 0));
-            m_FlyoutStyle.Setters.Add(new Setter(Microsoft.UI.Xaml.Controls.Control.BorderThicknessProperty, 0));
+            m_FlyoutStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Microsoft.UI.Xaml.Thickness(0)));
+            m_FlyoutStyle.Setters.Add(new Setter(Control.PaddingProperty, new Microsoft.UI.Xaml.Thickness(0)));
+            m_FlyoutStyle.Setters.Add(new Setter(Microsoft.UI.Xaml.Controls.Control.BorderThicknessProperty, new Microsoft.UI.Xaml.Thickness(0)));
             m_FlyoutStyle.Setters.Add(new Setter(FrameworkElement.MaxWidthProperty, double.PositiveInfinity));
             m_FlyoutStyle.Setters.Add(new Setter(FrameworkElement.MaxHeightProperty, double.PositiveInfinity));
-            m_FlyoutStyle.Setters.Add(new Setter(Microsoft.UI.Xaml.Controls.Control.BackgroundProperty, Colors.Transparent.ToWindowsColor()));
+            m_FlyoutStyle.Setters.Add(new Setter(Microsoft.UI.Xaml.Controls.Control.BackgroundProperty, new Microsoft.UI.Xaml.Media.SolidColorBrush(Colors.Transparent.ToWindowsColor())));
             m_FlyoutStyle.Setters.Add(new Setter(FlyoutPresenter.IsDefaultShadowEnabledProperty, false));
 
         }
@@ -63,9 +63,9 @@ namespace ELBELIA.Components.Maui.Controls
             HMDebug.Verify(context != null);
             
             var content = this.ToPlatform(context);
+            m_pPlatformAnchor = anchor.ToPlatform(context);
             if (m_pContainer == null)
             {
-                m_pPlatformAnchor = anchor.ToPlatform(context);
                 this.m_pContainer = new Microsoft.UI.Xaml.Controls.Flyout() { FlyoutPresenterStyle = m_FlyoutStyle};
                 this.m_pContainer.AllowFocusOnInteraction = true;
                 this.m_pContainer.AreOpenCloseAnimationsEnabled = false;
