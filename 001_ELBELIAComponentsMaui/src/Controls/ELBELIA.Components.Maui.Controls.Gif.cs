@@ -480,8 +480,8 @@ namespace ELBELIA.Components.Maui.Controls
                         delays = FrameDelays;
                     }
 
-                    var pWorkBitmap = new SKBitmap(gifInfo.Width, gifInfo.Height, false);
-                    var pDisplayBitmap = new SKBitmap(gifInfo.Width, gifInfo.Height, false);
+                    var pWorkBitmap = new SKBitmap(gifInfo);
+                    var pDisplayBitmap = new SKBitmap(gifInfo);
                     var session = new PlaybackSession(
                         pCodec,
                         codecStream,
@@ -646,6 +646,10 @@ namespace ELBELIA.Components.Maui.Controls
 
                     var nextFrameIndex = (session.FrameIndex + 1) % session.FrameCount;
                     var requiredFrame = session.FrameInfos[nextFrameIndex].RequiredFrame;
+                    if (requiredFrame != session.FrameIndex)
+                    {
+                        requiredFrame = -1;
+                    }
                     unsafe
                     {
                         if (requiredFrame >= 0)
