@@ -82,8 +82,8 @@ namespace ELBELIA.Components.Maui.Controls
             propertyChanged: (bindable, oldValue, newValue) =>
             {
                 HMDebug.Verify(bindable is IElement);
-                HMDebug.Verify(newValue is SolidColorBrush);
-                ((HMComboBox)bindable).m_Border.Stroke = (SolidColorBrush)newValue;
+                HMDebug.Verify(newValue is Brush || newValue is null);
+                ((HMComboBox)bindable).m_Border.Stroke = (Brush)newValue;
                 ((IElement)bindable).InvalidateMeasure();
             });
 
@@ -288,6 +288,7 @@ namespace ELBELIA.Components.Maui.Controls
             if (AutoOmission && m_Entry.Text?.Length > EntryLengthLimit)
             {
                 m_Entry.Text = e.OldTextValue;
+                return;
             }
             TextChanged?.Invoke(this, e);
             UpdateClearButtonVisibility();
