@@ -119,7 +119,7 @@ namespace ELBELIA.Components.Maui.Controls
                 this.m_MenuContextGrid.SetColumnSpan(m_DropDownBox, 3);
                 this.m_MenuContextGrid.SetRowSpan(m_DropDownBox, 3);
 
-                this.m_Menu.SetView(this.m_DropDownBox);
+                this.m_Menu.SetView(this.m_MenuContextGrid);
                 HMDebug.Verify(this.m_pComboBox != null);
                 switch(this.m_pComboBox.Direction)
                 {
