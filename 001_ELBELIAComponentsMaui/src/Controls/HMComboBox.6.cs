@@ -210,12 +210,10 @@ namespace ELBELIA.Components.Maui.Controls
                 }
                 SelectedKey = model.Name;
 
-                if( m_pSelectedItem != null ) {
+                if( m_pSelectedItem != null && m_pSelectedItem != sender ) {
                     m_pSelectedItem.PlayUnSelectedItem();
-                    m_pSelectedItem.SelectionChanged -= SelectedChanged;
-                    m_pSelectedItem.UISelectionChanged -= UISelectedChanged;
-                    m_pSelectedItem = null;
                 }
+                m_pSelectedItem = sender as DropDownItem;
             }
             private void UISelectedChanged( object sender, ItemModel model )
             {
