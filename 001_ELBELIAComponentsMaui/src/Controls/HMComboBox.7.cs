@@ -161,7 +161,10 @@ namespace ELBELIA.Components.Maui.Controls
                 }
 
                 if( string.IsNullOrWhiteSpace( Model.Icon ) )
+                {
+                    m_pImage = null;
                     return;
+                }
 
                 m_pImage = HMComboBox.LoadImageWithSkiaHighQuality( Model.Icon!, 24 );
             }
