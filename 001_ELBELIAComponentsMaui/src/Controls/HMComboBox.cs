@@ -58,6 +58,7 @@ namespace ELBELIA.Components.Maui.Controls
                     if (m_Entry.Text?.Length > EntryLengthLimit)
                     {
                         m_Entry.Text = e.OldTextValue;
+                        return;
                     }
                 }
 
@@ -215,6 +216,10 @@ namespace ELBELIA.Components.Maui.Controls
         // -------------------------------------------------------------------------
         private void UnloadResources()
         {
+            foreach (var image in m_Resoures.Values)
+            {
+                image?.Dispose();
+            }
             m_Resoures.Clear();
         }
 
