@@ -89,7 +89,7 @@ public class HMScrollView :
         AbsoluteLayout root = new AbsoluteLayout();
 
         m_ScrollBar = new PrivateScrollView();
-        m_ScrollBar.Orientation = ScrollOrientation.Vertical;
+        m_ScrollBar.Orientation = ScrollOrientation.Both;
         m_ScrollBar.HorizontalScrollBarVisibility = ScrollBarVisibility.Never;
         m_ScrollBar.VerticalScrollBarVisibility = ScrollBarVisibility.Never;
         AbsoluteLayout.SetLayoutBounds( m_ScrollBar , new Rect( 0 , 0 , 1 , 1 ) );
@@ -165,14 +165,15 @@ public class HMScrollView :
     /// //////////////////////////////////////////////////////////////////////
     public void OnMainAreaPropertyChanged( object? oldValue , object? newValue )
     {
-        Debug.Verify( newValue is View );
+        Debug.Verify( newValue is View || newValue is null );
         if ( oldValue != null )
         {
             Debug.Verify( oldValue is View );
             ( ( View ) oldValue ).SizeChanged -= OnSizeChanged;
         }
 
-        ( ( View ) newValue ).SizeChanged += OnSizeChanged;
+        if ( newValue != null )
+            ( ( View ) newValue ).SizeChanged += OnSizeChanged;
     }
 
     private void OnSizeChanged( object? sender , EventArgs e )
