@@ -71,24 +71,6 @@ public class HMSwitchButton : GraphicsView, IDrawable, ISwitchButton, IElement
 		}, 1.0, 0.0 ) );
 
 		m_SwitchToOffAnimation = switchToOffAnimation;
-
-		var enterAnimation = new Animation();
-		enterAnimation.Add( 0.0, 1.0, m_OnColor.AnimationColorTo( OnHilightedColor, Easing.CubicInOut, value => m_OnColor = value ) );
-		enterAnimation.Add( 0.0, 1.0, m_OffColor.AnimationColorTo( OffHilightedColor, Easing.CubicInOut, value => m_OffColor = value ) );
-		enterAnimation.Add( 0.0, 1.0, m_OnBackColor.AnimationColorTo( OnBackHilightedColor, Easing.CubicInOut, value => m_OnBackColor = value ) );
-		enterAnimation.Add( 0.0, 1.0, m_OnBorderColor.AnimationColorTo( OnHoverBorderColor, Easing.CubicInOut, value => m_OnBorderColor = value ) );
-		enterAnimation.Add( 0.0, 1.0, m_OffBorderColor.AnimationColorTo( OffHoverBorderColor, Easing.CubicInOut, value => m_OffBorderColor = value ) );
-		enterAnimation.Add( 0.0, 1.0, m_OffBackColor.AnimationColorTo( OffBackHilightedColor, Easing.CubicInOut, value => { m_OffBackColor = value; Invalidate(); } ) );
-		m_EnterAnimation = enterAnimation;
-
-		var exitAnimaiton = new Animation();
-		exitAnimaiton.Add( 0.0, 1.0, m_OnColor.AnimationColorTo( OnColor, Easing.CubicInOut, value => m_OnColor = value ) );
-		exitAnimaiton.Add( 0.0, 1.0, m_OffColor.AnimationColorTo( OffColor, Easing.CubicInOut, value => m_OffColor = value ) );
-		exitAnimaiton.Add( 0.0, 1.0, m_OnBackColor.AnimationColorTo( OnBackColor, Easing.CubicInOut, value => m_OnBackColor = value ) );
-		exitAnimaiton.Add( 0.0, 1.0, m_OnBorderColor.AnimationColorTo( OnBorderColor, Easing.CubicInOut, value => m_OnBorderColor = value ) );
-		exitAnimaiton.Add( 0.0, 1.0, m_OffBorderColor.AnimationColorTo( OffBorderColor, Easing.CubicInOut, value => m_OffBorderColor = value ) );
-		exitAnimaiton.Add( 0.0, 1.0, m_OffBackColor.AnimationColorTo( OffBackColor, Easing.CubicInOut, value => { m_OffBackColor = value; Invalidate(); } ) );
-		m_ExitAnimaiton = exitAnimaiton;
 	}
 	#endregion
 	#region computed properties
@@ -299,8 +281,7 @@ public class HMSwitchButton : GraphicsView, IDrawable, ISwitchButton, IElement
 			return;
 		}
 
-		m_EnterAnimation.Reset();
-		m_EnterAnimation.Commit( this, "EnterAnimation", 16, 200 );
+		CreateColorAnimation( true ).Commit( this, "EnterAnimation", 16, 200 );
 	}
 
 	void OnPointerPressed( object? sender, PointerEventArgs e )
@@ -331,8 +312,7 @@ public class HMSwitchButton : GraphicsView, IDrawable, ISwitchButton, IElement
 			m_ZoomOutCircleAnimation.Reset();
 			m_ZoomOutCircleAnimation?.Commit( this, "ZoomOutCircle", 16, 50 );
 		}
-		m_ExitAnimaiton.Reset();
-		m_ExitAnimaiton.Commit( this, "ExitAnimation", 16, 200 );
+		CreateColorAnimation( false ).Commit( this, "ExitAnimation", 16, 200 );
 	}
 	#endregion
 	#region fields
@@ -343,8 +323,6 @@ public class HMSwitchButton : GraphicsView, IDrawable, ISwitchButton, IElement
 	readonly	Animation		m_SwitchToOffAnimation;
 	readonly	Animation		m_ZoomInCircleAnimation;
 	readonly	Animation		m_ZoomOutCircleAnimation;
-	readonly	Animation		m_EnterAnimation;
-	readonly	Animation		m_ExitAnimaiton;
 
 	protected Color			m_OnColor;
 	protected Color			m_OffColor;
@@ -384,6 +362,18 @@ public class HMSwitchButton : GraphicsView, IDrawable, ISwitchButton, IElement
 		{
 			Opacity = IsEnabled ? 1.0f : 0.5f;
 		}
+		else if( propertyName == "OnColor" || propertyName == "OffColor"
+		|| propertyName == "OnBackColor" || propertyName == "OffBackColor"
+		|| propertyName == "OnBorderColor" || propertyName == "OffBorderColor" )
+		{
+			m_OnColor			= OnColor;
+			m_OffColor			= OffColor;
+			m_OnBackColor		= OnBackColor;
+			m_OffBackColor		= OffBackColor;
+			m_OnBorderColor		= OnBorderColor;
+			m_OffBorderColor	= OffBorderColor;
+			Invalidate();
+		}
 	}
 
 	public void OnPropertyChanged()
@@ -400,6 +390,18 @@ public class HMSwitchButton : GraphicsView, IDrawable, ISwitchButton, IElement
 	void OnLoaded( object? pSender, EventArgs e )
 	{
 		RefreshCircleRect();
+	}
+
+	Animation CreateColorAnimation( bool bHover )
+	{
+		var animation = new Animation();
+		animation.Add( 0.0, 1.0, m_OnColor.AnimationColorTo( bHover ? OnHilightedColor : OnColor, Easing.CubicInOut, value => m_OnColor = value ) );
+		animation.Add( 0.0, 1.0, m_OffColor.AnimationColorTo( bHover ? OffHilightedColor : OffColor, Easing.CubicInOut, value => m_OffColor = value ) );
+		animation.Add( 0.0, 1.0, m_OnBackColor.AnimationColorTo( bHover ? OnBackHilightedColor : OnBackColor, Easing.CubicInOut, value => m_OnBackColor = value ) );
+		animation.Add( 0.0, 1.0, m_OnBorderColor.AnimationColorTo( bHover ? OnHoverBorderColor : OnBorderColor, Easing.CubicInOut, value => m_OnBorderColor = value ) );
+		animation.Add( 0.0, 1.0, m_OffBorderColor.AnimationColorTo( bHover ? OffHoverBorderColor : OffBorderColor, Easing.CubicInOut, value => m_OffBorderColor = value ) );
+		animation.Add( 0.0, 1.0, m_OffBackColor.AnimationColorTo( bHover ? OffBackHilightedColor : OffBackColor, Easing.CubicInOut, value => { m_OffBackColor = value; Invalidate(); } ) );
+		return animation;
 	}
 
 	void RefreshCircleRect()
