@@ -148,7 +148,7 @@ namespace ELBELIA.Components.Maui.Controls
                 Easing.Linear
             )
             .Commit( m_Frame, "FadeOut",
-                16, FadeInDelayTime + FadeInTime,
+                16, FadeOutDelayTime + FadeOutTime,
                 Easing.CubicInOut );
         }
 
@@ -204,6 +204,10 @@ namespace ELBELIA.Components.Maui.Controls
             bindable.Loaded -= OnElementLoaded;
             bindable.Unloaded -= OnElementUnloaded;
             bindable.PropertyChanged -= OnViewPropertyChanged;
+            if ( m_pRoot != null )
+            {
+                OnElementUnloaded( bindable, EventArgs.Empty );
+            }
             m_pBaseView = null;
         }
 
@@ -242,6 +246,7 @@ namespace ELBELIA.Components.Maui.Controls
                     };
 
                 m_pBaseView.GestureRecognizers.Add( recognizer );
+                m_pRecognizer = recognizer;
             }
         }
 
@@ -250,6 +255,11 @@ namespace ELBELIA.Components.Maui.Controls
             Verify( m_pRoot is not null );
             Verify( m_Frame is not null );
             UnregisterScrollEvents();
+            if ( m_pRecognizer != null )
+            {
+                m_pBaseView?.GestureRecognizers.Remove( m_pRecognizer );
+                m_pRecognizer = null;
+            }
             m_pRoot!.SizeChanged -= OnLayoutChanged;
             m_pRoot.Children.Remove( m_Frame );
             m_pRoot = null;
@@ -776,6 +786,7 @@ namespace ELBELIA.Components.Maui.Controls
         List<ScrollView> m_ScrollViews = new List<ScrollView>();
         bool m_bEnabled = false;
         View? m_pBaseView;
+        PointerGestureRecognizer? m_pRecognizer;
 
         public HoverBubbleBehavior()
         {
