@@ -346,13 +346,14 @@ namespace ELBELIA.Components.Maui.Controls
                 m_IconColor = m_DelayIconColor;
                 m_BackColor = m_DelayBackColor;
                 m_BorderColor = m_DelayBorderColor;
+                m_pImageButtonView?.InvalidateSurface();
 
                 if( this.ButtonType == ButtonTypes.LIGHTING )
                 {
                     Selected = !Selected;
                 }
 
-                if( Command != null && Command.CanExecute( CommandParameter ) == true ) Command.Execute( CommandParameter );
+                if( Command != null && Command.CanExecute( CommandParameter ) == true && !( this.ButtonType == ButtonTypes.LIGHTING && Selected == true ) ) Command.Execute( CommandParameter );
                 Clicked?.Invoke( Selected );
             } );
         }
@@ -441,10 +442,15 @@ namespace ELBELIA.Components.Maui.Controls
                 pPaint.ColorFilter = SKColorFilter.CreateBlendMode( pPaint.Color, SKBlendMode.SrcIn );
             }
             else
+            {
+                pPaint.Dispose();
                 pPaint = new SKPaint();
+            }
 
             // Drawing bitmap
             pSurface.DrawBitmap( m_pBitmap, new SKRect( (float)Padding.Left, (float)Padding.Top, (float)( Padding.Left + m_pBitmap.Width / ScaleFactor ), (float)( Padding.Top + m_pBitmap.Height / ScaleFactor ) ), pPaint );
+            pPaint.ColorFilter?.Dispose();
+            pPaint.Dispose();
         }
 
         private void LoadImage()
@@ -460,6 +466,7 @@ namespace ELBELIA.Components.Maui.Controls
 
         private void UnloadImage()
         {
+            m_pBitmap?.Dispose();
             m_pBitmap = null;
         }
 
