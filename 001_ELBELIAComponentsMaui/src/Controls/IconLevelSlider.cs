@@ -510,6 +510,10 @@ namespace ELBELIA.Components.Maui.Controls
             )
             {
                 base.OnPropertyChanged(propertyName);
+                if (propertyName == nameof(Type))
+                {
+                    LoadResources();
+                }
                 UpdateValue();
                 
                 if (propertyName == "IsEnabled")
@@ -630,12 +634,12 @@ namespace ELBELIA.Components.Maui.Controls
             private void OnItemsSourceChanged(object oldValue,object newValue)
             {
                 
-                foreach (LevelSliderModel oItemTitleModel in (IEnumerable)oldValue)
+                foreach (LevelSliderModel oItemTitleModel in (IEnumerable)oldValue ?? Array.Empty<LevelSliderModel>())
                 {
                     oItemTitleModel.PropertyChanged-= ItemModelPropertyChanged;
                 }
 
-                foreach (LevelSliderModel item in (IEnumerable)newValue)
+                foreach (LevelSliderModel item in (IEnumerable)newValue ?? Array.Empty<LevelSliderModel>())
                 {
                     item.PropertyChanged+=ItemModelPropertyChanged;
                 }
@@ -710,7 +714,7 @@ namespace ELBELIA.Components.Maui.Controls
                 if (Type == LevelSliderType.LEVEL)
                 {
                     var index = FindNearestRulerIndex(point.X);
-                    if(index != -1)
+                    if(index != -1 && index < m_Models.Count)
                     {
                         var key = m_Models.Keys.ToList()[index];
                         if (bRela == true)
@@ -752,7 +756,7 @@ namespace ELBELIA.Components.Maui.Controls
                 else
                 {
                     pRPre = (float)(vWidth - InternalPadding*2 - m_ThumbSize.Width) / ((Maximum - Minimum) / StepValue);
-                    float rValue = (float)(point.X - InternalPadding - m_ThumbSize.Width / 2) / (pRPre);
+                    float rValue = Minimum + (float)(point.X - InternalPadding - m_ThumbSize.Width / 2) / (pRPre) * StepValue;
                     rValue = MathF.Min(MathF.Max(rValue, Minimum), Maximum);
                     m_HoverBubbleBehavior.Text = MathF.Round(rValue) + TextSuffix;
                     foreach (string key in m_Models.Keys)
@@ -845,7 +849,7 @@ namespace ELBELIA.Components.Maui.Controls
                     else
                     {
                         rPrePos = (float)(Width - InternalPadding * 2 - m_ThumbSize.Width) / ((Maximum - Minimum) / StepValue);
-                        x = InternalPadding  + MathF.Min(MathF.Max(Value, Minimum), Maximum) * rPrePos;
+                        x = InternalPadding  + (MathF.Min(MathF.Max(Value, Minimum), Maximum) - Minimum) / StepValue * rPrePos;
                         
                         foreach (string key in m_Models.Keys)
                         {
@@ -924,7 +928,10 @@ namespace ELBELIA.Components.Maui.Controls
                 canvas.FillColor = this.m_ThumbBackColor;
                 canvas.FillRoundedRectangle(ThumbRect,CornerRadius);
                 canvas.StrokeColor = this.m_ThumbBorderColor;
-                canvas.StrokeSize = this.NormalThumbStrokeSize;
+                canvas.StrokeSize = MouseHold ? this.DragThumbStrokeSize
+                    : MouseHover ? this.HoverThumbStrokeSize
+                    : (Type == LevelSliderType.LEVEL ? CurrentModel == m_Models.First().Key : Value == Minimum) ? this.MinThumbStrokeSize
+                    : this.NormalThumbStrokeSize;
                 canvas.DrawRoundedRectangle(ThumbRect,CornerRadius);
             }
             
