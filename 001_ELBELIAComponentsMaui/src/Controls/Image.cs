@@ -48,7 +48,9 @@ namespace ELBELIA.Components.Maui.Controls
 			else
 			{
 				using var pStream = MainAssembly.GetResourceFileStream( resourceID );
-				SKBitmap bitmap = SKBitmap.Decode( pStream );
+				SKBitmap bitmap = pStream != null ? SKBitmap.Decode( pStream ) : null;
+				if( bitmap == null )
+					return Task.FromResult<SKBitmap>( null );
 				pImageInfo = new ImageInfo( key, bitmap );
 
 				s_NameCache		.Add( key, pImageInfo );
@@ -72,6 +74,7 @@ namespace ELBELIA.Components.Maui.Controls
 				{
 					s_NameCache		.Remove( pImageInfo.Key );
 					s_BitmapCache	.Remove( bitmap );
+					bitmap			.Dispose();
 				}
 				else
 					pImageInfo.RefCount--;
@@ -89,7 +92,7 @@ namespace ELBELIA.Components.Maui.Controls
 			pData.AsStream().CopyTo( ms );
 			ms.Position = 0;
 
-			return ImageSource.FromStream( () => ms );
+			return ImageSource.FromStream( () => new MemoryStream( ms.ToArray() ) );
 		}
 	}
 
@@ -158,7 +161,7 @@ namespace ELBELIA.Components.Maui.Controls
 			Loaded				-= OnLoaded;
 			Unloaded			-= OnUnloaded;
 
-			UnloadImage();
+			Dispatcher?.Dispatch( UnloadImage );
 		}
 
 		private void OnLoaded( object pSender, EventArgs e )
@@ -240,7 +243,8 @@ namespace ELBELIA.Components.Maui.Controls
 
 			canvas.Clear();
 
-			var 						paint	= new SkiaSharp.SKPaint();
+			using var 					paint	= new SkiaSharp.SKPaint();
+			SKColorFilter				pFilter	= null;
 
 			paint.IsAntialias					= true;
 			paint.Style							= SKPaintStyle.Fill;
@@ -249,10 +253,12 @@ namespace ELBELIA.Components.Maui.Controls
 			if( IconColor != null )
 			{
 				paint.Color						= IconColor.ToSKColor();
-				paint.ColorFilter				= SKColorFilter.CreateBlendMode( paint.Color, SKBlendMode.SrcIn );
+				pFilter							= SKColorFilter.CreateBlendMode( paint.Color, SKBlendMode.SrcIn );
+				paint.ColorFilter				= pFilter;
 			}
 
 			canvas.DrawBitmap( m_pBitmap, info, paint);
+			pFilter?.Dispose();
 		}
 
 		private async void LoadImage()
