@@ -156,7 +156,7 @@ namespace ELBELIA.Components.Maui.Controls
             m_Blur = m_OriginBlur - m_StepBlur * (CENTER_BRICK_INDEX - leftBrickIndex);            
             opacity  = (levelRate - LEVEL_MIN[index]) / (LEVEL_MAX[index] - LEVEL_MIN[index]);
             var brickColorEntity = Color.FromRgba(brickColor.Red, brickColor.Green,  brickColor.Blue, opacity);
-            var shadowColorEntity = Color.FromRgba(brickColor.Red, brickColor.Green, brickColor.Blue, SHADOW_OPACITY);
+            var shadowColorEntity = Color.FromRgba(brickColor.Red, brickColor.Green, brickColor.Blue, SHADOW_OPACITY / 255.0f);
             m_BrickX = GetBrickPositionX(m_StepBlur, m_BrickWidth, leftBrickIndex);
             canvas.DrawBrick(brickColorEntity, shadowColorEntity, m_Blur, CornerRadius, new Rect(m_BrickX, m_BrickY, m_BrickWidth, m_BrickHeight));
             
