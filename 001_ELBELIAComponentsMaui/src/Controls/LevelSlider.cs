@@ -68,6 +68,12 @@ public class LevelSlider : GraphicsView,
         m_PointerGesture.PointerPressed += OnPointerPressed;
         m_PointerGesture.PointerReleased += OnPointerReleased;
         GestureRecognizers.Add( m_PointerGesture );
+
+        foreach( INotifyPropertyChanged model in ItemsSource ?? Array.Empty<object>() )
+        {
+            model.PropertyChanged -= ItemModelPropertyChanged;
+            model.PropertyChanged += ItemModelPropertyChanged;
+        }
     }
 
     private void OnUnloaded( object? pSender, EventArgs e )
@@ -77,6 +83,11 @@ public class LevelSlider : GraphicsView,
         m_PointerGesture.PointerPressed -= OnPointerPressed;
         m_PointerGesture.PointerReleased -= OnPointerReleased;
         GestureRecognizers.Remove( m_PointerGesture );
+
+        foreach( INotifyPropertyChanged model in ItemsSource ?? Array.Empty<object>() )
+        {
+            model.PropertyChanged -= ItemModelPropertyChanged;
+        }
     }
 
     #region Draw
@@ -275,6 +286,11 @@ public class LevelSlider : GraphicsView,
 
     private void OnPointerReleased( object? sender, PointerEventArgs e )
     {
+        if( !m_bPressed )
+        {
+            return;
+        }
+
 #if WINDOWS
         HMDebug.Verify( pCondition: e.PlatformArgs != null );
         ( e.PlatformArgs.Sender as Microsoft.UI.Xaml.UIElement )!.ReleasePointerCapture( e.PlatformArgs.PointerRoutedEventArgs.Pointer );
@@ -352,6 +368,11 @@ public class LevelSlider : GraphicsView,
     {
         m_CurrentProvisionalModel = CurrentModel!;
 
+        if( !m_Models.Values.Any( d => d != null && d.Value == m_CurrentProvisionalModel ) )
+        {
+            return;
+        }
+
         var models = m_Models.ToList();
         HMDebug.Verify( pCondition: m_Models.Count > 1 );
 
@@ -369,7 +390,7 @@ public class LevelSlider : GraphicsView,
         HMDebug.Verify( ItemsSource != null );
 
         m_Models.Clear();
-        foreach( LevelSliderModel model in ItemsSource )
+        foreach( LevelSliderModel model in ItemsSource ?? Array.Empty<LevelSliderModel>() )
         {
             m_Models.Add( model.Value, model );
         }
@@ -588,18 +609,22 @@ public class LevelSlider : GraphicsView,
         var control = (LevelSlider)bindable;
 
         HMDebug.Verify( pCondition: oldValue is IEnumerable );
-        foreach( INotifyPropertyChanged model in (IEnumerable)oldValue )
+        foreach( INotifyPropertyChanged model in (IEnumerable?)oldValue ?? Array.Empty<object>() )
         {
             model.PropertyChanged -= control.ItemModelPropertyChanged;
         }
 
         HMDebug.Verify( pCondition: newValue is IEnumerable );
-        foreach( INotifyPropertyChanged model in (IEnumerable)newValue )
+        foreach( INotifyPropertyChanged model in (IEnumerable?)newValue ?? Array.Empty<object>() )
         {
             model.PropertyChanged += control.ItemModelPropertyChanged;
         }
 
         control.LoadResources();
+        if( !string.IsNullOrEmpty( control.CurrentModel ) )
+        {
+            control.UpdateCurrentName();
+        }
         control.InvalidateMeasure();
     }
 
