@@ -409,7 +409,7 @@ namespace ELBELIA.Components.Maui.Controls;
         private void ItemsSourceChanged()
         {
             HMDebug.Verify(ItemsSource != null);
-            m_Slider.BarColor = m_Slider.TrackColor;
+            m_Slider.BarColor = TrackColor;
             Grid grid = new Grid()
                         {
                             HorizontalOptions = LayoutOptions.Fill,
@@ -417,7 +417,7 @@ namespace ELBELIA.Components.Maui.Controls;
                             Margin = new Thickness(10d, 0)
                         };
             m_Models.Clear();
-            foreach (LevelSliderModel item in ItemsSource)
+            foreach (LevelSliderModel item in ItemsSource ?? Array.Empty<LevelSliderModel>())
             {
                 m_Models.Add(item.Value,item);
             }
