@@ -779,6 +779,18 @@ namespace ELBELIA.Components.Maui.Controls
         {
         m_SelectedBorderColor = SelectedItemBorderColor;
         }
+      if ( propertyName == nameof( SelectedItemBackColor ) )
+        {
+        m_SelectedBackColor = SelectedItemBackColor;
+        }
+      if ( propertyName == nameof( SelectedFontColor ) )
+        {
+        m_SelectedFontColor = SelectedFontColor;
+        }
+      if ( propertyName == nameof( ShadowColor ) )
+        {
+        m_SelectedShadowColor = ShadowColor;
+        }
       }
 
     public void OnPropertyChanged()
@@ -804,7 +816,7 @@ namespace ELBELIA.Components.Maui.Controls
         m_Models.Add( item );
         m_Resoures.Add( item.Value , MainAssembly.GetImage( MainAssembly.GetResourceFileStream( item.Icon ) ) );
         }
-      UpdateModelRects();
+      OnSizeChanged( this , EventArgs.Empty );
       UpdateHoverBubbleHotspots();
       }
     static void OnItemsSourceChanged( BindableObject bindable , Object oldValue , Object newValue )
@@ -815,8 +827,8 @@ namespace ELBELIA.Components.Maui.Controls
 
       // 旧数据的回调
       {
-      HMDebug.Verify( oldValue is System.Collections.IEnumerable );
-      foreach ( Object item in (System.Collections.IEnumerable)oldValue )
+      HMDebug.Verify( oldValue is System.Collections.IEnumerable || oldValue is null );
+      foreach ( Object item in (System.Collections.IEnumerable?)oldValue ?? Array.Empty<Object>() )
         {
         ( (SelectorButtonModel)item ).PropertyChanged -= pThis.ItemModelPropertyChanged;
         }
@@ -824,8 +836,8 @@ namespace ELBELIA.Components.Maui.Controls
 
       // 新数据的回调
       {
-      HMDebug.Verify( newValue is System.Collections.IEnumerable );
-      foreach ( Object item in (System.Collections.IEnumerable)newValue )
+      HMDebug.Verify( newValue is System.Collections.IEnumerable || newValue is null );
+      foreach ( Object item in (System.Collections.IEnumerable?)newValue ?? Array.Empty<Object>() )
         {
         ( (SelectorButtonModel)item ).PropertyChanged += pThis.ItemModelPropertyChanged;
         }
@@ -1125,7 +1137,7 @@ namespace ELBELIA.Components.Maui.Controls
         return;
         }
 
-      if ( m_HoverBubbleHotspots.Count != m_Models.Count )
+      if ( m_HoverBubbleHotspots.Count != m_Models.Count || m_HoverBubbleHotspots.Select( h => h.Model ).SequenceEqual( m_Models ) == false )
         {
         ClearHoverBubbleHotspots();
         foreach ( SelectorButtonModel model in m_Models )
@@ -1381,7 +1393,15 @@ namespace ELBELIA.Components.Maui.Controls
       propertyName: nameof( FontWeight ),
       returnType: typeof( int ),
       declaringType: typeof( IFontElement ),
-      defaultValue: 300 );
+      defaultValue: 300,
+      propertyChanged: static ( bindable , oldValue , newValue ) =>
+      {
+      if ( bindable is SelectorButton pThis )
+        {
+        pThis.m_Font = new Microsoft.Maui.Graphics.Font( pThis.FontFamily , (int)newValue );
+        pThis.Invalidate();
+        }
+      } );
     public static readonly BindableProperty FontColorProperty = IFontElement.FontColorProperty;
     public static readonly BindableProperty FontAttributesProperty = IFontElement.FontAttributesProperty;
     public static readonly BindableProperty FontSizeProperty = IFontElement.FontSizeProperty;
