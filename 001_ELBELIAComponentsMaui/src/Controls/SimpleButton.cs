@@ -65,7 +65,7 @@ namespace ELBELIA.Components.Maui.Controls
         public static readonly BindableProperty BorderWidthProperty = IElement.CreateProperty(nameof(BorderWidth), typeof(float), typeof(SimpleButton), 0f, (bindable, oldValue, newValue) => { ELBELIA.Debug.HMDebug.Verify(bindable is SimpleButton); ELBELIA.Debug.HMDebug.Verify(newValue is float); ((SimpleButton)bindable).StrokeThickness = (float)newValue; });
         public float BorderWidth { get { ELBELIA.Debug.HMDebug.Verify(GetValue(BorderWidthProperty) is float); return (float)GetValue(BorderWidthProperty); } set => SetValue(BorderWidthProperty, value); }
 
-        public static readonly BindableProperty StartColorProperty = IElement.CreateProperty(nameof(StartColor), typeof(Color), typeof(SimpleButton), Colors.White, (bindable, oldValue, newValue) => { ELBELIA.Debug.HMDebug.Verify(bindable is SimpleButton); ELBELIA.Debug.HMDebug.Verify(newValue is Color); SimpleButton button = (SimpleButton)bindable; button.m_BoxTop.Background = new LinearGradientBrush() { StartPoint = new Microsoft.Maui.Graphics.Point(0d, 0d), EndPoint = new Microsoft.Maui.Graphics.Point(1d, 0d), GradientStops = { new GradientStop((Color)newValue, 0f), new GradientStop(button.EndColor, 1f), }, }; button.m_BoxBottom.Background = new LinearGradientBrush() { StartPoint = new Microsoft.Maui.Graphics.Point(0d, 0d), EndPoint = new Microsoft.Maui.Graphics.Point(1d, 0d), GradientStops = { new GradientStop((Color)newValue, 0f), new GradientStop(button.StartColor, 1f), }, }; });
+        public static readonly BindableProperty StartColorProperty = IElement.CreateProperty(nameof(StartColor), typeof(Color), typeof(SimpleButton), Colors.White, (bindable, oldValue, newValue) => { ELBELIA.Debug.HMDebug.Verify(bindable is SimpleButton); ELBELIA.Debug.HMDebug.Verify(newValue is Color); SimpleButton button = (SimpleButton)bindable; button.m_BoxTop.Background = new LinearGradientBrush() { StartPoint = new Microsoft.Maui.Graphics.Point(0d, 0d), EndPoint = new Microsoft.Maui.Graphics.Point(1d, 0d), GradientStops = { new GradientStop((Color)newValue, 0f), new GradientStop(button.EndColor, 1f), }, }; button.m_BoxBottom.Background = new LinearGradientBrush() { StartPoint = new Microsoft.Maui.Graphics.Point(0d, 0d), EndPoint = new Microsoft.Maui.Graphics.Point(1d, 0d), GradientStops = { new GradientStop(button.EndColor, 0f), new GradientStop((Color)newValue, 1f), }, }; });
         public Color StartColor { get { ELBELIA.Debug.HMDebug.Verify(GetValue(StartColorProperty) is Color); return (Color)GetValue(StartColorProperty); } set => SetValue(StartColorProperty, value); }
 
         public static readonly BindableProperty EndColorProperty = IElement.CreateProperty(nameof(EndColor), typeof(Color), typeof(SimpleButton), Colors.White, (bindable, oldValue, newValue) => { ELBELIA.Debug.HMDebug.Verify(bindable is SimpleButton); ELBELIA.Debug.HMDebug.Verify(newValue is Color); SimpleButton button = (SimpleButton)bindable; button.m_BackGrid.Background = (Color)newValue; button.m_BoxTop.Background = new LinearGradientBrush() { StartPoint = new Microsoft.Maui.Graphics.Point(0d, 0d), EndPoint = new Microsoft.Maui.Graphics.Point(1d, 0d), GradientStops = { new GradientStop(button.StartColor, 0f), new GradientStop((Color)newValue, 1f), }, }; button.m_BoxBottom.Background = new LinearGradientBrush() { StartPoint = new Microsoft.Maui.Graphics.Point(0d, 0d), EndPoint = new Microsoft.Maui.Graphics.Point(1d, 0d), GradientStops = { new GradientStop((Color)newValue, 0f), new GradientStop(button.StartColor, 1f), }, }; });
@@ -97,6 +97,10 @@ namespace ELBELIA.Components.Maui.Controls
 
         private void TypeRefresh()
         {
+            if (IsRequestState)
+            {
+                return;
+            }
             m_Grid.Clear();
             switch (Type)
             {
@@ -252,7 +256,7 @@ namespace ELBELIA.Components.Maui.Controls
                     }
                 case SimpleButtonType.LOTTIE_WITH_TEXT:
                     {
-                        WidthRequest = textWidth + m_LottieView.Width + 4;
+                        WidthRequest = textWidth + ImageWidth + 4;
                         break;
                     }
                 case SimpleButtonType.IMAGE:
@@ -305,7 +309,7 @@ namespace ELBELIA.Components.Maui.Controls
             get { ELBELIA.Debug.HMDebug.Verify(GetValue(FontFamilyProperty) is string); return (string)GetValue(FontFamilyProperty); }
             set => SetValue(FontFamilyProperty, value);
         }
-        public static readonly BindableProperty FontFamilyProperty = IElement.CreateProperty(nameof(FontFamily), typeof(string), typeof(SimpleButton), null, (bindable, oldValue, newValue) => { ELBELIA.Debug.HMDebug.Verify(bindable is SimpleButton); ((SimpleButton)bindable).RefreshAutoSize(); });
+        public static readonly BindableProperty FontFamilyProperty = IElement.CreateProperty(nameof(FontFamily), typeof(string), typeof(SimpleButton), null, (bindable, oldValue, newValue) => { ELBELIA.Debug.HMDebug.Verify(bindable is SimpleButton); SimpleButton button = (SimpleButton)bindable; button.m_Label.FontFamily = (string)newValue; button.RefreshAutoSize(); });
 
         public int MaxLines
         {
@@ -369,6 +373,13 @@ namespace ELBELIA.Components.Maui.Controls
                     }
                     return;
                 }
+                InitGestures();
+            };
+
+            this.Loaded += OnLoaded;
+        }
+        private void InitGestures()
+        {
                 if (m_bInit)
                 {
                     return;
@@ -384,13 +395,11 @@ namespace ELBELIA.Components.Maui.Controls
                 this.GestureRecognizers.Add(tapGestureRecognizer);
                 m_Label.PropertyChanged += OnLabelPropertyChanged;
                     m_bInit = true;
-            };
-
-            this.Loaded += OnLoaded;
         }
     #pragma warning restore CS8622
         private void OnLoaded(object? pObject, EventArgs e)
         {
+            InitGestures();
             m_bHovered = false;
             if (HasAnimation)
             {
