@@ -190,7 +190,7 @@ public class Slider : GraphicsView, IDrawable, IBackElement
 		}
 		else if (propertyName == nameof(Minimum))
 		{
-			Value = Minimum;
+			Value = MathF.Max(Value, Minimum);
 		}
 	}
 
@@ -281,7 +281,7 @@ public class Slider : GraphicsView, IDrawable, IBackElement
 	{
 		//The current value calculated from the position of the mouse.
 		//根据鼠标位置计算出的当前值。
-		float tempValue = (float)((point.X - m_Cap) / m_BarLengthWidth) * (Maximum - Minimum) + Minimum;
+		float tempValue = (float)((point.X - m_Cap - InternalPadding) / m_BarLengthWidth) * (Maximum - Minimum) + Minimum;
 		//According to the step control of the value.
 		//根据步长控制值。
 		int placeNumber = Regex.Match(StepValue.ToString(CultureInfo.InvariantCulture), @"\.\d+").Value.Length;
