@@ -306,6 +306,8 @@ public class SwitchableView : ContentView, IRubberBand
 		};
 
 		Content = m_pScrollView;
+		DetachItemsSourceCollectionChanged();
+		AttachItemsSourceCollectionChanged(ItemsSource);
 		m_pScrollView.RegisterScroll(OnScrollChanged);
 		SizeChanged += OnSizeChanged;
 
@@ -358,7 +360,7 @@ public class SwitchableView : ContentView, IRubberBand
 	{
 		var pointerPosition = e.GetPosition(this) ?? Microsoft.Maui.Graphics.Point.Zero;
 		if (ShiftHotkey ||
-		    Bounds.Contains(pointerPosition))
+		    new Rect(0, 0, Width, Height).Contains(pointerPosition))
 			return;
 
 		SelectionViewsChanged?.Invoke(Array.Empty<View>());
@@ -524,6 +526,7 @@ public class SwitchableView : ContentView, IRubberBand
 					RealizeRange(Math.Max(nextStartIndex, currentEndIndex + 1), nextEndIndex);
 				}
 
+				bAllowTrim |= nextStartIndex > currentEndIndex + 1 || nextEndIndex < currentStartIndex - 1;
 				m_RealizedStartIndex = bAllowTrim ? nextStartIndex : Math.Min(currentStartIndex, nextStartIndex);
 				m_RealizedEndIndex = bAllowTrim ? nextEndIndex : Math.Max(currentEndIndex, nextEndIndex);
 				if (bAllowTrim)
@@ -897,6 +900,7 @@ public class SwitchableView : ContentView, IRubberBand
 		SKPoint location = m_Scale > 0
 			? new SKPoint(e.Location.X / m_Scale, e.Location.Y / m_Scale)
 			: e.Location;
+		e.Handled = true;
 		switch (e.ActionType)
 		{
 			case SKTouchAction.Pressed:
@@ -1164,6 +1168,11 @@ public class SwitchableView : ContentView, IRubberBand
 
 	private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 	{
+		if (e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex >= 0 && e.NewItems != null)
+			ShiftSelectedIndices(e.NewStartingIndex, e.NewItems.Count);
+		else if (e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex >= 0 && e.OldItems != null)
+			ShiftSelectedIndices(e.OldStartingIndex, -e.OldItems.Count);
+
 		if (SelectedIndices.RemoveWhere(index => index < 0 || index >= ItemsSource.Count) > 0)
 		{
 			m_LastSelectedIndex = SelectedIndices.Count > 0 ? SelectedIndices.Max() : -1;
@@ -1196,6 +1205,15 @@ public class SwitchableView : ContentView, IRubberBand
 		}
 
 		EnsureCurrentSelection();
+	}
+
+	private void ShiftSelectedIndices(int startIndex, int delta)
+	{
+		int Shift(int index) => index < startIndex ? index : (delta < 0 && index < startIndex - delta) ? startIndex : index + delta;
+		var shifted = SelectedIndices.Select(Shift).ToList();
+		SelectedIndices.Clear();
+		SelectedIndices.UnionWith(shifted);
+		m_LastSelectedIndex = Shift(m_LastSelectedIndex);
 	}
 
 	public void OnRubberBandChange(Rect selectionBounds)
@@ -1234,6 +1252,8 @@ public class SwitchableView : ContentView, IRubberBand
 			else
 				SelectedIndices.Remove(i);
 		}
+		if (SelectedIndices.Count == 1)
+			m_LastSelectedIndex = SelectedIndices.First();
 		ApplyCurrentSelectionState(true);
 		RaiseSelectionChangedEvents();
 	}
