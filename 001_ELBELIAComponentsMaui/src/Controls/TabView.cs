@@ -65,8 +65,9 @@ public class TabView: ContentView, ITabViewElement
       BindableProperty.Create(nameof(ItemsSource),
                               typeof(List<TabViewModel>),
                               typeof(TabView),
-                              new List<TabViewModel>(),
-                              propertyChanged: OnItemsSourceChanged);
+                              null,
+                              propertyChanged: OnItemsSourceChanged,
+                              defaultValueCreator: _ => new List<TabViewModel>());
 
    public static readonly BindableProperty OnlyShowTabHeadProperty = ITabViewElement.OnlyShowTabHeadProperty;
 
@@ -100,7 +101,7 @@ public class TabView: ContentView, ITabViewElement
                          HorizontalScrollBarVisibility = HorizontalScrollBarVisibility,
                          HorizontalOptions             = LayoutOptions.FillAndExpand,
                          VerticalOptions               = LayoutOptions.FillAndExpand,
-                         Content                       = ItemsSource[0].pTabView
+                         Content                       = ItemsSource[CurrentIndex].pTabView
                       };
 
       var pGrid = new Grid
@@ -184,8 +185,8 @@ public class TabView: ContentView, ITabViewElement
 
       var pAnimation = new Animation(v =>
                                      {
-                                        m_TabIndicatorX = (int)v;
-                                        m_pSKCanvasView.InvalidateSurface();
+                                        m_TabIndicatorX = (float)v;
+                                        m_pSKCanvasView?.InvalidateSurface();
                                      },
                                      oldValue * m_TabItemWidth,
                                      newValue * m_TabItemWidth);
@@ -319,6 +320,13 @@ public class TabView: ContentView, ITabViewElement
          CurrentIndex = 0;
       else if (  CurrentIndex >= ItemsSource.Count )
          CurrentIndex = ItemsSource.Count - 1;
+
+      if ( m_pScrollView != null )
+      {
+         m_pScrollView.Content = ItemsSource.Count == 0 ? null : ItemsSource[CurrentIndex].pTabView;
+         m_TabItemWidth        = ItemsSource.Count == 0 ? 0 : (float)Width / ItemsSource.Count;
+         m_TabIndicatorX       = m_TabItemWidth * CurrentIndex;
+      }
 
       OnPropertyChanged();
    }
