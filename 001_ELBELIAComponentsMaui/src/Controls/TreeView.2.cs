@@ -1483,7 +1483,7 @@ public sealed partial class TreeView<T> : ContentView, IDisposable, ITreeViewCor
         {
             if (TryFindVisibleIndex(entry.Key, out var index))
             {
-                entry.Value.Update(m_VisibleItems[index], m_ScrollView.Width);
+                entry.Value.Update(m_VisibleItems[index], GetContentWidth(m_ScrollView.Width));
             }
         }
     }
