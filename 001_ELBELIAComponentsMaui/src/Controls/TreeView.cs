@@ -255,6 +255,7 @@ namespace ELBELIA.Components.Maui.Controls
 		private ITreeViewCore? m_Core;
 		private Type? m_DataType;
 		private bool m_IsDisposed;
+		private bool m_IsCoreSupplied;
 
 		public object? ItemsSource
 		{
@@ -428,6 +429,7 @@ namespace ELBELIA.Components.Maui.Controls
 			}
 
 			ReplaceCore(treeView, typeof(T));
+			m_IsCoreSupplied = true;
 			ApplyConfiguration();
 		}
 
@@ -471,7 +473,14 @@ namespace ELBELIA.Components.Maui.Controls
 
 			if (ItemsSource == null)
 			{
-				ClearCore();
+				if (m_IsCoreSupplied)
+				{
+					ApplyConfiguration();
+				}
+				else
+				{
+					ClearCore();
+				}
 				return;
 			}
 
@@ -564,6 +573,7 @@ namespace ELBELIA.Components.Maui.Controls
 			m_Core.Dispose();
 			m_Core = null;
 			m_DataType = null;
+			m_IsCoreSupplied = false;
 			Content = null;
 		}
 
