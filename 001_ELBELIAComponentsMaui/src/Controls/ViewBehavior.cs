@@ -650,6 +650,7 @@ public class ViewBehavior : Behavior<View>
             {
                 HMDebug.Verify( bindable is ViewBehavior );
                 var behavior = (ViewBehavior)bindable;
+                behavior.ReleaseHostedContent();
                 behavior.RefreshContent( behavior.Content, behavior.Content );
             });
 
