@@ -37,7 +37,8 @@ namespace ELBELIA.Components.Maui.Extensions
                         width = (float)v;
                     },
                     self.Width,
-                    toSize.Width
+                    toSize.Width,
+                    easing
                 )
             );
             animation.Add(0, 1,
@@ -47,7 +48,8 @@ namespace ELBELIA.Components.Maui.Extensions
                         height = (float)v;
                     },
                     self.Height,
-                    toSize.Height
+                    toSize.Height,
+                    easing
                 )
             );
             animation.Add(0, 1,
