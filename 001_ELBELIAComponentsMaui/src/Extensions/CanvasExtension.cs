@@ -51,11 +51,12 @@ public static class CanvasExtension
 
     internal static Size GetStringSize(string text, string fontFamily, int fontWeight, float fontSize)
     {
-        SKPaint paint = new SKPaint();
+        using SKPaint paint = new SKPaint();
         paint.IsAntialias = true;
         paint.FilterQuality = SKFilterQuality.High;
         paint.TextSize = fontSize;
-        paint.Typeface = SKTypeface.FromFamilyName(fontFamily, (SKFontStyleWeight)fontWeight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
+        using SKTypeface typeface = SKTypeface.FromFamilyName(fontFamily, (SKFontStyleWeight)fontWeight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
+        paint.Typeface = typeface;
         SKRect rect = new SKRect();
         paint.MeasureText(text, ref rect);
         return new Size((float)rect.Width, rect.Height);
@@ -104,7 +105,7 @@ public static class CanvasExtension
                     else
                     {
                         nextBeginIndex = i;
-                        nextLastSapceIndex = i + 1;
+                        nextLastSapceIndex = i;
                     }
 
                     list.Add(text.Substring(begin_index, nextBeginIndex - begin_index));
@@ -160,7 +161,7 @@ public static class CanvasExtension
                     if (len < 3)
                     {
                         string line = list[list.Count - 1];
-                        line = line.PadRight(line.Length + (int)len, '.');
+                        line = new string('.', (int)len);
                         list[list.Count - 1] = line;
                     }
                     else
@@ -281,7 +282,7 @@ public static class CanvasExtension
                 len = paint.BreakText(list[list.Count - 1], width);
                 if (list[list.Count - 1].Length + 3 > len)
                 {
-                    list[list.Count - 1] = list[list.Count - 1].Substring(0, (int)len - 3);
+                    list[list.Count - 1] = list[list.Count - 1].Substring(0, System.Math.Max((int)len - 3, 0));
                 }
                 list[list.Count - 1] += "...";
             }
