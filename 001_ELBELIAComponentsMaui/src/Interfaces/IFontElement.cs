@@ -22,7 +22,7 @@ namespace ELBELIA.Components.Maui.Interfaces {
             });
 
         static Microsoft.Maui.Graphics.Font FontAttributesConverter(FontAttributes font) {
-            return ( font == FontAttributes.Bold ) ? Microsoft.Maui.Graphics.Font.DefaultBold : Microsoft.Maui.Graphics.Font.Default;
+            return ( ( font & FontAttributes.Bold ) == FontAttributes.Bold ) ? Microsoft.Maui.Graphics.Font.DefaultBold : Microsoft.Maui.Graphics.Font.Default;
         }
         
         float FontSize { get; set; }
