@@ -98,6 +98,7 @@ namespace QuantumApp.Macro
             // refresh the selected macro view only when data has changed while keeping the same selection
             if (ShouldRefreshSelectedMacroView(selectedMacroSnapshot))
             {
+                m_pPreviousSelectedMacroData = selectedMacroSnapshot;
                 RefreshSelectedMacroViewAction?.Invoke(SelectedMacroName);
             }
         }
@@ -683,10 +684,10 @@ namespace QuantumApp.Macro
             // overwritten.
             MACRO_ITEM modifiedMacro = MergeMacroContent(MacrosData[targetIndex], item);
             MacrosData[targetIndex] = modifiedMacro;
-            // The snapshot is taken from the incoming item so that when the device echoes this
+            // The snapshot is taken from the stored merged item so that when the device echoes this
             // save back through SetMacrosData, ShouldRefreshSelectedMacroView can compare against
             // it and skip a redundant refresh of the open editor.
-            m_pPreviousSelectedMacroData = item.Clone();
+            m_pPreviousSelectedMacroData = modifiedMacro.Clone();
             UpdateMacroItem(modifiedMacro, MacroOperateType.MODIFY);
             OnMacroConfigured(modifiedMacro);
             MacroItemOperateAction?.Invoke(new MACRO_ITEM_OPERATE { Type = MacroOperateType.MODIFY, Item = modifiedMacro.Clone() });
