@@ -26,7 +26,7 @@ namespace ObdeTix.Maui
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(string), typeof(ObdeTixView),string.Empty,BindingMode.TwoWay,propertyChanged:OnSourcePropertyChanged);
         public static readonly BindableProperty RepeatCountProperty = BindableProperty.Create(nameof(RepeatCount), typeof(int), typeof(ObdeTixView),null,BindingMode.TwoWay,propertyChanged:OnRepeatCountPropertyChanged);
-        public static readonly BindableProperty IsAnimationEnabledProperty = BindableProperty.Create(nameof(IsAnimationEnabled), typeof(bool), typeof(ObdeTixView),null,BindingMode.TwoWay,propertyChanged:OnIsAnimationEnabledPropertyChanged);
+        public static readonly BindableProperty IsAnimationEnabledProperty = BindableProperty.Create(nameof(IsAnimationEnabled), typeof(bool), typeof(ObdeTixView),true,BindingMode.TwoWay,propertyChanged:OnIsAnimationEnabledPropertyChanged);
         public static readonly BindableProperty IsCPURenderEnabledProperty = BindableProperty.Create(nameof(IsCPURenderEnabled), typeof(bool), typeof(ObdeTixView),false,BindingMode.TwoWay,propertyChanged:OnIsCPURenderEnabledPropertyChanged);
         public string Source { get => (string)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public int RepeatCount { get => (int)GetValue(RepeatCountProperty); set => SetValue(RepeatCountProperty, value); }
