@@ -439,12 +439,23 @@ namespace CrossControl
             {
                 // Macro assignments are reported under BS_PRESS and every other assignment under
                 // BS_SHORT_PRESS. Both are stored in the same BS_PRESS profile entry.
+                CLASSIC_ITEM_CONFIG emptyValue = new CLASSIC_ITEM_CONFIG()
+                                                 {
+                                                     Enable = (byte)Enabled.DISABLE,
+                                                     Feature = new BS_FEATURE_INFO()
+                                                               {
+                                                                   ProviderType = BSControlProviderType.TYPE_EMPTY,
+                                                                   FeatureID    = BSControlFeature.NONE,
+                                                               },
+                                                 };
                 if(value.Feature.ProviderType == BSControlProviderType.TYPE_MACRO)
                 {
+                    m_pListener.OnClassicItemChanged(new(BSConrolType.BS_SHORT_PRESS, emptyValue));
                     m_pListener.OnClassicItemChanged(new(BSConrolType.BS_PRESS, value));
                 }
                 else
                 {
+                    m_pListener.OnClassicItemChanged(new(BSConrolType.BS_PRESS, emptyValue));
                     m_pListener.OnClassicItemChanged(new(BSConrolType.BS_SHORT_PRESS, value));
                 }
 
@@ -1584,7 +1595,7 @@ namespace CrossControl
                             --m_OwnerCount;
                             if (0 == m_OwnerCount)
                             {
-                                UnregisterMessageNotify(listener);
+                                UnregisterMessageNotify(m_pOverlayListener ?? listener);
                                 m_pOverlayListener = null;
                             }
                         }
