@@ -206,7 +206,7 @@ namespace QEACCOUNT
             {
                 if (cloudRes.bSuccess)
                 {
-                    if (string.IsNullOrWhiteSpace(res.AccessToken) &&
+                    if (string.IsNullOrWhiteSpace(res.AccessToken) ||
                         string.IsNullOrWhiteSpace(res.RefreshToken)
                         )
                     {
