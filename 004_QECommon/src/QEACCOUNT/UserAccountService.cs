@@ -313,6 +313,7 @@ public class UserAccountService : IClientConnectionListener,
             tokenInfo.AccessExpires = refreshInfo.ExpiresIn;
             tokenInfo.RefreshToken = refreshInfo.RefreshToken;
             tokenInfo.RefreshExpires = refreshInfo.RefreshTokenExpiresIn;
+            tokenInfo.LastRefreshTime = UtilTime.GetLoaclTime();
 
             m_AccountTokenProf.Set(tokenInfo);
         }
@@ -377,39 +378,42 @@ public class UserAccountService : IClientConnectionListener,
     // operate with state
     private bool BeginAccountOperate(AccountStatus eStatus)
     {
-        ACCOUNT_STATE_INFO curStateInfo = m_AccountStateInfoProp.Get();
-        Log.Info($"begin account operate, curStatus:{curStateInfo.eStatus} status:{eStatus}, account:{curStateInfo.Account}");
-
-        QE.Verify(eStatus != AccountStatus.IDLE, $"eStatus == AccountStatus.Idle, in status={eStatus}");
-
-        bool ret;
-        if (curStateInfo.eStatus != AccountStatus.IDLE && curStateInfo.eStatus != AccountStatus.LOGGING_OUT)
+        lock (this)
         {
-            curStateInfo.ePreStatus = eStatus;
-            curStateInfo.ePreStatusError = AccountError.ACCOUNT_OPERATE_ERROR;
-            curStateInfo.PreStatusMsg = $"begin operate error, curStatus:{curStateInfo.eStatus}, status:{eStatus}";
-            ret = false;
-        }
-        else if (eStatus == AccountStatus.LOGGING && curStateInfo.bLoggedIn)
-        {
-            curStateInfo.ePreStatus = eStatus;
-            curStateInfo.ePreStatusError = AccountError.ACCOUNT_OPERATE_ERROR;
-            curStateInfo.PreStatusMsg = "begin Logging operate error by is already login";
-            ret = false;
-        }
-        else
-        {
-            curStateInfo.eStatus = eStatus;
-            curStateInfo.ePreStatus = AccountStatus.IDLE;
-            curStateInfo.PreStatusMsg = string.Empty;
-            curStateInfo.ePreStatusError = AccountError.NO_ERROR;
-            ret = true;
-        }
+            ACCOUNT_STATE_INFO curStateInfo = m_AccountStateInfoProp.Get();
+            Log.Info($"begin account operate, curStatus:{curStateInfo.eStatus} status:{eStatus}, account:{curStateInfo.Account}");
 
-        UpdateAccountStateInfo(curStateInfo);
+            QE.Verify(eStatus != AccountStatus.IDLE, $"eStatus == AccountStatus.Idle, in status={eStatus}");
 
-        Log.Info($"begin account operate compeleted, status:{eStatus} ret:{ret} PreStatusMsg:{curStateInfo.PreStatusMsg}");
-        return ret;
+            bool ret;
+            if (curStateInfo.eStatus != AccountStatus.IDLE && curStateInfo.eStatus != AccountStatus.LOGGING_OUT)
+            {
+                curStateInfo.ePreStatus = eStatus;
+                curStateInfo.ePreStatusError = AccountError.ACCOUNT_OPERATE_ERROR;
+                curStateInfo.PreStatusMsg = $"begin operate error, curStatus:{curStateInfo.eStatus}, status:{eStatus}";
+                ret = false;
+            }
+            else if (eStatus == AccountStatus.LOGGING && curStateInfo.bLoggedIn)
+            {
+                curStateInfo.ePreStatus = eStatus;
+                curStateInfo.ePreStatusError = AccountError.ACCOUNT_OPERATE_ERROR;
+                curStateInfo.PreStatusMsg = "begin Logging operate error by is already login";
+                ret = false;
+            }
+            else
+            {
+                curStateInfo.eStatus = eStatus;
+                curStateInfo.ePreStatus = AccountStatus.IDLE;
+                curStateInfo.PreStatusMsg = string.Empty;
+                curStateInfo.ePreStatusError = AccountError.NO_ERROR;
+                ret = true;
+            }
+
+            UpdateAccountStateInfo(curStateInfo);
+
+            Log.Info($"begin account operate compeleted, status:{eStatus} ret:{ret} PreStatusMsg:{curStateInfo.PreStatusMsg}");
+            return ret;
+        }
     }
 
     private void EndAccountOperate(CloudAPI.CLOUD_RES cloudRes, ACCOUNT_STATE_INFO? pStateInfo = null)
