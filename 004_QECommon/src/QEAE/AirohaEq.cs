@@ -67,6 +67,11 @@ namespace QEAE
                 IsCheckReconnect = IS_CHECK_RECONNECT,
             };
             m_Handle          = s_Manager.Initialize(m_pInitParam.Value, this);
+            if (m_Handle <= INVALID_HANDLE_ID)
+            {
+                m_Handle     = INVALID_HANDLE_ID;
+                m_pInitParam = null;
+            }
             return m_Handle > INVALID_HANDLE_ID;
         }
 
@@ -149,6 +154,7 @@ namespace QEAE
             {
                 m_bInitReady          = false;
                 m_TwsConnectionStatus = TwsConnectionStatus.AIROHA_TWS_CONNECT_UNKNOWN;
+                m_InitEvent.Reset();
             }
 
             CheckRemoteStatusEx(m_Handle);
@@ -253,8 +259,11 @@ namespace QEAE
                     Log.Info( $"Initialize airoha sdk successed! handleTmp={handleTmp},handle={handle}" );
                     lock (m_AirohaEqList)
                     {
-                        QE.Verify( !m_AirohaEqList.ContainsKey( handle ) );
-                        m_AirohaEqList.Add( handle, airohaEq );
+                        lock (m_LockObject)
+                        {
+                            QE.Verify( !m_AirohaEqList.ContainsKey( handle ) );
+                            m_AirohaEqList.Add( handle, airohaEq );
+                        }
                     }
 
                     return handle;
@@ -266,6 +275,7 @@ namespace QEAE
                 QE.Verify( handle > INVALID_HANDLE_ID );
                 lock (this)
                 {
+                    bool bLast;
                     lock (m_AirohaEqList)
                     {
                         lock (m_LockObject)
@@ -273,13 +283,18 @@ namespace QEAE
                             QE.Verify( m_AirohaEqList.ContainsKey( handle ) );
                             RemoveEqSettings(m_AirohaEqList[handle]);
                             m_AirohaEqList.Remove( handle );
-                            if (m_AirohaEqList.Count == 0)
-                            {
-                                QE.Verify( m_pThread != null );
-                                QE.Verify( m_SdkLog.IsOpened() );
-                                StopWorkThread();
-                                m_SdkLog.Close();
-                            }
+                            bLast = m_AirohaEqList.Count == 0;
+                        }
+                    }
+
+                    if (bLast)
+                    {
+                        QE.Verify( m_pThread != null );
+                        QE.Verify( m_SdkLog.IsOpened() );
+                        StopWorkThread();
+                        lock (m_AirohaEqList)
+                        {
+                            m_SdkLog.Close();
                         }
                     }
                 }
