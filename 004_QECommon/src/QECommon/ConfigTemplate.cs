@@ -88,7 +88,10 @@ namespace QECommon
 
             public _ValueType Get()
             {
-                return m_ConfigInfo;
+                lock ( this )
+                {
+                    return m_ConfigInfo;
+                }
             }
 
             protected virtual void Verify( _ValueType newData )
@@ -104,7 +107,10 @@ namespace QECommon
                     {
                         m_ShareMemory.Read( ref data );
                         Verify( data );
-                        m_ConfigInfo = data;
+                        lock ( this )
+                        {
+                            m_ConfigInfo = data;
+                        }
                     }
                     else
                     {
