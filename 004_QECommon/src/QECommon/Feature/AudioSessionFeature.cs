@@ -199,7 +199,10 @@ namespace QECommon.Feature
             {
                 m_AudioDevice.UnregisterMuteNotification(OnMuteStatusChanged);
             }
-            m_AudioDevice.Close();
+            lock (m_AudioDeviceLock)
+            {
+                m_AudioDevice.Close();
+            }
         }
 
         private void OnMuteStatusChanged(bool data)
