@@ -401,7 +401,7 @@ namespace QECommon.Feature
 
                 var resetData = new List<EQUALIZER_PRESET_DATA>();
                 resetData.AddRange( tempDefaultPreset );
-                resetData.AddRange( presets.Where( p => !p.IsSystem ).Select( p =>
+                resetData.AddRange( presets.Where( p => !p.IsSystem && p.Valid() ).Select( p =>
                 {
                     QEDebug.QE.Verify( presetNameDictionary.TryGetValue( p.Name, out string? pNewName ), "presetNameDictionary.TryGetValue( p.Name, out string?pNewName )" );
                     QEDebug.QE.Verify( pNewName != null, "pNewName != null" );
@@ -483,10 +483,14 @@ namespace QECommon.Feature
                 }
 
                 QEDebug.QE.Verify( datas.Count > 0, "values.Count > 0" );
-                var lastPreset = new STRING( datas.Last().Name );
-                m_CurrentProf.Set( in lastPreset );
-                m_CurrentPresetProp.UpdateBuffer( lastPreset );
-                m_pListener?.OnCurrentPresetChanged?.Invoke( lastPreset );
+                var curName = m_CurrentProf.Get().Name;
+                if ( !datas.Any( d => d.Name == curName ) )
+                {
+                    var lastPreset = new STRING( datas.Last().Name );
+                    m_CurrentProf.Set( in lastPreset );
+                    m_CurrentPresetProp.UpdateBuffer( lastPreset );
+                    m_pListener?.OnCurrentPresetChanged?.Invoke( lastPreset );
+                }
 
                 m_PresetsProf.Set( datas.ToArray() );
                 m_PresetsProp.UpdateBuffer( datas.ToArray() );
@@ -769,7 +773,7 @@ namespace QECommon.Feature
                 for ( int i = datas.Count - 1; i >= 0; i-- )
                 {
                     var item = datas[i];
-                    if ( item.Name == ori.Name && !item.IsSystem )
+                    if ( item.Name == SourceName && !item.IsSystem )
                     {
                         find = true;
                         item.Name = value.DestName;
@@ -784,13 +788,20 @@ namespace QECommon.Feature
                 {
                     m_pListener?.OnRenamePreset?.Invoke( in value );
                     var name = new STRING( value.DestName );
-                    m_CurrentProf.Set( in name );
-                    m_CurrentPresetProp.UpdateBuffer( name );
+                    bool isCurrent = ori.Name == SourceName;
+                    if ( isCurrent )
+                    {
+                        m_CurrentProf.Set( in name );
+                        m_CurrentPresetProp.UpdateBuffer( name );
+                    }
                     m_PresetsProf.Set( datas.ToArray() );
                     m_PresetsProp.UpdateBuffer( datas.ToArray() );
-                    m_pListener?.OnCurrentPresetChanged?.Invoke( name );
+                    if ( isCurrent )
+                    {
+                        m_pListener?.OnCurrentPresetChanged?.Invoke( name );
+                    }
                     m_pListener?.OnPresetsChanged?.Invoke( datas.ToArray() );
-                    if ( m_bEnableCurrentDataChangeListener )
+                    if ( isCurrent && m_bEnableCurrentDataChangeListener )
                     {
                         m_pListener?.OnCurrentPresetDataChanged?.Invoke( GetCurrenPreset() );
                     }
