@@ -132,7 +132,7 @@ namespace QECommon.Feature
                     return null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException && ct.IsCancellationRequested))
             {
                 QEDebug.Log.Warning(
                     "[GameDetection] Failed to download cloud art " + url + ". " + ex.Message);
