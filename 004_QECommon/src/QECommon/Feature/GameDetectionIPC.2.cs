@@ -360,6 +360,10 @@ namespace QECommon.Feature
             m_GameInfoListProp.Unsubscribe(m_IPC);
             m_CloudControlConfigProp.Unsubscribe(m_IPC);
 
+            m_HideGameDetectionOverlayUIProp.Unregister(m_IPC);
+            m_HideGameDetectionOverlayUIProp.Unbind();
+            m_ShowGameDetectionOverlayUIProp.Unregister(m_IPC);
+            m_ShowGameDetectionOverlayUIProp.Unbind();
             m_RescanGameInfoListManageProp.Unregister(m_IPC);
             m_RescanGameInfoListManageProp.Unbind();
             m_GameInfoUpdateProp.Unregister(m_IPC);
