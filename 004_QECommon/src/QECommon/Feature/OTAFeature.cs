@@ -320,6 +320,7 @@ internal class OTAFeature : IDisposable
                     break;
                 case Status.DownloadFailed:
                     localConfig.Result = RESULT_DOWNLOAD_FAILED;
+                    localConfig.FailedCount++;
                     break;
                 default:
                     QEDebug.QE.Verify(false, "OTAFeature: only set Ready or DownloadFailed status");
@@ -387,6 +388,10 @@ internal class OTAFeature : IDisposable
                 if(Directory.Exists(localConfig.FullPkgPath))
                 {
                     Directory.Delete(localConfig.FullPkgPath, true);
+                }
+                else if (File.Exists(localConfig.FullPkgPath))
+                {
+                    File.Delete(localConfig.FullPkgPath);
                 }
             }
             else
@@ -495,7 +500,14 @@ internal class OTAFeature : IDisposable
     /// <returns></returns>
     public void CancelAction()
     {
-        m_pCurrentHttpClientCTS?.Cancel();
+        var cts = m_pCurrentHttpClientCTS;
+        try
+        {
+            cts?.Cancel();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
     }
     
     /// <summary>
@@ -600,7 +612,10 @@ internal class OTAFeature : IDisposable
                 QEDebug.QE.Verify(m_DownloadList.Count == 1);
 
                 var (version, downloadedPath, _) = m_DownloadList[0];
-                if(!CopyFileToFolder(downloadedPath, PATCH_INSTALL_PATH))
+                bool bCopied = Directory.Exists(downloadedPath)
+                    ? CopyFolder(downloadedPath, Path.Combine(PATCH_INSTALL_PATH, Path.GetFileName(downloadedPath)))
+                    : CopyFileToFolder(downloadedPath, PATCH_INSTALL_PATH);
+                if(!bCopied)
                 {
                     QEDebug.Log.Error($"Copy folder failed: {downloadedPath} to {PATCH_INSTALL_PATH}");
                     bRet = false;
@@ -933,6 +948,10 @@ internal class OTAFeature : IDisposable
             }
 
             localConfig.IsFullMode = m_bFullMode;
+            if (localConfig.TargetVersion != targetVersion)
+            {
+                localConfig.FailedCount = 0;
+            }
             localConfig.TargetVersion = targetVersion;
             localConfig.ReleaseNotes = releaseNotes;
             string newJsonString = JsonSerializer.Serialize(localConfig, options);
@@ -978,7 +997,7 @@ internal class OTAFeature : IDisposable
             if (m_ServerConfigInfo.OTAConfig.Delta != null)
             {
                 //if user version >= minVersion supported, we use delta mode
-                if (m_ServerConfigInfo.OTAConfig.Delta.MinVersionRequired != null &&
+                if (!string.IsNullOrEmpty(m_ServerConfigInfo.OTAConfig.Delta.MinVersionRequired) &&
                     CompareVersion(localConfigInfo.Version, m_ServerConfigInfo.OTAConfig.Delta.MinVersionRequired) >=
                     0)
                 {
@@ -1025,8 +1044,7 @@ internal class OTAFeature : IDisposable
             {
                 m_WhatsNewList[i] = (m_WhatsNewList[i].version, m_WhatsNewList[i].dateFromServer  ,whatsNewForDownload[i].Item2);
             }
-            WriteReleaseNotesAndTargetVersion();
-            return true;
+            return WriteReleaseNotesAndTargetVersion();
         }
         catch (Exception ex)
         {
@@ -1056,7 +1074,7 @@ internal class OTAFeature : IDisposable
             if (m_ServerConfigInfo.OTAConfig.Delta != null)
             {
                 //if user version >= minVersion supported, we use delta mode
-                if (m_ServerConfigInfo.OTAConfig.Delta.MinVersionRequired != null &&
+                if (!string.IsNullOrEmpty(m_ServerConfigInfo.OTAConfig.Delta.MinVersionRequired) &&
                     CompareVersion(localConfigInfo.Version, m_ServerConfigInfo.OTAConfig.Delta.MinVersionRequired) >=
                     0)
                 {
@@ -1165,7 +1183,7 @@ internal class OTAFeature : IDisposable
         totalBytes = GetTotalBytes(downloadList);
         totalDownloadedBytes = 0;
 
-        if (totalBytes == 0)
+        if (totalBytes < 0)
         {
             QEDebug.Log.Error("OTAFeature: GetTotalBytes failed");
             return false;
@@ -1185,7 +1203,7 @@ internal class OTAFeature : IDisposable
             string? downloadedFilePath = DownloadFile(httpClient, downloadPath, sha, downloadDir, $"delta_{i}.zip", cancellationToken, (bytes) => 
             {
                 totalDownloadedBytes += bytes;
-                pAction?.Invoke(Math.Round(totalDownloadedBytes / (double)totalBytes * 100));
+                pAction?.Invoke(totalBytes > 0 ? Math.Round(totalDownloadedBytes / (double)totalBytes * 100) : 0);
             });
             
             // If download failed, stop and report failure
@@ -1232,7 +1250,7 @@ internal class OTAFeature : IDisposable
                 catch (Exception ex)
                 {
                     QEDebug.Log.Error("OTAFeature: Get url size exception " + ex.Message);
-                    return 0;
+                    return -1;
                 }
 
             }
@@ -1347,7 +1365,10 @@ internal class OTAFeature : IDisposable
             {
                 // 构建子目录对应的目标路径
                 string destSubDir = Path.Combine(destDir, Path.GetFileName(subDir));
-                CopyFolder(subDir, destSubDir, overwrite);  // 递归调用
+                if (!CopyFolder(subDir, destSubDir, overwrite))  // 递归调用
+                {
+                    return false;
+                }
             }
             return true;
         }
