@@ -240,6 +240,7 @@ namespace QECommon.Feature
                             Action = curInfos[i].Action,
                             Time = UtilTime.GetLoaclTime()
                         };
+                        m_ActionInfoProf.Set(curInfos.ToArray());
                         return;
                     }
                 }
@@ -345,7 +346,7 @@ namespace QECommon.Feature
                         int safeBase = maxBytes - overhead;
 
                         current = TruncateToMaxBytes(current, safeBase, in encoding);
-                        candidate = $"{current}{suffix}";
+                        candidate = $"{current}_{suffix}";
                     }
 
                 } while (existNames.Contains(candidate));
@@ -373,19 +374,20 @@ namespace QECommon.Feature
 
                 var encoder = encoding.GetEncoder();
 
-                foreach (char c in str)
+                while (charIndex < str.Length)
                 {
+                    int len = char.IsSurrogatePair(str, charIndex) ? 2 : 1;
                     int charBytes = encoder.GetByteCount(
-                        new[] { c },
+                        str.ToCharArray(charIndex, len),
                         0,
-                        1,
+                        len,
                         flush: true);
 
                     if (byteCount + charBytes > maxBytes)
                         break;
 
                     byteCount += charBytes;
-                    charIndex++;
+                    charIndex += len;
                 }
 
                 return str.Substring(0, charIndex);
