@@ -313,7 +313,7 @@ namespace QECommon.Feature
 
                 List<PROFILE_PRESET_DATA> profileValues = new ();
                 profileValues.AddRange(defaultPresets.Where(p => p.IsSystem));
-                profileValues.AddRange(presets.Where(p => !p.IsSystem));
+                profileValues.AddRange(presets.Where(p => !p.IsSystem && p.Valid()));
                 resetPresets = profileValues.ToArray();
                 return true;
             }
@@ -613,7 +613,7 @@ namespace QECommon.Feature
                             int firstIndex = values.FindIndex(item => item.Name == name);
                             QEDebug.QE.Verify(firstIndex != -1, "", "");
                             var data = values[firstIndex];
-                            if (data.DataEquals(value))
+                            if (firstIndex != i && data.DataEquals(value))
                             {
                                 bool bSystem = values[firstIndex].IsSystem;
 
@@ -792,7 +792,7 @@ namespace QECommon.Feature
                         // Remove custom preset, covered by other preset
                         if (!item.IsSystem && (item.IsModify || (bSystem && value.Type == PresetResetType.FACTORY)))
                         {
-                            values.Remove(item);
+                            values.RemoveAt(i--);
                             if (bSystem)
                             {
                                 if(!RemoveLocalAddActionProfile(item.Id))
@@ -911,7 +911,10 @@ namespace QECommon.Feature
                         p.NameTimestamp = loaclTime;
                         p.LastTimestamp = loaclTime;
                         values[i] = p;
-                        OnProfileDataChanged(!backupData.DataEquals(p));
+                        if (value.SourceName == m_CurrentProf.Get().Name)
+                        {
+                            OnProfileDataChanged(!backupData.DataEquals(p));
+                        }
 
                         var info = new PROFILE_ACTION_ITEM_INFO()
                         {
@@ -1074,10 +1077,12 @@ namespace QECommon.Feature
                     PROFILE_ACTION_ITEM_INFO info = values[i];
                     foreach (var item in items)
                     {
-                        if (id == item.ID && id == item.ID)
+                        if (id == info.ID && id == item.ID)
                         {
                             info.Name = item.Name;
                             info.Time = item.Time;
+                            values[i] = info;
+                            m_ActionInfoProf.Set(values.ToArray());
                             return;
                         }
                     }
