@@ -150,7 +150,7 @@ namespace QECommon.Feature
                 if( exDataList.TryGetValue( currentName, out _ExData data ) )
                     exDataList[value.Data.Name] = data;
                 else
-                    exDataList.Add( value.Data.Name, data );
+                    exDataList[value.Data.Name] = GetExData( currentName );
 
                 m_ExDataProf.Set( in exDataList );
                 base.OnCopyPreset( in value );
