@@ -309,13 +309,13 @@ namespace QECommon.Feature
                         string dest = Path.Combine(UPDATER_PATH, QUANTUM_UPDATER);
                         if (File.Exists(file))
                         {
-                            File.Copy(file, dest);
+                            File.Copy(file, dest, true);
                         }
                         else
                         {
                             file = Path.Combine(UtilPath.GetCurrentProcessFolder(), "QuantumUpdater", QUANTUM_UPDATER);
                             QEDebug.QE.Verify(File.Exists(file));
-                            File.Copy(file, dest);
+                            File.Copy(file, dest, true);
                         }
 
                         // Copy QuantumUpdaterApp
@@ -323,13 +323,13 @@ namespace QECommon.Feature
                         dest = Path.Combine(UPDATER_PATH, QUANTUM_UPDATER_APP);
                         if (File.Exists(file))
                         {
-                            File.Copy(file, dest);
+                            File.Copy(file, dest, true);
                         }
                         else
                         {
                             file = Path.Combine(UtilPath.GetCurrentProcessFolder(), "QuantumUpdater", QUANTUM_UPDATER_APP);
                             QEDebug.QE.Verify(File.Exists(file));
-                            File.Copy(file, dest);
+                            File.Copy(file, dest, true);
                         }
                     }
                     else
@@ -338,12 +338,12 @@ namespace QECommon.Feature
                         string file = Path.Combine(UtilPath.GetCurrentProcessFolder(), "QuantumUpdater", QUANTUM_UPDATER);
                         string dest = Path.Combine(UPDATER_PATH, QUANTUM_UPDATER);
                         QEDebug.QE.Verify(File.Exists(file));
-                        File.Copy(file, dest);
+                        File.Copy(file, dest, true);
 
                         file = Path.Combine(UtilPath.GetCurrentProcessFolder(), "QuantumUpdater", QUANTUM_UPDATER_APP);
                         dest = Path.Combine(UPDATER_PATH, QUANTUM_UPDATER_APP);
                         QEDebug.QE.Verify(File.Exists(file));
-                        File.Copy(file, dest);
+                        File.Copy(file, dest, true);
                     }
 
                     return true;
@@ -534,6 +534,7 @@ namespace QECommon.Feature
                     QEDebug.QE.Verify( m_pInstallProcess != null );
                     m_pInstallProcess.EnableRaisingEvents = false;
                     m_pInstallProcess.Exited -= OnInstallProcessExited;
+                    m_pInstallProcess.Dispose();
                     m_pInstallProcess = null;   
                 }
             }
@@ -605,7 +606,16 @@ namespace QECommon.Feature
                     pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
                     pProcess.StartInfo.Arguments = $"\"{mergedPath}\" \"{localMainfest}\"";
                     pProcess.StartInfo.WorkingDirectory = UPDATER_PATH;
-                    pProcess.Start();
+                    try
+                    {
+                        pProcess.Start();
+                    }
+                    catch (Exception exception)
+                    {
+                        QEDebug.Log.Error("Start SOTA updater failed. " + exception.ToString());
+                        pProcess.Dispose();
+                        pProcess = null;
+                    }
 
                     m_pInstallProcess = pProcess;
                 }
@@ -934,6 +944,8 @@ namespace QECommon.Feature
             try
             {
                 Process[] processes = Process.GetProcessesByName(processName);
+                for (int i = 1; i < processes.Length; i++)
+                    processes[i].Dispose();
                 return processes.Length > 0 ? processes[0] : null;
             }
             catch
