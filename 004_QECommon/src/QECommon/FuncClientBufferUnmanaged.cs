@@ -139,8 +139,9 @@ namespace QECommon
         QEDebug.QE.Verify(m_pListener != null);
         QEDebug.QE.Verify(System.Runtime.InteropServices.Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
 
-        lock(this) m_Value = GetData( msgBuf );
-        m_pListener.OnChanged( in m_Value );
+        _ValueType value = GetData( msgBuf );
+        lock(this) m_Value = value;
+        m_pListener.OnChanged( in value );
       }
 
       private readonly ushort m_SetMsgID;
