@@ -535,7 +535,7 @@ namespace QECommon.GameCentricLighting
                 }
 
                 productInfoList.Add( productInfo );
-                m_ProductInfoCache[productID] = productInfo;
+                m_ProductInfoCache.TryAdd( productID, productInfo );
                 m_ConnectedDeviceListProf.Set( productInfoList.ToArray() );
             }
 
@@ -637,8 +637,15 @@ namespace QECommon.GameCentricLighting
             {
                 m_MessageOwner.AsyncExecute( () => // Begin Caches Accessor
                 {
-                    RemoveConnectedDevice( productInfo, false );
-                    NotifyNotConnectedDeviceReceived( productInfo );
+                    var connected = m_ProductInfoCache.ContainsKey( productInfo.ID );
+                    if( connected )
+                    {
+                        RemoveConnectedDevice( productInfo, false );
+                    }
+                    if( !connected || ( productInfo.Status != DeviceStatus.ONLINE && productInfo.Status != DeviceStatus.READY ) )
+                    {
+                        NotifyNotConnectedDeviceReceived( productInfo );
+                    }
                 } ); // End Caches Accessor
             }
 
