@@ -371,7 +371,10 @@ namespace QECommon
         /// <param name="action">The LOG printing action you need to perform</param>
         public void OutputLog(ushort commandID, Action action)
         {
-            m_LogIntervalProcessor.OutputLog(commandID, action);
+            lock (this)
+            {
+                m_LogIntervalProcessor.OutputLog(commandID, action);
+            }
         }
 
         private static void OnAsyncInputReportProc(IntPtr context, uint dataLength, nint data)
@@ -593,7 +596,7 @@ namespace QECommon
             // Check Identifier
             if (header.Identifier != IDENTIFIER)
             {
-                Log.Warning($"[HIDV2] [Input  ] unexpected identifier id 0x{header.BaseHeader.MsgID:X2}.");
+                Log.Warning($"[HIDV2] [Input  ] unexpected identifier id 0x{header.Identifier:X2}.");
 
                 return false;
             }
