@@ -281,17 +281,28 @@ namespace QECommon
 
         public void StartWaitCommandResponse(Action onResponse)
         {
-            this.m_WaitCommandResponse.Add(onResponse);
+            lock (m_WaitCommandResponse)
+            {
+                this.m_WaitCommandResponse.Add(onResponse);
+            }
         }
 
         private void ParsePayload(int commandID, IntPtr payload, int payloadLength, ushort Identifier = 0)
         {
             QEDebug.QE.Verify(payloadLength >= 0);
 
-            if (this.SET_RESPONES_COMMAND_ID == commandID && m_WaitCommandResponse.Count != 0)
+            if (this.SET_RESPONES_COMMAND_ID == commandID)
             {
-                this.m_WaitCommandResponse[0].Invoke();
-                this.m_WaitCommandResponse.RemoveAt(0);
+                Action? onResponse = null;
+                lock (m_WaitCommandResponse)
+                {
+                    if (m_WaitCommandResponse.Count != 0)
+                    {
+                        onResponse = this.m_WaitCommandResponse[0];
+                        this.m_WaitCommandResponse.RemoveAt(0);
+                    }
+                }
+                onResponse?.Invoke();
             }
 
             if (m_HIDMessageList.TryGetValue(commandID, out var m))
@@ -719,6 +730,7 @@ namespace QECommon
             {
                 QEDebug.Log.Error(" Create msg list exception: " + ex.Message + " ");
                 DestoryMsgList(messageList);
+                messageList.Clear();
             }
             return messageList;
         }
