@@ -190,7 +190,7 @@ namespace QECommon
                     {
                         QE.Verify(length + OTA_DATA_HEADER_LENGTH < UInt16.MaxValue);
 
-                        UpdatePayload(span, (ushort)length, offset);
+                        UpdatePayload(span.Slice(0, length), (ushort)length, offset);
 
                         data = m_Msg;
                         dataLength = (ushort)(length + OTA_DATA_HEADER_LENGTH);
