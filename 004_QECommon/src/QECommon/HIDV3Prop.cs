@@ -302,8 +302,16 @@ namespace QECommon
             QE.Verify(pValue != null);
             QE.Verify(Data != null);
 
-            nint pointer = Marshal.UnsafeAddrOfPinnedArrayElement(Data, 0);
-            pValue = pValue.UnmarshalValue(ref pointer);
+            GCHandle handle = GCHandle.Alloc(Data, GCHandleType.Pinned);
+            try
+            {
+                nint pointer = Marshal.UnsafeAddrOfPinnedArrayElement(Data, 0);
+                pValue = pValue.UnmarshalValue(ref pointer);
+            }
+            finally
+            {
+                handle.Free();
+            }
             return pValue;
         }
 
