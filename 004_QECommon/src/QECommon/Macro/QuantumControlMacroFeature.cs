@@ -28,6 +28,7 @@ namespace QECommon.Macro
                 {
                     QEDebug.Log.Error("IPC service start failed. path=" + IPC_PATH);
                     m_pIPCService = null;
+                    m_ItemOperateProp.Unregister();
                     return (false);
                 }
 
