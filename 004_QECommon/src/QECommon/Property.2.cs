@@ -261,7 +261,7 @@ public class FuncClientListenedManaged<_ValueType , _Property> : ManagedProperty
         {
             Verify( msgBuf != nint.Zero );
             Verify( m_pListener != null );
-            Verify( Marshal.ReadInt16( msgBuf ) == m_NotifyMsgID );
+            Verify( ( ushort ) Marshal.ReadInt16( msgBuf ) == m_NotifyMsgID );
             var value = GetData(msgBuf);
             m_pListener.OnChanged( in value );
         }
@@ -413,7 +413,7 @@ public class FuncClientListenedUnmanaged<_ValueType , _Property> : UnmanagedProp
         {
             Verify( msgBuf != nint.Zero );
             Verify( m_pListener != null );
-            Verify( Marshal.ReadInt16( msgBuf ) == m_NotifyMsgID );
+            Verify( ( ushort ) Marshal.ReadInt16( msgBuf ) == m_NotifyMsgID );
 
             var value = GetData(msgBuf);
             m_pListener.OnChanged( in value );
