@@ -120,11 +120,12 @@ namespace QECommon    // QuantumCommon
                 QE.Verify(client != null);
                 QE.Verify(msgBuf != IntPtr.Zero);
 
-                QE.Verify(m_pGetter != null);
+                GetResp<_ValueType>? pGetter = m_pGetter;
+                QE.Verify(pGetter != null);
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_GetMsgID); // check msg id
 
                 // read resp data
-                _ValueType resp = m_pGetter();
+                _ValueType resp = pGetter();
 
                 // Reply
                 ReplyData(client, m_GetRespMsgID, in resp);
@@ -217,10 +218,11 @@ namespace QECommon    // QuantumCommon
                 QE.Verify(client != null);
                 QE.Verify(msgBuf != IntPtr.Zero);
 
-                QE.Verify(m_pExecutor != null);
+                ExecuteResp? pExecutor = m_pExecutor;
+                QE.Verify(pExecutor != null);
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_SetMsgID); // check msg id
 
-                m_pExecutor.Invoke();
+                pExecutor.Invoke();
             }
         }
     }
@@ -493,10 +495,11 @@ namespace QECommon    // QuantumCommon
             {
                 QE.Verify(msgBuf != IntPtr.Zero);
 
-                QE.Verify(m_pExecutor != null);
+                ExecuteResp? pExecutor = m_pExecutor;
+                QE.Verify(pExecutor != null);
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_CommandMsgID); // check msg id
 
-                m_pExecutor();
+                pExecutor();
             }
         }
 
