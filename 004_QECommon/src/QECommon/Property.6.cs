@@ -439,13 +439,16 @@ namespace QECommon
             public void OnMessage(nint msgBuf)
             {
                 QE.Verify(msgBuf != 0);
-                QE.Verify(m_pListener != null);
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                IPropListened<_Property, _ValueType>? listener = m_pListener;
+                QE.Verify(listener != null);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                _ValueType value;
                 lock (this)
                 {
                     m_Value = GetData(msgBuf);
+                    value = m_Value;
                 }
-                m_pListener.OnChanged(m_Value);
+                listener.OnChanged(value);
             }
         }
 
