@@ -169,7 +169,7 @@ public class FuncHIDV1OutputManaged<_ValueType, _Property> where _ValueType: str
             {
                 QEDebug.Log.Info($"Handle={m_pHIDDevice.GetHandle()} [HIDV1] [Output ] 0x{StringConvert.IntptrToHexString(msg.Msg, (int)msg.GetLength())}");
             });
-            if (!m_pHIDDevice.WriteOutputReport((uint)Marshal.SizeOf(msg), msg.Msg))
+            if (!m_pHIDDevice.WriteOutputReport((uint)msg.GetLength(), msg.Msg))
             {
                 QEDebug.Log.Warning($"Handle={m_pHIDDevice.GetHandle()} [HIDV1] [Output ] 0x{m_PropID:X} failed.");
                 if (m_pResultCapture != null)
@@ -396,10 +396,11 @@ public class FuncHIDV1CommandInput<_Property>
         #region IHIDMessage Interface
         public void OnMessage(uint dataLength, IntPtr msgBuf)
         {
-            QE.Verify(m_pExecutor != null);
+            var executor = m_pExecutor;
+            QE.Verify(executor != null);
             QE.Verify(msgBuf != IntPtr.Zero);
 
-            m_pExecutor.Invoke();
+            executor!.Invoke();
         }
         #endregion IHIDMessage Interface
 
