@@ -221,7 +221,7 @@ namespace QECommon
                 {
                     var msg=new HID_COMMAND_MSG(m_CommandID, m_HIDLength);
 
-                    Log.Info($"Handle={m_pHIDDevice.GetHandle()} [HIDV1] [Command] 0x{StructToHexString(msg)}");
+                    Log.Info($"Handle={m_pHIDDevice.GetHandle()} [HIDV1] [Command] 0x{IntptrToHexString(msg.Msg, (int)msg.GetLength())}");
                     if(m_pHIDDevice.SendFeatureReport(msg.GetLength(), msg.Msg)==false)
                     {
                         Log.Warning($"Handle={m_pHIDDevice.GetHandle()} [HIDV1] [Command] 0x{m_CommandID:X} failed.");
