@@ -27,9 +27,10 @@ namespace QECommon
         {
             lock (this)
             {
-                for (int i = 0; i < m_Handlers.Count; ++i)
+                Action<T>[] handlers = m_Handlers.ToArray();
+                for (int i = 0; i < handlers.Length; ++i)
                 {
-                    m_Handlers[i].Invoke(arg);
+                    handlers[i].Invoke(arg);
                 }
             }
         }
@@ -89,9 +90,10 @@ namespace QECommon
         {
             lock (this)
             {
-                for (int i = 0; i < m_Handlers.Count; ++i)
+                Action[] handlers = m_Handlers.ToArray();
+                for (int i = 0; i < handlers.Length; ++i)
                 {
-                    m_Handlers[i].Invoke();
+                    handlers[i].Invoke();
                 }
             }
         }
