@@ -143,7 +143,7 @@ namespace QECommon {
 
         public static int GetHashCode(T[] list) {
             HashCode hash = default(HashCode);
-            foreach (T item in list) {
+            foreach (T item in list ?? Array.Empty<T>()) {
                 hash.Add(item);
             }
             return hash.ToHashCode();
