@@ -165,6 +165,7 @@ namespace QECommon {
             QE.Verify(m_pCancellationTokenSource == null);
             m_pCancellationTokenSource = new CancellationTokenSource();
             m_RefreshRemoteConfigTimer.Interval = REFRESH_REMOTECONFIG_INTERVAL;
+            m_RefreshRemoteConfigTimer.Elapsed -= RefreshRemoteConfigTimeout;
             m_RefreshRemoteConfigTimer.Elapsed += RefreshRemoteConfigTimeout;
             m_RefreshRemoteConfigTimer.Start();
         }
