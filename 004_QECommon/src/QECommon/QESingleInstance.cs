@@ -97,6 +97,7 @@ namespace QECommon {
                 if (m_pFileSystemWatcher != null) {
                     m_pFileSystemWatcher.EnableRaisingEvents = false;
                     m_pFileSystemWatcher.Changed -= OnFileChanged;
+                    m_pFileSystemWatcher.Dispose();
                     m_pFileSystemWatcher = null;
                 }
                 return false;
@@ -108,6 +109,7 @@ namespace QECommon {
             if (m_pFileSystemWatcher != null) {
                 m_pFileSystemWatcher.EnableRaisingEvents = false;
                 m_pFileSystemWatcher.Changed -= OnFileChanged;
+                m_pFileSystemWatcher.Dispose();
                 m_pFileSystemWatcher = null;
             }
         }
@@ -122,7 +124,7 @@ namespace QECommon {
                     return;
                 }
                 byte[] data = new byte[(int)header.Size];
-                m_pShareFileStream.Read(data, 0, data.Length);
+                m_pShareFileStream.ReadAtLeast(data, data.Length, true);
                 m_pShareFileStream.Flush();
                 Trace.Assert(m_pMonitor != null);
                 m_pMonitor.Invoke(data);
