@@ -124,8 +124,9 @@ namespace QECommon
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
                 QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
-                lock (this) { m_ValueList = GetListData(msgBuf); }
-                m_pListener.OnChanged(m_ValueList);
+                _ValueType[] valueList = GetListData(msgBuf);
+                lock (this) { m_ValueList = valueList; }
+                m_pListener.OnChanged(valueList);
             }
         }
 
@@ -400,8 +401,9 @@ namespace QECommon
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
                 QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
-                lock (this) { m_Value = GetData(msgBuf); }
-                m_pListener.OnChanged(in m_Value);
+                _ValueType value = GetData(msgBuf);
+                lock (this) { m_Value = value; }
+                m_pListener.OnChanged(in value);
             }
         }
 
