@@ -39,7 +39,7 @@ namespace QECommon
 
         public readonly UNMANAGED_COMMAND_ACK<T> UnmarshalValue( ref nint p )
         {
-    UNMANAGED_COMMAND_ACK<T> value = new UNMANAGED_COMMAND_ACK<T>();
+    UNMANAGED_COMMAND_ACK<T> value = new UNMANAGED_COMMAND_ACK<T>( default, 0, null );
     
             value.CommandInfo = Marshal.PtrToStructure<T>(p);
             p += Marshal.SizeOf<T>();
