@@ -113,7 +113,7 @@ namespace QEDebug
                 default: QE.Verify(false); break;
             }
 
-            System.Diagnostics.Trace.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}]{level}[{s_ModuleName}][{Path.GetFileName(fileName)}:{line}] {log}");
+            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}]{level}[{s_ModuleName}][{Path.GetFileName(fileName)}:{line}] {log}");
             Console.ResetColor();
         }
 
