@@ -372,7 +372,7 @@ namespace QEIPC
         public int CompareTo( Target? pOther )
         {
             QE.Verify( pOther != null );
-            return pOther.GetClientID().CompareTo( GetClientID() );
+            return GetClientID().CompareTo( pOther.GetClientID() );
         }
     }
 
