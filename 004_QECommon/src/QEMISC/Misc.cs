@@ -198,8 +198,13 @@ namespace QEMISC
 
             m_GCHandle = GCHandle.Alloc(this);
             m_hListener = QEMISCCreateMonitorListener(CALLBACKS, GCHandle.ToIntPtr(m_GCHandle));
+            if (m_hListener == IntPtr.Zero)
+            {
+                m_GCHandle.Free();
+                return false;
+            }
             m_pMonitorChanged = pNotify;
-            return (m_hListener != IntPtr.Zero);
+            return true;
         }
         public void Destroy()
         {
