@@ -22,6 +22,12 @@ namespace QEQFP
             // read QFP file
             byte[] content = File.ReadAllBytes(filePath);
 
+            if (content.Length < Marshal.SizeOf(typeof(FIRMWARE_FILE_HEADER)))
+            {
+                Log.Error("File size invalid");
+                return false;
+            }
+
             // malloc memory for file header
             IntPtr unmanagedPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(FIRMWARE_FILE_HEADER)));
             Marshal.Copy(content, 0, unmanagedPointer, Marshal.SizeOf(typeof(FIRMWARE_FILE_HEADER)));
