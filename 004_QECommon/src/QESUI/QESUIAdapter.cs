@@ -58,7 +58,7 @@ namespace QESUI
                     m_pOnTimerDelegate = onTimerDelegate;
                     m_Param = param;
                     m_GCHandle = GCHandle.Alloc( this );
-                    m_pTimer = new Timer( OnTimer, null, 0, interval );
+                    m_pTimer = new Timer( OnTimer, null, interval, interval );
                 }
                 catch ( Exception e )
                 {
@@ -78,7 +78,13 @@ namespace QESUI
                 if ( m_GCHandle.IsAllocated )
                 {
                     QE.Verify( m_pTimer != null );
-                    m_pTimer.Dispose();
+                    using ( var done = new ManualResetEvent( false ) )
+                    {
+                        if ( m_pTimer.Dispose( done ) )
+                        {
+                            done.WaitOne();
+                        }
+                    }
                     m_pTimer = null;
                     m_pOnTimerDelegate = null;
                     m_Param = HTIMER.Zero;
@@ -145,6 +151,7 @@ namespace QESUI
             {
                 m_StopEvent.Set();
                 m_pThread.Join();
+                m_StopEvent.Reset();
                 m_pThread = null;
                 QE.Verify( m_MessageList.Count == 0 );
             }
@@ -210,6 +217,7 @@ namespace QESUI
                     }
                 }
                 m_MessageList.Clear();
+                m_MsgEvent.Reset();
             }
         }
 
