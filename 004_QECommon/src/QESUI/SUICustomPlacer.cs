@@ -44,7 +44,7 @@ namespace QESUI
 
 			if ( m_hPlacer == HCUSTOMPLACER.Zero )
 			{
-				m_GCHandle.Free();
+				if ( m_GCHandle.IsAllocated ) m_GCHandle.Free();
 				return false;
 			}
 
@@ -62,7 +62,7 @@ namespace QESUI
 
 			if ( m_hPlacer == HCUSTOMPLACER.Zero )
 			{
-				m_GCHandle.Free();
+				if ( m_GCHandle.IsAllocated ) m_GCHandle.Free();
 				return false;
 			}
 
