@@ -199,7 +199,8 @@ namespace QESUI
 						}
 					}
 
-					return true;
+					if( pResult != null && (bool)pResult )
+						return true;
 				}
 			}
 
@@ -210,6 +211,9 @@ namespace QESUI
 				pBase.InvokeMember( "Unregister", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.InvokeMethod,
 									System.Type.DefaultBinder, null, new object?[]{ this } );
 			}
+
+			classType.BaseType.InvokeMember( "Unregister", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.InvokeMethod,
+											System.Type.DefaultBinder, null, new object?[]{ this } );
 
 			return false;
 		}
@@ -223,7 +227,7 @@ namespace QESUI
 			QE.Verify(	!classType.Name.StartsWith( "SUIInterfaceClass`" ) &&
 						!classType.Name.StartsWith( "SUITask`" ) );				//SUIInterfaceClass and SUITask can not have constructor
 
-			foreach( Type NestedType in classType.GetNestedTypes() )
+			foreach( Type NestedType in classType.GetNestedTypes( BindingFlags.Public | BindingFlags.NonPublic ) )
 			{
 				Type? NestedBaseType = NestedType.BaseType;
 
