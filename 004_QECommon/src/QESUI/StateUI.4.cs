@@ -108,6 +108,17 @@ namespace QESUI {
             QEDebug.QE.Verify( m_GCHandle.IsAllocated, "", "");
 
             QEDebug.QE.Verify(API.QESUIUnbindPlacer(state.m_hState, m_hPlacer) != API.HM_FALSE, "", "");
+
+            m_pOnAnimationFinished = null;
+            m_pOnLButtonDown = null;
+            m_pOnLButtonUp = null;
+            m_pOnLButtonDblClick = null;
+            m_pOnRButtonDown = null;
+            m_pOnRButtonUp = null;
+            m_pOnRButtonDblClick = null;
+            m_pOnMouseMove = null;
+            m_pOnMouseIn = null;
+            m_pOnMouseOut = null;
         }
 		private static void OnLButtonDownProc(
             IntPtr context, int x, int y )
