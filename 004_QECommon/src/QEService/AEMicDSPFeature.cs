@@ -425,7 +425,7 @@ namespace QEService
 
             private void SetDspMode()
             {
-                QE.Verify((m_Flag & AE_DRC) > 0);
+                QE.Verify((m_Flag & (AE_DRC | AE_NOISEGATE | AE_NOISEREDUCTION)) > 0);
 
                 if (m_AEMicDspEffect.IsCreated())
                 {
