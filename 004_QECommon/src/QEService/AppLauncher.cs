@@ -18,7 +18,7 @@ namespace QEService
             string strArgs = string.Empty;
             foreach ( string arg in args )
             {
-                strArgs += '\"' + arg + "\" ";
+                strArgs += QuoteArg( arg ) + " ";
             }
             if ( strArgs.Length > 0 )
             {
@@ -27,6 +27,34 @@ namespace QEService
             bool bSuccess = ProcessLauncher.Launch( path, strArgs, bShow );
             Log.Info( $"[Launch] Path={path}, Args={strArgs}, Show={bShow}, Ret={bSuccess}" );
             return bSuccess;
+        }
+
+        private static string QuoteArg( string arg )
+        {
+            var sb = new System.Text.StringBuilder();
+            sb.Append( '\"' );
+            int backslashes = 0;
+            foreach ( char c in arg )
+            {
+                if ( c == '\\' )
+                {
+                    backslashes++;
+                    continue;
+                }
+                if ( c == '\"' )
+                {
+                    sb.Append( '\\', backslashes * 2 + 1 );
+                }
+                else
+                {
+                    sb.Append( '\\', backslashes );
+                }
+                sb.Append( c );
+                backslashes = 0;
+            }
+            sb.Append( '\\', backslashes * 2 );
+            sb.Append( '\"' );
+            return sb.ToString();
         }
     }
 }
