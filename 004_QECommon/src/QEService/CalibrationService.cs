@@ -182,6 +182,9 @@ namespace QEService
 
       public void AudioDeviceUnready( string audioDeviceID, bool bCapture )
       {
+        CALIBRATION_DEVICE_INFO readyInfo = m_DeviceInfo;
+        bool bWasReady = false == string.IsNullOrEmpty( m_DeviceInfo.CaptureDevicePath ) &&
+                         false == string.IsNullOrEmpty( m_DeviceInfo.RenderDevicePath  );
         if( bCapture ) {
           QEDebug.QE.Verify( string.IsNullOrEmpty( m_DeviceInfo.CaptureDevicePath ) == false );
           m_DeviceInfo.CaptureDevicePath = string.Empty;
@@ -190,9 +193,8 @@ namespace QEService
           QEDebug.QE.Verify( string.IsNullOrEmpty( m_DeviceInfo.RenderDevicePath ) == false );
           m_DeviceInfo.RenderDevicePath = string.Empty;
         }
-        if( true == string.IsNullOrEmpty( m_DeviceInfo.CaptureDevicePath ) &&
-            true == string.IsNullOrEmpty( m_DeviceInfo.RenderDevicePath  ) ) {
-          m_CalibrationAudioDeviceUnreadyProp.Notify( m_DeviceInfo );
+        if( bWasReady ) {
+          m_CalibrationAudioDeviceUnreadyProp.Notify( readyInfo );
         }
       }
 
