@@ -524,7 +524,8 @@ namespace QEService
                 return false;
             }
 
-            return m_DataMap.TryGetValue( id, out property );
+            lock ( m_JsonDataLock )
+                return m_DataMap.TryGetValue( id, out property );
         }
 
         public bool SetPropertyWithTimestamp( int id, object value, long timestamp, object? pSender = null, bool bForceNotify = false )
@@ -715,7 +716,7 @@ namespace QEService
         {
             try
             {
-                FileStream file = new FileStream( path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read );
+                using FileStream file = new FileStream( path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read );
 
                 string jsonData;
                 lock ( m_JsonDataLock )
@@ -771,7 +772,7 @@ namespace QEService
         {
             try
             {
-                FileStream file = new FileStream( path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read );
+                using FileStream file = new FileStream( path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read );
 
                 string jsonData = JsonSerializer.Serialize( data );
                 byte[] info = System.Text.Encoding.Default.GetBytes( jsonData );
