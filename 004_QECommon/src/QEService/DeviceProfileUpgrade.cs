@@ -72,7 +72,7 @@ namespace QEService
           continue;
         }
 
-        var matches = Regex.Matches( device.DeviceID, @"PID_(.*?)\\" );
+        var matches = Regex.Matches( device.DeviceID, @"PID_([0-9A-Fa-f]+)[^\\]*\\" );
         if ( matches.Count >= 1 )
         {
           if ( matches[0].Groups[1].Success )
@@ -223,7 +223,6 @@ namespace QEService
                 catch ( Exception ex )
                 {
                   QEDebug.Log.Warning( $"[ProfileUpgrade] Delete " + legacyProfilePath + " failed, Exception:" + ex.Message );
-                  continue;
                 }
               }
             }
