@@ -96,7 +96,7 @@ namespace QEService
             var dumpFileInfoexQueue = m_DumpFileInfoProf.Get();
             if (dumpFileInfoexQueue.Count > 0)
             {
-                m_SessionID = dumpFileInfoexQueue.Peek().SessionID + 1;
+                m_SessionID = dumpFileInfoexQueue.Last().SessionID + 1;
             }
 
             try
@@ -361,7 +361,7 @@ namespace QEService
                 return false;
             }
 
-            var p = new Process();
+            using var p = new Process();
             var resultFile = Path.Combine(collectFolder, "Result.txt");
             var tempPath = UserPath.GetTempPath();
             p.StartInfo.FileName = "cmd.exe";
@@ -401,6 +401,11 @@ namespace QEService
                             Directory.Delete(collectFolder, true);
                             break;
                         }
+                    }
+                    if (m_bQuit && !p.HasExited)
+                    {
+                        p.Kill(true);
+                        return false;
                     }
                     Log.Info("[DumpFileUploader] Log collect finished.");
                 }
@@ -591,9 +596,10 @@ namespace QEService
             lock (this)
             {
                 var queue = m_DumpFileInfoProf.Get();
-                if (queue.Count > 0)
+                var pending = queue.Count - m_RefreshSem.CurrentCount;
+                if (pending > 0)
                 {
-                    m_RefreshSem.Release(queue.Count);
+                    m_RefreshSem.Release(pending);
                 }
 
                 Log.Warning($"[DumpFileUploader] Upload file count={queue.Count}.");
