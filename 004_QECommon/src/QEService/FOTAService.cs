@@ -602,6 +602,11 @@ namespace QEService
             }
 
             if ( m_ProductChipConfig.TryUpdateNextProcessorStartInfo( ref startInfo, ref m_pExpectedChipGroup ) ) {
+              if ( m_pExpectedChipGroup == null ) {
+                QEDebug.Log.Error( "[FOTA] Prepare next chip group failed." );
+                this.NotifyState( FOTAState.FOTA_ERROR );
+                return;
+              }
               QEDebug.QE.Verify( m_pExpectedChipGroup != null );
               QEDebug.QE.Verify( m_Manager.TryGetTarget( out ProductManager? pManager ) && pManager != null );
               List<DEVICE_INFO> deviceInfoNormalList   = pManager.GetDeviceInfoList( m_pExpectedChipGroup.GetVID(), m_pExpectedChipGroup.GetPID() );
@@ -1054,7 +1059,9 @@ namespace QEService
           for(int i=0; i<group.Count; ++i ) {
             if ( group[i].IsChipGroup( info.eChipGroupType ) && (i + 1 < group.Count) ) {
               pConfig = group[ i+1 ];
-              group[ i+1 ].GetConfig( ref info );
+              if ( !group[ i+1 ].GetConfig( ref info ) ) {
+                pConfig = null;
+              }
               info.DevicePath1 = string.Empty;
               info.DevicePath2 = string.Empty;
               return true;
