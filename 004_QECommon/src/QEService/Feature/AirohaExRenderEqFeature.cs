@@ -23,6 +23,8 @@ namespace QEService.Feature
 
             bool m_bEnablePEQ = true;
             bool m_bEnableSetEQPresetSelection = true;
+            bool m_bFastForwardSwitching = false;
+            bool m_bSkipPresetSelection = false;
             readonly 
             QCD.Validator<PEX.AIROHA_EQ_EX_DATA> m_pValidator;
             readonly 
@@ -90,7 +92,7 @@ namespace QEService.Feature
                             m_HIDV3EQInfoProp.Set( in info );
                             m_HIDV3EQCurveProp.DirectSet( peqData, peqDataCount );
 
-                            if( m_bEnableSetEQPresetSelection )
+                            if( m_bEnableSetEQPresetSelection && !m_bSkipPresetSelection )
                             {
                                 SetEQPresetSelectionToDevice( m_Data.Data.Name );
                             }
@@ -163,6 +165,7 @@ namespace QEService.Feature
                     m_Timer.Stop();
                     
                     m_Data = value;
+                    m_bSkipPresetSelection = m_bFastForwardSwitching;
 
                     m_Timer.Start();
                 }
@@ -395,7 +398,9 @@ namespace QEService.Feature
                 if( bFastForward )
                 {
                     m_bEnableSetEQPresetSelection = false;
+                    m_bFastForwardSwitching = true;
                     m_RenderEqPresetFeature.SwitchRotatePreset( currentName );
+                    m_bFastForwardSwitching = false;
                     m_bEnableSetEQPresetSelection = true;
                 }
                 else
