@@ -402,6 +402,12 @@ namespace QEService.Feature
 
 			private void OnHIDTTStateChanged(in QECommon.HIDV3_STATUS_LEVEL value)
 			{
+                if (!m_bEnableDeviceNotify)
+                {
+                    QEDebug.Log.Info($"Device notify is disabled, ignore the TT state changed event from device. ");
+                    return;
+                }
+                NotifyTTStateChanged(in value);
 				InvalidateDeviceState(in value, QECommon.ANCState.TALK_THROUGH);
 			}
 
@@ -415,6 +421,7 @@ namespace QEService.Feature
                             var disable = new QECommon.HIDV3_STATUS_LEVEL(false, DEFAULT_STATUS_LEVEL);
                             NotifyANCStateChanged(in disable);
                             NotifyAAStateChanged(in disable);
+                            NotifyTTStateChanged(in disable);
                         }
                         break;
                     case QECommon.ANCState.ANC:
