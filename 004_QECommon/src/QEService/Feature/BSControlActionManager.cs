@@ -315,6 +315,8 @@ namespace QEService.Feature
 
             SortedList<BSConrolType, Controler.FeatureControler?> m_ActionList;
 
+            private bool m_bEnabled = true;
+
             public Classic(IOverlayControlPropertyListened listener) : base(listener)
             {
                 m_Lock = new object();
@@ -343,7 +345,10 @@ namespace QEService.Feature
                         m_ActionList[value.ControlType]?.UnregisterNotify(m_OverlayListener);
                         Controler.FeatureControler featureControler = controler.GetFeatureControler(
                             value.Config.Feature.ProviderType, value.Config.Feature.FeatureID);
-                        featureControler.RegisterNotify(m_OverlayListener);
+                        if (m_bEnabled)
+                        {
+                            featureControler.RegisterNotify(m_OverlayListener);
+                        }
                         m_ActionList[value.ControlType] = featureControler;
                     }
                     else
@@ -371,6 +376,7 @@ namespace QEService.Feature
             {
                 lock (m_Lock)
                 {
+                    m_bEnabled = true;
                     foreach (KeyValuePair<BSConrolType, Controler.FeatureControler?> pair in m_ActionList)
                     {
                         pair.Value?.RegisterNotify(m_OverlayListener);
@@ -382,6 +388,7 @@ namespace QEService.Feature
             {
                 lock (m_Lock)
                 {
+                    m_bEnabled = false;
                     foreach (KeyValuePair<BSConrolType, Controler.FeatureControler?> pair in m_ActionList)
                     {
                         pair.Value?.UnregisterNotify(m_OverlayListener);
