@@ -131,8 +131,10 @@ partial class BSControlManager : IBSFeatureRouteListened, IFeature, IFRBSProvide
 
             if (m_ProductStatusList.Count > 0)
             {
-                var status = m_ProductStatusList[^1];
-                OnPhysicalProductStatusChanged(status);
+                foreach (var status in m_ProductStatusList)
+                {
+                    OnPhysicalProductStatusChanged(status);
+                }
                 m_ProductStatusList.Clear();
             }
 
