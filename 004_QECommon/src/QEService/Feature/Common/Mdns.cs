@@ -48,7 +48,7 @@ namespace QEService.Feature.Common
             {
                 lock(m_Lock)
                 {
-                    m_pCurrent = new SemaphoreSlim(0, int.MaxValue);
+                    m_pCurrent = new SemaphoreSlim(1, int.MaxValue);
                     return m_pCurrent;
                 }
             }
@@ -186,6 +186,7 @@ namespace QEService.Feature.Common
         async Task ListenLoop()
         {
             SemaphoreSlim? sessionRequeryTrigger = null;
+            CancellationTokenSource? sessionCancel = null;
 
             try
             {
@@ -195,6 +196,7 @@ namespace QEService.Feature.Common
                     if (m_pListenCancel == null)
                         return;
 
+                    sessionCancel = m_pListenCancel;
                     baseToken = m_pListenCancel.Token;
                     sessionRequeryTrigger = m_RequeryTriggerState.GetCurrent();
                 }
@@ -213,9 +215,12 @@ namespace QEService.Feature.Common
             {
                 lock (m_Lock)
                 {
-                    m_pListenCancel?.Dispose();
-                    m_pListenCancel = null;
-                    m_pListenTask = null;
+                    if (ReferenceEquals(m_pListenCancel, sessionCancel))
+                    {
+                        m_pListenCancel?.Dispose();
+                        m_pListenCancel = null;
+                        m_pListenTask = null;
+                    }
                 }
 
                 m_RequeryTriggerState.DisposeOwned(sessionRequeryTrigger);
@@ -298,6 +303,7 @@ namespace QEService.Feature.Common
                 }
             }
 
+            try { sessionCts.Cancel(); } catch { }
             try { await senderTask; } catch { }
         }
 
