@@ -456,7 +456,6 @@ namespace QEService.Feature
                 m_PropertyService.Refresh();
                 _ValueType value = m_PropertyService.Get();
                 OnHIDPropertyChanged(in value);
-                m_pListener?.Invoke(in value);
             }
 
             protected virtual void OnHIDPropertyChanged(in _ValueType value)
