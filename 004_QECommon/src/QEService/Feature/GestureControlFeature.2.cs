@@ -241,6 +241,9 @@ namespace QEService.Feature
             m_HIDV3BaseStationShortPressProp.Unregister();
             m_HIDV3BaseStationRotateProp.Unregister();
             m_HIDV3BSOperationProp.Unregister(m_Device);
+            m_WaitLongPressTimer.Stop();
+            m_bPress = false;
+            m_bPressRotate = false;
         }
 
         public bool OnHIDOpened()
@@ -331,6 +334,9 @@ namespace QEService.Feature
             m_HIDV3BaseStationShortPressProp.Disable();
             m_HIDV3BaseStationRotateProp.Disable();
             m_HIDV3BSOperationProp.Disable();
+            m_WaitLongPressTimer.Stop();
+            m_bPress = false;
+            m_bPressRotate = false;
         }
 
         public void Refresh()
