@@ -502,6 +502,10 @@ internal class HIDV3GestureControlUnmanagedService<
     protected void OnInputValue(in byte value)
     {
         var item = HIDV3GestureConvert.HIDToControlItem(m_eControl, (HIDV3GestureActionType)value);
+        if (!item.Item1)
+        {
+            return;
+        }
         m_pInputAction?.Invoke(item.Item2);
 
         QEDebug.QE.Verify(m_pServiceProf != null);
