@@ -94,7 +94,7 @@ internal class HIDV1BluetoothFeature : BluetoothFeature
             m_MsgDataLength = 0;
 
             m_DeviceNameData.Clear();
-            if (m_bIsTruncated && bluetoothDeviceName.Data[bluetoothDeviceName.NameLength - 1] == TRUNCATION_MARK)
+            if (m_bIsTruncated && bluetoothDeviceName.NameLength > 0 && bluetoothDeviceName.Data[bluetoothDeviceName.NameLength - 1] == TRUNCATION_MARK)
             {
                 truncated = true;
                 m_DeviceNameData.AddRange(bluetoothDeviceName.Data.Take(bluetoothDeviceName.NameLength - 1));
