@@ -45,6 +45,7 @@ namespace QEService.Feature
             {
                 m_HIDV3LightingInfoProp.Disable();
                 m_HIDV3LightingInfoQueryProp.Disable();
+                m_HIDV3LightingStateProp.Disable();
             }
         }
     }
