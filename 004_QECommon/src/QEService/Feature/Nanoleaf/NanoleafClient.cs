@@ -438,9 +438,10 @@ public class NanoleafClient
 		cts.CancelAfter(timeout);
 		try
 		{
+			string result = await s_Http.GetStringAsync(url, cts.Token);
 			if (device != null)
 				device.AuthTokenValid = true;
-			return await s_Http.GetStringAsync(url, cts.Token);
+			return result;
 		}
 		catch(OperationCanceledException) when(!ct.IsCancellationRequested)
 		{
@@ -737,7 +738,7 @@ public class NanoleafClient
 		{
 			string reqJson = JsonSerializer.Serialize(body);
 			using StringContent content = new StringContent(reqJson, Encoding.UTF8, "application/json");
-			HttpResponseMessage resp = await s_Http.PutAsync(url, content, ct);
+			using HttpResponseMessage resp = await s_Http.PutAsync(url, content, ct);
 			if(!resp.IsSuccessStatusCode)
 			{
 				string respBody = string.Empty;
