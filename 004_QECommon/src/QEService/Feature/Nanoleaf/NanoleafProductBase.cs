@@ -296,7 +296,6 @@ namespace QEService.Feature.Nanoleaf
             lock (m_CancellationLock)
             {
                 m_pWatchCts?.Cancel();
-                m_pWatchCts?.Dispose();
                 m_pWatchCts = new CancellationTokenSource();
                 return m_pWatchCts;
             }
