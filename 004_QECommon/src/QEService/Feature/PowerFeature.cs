@@ -287,6 +287,7 @@ namespace QEService.Feature
                         {
                             Single = new RCDevice.DeviceInfo.Battery.Status(m_RCDevice.GetMessageOwner()),
                         };
+                        info.BatteryInfo.Single ??= new RCDevice.DeviceInfo.Battery.Status(m_RCDevice.GetMessageOwner());
                         QE.Verify(m_RCDevice.DeviceInformation.BatteryInfo.Single != null);
 
                         m_RCDevice.DeviceInformation.BatteryInfo.Single.Value.Value = -1;
