@@ -148,6 +148,7 @@ namespace QEService.Feature
 
             public void Stop()
             {
+                StopLocalIPAddressListener();
                 m_QueryIPTimer.Stop();
                 m_QueryIPTimer.Elapsed -= OnDetectedIPTimeout!;
                 if (m_IPC.IsStarted())
