@@ -72,7 +72,7 @@ internal class TelinkEqFeature
                 {
                     return base.IsSameBand(in appPreset, in devicePreset, index);
                 }
-                if (appPreset.Gain > 0 && appPreset.Gain <= DB_LIST_TO_DEVICE.Length && devicePreset.Gain > 0 && devicePreset.Gain <= DB_LIST_TO_DEVICE.Length)
+                if (appPreset.Gain > 0 && appPreset.Gain < DB_LIST_TO_DEVICE.Length && devicePreset.Gain > 0 && devicePreset.Gain < DB_LIST_TO_DEVICE.Length)
                 {
                     return DB_LIST_TO_DEVICE[(int)Math.Abs(appPreset.Gain)] == DB_LIST_TO_DEVICE[(int)Math.Abs(devicePreset.Gain)];
                 }
