@@ -41,7 +41,16 @@ namespace QEService
                 await httpContext.Response.WriteAsync(javaScript);
             });
 
-            var runAsyncTask = app.RunAsync();
+            var runAsyncTask = app.StartAsync();
+
+            try
+            {
+                runAsyncTask.GetAwaiter().GetResult();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
 
             if (runAsyncTask == null)
             {
