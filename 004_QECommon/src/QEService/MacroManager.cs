@@ -130,11 +130,13 @@ public partial class MacroManager
 
 	public string? MacroRunning()
 	{
-		if (m_pRunningStandardMacro is null) {
-			return null;
-		}
+		lock (m_StateGate) {
+			if (m_pRunningStandardMacro is null) {
+				return null;
+			}
 
-		return m_pRunningStandardMacro.Value.Name;
+			return m_pRunningStandardMacro.Value.Name;
+		}
 	}
 
 	public bool IsLoopMacroItem(string name)
