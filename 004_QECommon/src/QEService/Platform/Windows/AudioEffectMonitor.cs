@@ -154,6 +154,13 @@ namespace QEService.Platform.Windows
 
                 m_UsbDeviceEffects.Clear();
             }
+            else if (m_UsbDeviceEffects.Count > 0)
+            {
+                m_RenderWatcher.Stop();
+                m_CaptureWatcher.Stop();
+
+                m_UsbDeviceEffects.Clear();
+            }
         }
 
         private UInt16 UnparseControllerID(in String sPrefix, in String sControllerIds)
@@ -444,8 +451,14 @@ namespace QEService.Platform.Windows
                                 RegistryKeyEx? hFxKey = RegistryKeyEx.OpenSubKey(RegistryKeyEx.RootKeyType.HKEY_LOCAL_MACHINE, sFxKey, true);
                                 if (hFxKey != null)
                                 {
-                                    DoRecover(ref hFxKey, pEffect);
-                                    hFxKey.Close();
+                                    try
+                                    {
+                                        DoRecover(ref hFxKey, pEffect);
+                                    }
+                                    finally
+                                    {
+                                        hFxKey.Close();
+                                    }
                                 }
                             }
                         }
@@ -459,8 +472,15 @@ namespace QEService.Platform.Windows
         private void MonitorExec()
         {
             // 恢复音效
-            CheckEffect(AudioType.RENDER);
-            CheckEffect(AudioType.CAPTURE);
+            try
+            {
+                CheckEffect(AudioType.RENDER);
+                CheckEffect(AudioType.CAPTURE);
+            }
+            catch (Exception e)
+            {
+                QEDebug.Log.Error(e.ToString());
+            }
 
             // 准备监听的等待句柄
             WaitHandle[] waitHandles = new EventWaitHandle[] { m_RenderEvent, m_CaptureEvent, m_StopEvent };
