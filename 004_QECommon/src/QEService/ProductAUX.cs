@@ -214,7 +214,9 @@ namespace QEService
             {
                 if (IsAUXBound())
                 {
+                    m_RCDeviceCreateAndActivateFeature.Deactivate();
                     UnbindAUX(false);
+                    StopAudioFeature();
                 }
             }
 
