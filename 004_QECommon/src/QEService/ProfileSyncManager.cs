@@ -247,6 +247,7 @@ namespace QEService
                         if (iRequestETagDiffrentLastSyncTime == null)
                         {
                             m_ProfileSyncStateProp.Notify(new PROFILE_SYNC_STATE(ProfileSyncState.SYNC_FAILD));
+                            m_ProfileSyncFinishedProp.Execute();
                             return;
                         }
 
@@ -575,11 +576,8 @@ namespace QEService
             catch (Exception ex)
             {
                 QEDebug.Log.Error($"[UserProfile] Only push profile Deserialize upload json failed. msg = {ex.Message}");
-                return;
-            }
-            finally
-            {
                 m_ProfileSyncFinishedProp.Execute();
+                return;
             }
         }
 
@@ -606,6 +604,7 @@ namespace QEService
             if (result == null || !result.Value)
             {
                 QEDebug.Log.Warning("[UserProfile] Only push profile Deserialize upload json failed.");
+                m_ProfileSyncFinishedProp.Execute();
                 return;
             }
 
