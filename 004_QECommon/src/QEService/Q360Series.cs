@@ -246,8 +246,8 @@ namespace QEService
                     }
                     void OnFirmwareVersionChanged(in FIRMWARE_VERSION version)
                     {
-                        supportRenderEqualizer.Notify(version.MaxVersion() > minVersionToSupportRenderEQ);
-                        supportGesture.Notify(version.MaxVersion() > minVersionToSupportGesture);
+                        supportRenderEqualizer.Notify(version.MaxVersion() >= minVersionToSupportRenderEQ);
+                        supportGesture.Notify(version.MaxVersion() >= minVersionToSupportGesture);
                         renderEqFeature.OnFirmwareVersionChanged(in version);
                     }
 
