@@ -103,7 +103,7 @@ internal class QOneSeries
 
                 HeadTrackerState.HIDV1 headtrackingState;
                 TalvitraX talvitraXSpatialSound;
-                QuantumRenderEqFeature.Service renderEqFeature;
+                QuantumRenderEqFeature.Service renderEqFeature = null!;
                 QuantumCaptureEqFeature.Service quantumCaptureFeature;
                 HIDV1LightingFeature.Service? lighting = null;
 
