@@ -329,6 +329,11 @@ namespace QEService
 
                 m_Manager.BindProduct(PRODUCT_NAME, ref config);
             }
+
+            public override void OnUnregister()
+            {
+                m_Manager.UnbindProduct(PRODUCT_NAME, VENDOR_ID, PRODUCT_ID);
+            }
             protected override Boolean OnStart()
             {
                 return Create(VENDOR_ID, PRODUCT_ID);
