@@ -468,7 +468,11 @@ namespace QEService
                 if ( VerifyHID() )
                 {
 
-                    OnHIDDeviceOpened();
+                    if ( !OnHIDDeviceOpened() )
+                    {
+                        m_HIDDevice.Close();
+                        return false;
+                    }
                     m_DevicePath = hidDeviceID;
                     ExpectedOnline();
                     return true;
