@@ -374,9 +374,11 @@ namespace QEService
                 string responseContent;
                 try
                 {
+                    CancellationToken cancelToken;
                     lock (this)
                     {
                         m_pHttpCancelToken = new CancellationTokenSource();
+                        cancelToken = m_pHttpCancelToken.Token;
                     }
 
                     if(!string.IsNullOrWhiteSpace(jsonStr))
@@ -384,7 +386,7 @@ namespace QEService
                         requestMessage.Content = new StringContent(jsonStr, Encoding.UTF8, "application/json");
                     }
 
-                    HttpResponseMessage pResponse = await client.SendAsync(requestMessage, m_pHttpCancelToken.Token);
+                    HttpResponseMessage pResponse = await client.SendAsync(requestMessage, cancelToken);
 
                     responseContent = string.Empty;   
                   
