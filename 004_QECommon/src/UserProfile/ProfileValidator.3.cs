@@ -131,7 +131,7 @@ namespace UserProfile
                 }
                 else
                 {
-                    tmpMap[name] = airohaRenderEqExMap.First().Value;
+                    continue;
                 }
             }
 
@@ -380,7 +380,7 @@ namespace UserProfile
                             }
 
                             isLatestFound = true;
-                            panelUpdateTimestamp = remote.LastUpdateTime;
+                            panelUpdateTimestamp = Math.Max(panelUpdateTimestamp, remote.LastUpdateTime);
 
                             break;
                         }
