@@ -115,7 +115,8 @@ namespace UserProfile
             if (config.LimitCustomCount > 0)
             {
                 // 按LastUpdateTime升序排序（最旧的在前）
-                List<T> sortData = [.. mergedDataList];
+                List<T> sortData = [.. mergedDataList.Where(
+                    data => !config.SystemNameToIDList.ContainsKey(data.GetName()))];
                 sortData.Sort((left, right) => left.GetLastUpdateTime().CompareTo(
                     right.GetLastUpdateTime()));
 
