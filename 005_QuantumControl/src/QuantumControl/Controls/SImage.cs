@@ -198,7 +198,7 @@ namespace QuantumControl.Controls
                     return false;
                 }
                 stylist.Resource = Class.m_pContent.GetGraphResource();
-                stylist.Opacity = Class.m_Opacity;
+                stylist.Opacity = Class.m_Opacity / 100.0f;
                 stylist.BindOpacityM(pParam.Value.Animation);
                 Class.m_Opacity = pParam.Value.EndOpacity;
 
