@@ -29,6 +29,8 @@ namespace QuantumControl.Controls
                 arc.Height = 188;
                 arc.StartAngle = startAngle;
                 arc.SweepAngle = sweepAngle;
+                Class.m_StartAngle = startAngle;
+                Class.m_SweepAngle = sweepAngle;
                 arc.BorderColor = new SUICOLOR(136, 98, 255);
                 arc.BorderWidth = 4;
 
