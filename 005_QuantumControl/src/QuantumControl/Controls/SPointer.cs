@@ -96,6 +96,9 @@ namespace QuantumControl.Controls
                     return true;
                 }
 
+                Class.m_StartAngle = startAngle;
+                Class.m_SweepAngle = sweepAngle;
+
                 pArc.X = CENTER_X - INNER_RADIUS;
                 pArc.Y = CENTER_Y - INNER_RADIUS;
                 pArc.Width = INNER_RADIUS * 2;
