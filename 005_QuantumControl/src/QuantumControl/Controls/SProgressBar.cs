@@ -63,6 +63,7 @@ namespace QuantumControl.Controls
             {
                 QEDebug.QE.Verify(m_pRect is not null);
                 m_pRect.Height = height;
+                m_pRect.CornerRadius = height / 2.0f;
             }
 
             public struct CONSTRUCT_PARAM
