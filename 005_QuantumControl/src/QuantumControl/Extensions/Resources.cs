@@ -172,6 +172,11 @@ namespace QuantumControl.Extensions
             },
 
             {
+                FRBSControlFeature.BSControlFeature.SYSTEM_MOUSE_SCROLL,
+                "SYSTEM"
+            },
+
+            {
                 FRBSControlFeature.BSControlFeature.SYSTEM_SCREENSHOT,
                 "SYSTEM"
             },
@@ -222,6 +227,11 @@ namespace QuantumControl.Extensions
             {
                 FRBSControlFeature.BSControlFeature.SYSTEM_SCREENSHOT,
                 "SCREEN CAPTURE"
+            },
+
+            {
+                FRBSControlFeature.BSControlFeature.SYSTEM_MOUSE_SCROLL,
+                "MOUSE SCROLL"
             },
 
             {
