@@ -13,6 +13,7 @@ namespace QuantumControl.Features
     {
         private SInnerCircleBackGround? m_pBackGround;
         private int m_Volume;
+        private int m_LastVolume;
         private bool m_bMuted;
         private bool m_bReady = true;
 
@@ -62,9 +63,10 @@ namespace QuantumControl.Features
         public void Volume(int volume)
         {
             if (volume == m_Volume) { return; }
+            m_LastVolume = m_Volume;
             m_Volume = volume;
 
-            if ((m_Volume == 0) || m_bMuted) { if (m_pBackGround != null) { m_pBackGround.TriggerTransition(); } Enter<STransition>(); }
+            if ((m_Volume == 0) && !m_bMuted) { if (m_pBackGround != null) { m_pBackGround.TriggerTransition(); } Enter<STransition>(); }
             else { Enter<SIdle>(); }
         }
 
@@ -253,7 +255,7 @@ namespace QuantumControl.Features
                 SUIOpacityStylist? pOldOpacityStylist = AddOpacityStylist(100);
                 if (pOldOpacityStylist == null) { QEDebug.Log.Error("Failed to create microphone old transition stylist."); return false; }
 
-                SOldContent? pOldContent = AddObject<SOldContent, ExpandParam>(SOldContent.ID, new ExpandParam { Icon = Class.QurayUnmutedIcon(Class.m_Volume) } );
+                SOldContent? pOldContent = AddObject<SOldContent, ExpandParam>(SOldContent.ID, new ExpandParam { Icon = Class.QurayUnmutedIcon((Class.m_Volume != 0) ? Class.m_Volume : Class.m_LastVolume) } );
                 if (pOldContent == null) { QEDebug.Log.Error("Failed to create microphone old transition content."); return false; }
                 pOldOpacityStylist.Opacity = 1.0f; pOldOpacityStylist.Resource = pOldContent.GetGraphResource();
 
@@ -301,7 +303,7 @@ namespace QuantumControl.Features
             if (volume == m_Volume) { return; }
             m_Volume = volume;
 
-            if ((m_Volume == 0) || m_bMuted) { Enter<STransition>(); }
+            if ((m_Volume == 0) && !m_bMuted) { Enter<STransition>(); }
             else { Enter<SIdle>(); }
         }
 
