@@ -59,6 +59,7 @@ public class SFootstepBoosterPressModeContent : SUIClass<SFootstepBoosterPressMo
         if (!bEnable)
             m_pBackGround.TriggerTransition();
         m_bReady = bEnable;
+        Enter(SIdle.ID);
     }
     
     /// <summary>
