@@ -106,7 +106,7 @@ namespace QuantumControl.Features
 
         public void SetAssociationNotified(AssociationFlag flag, bool notified)
         {
-            if ((flag == m_AssociationFlag) && (m_bAssociationNotified))
+            if ((flag == m_AssociationFlag) && (m_bAssociationNotified) && (notified))
             {
                 return;
             }
