@@ -56,7 +56,7 @@ namespace QuantumControl.Views
                 pArconary.Width = rad;
                 pArconary.Height = radx;
                 pArconary.StartAngle = -64.5f;
-                pArconary.SweepAngle = endAngle - -65 - 1;
+                pArconary.SweepAngle = System.Math.Max( 0f, endAngle - -65 - 1 );
                 pArconary.BorderWidth = 3;
                 SUICOLOR value;
                 if ( Class.m_Vloume >= 60 )
