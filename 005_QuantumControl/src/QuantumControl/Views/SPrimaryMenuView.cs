@@ -1485,8 +1485,8 @@ namespace QuantumControl.Views
                                         QEDebug.Log.Error("Failed to create primary menu alert mask path.");
                                         return false;
                                     }
-                                    pMaskPath.AddElement(pOuterArc);
-                                    pMaskPath.AddElement(pInnerArc);
+                                    pMaskPath.AddElement(pMaskOuterArc);
+                                    pMaskPath.AddElement(pMaskInnerArc);
                                     pMaskPath.LineJoin = LineJoin.QESUI_LJ_MITER;
                                     pMaskPath.BorderWidth = 2;
                                     pMaskPath.BorderColor = new SUICOLOR(0, 0, 0, 0);
