@@ -471,7 +471,8 @@ namespace QuantumControl.Views
 
             // if same feature and same operation mode, only render change provider type and product icon
             if (m_pCurrOperationMode != null && m_pCurrOperationMode == nOperationMode &&
-                m_pCurrBSControlFeature != null && m_pCurrBSControlFeature == value.Feature)
+                m_pCurrBSControlFeature != null && m_pCurrBSControlFeature == value.Feature &&
+                !(m_pCurrBSControlFeature == FRBSControlFeature.BSControlFeature.POLAR_PATTERN && m_ProviderType != value.ProviderType))
             {
                 if (m_ProviderType != value.ProviderType)
                 {
@@ -1002,6 +1003,7 @@ namespace QuantumControl.Views
             }
 
             if (type != m_ProviderType) return;
+            if (m_pCurrBSControlFeature != null && m_pCurrBSControlFeature != value.Feature) return;
 
             if (m_pCurrBSControlFeature == null)
             {
