@@ -606,7 +606,7 @@ namespace QuantumOSC.Features
             Dictionary<string, WatchRegistration> snapshot;
             lock (m_WatcherLock)
             {
-                snapshot = new Dictionary<string, WatchRegistration>(m_Watchers);
+                snapshot = new Dictionary<string, WatchRegistration>(m_Watchers, StringComparer.OrdinalIgnoreCase);
             }
 
             foreach (string fullTargetPath in snapshot.Keys
@@ -785,14 +785,11 @@ namespace QuantumOSC.Features
 
                 lock (m_WatcherLock)
                 {
-                    if (!m_Watchers.TryGetValue(fullTargetPath, out WatchRegistration? existing))
+                    if (m_Watchers.TryGetValue(fullTargetPath, out WatchRegistration? existing))
                     {
-                        existing = new WatchRegistration();
-                        m_Watchers[fullTargetPath] = existing;
+                        existing.Monitor = monitor;
+                        monitor = null;
                     }
-
-                    existing.Monitor = monitor;
-                    monitor = null;
                 }
 
                 QEDebug.Log.Info("[GameDetection] Start watcher:" + fullTargetPath);
