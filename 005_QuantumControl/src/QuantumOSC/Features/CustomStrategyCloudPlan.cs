@@ -42,7 +42,7 @@ namespace QuantumOSC.Features
 
             public override bool Equals(object obj) => Equals(obj as CloudWatchMetadata);
 
-            public override int GetHashCode() => HashCode.Combine(DisplayName, DefaultProfileId, ArtUrl, ArtHash, OverridePathList.Count);
+            public override int GetHashCode() => HashCode.Combine(DisplayName, DefaultProfileId, ArtUrl, StringComparer.OrdinalIgnoreCase.GetHashCode(ArtHash), OverridePathList.Count);
 
             private static bool OverridePathListsEqual(IReadOnlyList<string> left, IReadOnlyList<string> right)
             {
