@@ -291,6 +291,13 @@ namespace QuantumOSC.Features
                 {
                     lock (m_ResourceLock)
                     {
+                        if (!m_bDisposed &&
+                            args.ChangeType == WatcherChangeTypes.Deleted &&
+                            string.Equals(NormalizeFullPath(args.FullPath), m_ContentWatcherPath, GetPathComparison()))
+                        {
+                            StopContentWatcher();
+                        }
+
                         if (m_bDisposed ||
                             string.IsNullOrWhiteSpace(args.FullPath) ||
                             !IsTargetPath(args.FullPath))
