@@ -71,6 +71,7 @@ public sealed partial class SteamStrategy
     {
         private readonly AutoResetEvent     m_Event         = new(false);
         private readonly object             m_RecheckLock  = new();
+        private          bool               m_bDisposed;
         private readonly string             m_AppId;
         private readonly Timer?              m_RecheckTimer;
         private          FileSystemMonitor? m_pMonitor;
@@ -146,13 +147,22 @@ public sealed partial class SteamStrategy
 
         private void OnDelayedRecheck()
         {
-            m_Event.Set();
+            lock (m_RecheckLock)
+            {
+                if (m_bDisposed)
+                {
+                    return;
+                }
+
+                m_Event.Set();
+            }
         }
 
         public void Dispose()
         {
             lock (m_RecheckLock)
             {
+                m_bDisposed = true;
                 m_RecheckTimer?.Change(Timeout.Infinite, Timeout.Infinite);
             }
 
