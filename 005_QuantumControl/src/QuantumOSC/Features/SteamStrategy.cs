@@ -434,7 +434,7 @@ public sealed partial class SteamStrategy : WindowsGameDetectorStrategyBase
 			TrimTrackedGameAppIds();
 		}
 
-		return [ .. result.AvailableGames.Keys ];
+		return CollectTrackedGameWatchPaths( result.AvailableGames, result.UnavailableGames );
 	}
 
 	private bool IsTrackedGameInstalled(
