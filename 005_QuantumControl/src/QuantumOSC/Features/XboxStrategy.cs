@@ -58,6 +58,7 @@ namespace QuantumOSC.Features
       private readonly Dictionary<string, string> m_TrackedPackageGamePaths = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
       private readonly Func<IReadOnlyList<XboxPackageInfo>> m_EnumeratePackages = EnumerateXboxPackages;
       private readonly object m_PackageMonitorLock = new object();
+      private readonly object m_PackageChangeLock = new object();
 
       public XboxStrategy( Action<GameDetectionStateChange> pOnStateChanged )
          : base( pOnStateChanged, PLATFORM_NAME )
@@ -76,8 +77,11 @@ namespace QuantumOSC.Features
       {
          try
          {
-            var currentGames = CollectTrackedGames( ct );
-            UpdateGameCache( currentGames, ct );
+            lock ( m_PackageChangeLock )
+            {
+               var currentGames = CollectTrackedGames( ct );
+               UpdateGameCache( currentGames, ct );
+            }
          }
          catch ( OperationCanceledException ) when ( ct.IsCancellationRequested )
          {
@@ -135,7 +139,10 @@ namespace QuantumOSC.Features
          var pTrackedGame = trackedGameOpt.Value;
          var pResolvedGame = ApplyCloudPresetRewriteByExePath( pTrackedGame.GameInfo, pTrackedGame.GameInfo.Path, CancellationToken.None );
          pTrackedGame = pTrackedGame with { GameInfo = ApplyCloudArtMask( pResolvedGame ) };
-         UpsertTrackedGame( pTrackedGame );
+         lock ( m_PackageChangeLock )
+         {
+            UpsertTrackedGame( pTrackedGame );
+         }
       }
 
       internal void ApplyPackageRemoval( string packageIdentifier )
@@ -274,24 +281,27 @@ namespace QuantumOSC.Features
          if ( string.IsNullOrWhiteSpace( packageIdentifier ) )
             return;
 
-         string? sRemovedGamePath = null;
-         lock ( m_InstalledGamesLock )
+         lock ( m_PackageChangeLock )
          {
-            if ( m_TrackedPackageGamePaths.TryGetValue( packageIdentifier, out var gamePath ) == false )
-               return;
-
-            m_TrackedPackageGamePaths.Remove( packageIdentifier );
-
-            var bGamePathStillReferenced = m_TrackedPackageGamePaths.Values.Contains( gamePath, StringComparer.OrdinalIgnoreCase );
-            if ( bGamePathStillReferenced == false )
+            string? sRemovedGamePath = null;
+            lock ( m_InstalledGamesLock )
             {
-               m_InstalledGamesCache.Remove( gamePath );
-               sRemovedGamePath = gamePath;
-            }
-         }
+               if ( m_TrackedPackageGamePaths.TryGetValue( packageIdentifier, out var gamePath ) == false )
+                  return;
 
-         if ( string.IsNullOrWhiteSpace( sRemovedGamePath ) == false )
-            ReportUninstalled( sRemovedGamePath );
+               m_TrackedPackageGamePaths.Remove( packageIdentifier );
+
+               var bGamePathStillReferenced = m_TrackedPackageGamePaths.Values.Contains( gamePath, StringComparer.OrdinalIgnoreCase );
+               if ( bGamePathStillReferenced == false )
+               {
+                  m_InstalledGamesCache.Remove( gamePath );
+                  sRemovedGamePath = gamePath;
+               }
+            }
+
+            if ( string.IsNullOrWhiteSpace( sRemovedGamePath ) == false )
+               ReportUninstalled( sRemovedGamePath );
+         }
       }
 
       private protected override CloudArtFlag GetDefaultArtFlag()
