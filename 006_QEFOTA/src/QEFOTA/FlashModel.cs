@@ -131,6 +131,7 @@ namespace QEFOTA
 
             m_OTAUpgradeComponentsProp.Unregister( m_HIDDevice );
             m_OTANotificationProp.Unregister( m_HIDDevice );
+            m_ContinuousPacketsIntervalLoaclProp.Unregister( m_HIDDevice );
             m_ContinuousPacketsMaxCountLoaclProp.Unregister( m_HIDDevice );
             m_DataMaxSizeInOnePacketLocalProp.Unregister( m_HIDDevice );
             m_HIDV3OTAStopProp.Unregister();
@@ -398,8 +399,8 @@ namespace QEFOTA
                                 QEDebug.Log.Info( $"[FOTA] Receive notification, continue to send next data block." );
 
                                 m_DataBlockAckTimer.Stop();
-                                m_SendDataBlockTimer.Start();
                                 m_SendBlockRecord = 0;
+                                m_SendDataBlockTimer.Start();
                                 break;
                             default:
                                 QEDebug.Log.Error( $"HIDV3OTANotification should not be received in currentstate, currentstate = {m_CurrentState}" );
@@ -503,6 +504,7 @@ namespace QEFOTA
             m_OTAComponentsAckTimer.Stop();
             m_WaitDeviceOfflineTimer.Stop();
             m_WaitDeviceOnlineTimer.Stop();
+            m_PacketsIntervalAckTimer.Stop();
         }
 
         private void Excute ()
