@@ -467,6 +467,7 @@ namespace QEService.Feature
                                 var disable = new QECommon.HIDV3_STATUS_LEVEL(false, DEFAULT_STATUS_LEVEL);
                                 NotifyANCStateChanged(in disable);
                                 NotifyAAStateChanged(in disable);
+                                NotifyTTStateChanged(in disable);
                             }
                             break;
                         case QECommon.ANCState.ANC:
