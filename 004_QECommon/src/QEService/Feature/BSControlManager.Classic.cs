@@ -31,7 +31,7 @@ partial class BSControlManager
             };
         }
 
-        public void SetAction(FRBSController controler, CLASSIC_ITEM value)
+        public void SetAction(FRBSController controler, CLASSIC_ITEM value, bool bActive)
         {
             if (value.ControlType == BSConrolType.BS_NONE)
             {
@@ -44,7 +44,10 @@ partial class BSControlManager
                 {
                     m_ActionList[value.ControlType]?.UnregisterNotify(m_OverlayListener);
                     var controller = controler.GetFeatureControler(value.Config.Feature.ProviderType, value.Config.Feature.FeatureID);
-                    controller.RegisterNotify(m_OverlayListener);
+                    if (bActive)
+                    {
+                        controller.RegisterNotify(m_OverlayListener);
+                    }
                     m_ActionList[value.ControlType] = controller;
                 }
                 else

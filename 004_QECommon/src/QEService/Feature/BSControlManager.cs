@@ -267,7 +267,7 @@ partial class BSControlManager : IBSFeatureRouteListened, IFeature, IFRBSProvide
 
         if (value.ControlType != 0)
         {
-            m_ClassicMode.SetAction(m_Controler, value);
+            m_ClassicMode.SetAction(m_Controler, value, m_CurMode == BSControlMode.CLASSIC);
         }
     }
     #endregion New Feature
