@@ -789,7 +789,7 @@ public class NanoleafClient
 		{
 			string reqJson = JsonSerializer.Serialize(body);
 			using StringContent content = new StringContent(reqJson, Encoding.UTF8, "application/json");
-			HttpResponseMessage resp = await s_Http.PutAsync(url, content, ct);
+			using HttpResponseMessage resp = await s_Http.PutAsync(url, content, ct);
 			string respBody = string.Empty;
 			try { respBody = await resp.Content.ReadAsStringAsync(ct); } catch { /* ignore read error when failed */ }
 
@@ -880,7 +880,7 @@ public class NanoleafClient
 			string json = JsonSerializer.Serialize(new { write = new { command = "display", animType = "extControl", extControlVersion = "v2" } });
 
 			using StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
-			HttpResponseMessage resp = await s_Http.PutAsync(d.AuthUrl + "/effects", content, ct);
+			using HttpResponseMessage resp = await s_Http.PutAsync(d.AuthUrl + "/effects", content, ct);
 			if(!resp.IsSuccessStatusCode)
 			{
 				string body = string.Empty;
