@@ -64,7 +64,7 @@ public class FeatureRouteManager
 
                 if (m_Subscribes.TryGetValue(key, out var pSubscribes) && pSubscribes != null)
                 {
-                    foreach (var pSubscribe in pSubscribes)
+                    foreach (var pSubscribe in pSubscribes.ToArray())
                     {
                         pSubscribe(controler, false);
                     }
