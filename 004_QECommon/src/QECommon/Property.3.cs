@@ -106,7 +106,7 @@ namespace QECommon
 
                 QE.Verify(m_pListener != null);
 
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
 
                 m_pListener.OnExecute();
             }
@@ -315,7 +315,7 @@ namespace QECommon
 
                 QE.Verify(m_pListener != null);
 
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
 
                 var pListener = m_pListener;
 
@@ -525,7 +525,7 @@ namespace QECommon
 
                 QE.Verify(m_pListener != null);
 
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
 
                 var pListener = m_pListener;
 
