@@ -123,7 +123,7 @@ namespace QECommon
             {
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
                 _ValueType[] valueList = GetListData(msgBuf);
                 lock (this) { m_ValueList = valueList; }
                 m_pListener.OnChanged(valueList);
@@ -400,7 +400,7 @@ namespace QECommon
             {
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
                 _ValueType value = GetData(msgBuf);
                 lock (this) { m_Value = value; }
                 m_pListener.OnChanged(in value);
