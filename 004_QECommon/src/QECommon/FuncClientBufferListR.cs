@@ -108,7 +108,7 @@ namespace QECommon
             {
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
                 lock (this) { m_ValueList = GetListData(msgBuf); }
                 m_pListener?.OnChanged(m_ValueList);
             }
