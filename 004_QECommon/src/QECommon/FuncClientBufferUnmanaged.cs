@@ -137,7 +137,7 @@ namespace QECommon
       {
         QEDebug.QE.Verify(msgBuf != IntPtr.Zero);
         QEDebug.QE.Verify(m_pListener != null);
-        QEDebug.QE.Verify(System.Runtime.InteropServices.Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+        QEDebug.QE.Verify((ushort)System.Runtime.InteropServices.Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
 
         _ValueType value = GetData( msgBuf );
         lock(this) m_Value = value;
