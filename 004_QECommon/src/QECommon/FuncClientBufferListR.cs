@@ -109,8 +109,9 @@ namespace QECommon
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
-                lock (this) { m_ValueList = GetListData(msgBuf); }
-                m_pListener?.OnChanged(m_ValueList);
+                _ValueType[] valueList = GetListData(msgBuf);
+                lock (this) { m_ValueList = valueList; }
+                m_pListener?.OnChanged(valueList);
             }
         }
 
