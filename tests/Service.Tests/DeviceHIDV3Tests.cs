@@ -63,6 +63,27 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
         hid.CloseSync();
         Assert.True(held, "the device does not hold the equalizer bands of the preset chosen");
 
+        // two copies of a preset; renaming the one not chosen renames that one and leaves the choice
+        string s = Guid.NewGuid().ToString("N")[..6], kept = "K" + s, old = "O" + s, renamed = "R" + s;
+        var presetsProp = new RenderEqPresetsProp.Client();
+        EQUALIZER_PRESET_DATA[] presets = [];
+        Assert.True(ServiceFixture.WaitFor(() => presetsProp.GetSync(b, ref presets, 500) && presets.Length > 0));
+        foreach (var name in new[] { kept, old })
+        {
+            var data = presets[0].Clone();
+            data.Name = name;
+            data.IsSystem = false;
+            new RenderEqCopyPresetProp.Client().Set(b, new PRESET_COPY<EQUALIZER_PRESET_DATA> { SourceName = presets[0].Name, Data = data });
+        }
+        new RenderEqSwitchPresetProp.Client().Set(b, new STRING(kept));
+        STRING current = default;
+        Assert.True(ServiceFixture.WaitFor(() => new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500) && current.Name == kept));
+        new RenderEqRenamePresetProp.Client().Set(b, new PRESET_RENAME { SourceName = old, DestName = renamed });
+        Assert.True(ServiceFixture.WaitFor(() => presetsProp.GetSync(b, ref presets, 500) && presets.Any(p => p.Name == renamed)), "the preset was not renamed");
+        Assert.Equal([kept, renamed], presets.Select(p => p.Name).Where(n => n.EndsWith(s)).Order());
+        Assert.True(new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500));
+        Assert.Equal(kept, current.Name);
+
         service.RemoveDevice("/dev/hid-q850");
         foreach (var path in new[] { "q850-game", "q850-chat", "q850-mic" })
         {
