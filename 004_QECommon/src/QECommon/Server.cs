@@ -126,7 +126,7 @@ namespace QECommon
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
                 _ValueType[] valueList = GetListData(msgBuf);
                 lock (this) { m_ValueList = valueList; }
-                m_pListener.OnChanged(valueList);
+                m_pListener?.OnChanged(valueList);
             }
         }
 
@@ -403,7 +403,7 @@ namespace QECommon
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
                 _ValueType value = GetData(msgBuf);
                 lock (this) { m_Value = value; }
-                m_pListener.OnChanged(in value);
+                m_pListener?.OnChanged(in value);
             }
         }
 
