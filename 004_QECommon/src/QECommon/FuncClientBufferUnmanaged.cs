@@ -141,7 +141,7 @@ namespace QECommon
 
         _ValueType value = GetData( msgBuf );
         lock(this) m_Value = value;
-        m_pListener.OnChanged( in value );
+        m_pListener?.OnChanged( in value );
       }
 
       private readonly ushort m_SetMsgID;
