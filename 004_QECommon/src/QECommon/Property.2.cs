@@ -263,7 +263,7 @@ public class FuncClientListenedManaged<_ValueType , _Property> : ManagedProperty
             Verify( m_pListener != null );
             Verify( ( ushort ) Marshal.ReadInt16( msgBuf ) == m_NotifyMsgID );
             var value = GetData(msgBuf);
-            m_pListener.OnChanged( in value );
+            m_pListener?.OnChanged( in value );
         }
 
         private readonly ushort m_SubscribeMsgID;
@@ -416,7 +416,7 @@ public class FuncClientListenedUnmanaged<_ValueType , _Property> : UnmanagedProp
             Verify( ( ushort ) Marshal.ReadInt16( msgBuf ) == m_NotifyMsgID );
 
             var value = GetData(msgBuf);
-            m_pListener.OnChanged( in value );
+            m_pListener?.OnChanged( in value );
         }
 
         private readonly ushort m_SubscribeMsgID;
