@@ -108,7 +108,7 @@ namespace QECommon
 
                 QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
 
-                m_pListener.OnExecute();
+                m_pListener?.OnExecute();
             }
         };
 
