@@ -59,4 +59,18 @@ public class ProfileValidatorTests
         Assert.Null(custom.Microphone);
         Assert.Equal("PolarPatternProf", local.Single().Name);
     }
+
+    [Fact]
+    public void CustomEqualizersOverTheLimitLoseTheOldestCustomOneAndKeepTheSystemOnes()
+    {
+        static DeviceSharedSetting.EQSettings.EQInfo Eq(string id, string name, long time) => new() { ID = id, Name = name, CreatedTime = time, LastUpdateTime = time };
+        var merged = SyncRawDataList.Merge(new MERGE_CONFIG<DeviceSharedSetting.EQSettings.EQInfo>
+        {
+            RemoteDataList = [Eq("system", EqDefaultPresets.BASS_BOOST, 1), Eq("older", "Mine 1", 5), Eq("newer", "Mine 2", 6)],
+            SystemNameToIDList = new() { [EqDefaultPresets.BASS_BOOST] = "system" },
+            LimitCustomCount = 1,
+        });
+
+        Assert.Equal([EqDefaultPresets.BASS_BOOST, "Mine 2"], merged.Select(eq => eq.Name));
+    }
 }
