@@ -133,7 +133,7 @@ namespace ELBELIA.Components.Maui.Controls
                 opacity = BASE_OPACITY + (levelRate - LEVEL_MIN[index]) / (LEVEL_MAX[index] - LEVEL_MIN[index]) * (1 - BASE_OPACITY);
                 
                 var brush = Color.FromRgba(brickColor.Red, brickColor.Green, brickColor.Blue, opacity);
-                var shadowBrush = Color.FromRgba(brickColor.Red, brickColor.Green, brickColor.Blue, SHADOW_OPACITY);
+                var shadowBrush = Color.FromRgba(brickColor.Red, brickColor.Green, brickColor.Blue, SHADOW_OPACITY / 255.0f);
                 m_BrickX = GetBrickPositionX(m_StepBlur, m_BrickWidth, CENTER_BRICK_INDEX);
                 canvas.DrawBrick(brush, shadowBrush, m_Blur, CornerRadius, new Rect(m_BrickX, m_BrickY, m_BrickWidth, m_BrickHeight));
                 return;
