@@ -810,6 +810,10 @@ namespace ELBELIA.Components.Maui.Controls
         return;
         }
       m_Models.Clear();
+      foreach ( IImage pImage in m_Resoures.Values )
+        {
+        pImage?.Dispose();
+        }
       m_Resoures.Clear();
       foreach ( SelectorButtonModel item in ItemsSource )
         {
