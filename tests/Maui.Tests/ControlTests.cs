@@ -157,6 +157,22 @@ public class ControlTests
     }
 
     [Fact]
+    public void SwitchableViewKeepsTheSelectedItemWhenAnItemIsInsertedBeforeIt()
+    {
+        var items = new ObservableCollection<string> { "One", "Two", "Three" };
+        var switchable = new SwitchableView { ItemsSource = items, ItemTemplate = new DataTemplate(Row), ViewType = SwitchableViewType.GRID, HeightRequest = 160 };
+        Show(switchable);
+
+        var tile = Host.Find<Label>(switchable).ElementAt(1).Bounds;
+        m_Host.Touch(Host.Find<SKCanvasView>(switchable).Single(), SKTouchAction.Pressed, new SKPoint((float)tile.Center.X, (float)tile.Center.Y));
+        items.Insert(0, "Zero");
+        m_Host.Run();
+
+        Assert.Equal([2], switchable.SelectedIndices);
+        Assert.Equal("Two", switchable.CurrentItem);
+    }
+
+    [Fact]
     public void SelectorButtonSelectsTheTappedModelAndSkipsDisabledOnes()
     {
         var icon = Path.Combine(Path.GetTempPath(), "selector-icon.png");
@@ -269,6 +285,20 @@ public class ControlTests
 
         Assert.Equal([simple, classic, icon], clicked);
         Assert.Equal("click.json", Host.Find<ObdeTix.Maui.ObdeTixView>(simple).Single().Source);
+    }
+
+    [Fact]
+    public void LightingIconButtonRunsItsCommandOncePerClick()
+    {
+        int runs = 0;
+        var icon = new IconButton { ButtonType = IconButton.ButtonTypes.LIGHTING, Command = new Command(() => runs++), HeightRequest = 40, WidthRequest = 40 };
+        Show(icon);
+
+        m_Host.Tap(icon, new Point(5, 5));
+        m_Host.Run(400);
+
+        Assert.True(icon.Selected);
+        Assert.Equal(1, runs);
     }
 
     [Fact]
