@@ -97,7 +97,7 @@ public sealed partial class EpicStrategy : WindowsGameDetectorStrategyBase
             TrimTrackedGameManifestPaths();
         }
 
-        return validationResult.AvailableGames.Keys.ToArray();
+        return CollectTrackedGameWatchPaths(validationResult.AvailableGames, validationResult.UnavailableGames);
     }
 
     protected override void ReportGameListStatus()
