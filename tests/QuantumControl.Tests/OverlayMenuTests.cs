@@ -9,7 +9,7 @@ namespace QuantumControl.Tests;
 
 // The base station's overlay window driven as the base station drives it, on the UI state engine; what it
 // shows is read back from the engine's log: enabled, the volume's configuration page opened from the
-// radial menu, then the volume that the product reports.
+// radial menu, then the volume that the product reports, and a system action put on the radial menu.
 public sealed class OverlayMenuTests
 {
     private static readonly string s_Log = Path.Combine(Path.GetTempPath(), $"overlay-{Environment.ProcessId}.log");
@@ -43,6 +43,15 @@ public sealed class OverlayMenuTests
             overlay.Interface.SetRenderVolume(BSControlProviderType.TYPE_Q950, 0.42f);
             WaitForLine("text QuantumControl.Features.SVolumeContent/SIdle", "\"42\"");
             Assert.Contains(LinesOf("SVolumeContent/SIdle Locator"), line => line.EndsWith("res/volume_mid.png"));
+
+            // A system action put on the radial menu is named by its feature.
+            overlay.Interface.RadialItems(new RADIAL_ITEMS { Features = [new CONTROL_FEATURE
+            {
+                ProviderType = BSControlProviderType.TYPE_SYSTEM,
+                FeatureID = BSControlFeature.SYSTEM_MOUSE_SCROLL,
+                Icon = string.Empty,
+            }] });
+            WaitForLine("SInnerCircleContent/SIdle", "\"MOUSE SCROLL\"");
         }
         finally
         {
