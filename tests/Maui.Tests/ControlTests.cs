@@ -233,6 +233,7 @@ public class ControlTests
         Show(slider, levels);
 
         m_Host.Drag(slider, new Point(150, 15), new Point(400, 15));
+        m_Host.Pointer(levels, "SendPointerReleased", new Point(290, 30));
         m_Host.Drag(levels, new Point(10, 30), new Point(150, 30));
 
         Assert.Equal(50, values[0]);
@@ -272,18 +273,20 @@ public class ControlTests
         var classic = new ClassicButton { HeightRequest = 40, WidthRequest = 160 };
         var disabled = new ClassicButton { IsEnabled = false, HeightRequest = 40, WidthRequest = 160 };
         var icon = new IconButton { HeightRequest = 40, WidthRequest = 40 };
+        var unbound = new SimpleButton { Text = "Open", HeightRequest = 40, WidthRequest = 160 };
         var clicked = new List<object>();
         simple.Clicked += (_, _) => clicked.Add(simple);
+        unbound.Clicked += (_, _) => clicked.Add(unbound);
         classic.Clicked += (_, _) => clicked.Add(classic);
         disabled.Clicked += (_, _) => clicked.Add(disabled);
         icon.Clicked += _ => clicked.Add(icon);
-        Show(simple, classic, disabled, icon);
+        Show(simple, classic, disabled, unbound, icon);
 
-        foreach (var button in new View[] { simple, classic, disabled, icon })
+        foreach (var button in new View[] { simple, classic, disabled, unbound, icon })
             m_Host.Tap(button, new Point(5, 5));
         m_Host.Run(400);
 
-        Assert.Equal([simple, classic, icon], clicked);
+        Assert.Equal([simple, classic, unbound, icon], clicked);
         Assert.Equal("click.json", Host.Find<ObdeTix.Maui.ObdeTixView>(simple).Single().Source);
     }
 
