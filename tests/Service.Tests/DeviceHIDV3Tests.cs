@@ -84,6 +84,14 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
         Assert.True(new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500));
         Assert.Equal(kept, current.Name);
 
+        // removing a preset not chosen leaves the choice
+        new RenderEqSwitchPresetProp.Client().Set(b, new STRING(EqDefaultPresets.BASS_BOOST));
+        Assert.True(ServiceFixture.WaitFor(() => new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500) && current.Name == EqDefaultPresets.BASS_BOOST));
+        new RenderEqRemovePresetProp.Client().Set(b, new STRING(renamed));
+        Assert.True(ServiceFixture.WaitFor(() => presetsProp.GetSync(b, ref presets, 500) && !presets.Any(p => p.Name == renamed)), "the preset was not removed");
+        Assert.True(new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500));
+        Assert.Equal(EqDefaultPresets.BASS_BOOST, current.Name);
+
         service.RemoveDevice("/dev/hid-q850");
         foreach (var path in new[] { "q850-game", "q850-chat", "q850-mic" })
         {
