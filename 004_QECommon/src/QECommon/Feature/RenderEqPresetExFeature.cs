@@ -181,10 +181,8 @@ namespace QECommon.Feature
 
             protected override void OnRenamePreset( in PRESET_RENAME value )
             {
-                string currentName = m_CurrentProf.Get().Name;
-                
                 Dictionary<string, _ExData> exDataList = m_ExDataProf.Get();
-                _ExData data = GetExData( currentName );
+                _ExData data = GetExData( value.SourceName );
                 exDataList.Remove( value.SourceName );
                 exDataList.Add( value.DestName, data );
 
