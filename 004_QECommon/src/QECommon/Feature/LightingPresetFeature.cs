@@ -331,7 +331,7 @@ namespace QECommon.Feature
 				var last = presets.Last();
 				// 更新current傳送出去後才會有該局部更新效果,此時parameters.value已經包含新值, 須在update parameters前呼叫
 				// 但listener內有用到current parameters才放在最後通知，否則會查不到該值
-				var current = new STRING( last.Name );
+				var current = presets.Any( p => p.Name == m_CurrentProf.Get().Name ) ? m_CurrentProf.Get() : new STRING( last.Name );
 				m_CurrentProf.Set( in current ); // trigger current EQ notify 
 				m_CurrentPresetProp.UpdateBuffer( in current );
 
@@ -582,7 +582,7 @@ namespace QECommon.Feature
 				for( int i = 0 ; i < presets.Count ; ++i )
 				{
 					var item = presets[ i ];
-					if( item.Name == currentEq.Name )
+					if( item.Name == rename.SourceName )
 					{
 						isFound = true;
 						item.Name = value.DestName;
@@ -596,7 +596,7 @@ namespace QECommon.Feature
 				if( isFound )
 				{
 					var current = new STRING();
-					current.Name = value.DestName;
+					current.Name = currentEq.Name == rename.SourceName ? value.DestName : currentEq.Name;
 					m_CurrentProf.Set(in current);
 
 					m_CurrentPresetProp.UpdateBuffer( in current );
