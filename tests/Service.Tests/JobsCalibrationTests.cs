@@ -106,6 +106,9 @@ public sealed class JobsCalibrationTests(ServiceFixture service)
             service.RemoveDevice("q950cal-render");
             service.RemoveDevice("q950cal-capture");
             Assert.True(ServiceFixture.WaitFor(() => ready.GetSync(cal, ref value, 500) && value == 0, 10000), "the headset stayed ready");
+            var unready = new CalibrationAudioDeviceUnreadyProp.Client();
+            CALIBRATION_DEVICE_INFO gone = default;
+            Assert.True(ServiceFixture.WaitFor(() => unready.GetSync(cal, ref gone, 500) && gone.RenderDevicePath == info.RenderDevicePath && gone.CaptureDevicePath == info.CaptureDevicePath), "the audio devices that left were not told");
         }
         finally
         {
