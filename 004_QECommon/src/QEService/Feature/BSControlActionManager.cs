@@ -153,8 +153,10 @@ namespace QEService.Feature
                 m_bReady = true;
                 if (m_ProductStatusList.Count > 0)
                 {
-                    PRODUCT_STATUS lastStatus = m_ProductStatusList[m_ProductStatusList.Count - 1];
-                    OnPhysicalProductStatusChanged(in lastStatus);
+                    foreach (PRODUCT_STATUS status in m_ProductStatusList)
+                    {
+                        OnPhysicalProductStatusChanged(in status);
+                    }
                     m_ProductStatusList.Clear();
                 }
             }
@@ -189,7 +191,7 @@ namespace QEService.Feature
 
         /// <summary>
         /// Before the product is ready, online statuses are queued and an offline status removes
-        /// queued entries for that provider; OnProductReady replays only the last queued entry.
+        /// queued entries for that provider; OnProductReady replays every queued entry.
         /// </summary>
         void OnPhysicalProductStatusChanged(in PRODUCT_STATUS value)
         {
