@@ -47,5 +47,25 @@ namespace Cloud.Tests
                 await app.StopAsync();
             }
         }
+
+        [Fact]
+        public async Task StartedDiscoveryAsksForLightsWithoutARescan()
+        {
+            var app = StandInServers.Light.Build(["--light-port", "0", "--light-name", "Panels Start"], out _);
+            await app.StartAsync();
+            var discovery = new NanoleafDiscovery();
+            var found = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            discovery.OnDeviceFound += device => { if (device.Name.StartsWith("Panels Start.")) found.TrySetResult(); };
+            discovery.Start();
+            try
+            {
+                await found.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                discovery.Stop();
+                await app.StopAsync();
+            }
+        }
     }
 }
