@@ -125,6 +125,22 @@ public class MacroEditPageTests : IClassFixture<EditorFixture>
     }
 
     [Fact]
+    public void MacrosAddedByAnotherClientLeaveTheOpenEditorAsItIs()
+    {
+        string name = CreateNamed(MacroType.REDIRECT, "Open");
+        using var channel = new MacroChannel();
+        // The first list from the service after the rename brings the selected macro's new name.
+        AddFrom(channel);
+        Editor.Click(Editor.Editor, "Modify");
+        Editor.Type(Editor.Editor, "https://example.org/open");
+
+        // The selected macro is unchanged, so its editor keeps what was typed.
+        AddFrom(channel);
+        Editor.Click(Editor.Editor, "Save");
+        m_Fixture.ServiceList(l => l.Any(m => m.DisplayName == name && m.ActionList?.FirstOrDefault().StringValue == "https://example.org/open"));
+    }
+
+    [Fact]
     public void SwitchingWithUnsavedChangesAsksAndSaves()
     {
         string first = CreateNamed(MacroType.KEY_BOARD, "Switch target");
@@ -175,5 +191,13 @@ public class MacroEditPageTests : IClassFixture<EditorFixture>
         Editor.Click(row, "...");
         Editor.Click(row, "Rename");
         Editor.Type(row, newName);
+    }
+
+    /// <summary>Adds a macro from another client and waits until the page has it.</summary>
+    private void AddFrom(MacroChannel channel)
+    {
+        string name = Guid.NewGuid().ToString("N");
+        channel.Item(MacroOperateType.ADD, new MACRO_ITEM(MacroType.REDIRECT, name, name));
+        Assert.True(Editor.WaitFor(() => ViewModel.MacrosData.Any(m => m.Name == name)));
     }
 }
