@@ -9,7 +9,8 @@ namespace QuantumControl.Tests;
 
 // The base station's overlay window driven as the base station drives it, on the UI state engine; what it
 // shows is read back from the engine's log: enabled, the volume's configuration page opened from the
-// radial menu, then the volume that the product reports, and a system action put on the radial menu.
+// radial menu, then the volume that the product reports, a system action put on the radial menu, and the
+// microphone's page while another feature is not ready.
 public sealed class OverlayMenuTests
 {
     private static readonly string s_Log = Path.Combine(Path.GetTempPath(), $"overlay-{Environment.ProcessId}.log");
@@ -52,6 +53,18 @@ public sealed class OverlayMenuTests
                 Icon = string.Empty,
             }] });
             WaitForLine("SInnerCircleContent/SIdle", "\"MOUSE SCROLL\"");
+
+            // The microphone's page stays usable when another feature of the product is not ready.
+            overlay.Interface.ShowPage(new OVERLAY_PAGE_SHOW
+            {
+                Mode = BSControlMode.RADIAL,
+                PageMode = PageShowMode.CONFIG,
+                ProviderType = BSControlProviderType.TYPE_Q950,
+                Feature = BSControlFeature.CAPTURE_MIC_GAIN,
+            });
+            overlay.Interface.UpdateFeatureState(BSControlProviderType.TYPE_Q950, new FEATURE_STATE { Feature = BSControlFeature.RENDER_VOLUME, Ready = 0 });
+            overlay.Interface.SetMicVolume(BSControlProviderType.TYPE_Q950, 0.3f);
+            WaitForLine("text QuantumControl.Features.SMicrophoneContent/SIdle", "\"30\"");
         }
         finally
         {
