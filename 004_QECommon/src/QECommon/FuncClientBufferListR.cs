@@ -108,9 +108,10 @@ namespace QECommon
             {
                 QE.Verify(msgBuf != nint.Zero);
                 QE.Verify(m_pListener != null);
-                QE.Verify(Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
-                lock (this) { m_ValueList = GetListData(msgBuf); }
-                m_pListener?.OnChanged(m_ValueList);
+                QE.Verify((ushort)Marshal.ReadInt16(msgBuf) == m_NotifyMsgID);
+                _ValueType[] valueList = GetListData(msgBuf);
+                lock (this) { m_ValueList = valueList; }
+                m_pListener?.OnChanged(valueList);
             }
         }
 

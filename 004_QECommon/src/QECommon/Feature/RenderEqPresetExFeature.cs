@@ -150,7 +150,7 @@ namespace QECommon.Feature
                 if( exDataList.TryGetValue( currentName, out _ExData data ) )
                     exDataList[value.Data.Name] = data;
                 else
-                    exDataList.Add( value.Data.Name, data );
+                    exDataList[value.Data.Name] = GetExData( currentName );
 
                 m_ExDataProf.Set( in exDataList );
                 base.OnCopyPreset( in value );
@@ -181,10 +181,8 @@ namespace QECommon.Feature
 
             protected override void OnRenamePreset( in PRESET_RENAME value )
             {
-                string currentName = m_CurrentProf.Get().Name;
-                
                 Dictionary<string, _ExData> exDataList = m_ExDataProf.Get();
-                _ExData data = GetExData( currentName );
+                _ExData data = GetExData( value.SourceName );
                 exDataList.Remove( value.SourceName );
                 exDataList.Add( value.DestName, data );
 

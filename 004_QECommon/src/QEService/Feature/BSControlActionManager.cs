@@ -153,8 +153,10 @@ namespace QEService.Feature
                 m_bReady = true;
                 if (m_ProductStatusList.Count > 0)
                 {
-                    PRODUCT_STATUS lastStatus = m_ProductStatusList[m_ProductStatusList.Count - 1];
-                    OnPhysicalProductStatusChanged(in lastStatus);
+                    foreach (PRODUCT_STATUS status in m_ProductStatusList)
+                    {
+                        OnPhysicalProductStatusChanged(in status);
+                    }
                     m_ProductStatusList.Clear();
                 }
             }
@@ -189,7 +191,7 @@ namespace QEService.Feature
 
         /// <summary>
         /// Before the product is ready, online statuses are queued and an offline status removes
-        /// queued entries for that provider; OnProductReady replays only the last queued entry.
+        /// queued entries for that provider; OnProductReady replays every queued entry.
         /// </summary>
         void OnPhysicalProductStatusChanged(in PRODUCT_STATUS value)
         {
@@ -315,6 +317,8 @@ namespace QEService.Feature
 
             SortedList<BSConrolType, Controler.FeatureControler?> m_ActionList;
 
+            private bool m_bEnabled = true;
+
             public Classic(IOverlayControlPropertyListened listener) : base(listener)
             {
                 m_Lock = new object();
@@ -343,7 +347,10 @@ namespace QEService.Feature
                         m_ActionList[value.ControlType]?.UnregisterNotify(m_OverlayListener);
                         Controler.FeatureControler featureControler = controler.GetFeatureControler(
                             value.Config.Feature.ProviderType, value.Config.Feature.FeatureID);
-                        featureControler.RegisterNotify(m_OverlayListener);
+                        if (m_bEnabled)
+                        {
+                            featureControler.RegisterNotify(m_OverlayListener);
+                        }
                         m_ActionList[value.ControlType] = featureControler;
                     }
                     else
@@ -371,6 +378,7 @@ namespace QEService.Feature
             {
                 lock (m_Lock)
                 {
+                    m_bEnabled = true;
                     foreach (KeyValuePair<BSConrolType, Controler.FeatureControler?> pair in m_ActionList)
                     {
                         pair.Value?.RegisterNotify(m_OverlayListener);
@@ -382,6 +390,7 @@ namespace QEService.Feature
             {
                 lock (m_Lock)
                 {
+                    m_bEnabled = false;
                     foreach (KeyValuePair<BSConrolType, Controler.FeatureControler?> pair in m_ActionList)
                     {
                         pair.Value?.UnregisterNotify(m_OverlayListener);

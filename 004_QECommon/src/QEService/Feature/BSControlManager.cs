@@ -131,8 +131,10 @@ partial class BSControlManager : IBSFeatureRouteListened, IFeature, IFRBSProvide
 
             if (m_ProductStatusList.Count > 0)
             {
-                var status = m_ProductStatusList[^1];
-                OnPhysicalProductStatusChanged(status);
+                foreach (var status in m_ProductStatusList)
+                {
+                    OnPhysicalProductStatusChanged(status);
+                }
                 m_ProductStatusList.Clear();
             }
 
@@ -265,7 +267,7 @@ partial class BSControlManager : IBSFeatureRouteListened, IFeature, IFRBSProvide
 
         if (value.ControlType != 0)
         {
-            m_ClassicMode.SetAction(m_Controler, value);
+            m_ClassicMode.SetAction(m_Controler, value, m_CurMode == BSControlMode.CLASSIC);
         }
     }
     #endregion New Feature
