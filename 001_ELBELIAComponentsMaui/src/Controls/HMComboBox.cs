@@ -198,13 +198,13 @@ namespace ELBELIA.Components.Maui.Controls
         private void LoadResources()
         {
             HMDebug.Verify( ItemsSource != null, "", "" );
-            HMDebug.Verify( m_Resoures.Count == 0, "", "" );
+            HMDebug.Verify( m_Resources.Count == 0, "", "" );
 
             foreach (ELBELIA.Components.Maui.Models.ItemModel item in ItemsSource)
             {
                 if (item.Icon != string.Empty)
                 {
-                    m_Resoures.Add( item.Name, LoadImageWithSkiaHighQuality( item.Icon, COLOR_BADGE_ICON_SIZE ) );
+                    m_Resources.Add( item.Name, LoadImageWithSkiaHighQuality( item.Icon, COLOR_BADGE_ICON_SIZE ) );
                 }
             }
         }
@@ -216,11 +216,11 @@ namespace ELBELIA.Components.Maui.Controls
         // -------------------------------------------------------------------------
         private void UnloadResources()
         {
-            foreach (var image in m_Resoures.Values)
+            foreach (var image in m_Resources.Values)
             {
                 image?.Dispose();
             }
-            m_Resoures.Clear();
+            m_Resources.Clear();
         }
 
         private ELBELIA.Components.Maui.Models.ItemModel? GetItemModel( string keyName )
@@ -252,9 +252,9 @@ namespace ELBELIA.Components.Maui.Controls
         // -------------------------------------------------------------------------
         public Microsoft.Maui.Graphics.IImage? GetIconSource()
         {
-            if (m_Resoures.ContainsKey( SelectedKey ))
+            if (m_Resources.ContainsKey( SelectedKey ))
             {
-                return m_Resoures[SelectedKey];
+                return m_Resources[SelectedKey];
             }
 
             return null;
@@ -737,7 +737,7 @@ namespace ELBELIA.Components.Maui.Controls
         private readonly Grid m_EntryLayout = new Grid();
         private readonly Entry m_Entry = new Entry();
         private readonly ImageButton m_ClearButton = new ImageButton();
-        private Dictionary<string, Microsoft.Maui.Graphics.IImage> m_Resoures = new Dictionary<string, Microsoft.Maui.Graphics.IImage>();
+        private Dictionary<string, Microsoft.Maui.Graphics.IImage> m_Resources = new Dictionary<string, Microsoft.Maui.Graphics.IImage>();
         private ItemModel[] m_OldModels = Array.Empty<ItemModel>();
         private Microsoft.Maui.Graphics.IImage? m_ColorBadgeOverlayImage;
     }

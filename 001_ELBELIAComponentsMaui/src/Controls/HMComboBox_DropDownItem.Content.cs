@@ -53,7 +53,7 @@ namespace ELBELIA.Components.Maui.Controls
                     HMDebug.Verify( bindable is DropDownItem );
                     var b = (bool)newValue;
                     var pMenuItem = (DropDownItem)bindable;
-                    pMenuItem.m_DawFontColor = b ? pMenuItem.FontColor : pMenuItem.DisableFontColor;
+                    pMenuItem.m_DrawFontColor = b ? pMenuItem.FontColor : pMenuItem.DisableFontColor;
                     pMenuItem.Invalidate( );
                 } );
             public static readonly BindableProperty DisableFontColorProperty = BindableProperty.Create( nameof( DisableFontColor ), typeof( Color ), typeof( DropDownItem ), Color.FromArgb( "#868494" ), BindingMode.TwoWay );
@@ -131,7 +131,7 @@ namespace ELBELIA.Components.Maui.Controls
                     float height = dirtyRect.Height;
 
                     canvas.FontSize = FontSize;
-                    canvas.FontColor = m_bSelected ? SELECTED_FONT_COLOR : m_DawFontColor;
+                    canvas.FontColor = m_bSelected ? SELECTED_FONT_COLOR : m_DrawFontColor;
                     var f = QuantumApp.AppFontManager.CreateFont( FontFamily, FontWeight );
 
                     canvas.Font = f;

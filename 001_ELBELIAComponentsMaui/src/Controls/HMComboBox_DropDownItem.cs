@@ -38,9 +38,9 @@ public partial class HMComboBox
 
 		protected bool m_bSelected;
 
-		protected Color m_DawBackColor;
+		protected Color m_DrawBackColor;
 
-		protected Color m_DawFontColor;
+		protected Color m_DrawFontColor;
 
 		private const string LEAVE_BACKCOLOR_ANIMATION  = "LeaveBackColorAnimation";
 
@@ -63,8 +63,8 @@ public partial class HMComboBox
 			Drawable                    = this;
 			HorizontalOptions           = new LayoutOptions( LayoutAlignment.Fill, true );
             VerticalOptions             = new LayoutOptions( LayoutAlignment.Fill, true );
-            m_DawBackColor              = BackColor;
-            m_DawFontColor              = FontColor;
+            m_DrawBackColor              = BackColor;
+            m_DrawFontColor              = FontColor;
 		}
 
 		public void AddSubscription()
@@ -93,19 +93,19 @@ public partial class HMComboBox
 		{
 			m_EnterBackColorAnimation   = ItemColorFrom.AnimationColorTo( ItemColorTo,                   Easing.Linear,       ( v ) =>
 			{
-				m_DawBackColor = v;
+				m_DrawBackColor = v;
 
 				Invalidate();
 			} );
 			m_LeaveBackColorAnimation   = ItemColorTo.AnimationColorTo( ItemColorFrom,                   Easing.Linear,       ( v ) =>
 			{
-                m_DawBackColor = v;
+                m_DrawBackColor = v;
                 
                 Invalidate();
 			} );
 			m_PressAnimation            = ItemColorTo.AnimationColorTo( SELECTED_BACK_COLOR,             Easing.Linear,       ( v ) =>
 			{
-				m_DawBackColor = v;
+				m_DrawBackColor = v;
 
 				Invalidate();
 			} );
@@ -116,7 +116,7 @@ public partial class HMComboBox
                     1,
                     FontColor.AnimationColorTo( SELECTED_FONT_COLOR,             Easing.CubicInOut,   ( v ) =>
 					{
-						m_DawFontColor = v;
+						m_DrawFontColor = v;
 
 						Invalidate();
 					} )
@@ -126,7 +126,7 @@ public partial class HMComboBox
                     1,
                     SELECTED_BACK_COLOR.AnimationColorTo( ItemColorTo,           Easing.CubicInOut,   ( v ) =>
 					{
-						m_DawBackColor = v;
+						m_DrawBackColor = v;
 
 						Invalidate();
 					} )
@@ -139,7 +139,7 @@ public partial class HMComboBox
 					1,
 					SELECTED_FONT_COLOR.AnimationColorTo( FontColor,                 Easing.CubicInOut,   ( v ) =>
 					{
-						m_DawFontColor = v;
+						m_DrawFontColor = v;
 
 						Invalidate();
 					} )
@@ -199,7 +199,7 @@ public partial class HMComboBox
 
 			if ( !ShouldAnimateHover() )
 			{
-				m_DawBackColor = GetNormalBackColor();
+				m_DrawBackColor = GetNormalBackColor();
 				Invalidate();
 				return;
 			}
@@ -220,7 +220,7 @@ public partial class HMComboBox
 
 			if ( !ShouldAnimateHover() )
 			{
-				m_DawBackColor = GetHoverBackColor();
+				m_DrawBackColor = GetHoverBackColor();
 				Invalidate();
 				return;
 			}
@@ -241,7 +241,7 @@ public partial class HMComboBox
 
 		private void DrawBackGround( ICanvas canvas, in RectF dirtyRect )
 		{
-			canvas.FillColor = m_DawBackColor;
+			canvas.FillColor = m_DrawBackColor;
 			canvas.FillRectangle( dirtyRect );
 		}
 	}

@@ -456,14 +456,14 @@ namespace ELBELIA.Components.Maui.Controls
     #region 成员
 
     private readonly List<SelectorButtonModel> m_Models = new List<SelectorButtonModel>();
-    private readonly Dictionary<String , IImage> m_Resoures = new Dictionary<String , IImage>();
+    private readonly Dictionary<String , IImage> m_Resources = new Dictionary<String , IImage>();
     private readonly List<HoverBubbleHotspot> m_HoverBubbleHotspots = new List<HoverBubbleHotspot>();
     private readonly List<VisualElement> m_ObservedAncestors = new List<VisualElement>();
     private Microsoft.Maui.Controls.AbsoluteLayout? m_pHoverBubbleRoot = null;
 
     #region 动画
 
-    private String m_PrveCurrentModel;
+    private String m_PrevCurrentModel;
     private SizeF m_ItemBackSize;
 
     private const float TEXT_FIXED_HEIGHT = 32;
@@ -480,11 +480,11 @@ namespace ELBELIA.Components.Maui.Controls
     private SizeF m_SelectedBackSize;
     private SizeF m_SelectedIconSize;
 
-    private Color m_PrveSelectedBackColor;
-    private Color m_PrveSelectedBorderColor;
-    private Color m_PrveSelectedShadowColor;
-    private float m_PrveSelectedShadowBlur;
-    private Color m_PrveSelectedFontColor;
+    private Color m_PrevSelectedBackColor;
+    private Color m_PrevSelectedBorderColor;
+    private Color m_PrevSelectedShadowColor;
+    private float m_PrevSelectedShadowBlur;
+    private Color m_PrevSelectedFontColor;
 
     private Microsoft.Maui.Graphics.Font m_Font;
 
@@ -508,7 +508,7 @@ namespace ELBELIA.Components.Maui.Controls
       m_ExcessiveBackColor = Microsoft.Maui.Graphics.Color.FromRgba( "#6100FF" );
       m_ExcessiveBorderColor = Microsoft.Maui.Graphics.Color.FromRgba( "#6100FF" );
       m_Font = new Microsoft.Maui.Graphics.Font( FontFamily , FontWeight , Microsoft.Maui.Graphics.FontStyleType.Normal );
-      m_PrveCurrentModel = CurrentModel;
+      m_PrevCurrentModel = CurrentModel;
 
       m_SelectedBackColor = SelectedItemBackColor;
       m_SelectedBorderColor = SelectedItemBorderColor;
@@ -516,11 +516,11 @@ namespace ELBELIA.Components.Maui.Controls
       m_SelectedShadowBlur = 10;
       m_SelectedFontColor = SelectedFontColor;
 
-      m_PrveSelectedBackColor = Microsoft.Maui.Graphics.Color.FromRgba( "#6100FF" ).MultiplyAlpha( 0 );
-      m_PrveSelectedBorderColor = Microsoft.Maui.Graphics.Color.FromRgba( "#FFFFFF" ).MultiplyAlpha( 0 );
-      m_PrveSelectedShadowColor = Microsoft.Maui.Graphics.Color.FromRgba( "#6100FF" ).MultiplyAlpha( 0 );
-      m_PrveSelectedShadowBlur = 0;
-      m_PrveSelectedFontColor = Microsoft.Maui.Graphics.Color.FromRgba( "#67658C" );
+      m_PrevSelectedBackColor = Microsoft.Maui.Graphics.Color.FromRgba( "#6100FF" ).MultiplyAlpha( 0 );
+      m_PrevSelectedBorderColor = Microsoft.Maui.Graphics.Color.FromRgba( "#FFFFFF" ).MultiplyAlpha( 0 );
+      m_PrevSelectedShadowColor = Microsoft.Maui.Graphics.Color.FromRgba( "#6100FF" ).MultiplyAlpha( 0 );
+      m_PrevSelectedShadowBlur = 0;
+      m_PrevSelectedFontColor = Microsoft.Maui.Graphics.Color.FromRgba( "#67658C" );
 
       InternalPadding = 4;
       ShadowBlur = 10 ;
@@ -640,7 +640,7 @@ namespace ELBELIA.Components.Maui.Controls
         {
         return;
         }
-      HMDebug.Verify( m_Resoures.ContainsKey( CurrentModel ) );
+      HMDebug.Verify( m_Resources.ContainsKey( CurrentModel ) );
       UpdateModelRects();
       float fXPadding;
       float fYPadding;
@@ -663,44 +663,44 @@ namespace ELBELIA.Components.Maui.Controls
           canvas.DrawRoundedRectangle( pModel.Rect , SelectedItemCornerRadius );
           canvas.SetShadow( new Microsoft.Maui.Graphics.Size( 0 , 0 ) , 0 , new Microsoft.Maui.Graphics.Color( 0 , 0 , 0 , 0 ) );
           canvas.FillRoundedRectangle( pModel.Rect , SelectedItemCornerRadius );
-          KeyValuePair<String , IImage>[] pResoures = m_Resoures.ToArray();
+          KeyValuePair<String , IImage>[] pResources = m_Resources.ToArray();
 
           // 中间显示Icon
-          if ( pResoures[ index ].Value != null )
+          if ( pResources[ index ].Value != null )
             {
             fXPadding = pModel.Rect.Center.X - m_SelectedIconSize.Width / 2;
             fYPadding = pModel.Rect.Center.Y - m_SelectedIconSize.Height / 2;
-            canvas.DrawImage( pResoures[ index ].Value , fXPadding , fYPadding , m_SelectedIconSize.Width , m_SelectedIconSize.Height );
+            canvas.DrawImage( pResources[ index ].Value , fXPadding , fYPadding , m_SelectedIconSize.Width , m_SelectedIconSize.Height );
             }
           }
-        else if ( Object.Equals( pModel.Value , m_PrveCurrentModel ) )
+        else if ( Object.Equals( pModel.Value , m_PrevCurrentModel ) )
           {
           canvas.StrokeSize = SelectedItemBorderWidth;
-          canvas.StrokeColor = m_PrveSelectedBorderColor;
-          canvas.FillColor = m_PrveSelectedBackColor;
-          canvas.SetShadow( ShadowOffset , m_PrveSelectedShadowBlur , m_PrveSelectedShadowColor );
+          canvas.StrokeColor = m_PrevSelectedBorderColor;
+          canvas.FillColor = m_PrevSelectedBackColor;
+          canvas.SetShadow( ShadowOffset , m_PrevSelectedShadowBlur , m_PrevSelectedShadowColor );
           canvas.DrawRoundedRectangle( pModel.Rect , SelectedItemCornerRadius );
           canvas.SetShadow( new Microsoft.Maui.Graphics.Size( 0 , 0 ) , 0 , new Microsoft.Maui.Graphics.Color( 0 , 0 , 0 , 0 ) );
           canvas.FillRoundedRectangle( pModel.Rect , SelectedItemCornerRadius );
-          KeyValuePair<String , IImage>[] pResoures = m_Resoures.ToArray();
+          KeyValuePair<String , IImage>[] pResources = m_Resources.ToArray();
 
           // 中间显示Icon
-          if ( pResoures[ index ].Value != null )
+          if ( pResources[ index ].Value != null )
             {
             fXPadding = pModel.Rect.Center.X - IconSize.Width / 2;
             fYPadding = pModel.Rect.Center.Y - IconSize.Height / 2;
-            canvas.DrawImage( pResoures[ index ].Value , fXPadding , fYPadding , IconSize.Width , IconSize.Height );
+            canvas.DrawImage( pResources[ index ].Value , fXPadding , fYPadding , IconSize.Width , IconSize.Height );
             }
           }
         else
           {
-          KeyValuePair<String , IImage>[] pResoures = m_Resoures.ToArray();
+          KeyValuePair<String , IImage>[] pResources = m_Resources.ToArray();
           // 中间显示Icon
-          if ( pResoures[ index ].Value != null )
+          if ( pResources[ index ].Value != null )
             {
             fXPadding = pModel.Rect.Center.X - IconSize.Width / 2;
             fYPadding = pModel.Rect.Center.Y - IconSize.Height / 2;
-            canvas.DrawImage( pResoures[ index ].Value , fXPadding , fYPadding , IconSize.Width , IconSize.Height );
+            canvas.DrawImage( pResources[ index ].Value , fXPadding , fYPadding , IconSize.Width , IconSize.Height );
             }
           }
         if ( bDisabled )
@@ -741,11 +741,11 @@ namespace ELBELIA.Components.Maui.Controls
           canvas.FontColor = m_SelectedFontColor;
           canvas.Font = m_Font;
           }
-        else if ( Object.Equals( m_Models[ index ].Value , m_PrveCurrentModel ) )
+        else if ( Object.Equals( m_Models[ index ].Value , m_PrevCurrentModel ) )
           {
           // 过渡状态
           canvas.FontSize = FontSize;
-          canvas.FontColor = m_PrveSelectedFontColor;
+          canvas.FontColor = m_PrevSelectedFontColor;
           canvas.Font = m_Font;
           }
         else
@@ -810,15 +810,15 @@ namespace ELBELIA.Components.Maui.Controls
         return;
         }
       m_Models.Clear();
-      foreach ( IImage pImage in m_Resoures.Values )
+      foreach ( IImage pImage in m_Resources.Values )
         {
         pImage?.Dispose();
         }
-      m_Resoures.Clear();
+      m_Resources.Clear();
       foreach ( SelectorButtonModel item in ItemsSource )
         {
         m_Models.Add( item );
-        m_Resoures.Add( item.Value , MainAssembly.GetImage( MainAssembly.GetResourceFileStream( item.Icon ) ) );
+        m_Resources.Add( item.Value , MainAssembly.GetImage( MainAssembly.GetResourceFileStream( item.Icon ) ) );
         }
       OnSizeChanged( this , EventArgs.Empty );
       UpdateHoverBubbleHotspots();
@@ -856,12 +856,12 @@ namespace ELBELIA.Components.Maui.Controls
       m_SelectedBackColor = SelectedItemBackColor.MultiplyAlpha( 0 );
       m_SelectedBorderColor = m_ExcessiveBorderColor.MultiplyAlpha( 0 );
 
-      m_PrveSelectedBackColor = SelectedItemBackColor;
-      m_PrveSelectedBorderColor = SelectedItemBorderColor;
+      m_PrevSelectedBackColor = SelectedItemBackColor;
+      m_PrevSelectedBorderColor = SelectedItemBorderColor;
       m_SelectedFontColor = FontColor;
-      m_PrveSelectedFontColor = SelectedFontColor;
+      m_PrevSelectedFontColor = SelectedFontColor;
       m_SelectedBackSize = new Microsoft.Maui.Graphics.SizeF( 1.1f * m_ItemBackSize.Width , 1.2f * m_ItemBackSize.Height );
-      m_PrveCurrentModel = CurrentModel;
+      m_PrevCurrentModel = CurrentModel;
       CurrentModel = model.Value;
 
       SelectionModelChanged?.Invoke( this , CurrentModel );
@@ -920,10 +920,10 @@ namespace ELBELIA.Components.Maui.Controls
       pAnimation.Add( 0 ,
                        0.25 ,
                        AnimationExtension.AnimationColorTo(
-                          m_PrveSelectedBackColor ,
+                          m_PrevSelectedBackColor ,
                           m_ExcessiveBackColor.MultiplyAlpha( 0 ) ,
                           Easing.CubicInOut ,
-                          v => m_PrveSelectedBackColor = v
+                          v => m_PrevSelectedBackColor = v
                          )
                      );
       }
@@ -931,10 +931,10 @@ namespace ELBELIA.Components.Maui.Controls
       pAnimation.Add( 0 ,
                        0.25 ,
                        AnimationExtension.AnimationColorTo(
-                         m_PrveSelectedBorderColor ,
+                         m_PrevSelectedBorderColor ,
                          SelectedItemBorderColor.MultiplyAlpha( 0 ) ,
                          Easing.CubicInOut ,
-                         v => m_PrveSelectedBorderColor = v
+                         v => m_PrevSelectedBorderColor = v
                        )
                      );
       }
@@ -942,7 +942,7 @@ namespace ELBELIA.Components.Maui.Controls
       pAnimation.Add( 0 ,
                        0.25 ,
                         new Microsoft.Maui.Controls.Animation(
-                          v => m_PrveSelectedShadowBlur = (float)v ,
+                          v => m_PrevSelectedShadowBlur = (float)v ,
                           10 ,
                           0 ,
                           Easing.CubicInOut
@@ -953,10 +953,10 @@ namespace ELBELIA.Components.Maui.Controls
       pAnimation.Add( 0 ,
                       0.25 ,
                       AnimationExtension.AnimationColorTo(
-                         m_PrveSelectedShadowColor ,
+                         m_PrevSelectedShadowColor ,
                          ShadowColor.MultiplyAlpha( 0 ) ,
                          Easing.CubicInOut ,
-                         v => m_PrveSelectedShadowColor = v
+                         v => m_PrevSelectedShadowColor = v
                       )
                      );
       }
@@ -986,10 +986,10 @@ namespace ELBELIA.Components.Maui.Controls
       pAnimation.Add( 0 ,
                        0.25 ,
                        AnimationExtension.AnimationColorTo(
-                         m_PrveSelectedFontColor ,
+                         m_PrevSelectedFontColor ,
                          FontColor ,
                          Easing.CubicInOut ,
-                         v => m_PrveSelectedFontColor = v
+                         v => m_PrevSelectedFontColor = v
                        )
                      );
       }

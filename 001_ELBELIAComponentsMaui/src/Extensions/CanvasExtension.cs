@@ -96,34 +96,34 @@ public static class CanvasExtension
                 if (i == limit_index)
                 {
                     int nextBeginIndex;
-                    int nextLastSapceIndex;
+                    int nextLastSpaceIndex;
                     if (bEnter)
                     {
                         nextBeginIndex = last_space_index;
-                        nextLastSapceIndex = last_space_index + 1;
+                        nextLastSpaceIndex = last_space_index + 1;
                     }
                     else
                     {
                         nextBeginIndex = i;
-                        nextLastSapceIndex = i;
+                        nextLastSpaceIndex = i;
                     }
 
                     list.Add(text.Substring(begin_index, nextBeginIndex - begin_index));
                     if (list.Count == maxRenderLine || !bAutoWarp)
                     {
-                        flag_render_elide = (nextLastSapceIndex < text.Length);
+                        flag_render_elide = (nextLastSpaceIndex < text.Length);
                         break;
                     }
                     else
                     {
-                        if (nextLastSapceIndex + j >= text.Length - 1)
+                        if (nextLastSpaceIndex + j >= text.Length - 1)
                         {
-                            string last_line = text.Substring(nextLastSapceIndex, text.Length - nextLastSapceIndex);
+                            string last_line = text.Substring(nextLastSpaceIndex, text.Length - nextLastSpaceIndex);
                             if (last_line.Length <= 0)
                             {
                                 break;
                             }
-                            list.Add(text.Substring(nextLastSapceIndex, text.Length - nextLastSapceIndex));
+                            list.Add(text.Substring(nextLastSpaceIndex, text.Length - nextLastSpaceIndex));
                             flag_render_elide = (canvas.GetStringSize(list[list.Count - 1], font, fontSize).Width > width);
                             break;
                         }
@@ -223,7 +223,7 @@ public static class CanvasExtension
             bool bEnter = false;
             bool flag_render_elide = false;
             int nextBeginIndex;
-            int nextLastSapceIndex;
+            int nextLastSpaceIndex;
             for (int i = 0; i < text.Length; ++i)
             {
                 if (text[i] == ' ')
@@ -237,39 +237,39 @@ public static class CanvasExtension
                     if (bEnter)
                     {
                         nextBeginIndex = last_space_index;
-                        nextLastSapceIndex = last_space_index + 1;
+                        nextLastSpaceIndex = last_space_index + 1;
                     }
                     else
                     {
                         nextBeginIndex = i + 1;
-                        nextLastSapceIndex = i + 1;
+                        nextLastSpaceIndex = i + 1;
                     }
 
                     list.Add(text.Substring(begin_index, nextBeginIndex - begin_index));
                     if (list.Count == maxRenderLine || !bAutoWarp)
                     {
-                        flag_render_elide = (nextLastSapceIndex < text.Length);
+                        flag_render_elide = (nextLastSpaceIndex < text.Length);
                         break;
                     }
                     else
                     {
-                        if (nextLastSapceIndex + j >= text.Length)
+                        if (nextLastSpaceIndex + j >= text.Length)
                         {
-                            string last_line = text.Substring(nextLastSapceIndex, text.Length - nextLastSapceIndex);
+                            string last_line = text.Substring(nextLastSpaceIndex, text.Length - nextLastSpaceIndex);
                             if (last_line.Length <= 0)
                             {
                                 break;
                             }
-                            list.Add(text.Substring(nextLastSapceIndex, text.Length - nextLastSapceIndex));
+                            list.Add(text.Substring(nextLastSpaceIndex, text.Length - nextLastSpaceIndex));
                             flag_render_elide = (paint.MeasureText(list[list.Count - 1]) > width);
                             break;
                         }
                         else
                         {
-                            i = nextLastSapceIndex - 1;
-                            begin_index = nextLastSapceIndex;
+                            i = nextLastSpaceIndex - 1;
+                            begin_index = nextLastSpaceIndex;
                             last_space_index = 0;
-                            limit_index = nextLastSapceIndex + j - 1;
+                            limit_index = nextLastSpaceIndex + j - 1;
                             bEnter = false;
                         }
                     }
