@@ -755,7 +755,7 @@ namespace ELBELIA.Components.Maui.Controls
                 }
                 else
                 {
-                    pRPre = (float)(vWidth - InternalPadding*2 - m_ThumbSize.Width) / ((Maximum - Minimum) / StepValue);
+                    pRPre = (vWidth - InternalPadding*2 - m_ThumbSize.Width) / ((Maximum - Minimum) / StepValue);
                     float rValue = Minimum + (float)(point.X - InternalPadding - m_ThumbSize.Width / 2) / (pRPre) * StepValue;
                     rValue = MathF.Min(MathF.Max(rValue, Minimum), Maximum);
                     m_HoverBubbleBehavior.Text = MathF.Round(rValue) + TextSuffix;

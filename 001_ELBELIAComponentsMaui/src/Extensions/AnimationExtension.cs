@@ -56,7 +56,7 @@ namespace ELBELIA.Components.Maui.Extensions
                 new Animation(
                     (v) =>
                     {
-                        callback(new SizeF((float)width, (float)height));
+                        callback(new SizeF(width, height));
                     },
                     0,
                     1,

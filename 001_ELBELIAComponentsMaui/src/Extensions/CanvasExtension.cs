@@ -438,7 +438,7 @@ public static class CanvasExtension
         }
 
         float maxWidth = width; // 最大行宽
-        string[] lines = bWordWrap ? SplitTextIntoLinesWithWordWrap(canvas, text, (float)maxWidth, font, fontSize) : SplitTextIntoLines(canvas, text, (float)maxWidth, font, fontSize);
+        string[] lines = bWordWrap ? SplitTextIntoLinesWithWordWrap(canvas, text, maxWidth, font, fontSize) : SplitTextIntoLines(canvas, text, maxWidth, font, fontSize);
         int linesToDraw = maxLines == 0 ? lines.Length : System.Math.Min(lines.Length, maxLines);
         bool exceedMaxLines = linesToDraw < lines.Length;
         float lineHeight = fontSize + 3; // 行高
