@@ -157,7 +157,7 @@ namespace ELBELIA.Components.Maui.Controls
                 // 若有顏色，則處理 overlay 圖示
                 if( Model.IconColor!.Alpha > 0 )
                 {
-                    m_pColorBadgeOverlayImage = HMComboBox.LoadImageWithSkiaHighQuality( "profile_logo.png", 16 );
+                    m_pColorBadgeOverlayImage = HMComboBox.LoadImageWithSkiaHighQuality( COLOR_BADGE_OVERLAY_RESOURCE, COLOR_BADGE_OVERLAY_SIZE );
                 }
 
                 if( string.IsNullOrWhiteSpace( Model.Icon ) )
@@ -166,7 +166,7 @@ namespace ELBELIA.Components.Maui.Controls
                     return;
                 }
 
-                m_pImage = HMComboBox.LoadImageWithSkiaHighQuality( Model.Icon!, 24 );
+                m_pImage = HMComboBox.LoadImageWithSkiaHighQuality( Model.Icon!, COLOR_BADGE_ICON_SIZE );
             }
 
             public void SetModel( ItemModel model )

@@ -206,7 +206,7 @@ public partial class HMComboBox
 
 			this.AbortAnimation( ENTER_BACKCOLOR_ANIMATION );
             
-			m_LeaveBackColorAnimation.Commit( this, LEAVE_BACKCOLOR_ANIMATION, rate: 16, 600, null/*easing*/ );
+			m_LeaveBackColorAnimation.Commit( this, LEAVE_BACKCOLOR_ANIMATION, rate: 16, LEAVE_ANIMATION_DURATION, null/*easing*/ );
 
 			Invalidate();
 		}
@@ -227,7 +227,7 @@ public partial class HMComboBox
 
 			this.AbortAnimation( LEAVE_BACKCOLOR_ANIMATION );
 
-			m_EnterBackColorAnimation.Commit( this, ENTER_BACKCOLOR_ANIMATION, rate: 16, 200, null/*easing*/ );
+			m_EnterBackColorAnimation.Commit( this, ENTER_BACKCOLOR_ANIMATION, rate: 16, ENTER_ANIMATION_DURATION, null/*easing*/ );
 
 			Invalidate();
 		}

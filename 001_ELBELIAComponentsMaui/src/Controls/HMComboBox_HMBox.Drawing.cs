@@ -75,7 +75,7 @@ namespace ELBELIA.Components.Maui.Controls
 
                 this.AbortAnimation(TOUCH_DOWN_ANIMATION);
                 m_TouchUpAnimation.Reset();
-                m_TouchUpAnimation.Commit(this, TOUCH_UP_ANIMATION, 16, 200, Easing.Linear);
+                m_TouchUpAnimation.Commit(this, TOUCH_UP_ANIMATION, 16, TOUCH_UP_ANIMATION_DURATION, Easing.Linear);
 
                 if (!m_Menu.bOpend)
                 {
@@ -89,7 +89,7 @@ namespace ELBELIA.Components.Maui.Controls
 
                     this.AbortAnimation(DROP_DOWN_END_ANIMATION);
                     m_DropDownAnimationStart.Reset();
-                    m_DropDownAnimationStart.Commit(this, DROP_DOWN_START_ANIMATION, 16, 500, Easing.CubicInOut, (double d, bool v) =>
+                    m_DropDownAnimationStart.Commit(this, DROP_DOWN_START_ANIMATION, 16, DROP_DOWN_START_ANIMATION_DURATION, Easing.CubicInOut, (double d, bool v) =>
                     {
                         IsEnabled = true;
                     });
@@ -103,7 +103,7 @@ namespace ELBELIA.Components.Maui.Controls
                 this.AbortAnimation(DROP_DOWN_START_ANIMATION);
                 this.AbortAnimation(LEAVE_ANIMATION);
                 m_DropDownAnimationEnd.Reset();
-                m_DropDownAnimationEnd.Commit(this, DROP_DOWN_END_ANIMATION, 16, 400, Easing.CubicInOut, (double d, bool v) =>
+                m_DropDownAnimationEnd.Commit(this, DROP_DOWN_END_ANIMATION, 16, DROP_DOWN_END_ANIMATION_DURATION, Easing.CubicInOut, (double d, bool v) =>
                 {
                     m_Menu.Close();
                     Invalidate();

@@ -387,7 +387,7 @@ namespace ELBELIA.Components.Maui.Controls
                 this.AbortAnimation(ENTER_ANIMATION);
                 this.AbortAnimation(TOUCH_UP_ANIMATION);
                 this.m_LeaveAnimation.Reset();
-                this.m_LeaveAnimation.Commit(this, LEAVE_ANIMATION, 16, 200, Easing.Linear
+                this.m_LeaveAnimation.Commit(this, LEAVE_ANIMATION, 16, LEAVE_ANIMATION_DURATION, Easing.Linear
                     , (d, v) => {
                         // 只有动画中有颜色变化时才最后复位颜色
                         HMDebug.Verify(this.m_pComboBox != null);
@@ -433,7 +433,7 @@ namespace ELBELIA.Components.Maui.Controls
                 this.m_EnterAnimation.Reset();
 
                 // 让动画定时开始
-                this.m_EnterAnimation.Commit(this, ENTER_ANIMATION, 16, 200, Easing.Linear);
+                this.m_EnterAnimation.Commit(this, ENTER_ANIMATION, 16, ENTER_ANIMATION_DURATION, Easing.Linear);
             }
 
             /// <summary>
@@ -462,7 +462,7 @@ namespace ELBELIA.Components.Maui.Controls
                 this.m_TouchDownAnimation.Reset();
 
                 // 让动画定时开始
-                this.m_TouchDownAnimation.Commit(this, TOUCH_DOWN_ANIMATION, 16, 200, Easing.Linear);
+                this.m_TouchDownAnimation.Commit(this, TOUCH_DOWN_ANIMATION, 16, TOUCH_DOWN_ANIMATION_DURATION, Easing.Linear);
             }
             #endregion
         }
