@@ -217,7 +217,7 @@ internal sealed class TreeViewRow<T> : ContentView, IDisposable
 
         this.CancelAnimations();
         TranslationY = delta;
-        this.TranslateTo(0, 0, 240, Easing.CubicOut);
+        this.TranslateTo(0, 0, TreeView<T>.StructureAnimationDuration, Easing.CubicOut);
     }
 
     public async Task PlayCollapseAsync()
@@ -230,7 +230,7 @@ internal sealed class TreeViewRow<T> : ContentView, IDisposable
         if (m_IsDisposed)
             return;
 
-        await this.FadeTo(0, 240, Easing.CubicIn);
+        await this.FadeTo(0, TreeView<T>.StructureAnimationDuration, Easing.CubicIn);
     }
 
     public Task PlayDropOutAsync()
@@ -240,7 +240,7 @@ internal sealed class TreeViewRow<T> : ContentView, IDisposable
 
         m_BindVersion++;
         this.CancelAnimations();
-        return this.FadeTo(0, 240, Easing.CubicIn);
+        return this.FadeTo(0, TreeView<T>.StructureAnimationDuration, Easing.CubicIn);
     }
 
     public void PrepareForReuse()
@@ -428,7 +428,7 @@ internal sealed class TreeViewRow<T> : ContentView, IDisposable
         if (m_IsDisposed || bindVersion != m_BindVersion)
             return;
 
-        await this.FadeTo(1, 240, Easing.CubicOut);
+        await this.FadeTo(1, TreeView<T>.StructureAnimationDuration, Easing.CubicOut);
     }
 
     private async void OnTapped(object? sender, TappedEventArgs e)
