@@ -598,20 +598,20 @@ namespace QuantumControl.Products
 						Enter( SIdle.ID );
 					}
 
-					public void BatterEnabled( Boolean bEnabled )
+					public void BatteryEnabled( Boolean bEnabled )
 					{
 						m_bBatteryEnabled = bEnabled;
 						Enter( SIdle.ID );
 					}
 
-					public void SetBatteryLevel( Byte volume )
+					public void SetBatteryLevel( Byte level )
 					{
 						if (m_pBattery == null)
 						{
 							return;
 						}
 
-						m_pBattery.SetVolume( volume );
+						m_pBattery.SetLevel( level );
 					}
 
 					public void SetCharging( Boolean isCharging )
@@ -1447,7 +1447,7 @@ namespace QuantumControl.Products
 
 					m_pContentView.SetBatteryLevel( value.BatteryPercentage );
 					m_pContentView.SetCharging( BYTE.Convert(value.IsCharging) );
-					m_pContentView.BatterEnabled( BYTE.Convert(value.IsOnline) );
+					m_pContentView.BatteryEnabled( BYTE.Convert(value.IsOnline) );
 				}
 
 

@@ -7,9 +7,9 @@ namespace QuantumControl.Views
 {
     public class SBattery : QESUI.SUIClass<SBattery>
     {
-        public void SetVolume( byte volume )
+        public void SetLevel( byte level )
         {
-            m_Vloume = volume;
+            m_Level = level;
             Enter( SIdle.ID );
         }
 
@@ -25,8 +25,8 @@ namespace QuantumControl.Views
             {
                 float x = -10;
                 float y = -10;
-                float rad = 380;
-                float radx = 380;
+                float width = 380;
+                float height = 380;
 
                 SUIArc? pArc = AddArc();
                 if ( pArc == null )
@@ -36,33 +36,33 @@ namespace QuantumControl.Views
                 }
                 pArc.X = x;
                 pArc.Y = y;
-                pArc.Width = rad;
-                pArc.Height = radx;
+                pArc.Width = width;
+                pArc.Height = height;
                 pArc.StartAngle = -65;
                 pArc.SweepAngle = 40;
                 pArc.BorderWidth = 6;
                 pArc.BorderColor = ( 32, 31, 43 );
                 pArc.LineCap = LineCap.QESUI_LC_FLAT;
 
-                float endAngle = -65 + 40f * Class.m_Vloume / 100f;
-                SUIArc? pArconary = AddArc();
-                if ( pArconary == null )
+                float endAngle = -65 + 40f * Class.m_Level / 100f;
+                SUIArc? pValueArc = AddArc();
+                if ( pValueArc == null )
                 {
                     Log.Error( "Failed to create battery value arc." );
                     return false;
                 }
-                pArconary.X = x; 
-                pArconary.Y = y;
-                pArconary.Width = rad;
-                pArconary.Height = radx;
-                pArconary.StartAngle = -64.5f;
-                pArconary.SweepAngle = System.Math.Max( 0f, endAngle - -65 - 1 );
-                pArconary.BorderWidth = 3;
+                pValueArc.X = x; 
+                pValueArc.Y = y;
+                pValueArc.Width = width;
+                pValueArc.Height = height;
+                pValueArc.StartAngle = -64.5f;
+                pValueArc.SweepAngle = System.Math.Max( 0f, endAngle - -65 - 1 );
+                pValueArc.BorderWidth = 3;
                 SUICOLOR value;
-                if ( Class.m_Vloume >= 60 )
+                if ( Class.m_Level >= 60 )
                 {
                     value = ( 0, 241, 192 );
-                }else if( Class.m_Vloume >= 30 )
+                }else if( Class.m_Level >= 30 )
                 {
                     value = ( 255, 221, 0 );
                 }
@@ -70,20 +70,20 @@ namespace QuantumControl.Views
                 {
                     value = ( 255, 0, 92 );
                 }
-                pArconary.BorderColor = value;
-                pArconary.LineCap = LineCap.QESUI_LC_FLAT;
+                pValueArc.BorderColor = value;
+                pValueArc.LineCap = LineCap.QESUI_LC_FLAT;
 
-                SUIEllipse? pEllipi = AddEllipse();
-                if ( pEllipi == null )
+                SUIEllipse? pEllipse = AddEllipse();
+                if ( pEllipse == null )
                 {
                     Log.Error( "Failed to create battery indicator ellipse." );
                     return false;
                 }
-                pEllipi.X = 318;
-                pEllipi.Y = 4;
-                pEllipi.Radius = 20;
-                pEllipi.BorderWidth = 0;
-                pEllipi.FillColor = ( 32, 31, 43 );
+                pEllipse.X = 318;
+                pEllipse.Y = 4;
+                pEllipse.Radius = 20;
+                pEllipse.BorderWidth = 0;
+                pEllipse.FillColor = ( 32, 31, 43 );
 
                 SUIImage? pIcon = LoadImage( Path.Combine( "res","battery",Class.m_IsCharging?"charging_battery.png":"battery.png" ), 0.5f, 0.5f );
                 if ( pIcon == null )
@@ -102,28 +102,28 @@ namespace QuantumControl.Views
                 pLocator.Scale = 1.0f / 3.0f;
                 pLocator.Resource = pIcon;
 
-                SUITextBox? pTxtbox = AddTextBox();
-                if ( pTxtbox == null )
+                SUITextBox? pValueText = AddTextBox();
+                if ( pValueText == null )
                 {
                     Log.Error( "Failed to create battery value text." );
                     return false;
                 }
-                pTxtbox.Text = Class.m_Vloume.ToString() + "%";
-                pTxtbox.X = 318;
-                pTxtbox.Y = 22;
-                pTxtbox.Height = 16;
-                pTxtbox.Width = 40;
-                pTxtbox.VerticalTextAlignment = Layout.QESUI_L_CENTER;
-                pTxtbox.HorizontalTextAlignment = Layout.QESUI_L_CENTER;
-                pTxtbox.LineBreakMode = LineBreakMode.QESUI_LBM_WORD_WRAP;
-                pTxtbox.TextColor = ( 234, 232, 252 );
-                pTxtbox.DynamicFont = new FONT( "Bai Jamjuree", 12, true, false, false, false );
+                pValueText.Text = Class.m_Level.ToString() + "%";
+                pValueText.X = 318;
+                pValueText.Y = 22;
+                pValueText.Height = 16;
+                pValueText.Width = 40;
+                pValueText.VerticalTextAlignment = Layout.QESUI_L_CENTER;
+                pValueText.HorizontalTextAlignment = Layout.QESUI_L_CENTER;
+                pValueText.LineBreakMode = LineBreakMode.QESUI_LBM_WORD_WRAP;
+                pValueText.TextColor = ( 234, 232, 252 );
+                pValueText.DynamicFont = new FONT( "Bai Jamjuree", 12, true, false, false, false );
 
                 return true;
             }
         }
 
-        byte m_Vloume = 100;
+        byte m_Level = 100;
         bool m_IsCharging = true;
     }
 }
