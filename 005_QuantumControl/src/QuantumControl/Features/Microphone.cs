@@ -32,7 +32,7 @@ namespace QuantumControl.Features
         }
 
 
-        private string QurayUnmutedIcon(int volume)
+        private string QueryUnmutedIcon(int volume)
         {
             if (volume >= 67) { return "unmuted_high.png"; }
             if (volume >= 34) { return "unmuted_mid.png"; }
@@ -102,7 +102,7 @@ namespace QuantumControl.Features
 
                 if (Class.m_bReady)
                 {
-                    SUIImage? pIcon = LoadImage(Path.Combine("res", ((Class.m_Volume == 0) || Class.m_bMuted) ? "muted.png" : Class.QurayUnmutedIcon(Class.m_Volume)),
+                    SUIImage? pIcon = LoadImage(Path.Combine("res", ((Class.m_Volume == 0) || Class.m_bMuted) ? "muted.png" : Class.QueryUnmutedIcon(Class.m_Volume)),
                                                 0.5f, 0.5f);
                     if (pIcon == null)
                     {
@@ -255,7 +255,7 @@ namespace QuantumControl.Features
                 SUIOpacityStylist? pOldOpacityStylist = AddOpacityStylist(100);
                 if (pOldOpacityStylist == null) { QEDebug.Log.Error("Failed to create microphone old transition stylist."); return false; }
 
-                SOldContent? pOldContent = AddObject<SOldContent, ExpandParam>(SOldContent.ID, new ExpandParam { Icon = Class.QurayUnmutedIcon((Class.m_Volume != 0) ? Class.m_Volume : Class.m_LastVolume) } );
+                SOldContent? pOldContent = AddObject<SOldContent, ExpandParam>(SOldContent.ID, new ExpandParam { Icon = Class.QueryUnmutedIcon((Class.m_Volume != 0) ? Class.m_Volume : Class.m_LastVolume) } );
                 if (pOldContent == null) { QEDebug.Log.Error("Failed to create microphone old transition content."); return false; }
                 pOldOpacityStylist.Opacity = 1.0f; pOldOpacityStylist.Resource = pOldContent.GetGraphResource();
 

@@ -520,21 +520,21 @@ public class SFootstepBoosterPressModeContent : SUIClass<SFootstepBoosterPressMo
                 return false;
             }
 
-            SUILocator pContenLocator = AddLocator(200, () =>
+            SUILocator pContentLocator = AddLocator(200, () =>
             {
                 Enter(SIdle.ID);
             });
-            if (pContenLocator == null)
+            if (pContentLocator == null)
             {
 #if QE_DEBUG_L1
                 QEDebug.Log.Error("Failed to create footstep booster press mode transition locator.");
 #endif
                 return false;
             }
-            pContenLocator.X = 180;
-            pContenLocator.Y = 180;
-            pContenLocator.Resource = pContent.GetGraphResource();
-            pContenLocator.BindScaleM(new MULTI_ANIMATION_FLOAT(0.0f, 1.0f,
+            pContentLocator.X = 180;
+            pContentLocator.Y = 180;
+            pContentLocator.Resource = pContent.GetGraphResource();
+            pContentLocator.BindScaleM(new MULTI_ANIMATION_FLOAT(0.0f, 1.0f,
                 new System.Collections.Generic.List<ANIMATION_ITEM_FLOAT>()
             {
                 new ANIMATION_ITEM_FLOAT(0.95f, 0.5f),

@@ -43,7 +43,7 @@ namespace QuantumControl.Features
         {
             if (m_pPointer != null)
             {
-                m_pPointer.SwitchValue(4, Array.FindIndex(MODE_LIST, soundMmode => soundMmode == value.eValue));
+                m_pPointer.SwitchValue(4, Array.FindIndex(MODE_LIST, soundMode => soundMode == value.eValue));
             }
             m_Mode = value.eValue;
             Enter(SIdle.ID);

@@ -47,7 +47,7 @@ namespace QuantumControl.Features
         public void SetSpatialSoundMode(HIDV3SpatialSoundMode mode)
         {
             if (m_pPointer != null)
-                m_pPointer.SwitchValue(ITEM_COUNT, Array.FindIndex(MODE_LIST, soundMmode => soundMmode == mode));
+                m_pPointer.SwitchValue(ITEM_COUNT, Array.FindIndex(MODE_LIST, soundMode => soundMode == mode));
 
             m_Mode = mode;
             Enter(SIdle.ID);

@@ -34,7 +34,7 @@ namespace QuantumControl.Features
             }
         }
 
-        private string QurayUnmutedIcon(int volume)
+        private string QueryUnmutedIcon(int volume)
         {
             if (volume >= 67)
                 return "volume_high.png";
@@ -94,7 +94,7 @@ namespace QuantumControl.Features
                 pTitleTextBox.TextColor = new SUICOLOR(255, 255, 255);
                 pTitleTextBox.DynamicFont = new FONT("Bai Jamjuree", 24, true, false, false, false);
                 SUIImage? pVolumeImg = this.LoadImage(Path.Combine("res", 
-                    Class.m_Volume <= 0 || Class.m_bMuted ? "volume_mute.png" : Class.QurayUnmutedIcon(Class.m_Volume)), 
+                    Class.m_Volume <= 0 || Class.m_bMuted ? "volume_mute.png" : Class.QueryUnmutedIcon(Class.m_Volume)), 
                     0.5f, 0.5f);
                 if (pVolumeImg == null)
                 {

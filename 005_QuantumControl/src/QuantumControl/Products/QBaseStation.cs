@@ -64,7 +64,7 @@ namespace QuantumControl.Products
 			private readonly CurrentLanguageCodeProp m_CurrentLanguageCodeProp = new CurrentLanguageCodeProp();
 
 			private		QECommon.Feature.OSCProductFeature.Client	m_pProductFeature;
-			private		QECommon.Feature.OSCControlFeature.Client	m_pControlFeatutre;
+			private		QECommon.Feature.OSCControlFeature.Client	m_pControlFeature;
 
 			const string DEFAULT_LANGUAGE_CODE = "en";
 
@@ -72,7 +72,7 @@ namespace QuantumControl.Products
 			{
 				QEDebug.QE.Verify( pParam != null );
 				QEDebug.QE.Verify( m_pProductFeature == null );
-				QEDebug.QE.Verify( m_pControlFeatutre == null );
+				QEDebug.QE.Verify( m_pControlFeature == null );
 				QEDebug.QE.Verify( !String.IsNullOrEmpty( pParam.Value.DeviceID ) );
 				String CurLanguageCode = DEFAULT_LANGUAGE_CODE;
 				m_CurrentLanguageCodeProp.Register( m_Profile, CurLanguageCode );
@@ -93,11 +93,11 @@ namespace QuantumControl.Products
 					return false;
 				}
 
-				m_pControlFeatutre = new QECommon.Feature.OSCControlFeature.Client( this );
-				m_pControlFeatutre.Register( m_pProductFeature.IPCHandle );
+				m_pControlFeature = new QECommon.Feature.OSCControlFeature.Client( this );
+				m_pControlFeature.Register( m_pProductFeature.IPCHandle );
 
 				CallMethod( () => {
-					Class.m_Window.GetRootObject<OverlayWindow>().RegisterOverlayHiden( m_pControlFeatutre.OverlayHiden );
+					Class.m_Window.GetRootObject<OverlayWindow>().RegisterOverlayHiden( m_pControlFeature.OverlayHiden );
 				} );
 				return true;
 			}
@@ -105,9 +105,9 @@ namespace QuantumControl.Products
 			protected override void OnLeave()
 			{
 				QEDebug.QE.Verify( m_pProductFeature != null );
-				QEDebug.QE.Verify( m_pControlFeatutre != null );
+				QEDebug.QE.Verify( m_pControlFeature != null );
 				CallMethod( Class.m_Window.GetRootObject<OverlayWindow>().UnregisterOverlayHiden );
-				m_pControlFeatutre.Unregister();
+				m_pControlFeature.Unregister();
 				m_pProductFeature.Stop();
 				m_pProductFeature = null;
 			}

@@ -198,7 +198,7 @@ namespace QuantumControl.Views
             {
                 return;
             }
-            m_pSecondaryMenuView.GameChatBanleValue( type, value );
+            m_pSecondaryMenuView.GameChatBalanceValue( type, value );
         }
 
         public void SetMicVolume( FeatureRoute.FRBSControlFeature.BSControlProviderType type, int value )

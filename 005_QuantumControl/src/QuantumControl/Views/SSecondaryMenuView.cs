@@ -755,11 +755,11 @@ namespace QuantumControl.Views
             QEDebug.Log.Warning($"Resource not found for feature: {value.Feature}, mode: {value.Mode}, operation mode: {m_pCurrOperationMode}");
         }
 
-        public void GameChatBanleValue(FRBSControlFeature.BSControlProviderType type, int value)
+        public void GameChatBalanceValue(FRBSControlFeature.BSControlProviderType type, int value)
         {
             if (type != m_ProviderType) return;
 
-            // update game chat banle info
+            // update game chat balance info
             if (m_pGameChantBalanceContent != null &&
                 m_pGameChantBalanceValue != null)
             {
