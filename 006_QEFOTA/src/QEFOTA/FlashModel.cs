@@ -112,7 +112,7 @@ namespace QEFOTA
             m_ContinuousPacketsMaxCountLoaclProp.Register( m_HIDDevice, 56576, 0, OnContinuousPacketsMaxCountChanged );
             m_ContinuousPacketsIntervalLoaclProp.Register( m_HIDDevice, 56576, 0, OnContinuousPacketsIntervalChanged );
             m_OTANotificationProp.Register( m_HIDDevice, this, null, 56576, 0 );
-            m_OTAUpgradeComponentsProp.Register( m_HIDDevice, null, 56576, false, 0, OnOTAUpgradeComponentsResponsed );
+            m_OTAUpgradeComponentsProp.Register( m_HIDDevice, null, 56576, false, 0, OnOTAUpgradeComponentsResponded );
 
             m_MessageOwner.EnableOwner();
 
@@ -192,7 +192,7 @@ namespace QEFOTA
 
             if ( m_ChipFinishInfo.ErrorCode == 0 )
             {
-                m_Processor.ChipUpdataProgress( TOTAL_PROGRESS );
+                m_Processor.ChipUpdateProgress( TOTAL_PROGRESS );
             }
 
             m_ChipFinishInfoList.InfoList[0] = m_ChipFinishInfo;
@@ -268,7 +268,7 @@ namespace QEFOTA
             NotifyState( PROCESS_STATE.READ_MAX_SIZE_IN_ONE_PACKET );
         }
 
-        private void OnOTAUpgradeComponentsResponsed ( in OTA_UPGRADE_COMPONENTS_TYPE value )
+        private void OnOTAUpgradeComponentsResponded ( in OTA_UPGRADE_COMPONENTS_TYPE value )
         {
             QEDebug.Log.Info( $"[FOTA] Receive OTAUpgradeComponents response value. value = {value.Info}" );
 
@@ -432,7 +432,7 @@ namespace QEFOTA
             {
                 m_Progress = (int)percent;
 
-                m_Processor.ChipUpdataProgress( m_Progress );
+                m_Processor.ChipUpdateProgress( m_Progress );
             }
         }
 
@@ -585,7 +585,7 @@ namespace QEFOTA
                 NotifyState( PROCESS_STATE.READ_PACKET_INTERVAL );
             }
 
-            m_Processor.ChipUpdataProgress( INIT_DONE_PROGRESS );
+            m_Processor.ChipUpdateProgress( INIT_DONE_PROGRESS );
         }
 
         // step 1: 写入 OTA start 前，先读取 HIDV3OTAContinuousPacketsInterval，OTAContinuousPacketsCount

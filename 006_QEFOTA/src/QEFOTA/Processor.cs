@@ -3,7 +3,7 @@
  * logging, HID, shared-memory and IPC globals, the config client and the process channel, then
  * binds incoming device and stop notices to the service listener. Unregister undoes the same
  * stages in reverse. Start pulls the start settings from the host and seeds per-chip status,
- * progress and finish lists, which Stop, ChipUpdataProgress and Finish later publish. Most calls
+ * progress and finish lists, which Stop, ChipUpdateProgress and Finish later publish. Most calls
  * lock the instance, so publishing and the channel rebuild on a port change never interleave.
  */
 using System;
@@ -348,7 +348,7 @@ namespace QEFOTA
         /// <summary>
         /// Publishes a progress list built by the caller, for any number of chips.
         /// </summary>
-        public void ChipUpdataProgress(in QECommon.FOTA.FOTA_CHIP_PROGRESS_LIST progressList)
+        public void ChipUpdateProgress(in QECommon.FOTA.FOTA_CHIP_PROGRESS_LIST progressList)
         {
             lock (this)
             {
@@ -360,7 +360,7 @@ namespace QEFOTA
         /// This shortcut is for a single chip. The count check runs before the lock; then slot 0 of
         /// the stored list is updated and the whole list is republished.
         /// </summary>
-        public void ChipUpdataProgress(float progress)
+        public void ChipUpdateProgress(float progress)
         {
             QEDebug.QE.Verify(m_StartInfo.ChipsCount == 1);
 
