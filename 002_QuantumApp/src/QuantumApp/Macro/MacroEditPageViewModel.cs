@@ -716,10 +716,10 @@ namespace QuantumApp.Macro
             MacroItemOperateAction?.Invoke(new MACRO_ITEM_OPERATE { Type = MacroOperateType.STOP, Item = new MACRO_ITEM(MacroType.NONE, macroName ?? "", "") });
         }
 
-        private void OnRecordingStatus(bool bRecoriding)
+        private void OnRecordingStatus(bool bRecording)
         {
-            QEDebug.Log.Info("[Macro] RecordingState: " + (bRecoriding ? "start" : "stop"));
-            MacroRecordStatusAction?.Invoke(new MACRO_RECORD_STATUS { bIsRecording = bRecoriding });
+            QEDebug.Log.Info("[Macro] RecordingState: " + (bRecording ? "start" : "stop"));
+            MacroRecordStatusAction?.Invoke(new MACRO_RECORD_STATUS { bIsRecording = bRecording });
         }
 
         private void OnMacroConfigured(MACRO_ITEM item)
