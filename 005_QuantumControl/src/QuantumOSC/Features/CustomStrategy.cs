@@ -816,10 +816,10 @@ namespace QuantumOSC.Features
             FileSystemMonitor? monitorToDispose = null;
             lock (m_WatcherLock)
             {
-                if (!m_Watchers.Remove(fullTargetPath, out WatchRegistration? if_exist_registration))
-                { if_exist_registration = null; }
+                if (!m_Watchers.Remove(fullTargetPath, out WatchRegistration? registration))
+                { registration = null; }
 
-                monitorToDispose = if_exist_registration?.Monitor;
+                monitorToDispose = registration?.Monitor;
                 QEDebug.Log.Info("[GameDetection] Remove watcher:" + fullTargetPath);
             }
 

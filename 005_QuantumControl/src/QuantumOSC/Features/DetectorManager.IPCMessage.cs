@@ -50,8 +50,8 @@ public sealed partial class DetectorManager
 	{
 		foreach (var pDetectorPair in m_Detectors)
 		{
-			var enablepaths = gameInfoList.GameInfoList.Where(gameInfo => gameInfo.GamePlatform == pDetectorPair.Key).ToArray();
-			pDetectorPair.Value.RefreshGameListWatcher(enablepaths);
+			var platformGames = gameInfoList.GameInfoList.Where(gameInfo => gameInfo.GamePlatform == pDetectorPair.Key).ToArray();
+			pDetectorPair.Value.RefreshGameListWatcher(platformGames);
 		}
 	}
 
