@@ -955,7 +955,7 @@ namespace FeatureRoute
                     {
                         if (m_OverlaySel.ProviderType != BSControlProviderType.TYPE_EMPTY && m_OverlaySel.Feature != BSControlFeature.NONE)
                         {
-                            m_OverlaySel.OperationMode = (QECommon.OverlayOperationMode)(value == 0 ? QECommon.OverlayOperationMode.Release : QECommon.OverlayOperationMode.Press);
+                            m_OverlaySel.OperationMode = value == 0 ? QECommon.OverlayOperationMode.Release : QECommon.OverlayOperationMode.Press;
                             m_OverlaySel.Mode = mode;
                             if (m_pOverlayListener != null)
                             {

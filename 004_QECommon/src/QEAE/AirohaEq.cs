@@ -510,8 +510,8 @@ namespace QEAE
         void ProcessPresetEqualizerInfo( in EQ_RESULT result )
         {
             Log.Info( "[AirohaSDK] process equalizer infos..." );
-            var eqCount            = (int)result.Extra1;
-            var runningEqIndex     = (int)result.Extra2;
+            var eqCount            = result.Extra1;
+            var runningEqIndex     = result.Extra2;
             Log.Info( $"[AirohaSDK] Process preset EQ eqCount={eqCount}, runningEqIndex={runningEqIndex}(ignore)" );
             if (eqCount <= 0)
             {
@@ -596,7 +596,7 @@ namespace QEAE
 
                     break;
                 case AirohaMessageID.AIROHA_DEVICE_TYPE:
-                    Log.Info( "[AirohaSDK] DeviceType=" + AirohaDeviceTypeToStr( (AirohaDeviceType)(int)result.Extra1 ) );
+                    Log.Info( "[AirohaSDK] DeviceType=" + AirohaDeviceTypeToStr( (AirohaDeviceType)result.Extra1 ) );
                     break;
                 case AirohaMessageID.AIROHA_REALTIME_UPDATE_EQ:
                     break;

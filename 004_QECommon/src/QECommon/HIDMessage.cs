@@ -422,7 +422,7 @@ namespace QECommon
             if (!GetFeatureReport(((uint)Marshal.SizeOf<HID_UNMANAGED_MSG<HARDWARE_VERSION>>(headerInfo)),
                 ref headerInfo.Header))
             {
-                Log.Warning($"[HIDV1] [Get    ] 0x{(byte)HARDWARE_INFO_COMMAND:X2} failed.");
+                Log.Warning($"[HIDV1] [Get    ] 0x{HARDWARE_INFO_COMMAND:X2} failed.");
                 return false;
             }
 

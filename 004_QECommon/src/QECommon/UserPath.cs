@@ -55,7 +55,7 @@ namespace QECommon;
       
       string tempPath = string.Empty;
 
-      if (WTSEnumerateSessions(IntPtr.Zero,(int)0, 1,ref ppSessionInfo,ref pCount) != 0)
+      if (WTSEnumerateSessions(IntPtr.Zero,0, 1,ref ppSessionInfo,ref pCount) != 0)
       {
         int dataSize = Marshal.SizeOf(typeof (WTS_SESSION_INFO));
         IntPtr currentSession = ppSessionInfo;

@@ -203,7 +203,7 @@ namespace QESUI
             QE.Verify(context != IntPtr.Zero);
 
             SUIAdapter instance = ClassConvert.IntPtrToClass<SUIAdapter>(context);
-            return instance.Start(in callbacks, engineContext) ? (int)1 : (int)0;
+            return instance.Start(in callbacks, engineContext) ? 1 : 0;
         }
 
         //=========================================================================
@@ -239,7 +239,7 @@ namespace QESUI
             QE.Verify(context != IntPtr.Zero);
 
             SUIAdapter instance = ClassConvert.IntPtrToClass<SUIAdapter>(context);
-            return instance.SendMessage(messageID, param1, param2) ? (int)1 : (int)0;
+            return instance.SendMessage(messageID, param1, param2) ? 1 : 0;
         }
 
         //=========================================================================

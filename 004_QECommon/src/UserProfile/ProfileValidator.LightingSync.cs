@@ -355,7 +355,7 @@ namespace UserProfile
 
             if( remoteLightSelected.LastUpdateTime > localPropertys.LastTimestamp )
             {
-                byte remoteValue = (byte) Convert.ToByte( remoteLightSelected.Value );
+                byte remoteValue = Convert.ToByte( remoteLightSelected.Value );
                 localPropertys.LastTimestamp = remoteLightSelected.LastUpdateTime;
                 localPropertys.Value = remoteValue;
                 QEDebug.Log.Info( $"LightingOnProf: update local light status. value={remoteValue}" );

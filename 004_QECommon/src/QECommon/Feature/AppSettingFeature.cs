@@ -15,7 +15,7 @@ namespace QECommon.Feature
                 m_pAlwaysShowLightingCardChanged = alwaysShowLightingCardChanged;
                 m_APPLanguageCodeProp.Register(serviceIPC, OnAPPLanguageCodeChanged);
                 {
-                    byte v = (byte)0;
+                    byte v = 0;
                     m_AlwaysShowLightingCardProf.Register(profile, in v);
                     m_AlwaysShowLightingCardProp.Register(serviceIPC, OnAlwaysShowLightingCardChanged, null, in v);
                 }

@@ -156,7 +156,7 @@ namespace QECommon.Feature
                 return;
             }
 
-            m_IsEnabledProp.Set(m_IPC, (byte)BYTE.Convert(value));
+            m_IsEnabledProp.Set(m_IPC, BYTE.Convert(value));
         }
 
         public virtual void SetIsOverlayVisible(bool value)
@@ -166,7 +166,7 @@ namespace QECommon.Feature
                 return;
             }
 
-            m_IsOverlayVisibleProp.Set(m_IPC, (byte)BYTE.Convert(value));
+            m_IsOverlayVisibleProp.Set(m_IPC, BYTE.Convert(value));
         }
 
         public virtual void SetGameListViewType(byte value)

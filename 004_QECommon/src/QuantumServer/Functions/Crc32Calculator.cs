@@ -16,7 +16,7 @@ namespace QuantumServer.Functions
                 for (int j = 8; j > 0; j--)
                 {
                     if ((crc & 1) == 1)
-                        crc = (uint)((crc >> 1) ^ polynomial);
+                        crc = (crc >> 1) ^ polynomial;
                     else
                         crc >>= 1;
                 }
@@ -36,7 +36,7 @@ namespace QuantumServer.Functions
                 for (int j = 8; j > 0; j--)
                 {
                     if ((crc & 1) == 1)
-                        crc = (uint)((crc >> 1) ^ polynomial);
+                        crc = (crc >> 1) ^ polynomial;
                     else
                         crc >>= 1;
                 }
