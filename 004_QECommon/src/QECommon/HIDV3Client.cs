@@ -53,7 +53,7 @@ namespace QECommon
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Register(HIDV3Device device, ServiceIPC ipc, SetResp<_ValueType>? pResp = null,
-                ushort identifier = 0xDD00, uint logInterval = 0)
+                ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncHIDV3Input.Register(device, pResp, identifier, logInterval);
                 m_FuncClientListened.Register(ipc);
@@ -119,7 +119,7 @@ namespace QECommon
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Register(HIDV3Device device, ServiceIPC ipc, SetResp<_ValueType>? pResp = null,
-                ushort identifier = 0xDD00, uint logInterval = 0)
+                ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncHIDV3Input.Register(device, pResp, identifier, logInterval);
                 m_FuncClientListened.Register(ipc);
@@ -156,7 +156,7 @@ namespace QECommon
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Register(HIDV3Device device, IPropListened<_Property, _ValueType> listener, SetResp<_ValueType>? pResp = null,
-                ushort identifier = 0xDD00, uint logInterval = 0)
+                ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncHIDV3Input.Register(device, pResp, identifier, logInterval);
                 m_FuncLocalListenedW.Register(listener);
@@ -193,7 +193,7 @@ namespace QECommon
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Register(HIDV3Device device, IPropListened<_Property, _ValueType> listener, SetResp<_ValueType>? pResp = null,
-                ushort identifier = 0xDD00, uint logInterval = 0)
+                ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncHIDV3Input.Register(device, pResp, identifier, logInterval);
                 m_FuncLocalListenedW.Register(listener);
@@ -255,7 +255,7 @@ namespace QECommon
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(ServiceIPC ipc, HIDV3Device device, ushort identifier = 0xDD00, uint logInterval = 0)
+            public void Register(ServiceIPC ipc, HIDV3Device device, ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncClientC.Register(ipc);
                 m_FuncHIDV3Command.Register(device, identifier, logInterval);
@@ -333,7 +333,7 @@ namespace QECommon
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(HIDV3Device device, ushort identifier = 0xDD00, uint logInterval = 0)
+            public void Register(HIDV3Device device, ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncHIDV3Command.Register(device, identifier, logInterval);
             }
@@ -406,7 +406,7 @@ namespace QECommon
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(ServiceIPC ipc, HIDV3Device device, ushort identifier = 0xDD00, uint logInterval = 0)
+            public void Register(ServiceIPC ipc, HIDV3Device device, ushort identifier = HIDV3Device.DIRECT, uint logInterval = 0)
             {
                 m_FuncClientC.Register(ipc);
                 m_FuncHIDV3DevInfoCommand.Register(device, identifier, logInterval);

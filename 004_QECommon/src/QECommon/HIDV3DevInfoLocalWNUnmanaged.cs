@@ -37,7 +37,7 @@ namespace QECommon
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Disable() { m_FuncHIDV3SetDevInfo.Disable(); }
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(HIDV3Device device, SetResp<_ValueType>? pListener = null, ushort identifier = 0xDD00, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType>? pInputListener = null, Validator<_ValueType>? pValidator = null, ILogOutputListener? pLogListener = null)
+            public void Register(HIDV3Device device, SetResp<_ValueType>? pListener = null, ushort identifier = HIDV3Device.DIRECT, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType>? pInputListener = null, Validator<_ValueType>? pValidator = null, ILogOutputListener? pLogListener = null)
             {
                 m_FuncHIDV3SetDevInfo.Register(device, pListener, identifier, bSyncCommand, logInterval);
                 m_FuncHIDV3InputDevInfo.Register(device, pInputListener, pValidator, identifier, logInterval, pLogListener);

@@ -34,7 +34,7 @@ namespace QECommon
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Disable() { m_FuncHIDV3SetDevInfo.Disable(); }
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(HIDV3Device device, SetResp<_ValueType>? pListener = null, ushort identifier = 0xDD00, bool bSyncCommand = false, uint logInterval = 0) => m_FuncHIDV3SetDevInfo.Register(device, pListener, identifier, bSyncCommand, logInterval);
+            public void Register(HIDV3Device device, SetResp<_ValueType>? pListener = null, ushort identifier = HIDV3Device.DIRECT, bool bSyncCommand = false, uint logInterval = 0) => m_FuncHIDV3SetDevInfo.Register(device, pListener, identifier, bSyncCommand, logInterval);
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void DirectSet(nint data, int length) => m_FuncHIDV3SetDevInfo.DirectSet(data, length);
             [MethodImpl(MethodImplOptions.AggressiveInlining)]

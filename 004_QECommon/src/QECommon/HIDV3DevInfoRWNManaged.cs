@@ -72,7 +72,7 @@ namespace QECommon
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public _ValueType Get() => m_FuncClientBuffer.Get();
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(ServiceIPC ipc, HIDV3Device device, SetResp<_ValueType>? pListener = null, SetResp<_ValueType>? pClientListener = null, in _ValueType defaultValue = default, ushort identifier = 0xDD00, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType>? inputResponse = null, Validator<_ValueType>? pValidator = null, ILogOutputListener? pLogListener = null)
+            public void Register(ServiceIPC ipc, HIDV3Device device, SetResp<_ValueType>? pListener = null, SetResp<_ValueType>? pClientListener = null, in _ValueType defaultValue = default, ushort identifier = HIDV3Device.DIRECT, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType>? inputResponse = null, Validator<_ValueType>? pValidator = null, ILogOutputListener? pLogListener = null)
             {
                 m_FuncClientBuffer.Register(ipc, pListener, pClientListener, in defaultValue);
                 m_FuncHIDV3SetDevInfo.Register(device, pListener, identifier, bSyncCommand, logInterval);

@@ -48,7 +48,7 @@ namespace QECommon
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             public void Set(in _ValueType value) => m_FuncClientW.Set(in value);
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            public void Register(ServiceIPC ipc, HIDV3Device device, SetResp<_ValueType>? pListener = null, ushort identifier = 0xDD00, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType>? pInputListener = null, Validator<_ValueType>? pValidator = null, ILogOutputListener? pLogListener = null)
+            public void Register(ServiceIPC ipc, HIDV3Device device, SetResp<_ValueType>? pListener = null, ushort identifier = HIDV3Device.DIRECT, bool bSyncCommand = false, uint logInterval = 0, SetResp<_ValueType>? pInputListener = null, Validator<_ValueType>? pValidator = null, ILogOutputListener? pLogListener = null)
             {
                 m_FuncClientW.Register(ipc);
                 m_FuncHIDV3SetDevInfo.Register(device, pListener, identifier, bSyncCommand, logInterval);

@@ -126,11 +126,11 @@ namespace QEService
           QEDebug.QE.Verify( m_pHIDV1Device == null );
           QEDebug.QE.Verify( m_pHIDV3Device == null );
           m_pHIDV3Device = hid;
-          m_HIDV3HeadTrackingCalibrationStateProp.Register( m_IPC, m_pHIDV3Device, null, 0xDD00, false, 0u );
-          m_HIDV3MicrophoneCalibrationModeProp   .Register( m_IPC, m_pHIDV3Device, null, 0xDD00, false, 0u );
+          m_HIDV3HeadTrackingCalibrationStateProp.Register( m_IPC, m_pHIDV3Device, null, HIDV3Device.DIRECT, false, 0u );
+          m_HIDV3MicrophoneCalibrationModeProp   .Register( m_IPC, m_pHIDV3Device, null, HIDV3Device.DIRECT, false, 0u );
           {
             byte value = 0x00;
-            m_HIDV3AudioSignalDetectProp           .Register( m_IPC, m_pHIDV3Device, null, value, 0xDD00, 0u, OnDeviceAudioSignalDetectInput, null, null );
+            m_HIDV3AudioSignalDetectProp           .Register( m_IPC, m_pHIDV3Device, null, value, HIDV3Device.DIRECT, 0u, OnDeviceAudioSignalDetectInput, null, null );
           }
           m_HIDV3HeadTrackingCalibrationStateProp.Enable();
           m_HIDV3MicrophoneCalibrationModeProp   .Enable();

@@ -108,7 +108,7 @@ namespace QEService
                     new QEService.Feature.MiscFeature.FullFirmwareVersion.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.MiscFeature.Bluetooth.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.MiscFeature.Heartbeat.HIDV3(m_IPC, m_HID),
-                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice, null, 0xDD00),
+                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice, null, HIDV3Device.DIRECT),
 
                     factoryResetFeature,
 
@@ -165,7 +165,7 @@ namespace QEService
         public class Q520Product : ProductQ520Base
         {           
             public Q520Product(USB_PRODUCT_BASE_INFO baseInfo, string hx3DEQFile, string aeLimiterFile, string footstepConfig,RCCategoryID rcCategoryID) 
-                : base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, 0xDD00,rcCategoryID) 
+                : base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, HIDV3Device.DIRECT,rcCategoryID) 
             {
                 var systemPowerWakeupMonitor = new QEService.Feature.PowerFeature.SystemPowerWakupMonitor(m_BaseInfo.Service, m_HID);
                 var wirelessConnectionFeature = new QEService.Feature.MiscFeature.WirelessConnection.HIDV3(m_IPC, m_HID, m_MessageOwner, systemPowerWakeupMonitor, OnWirelessConnectionChanged);
@@ -193,7 +193,7 @@ namespace QEService
         public class Q520UACProduct : ProductQ520Base
         {
             public Q520UACProduct(USB_PRODUCT_BASE_INFO baseInfo, string hx3DEQFile, string aeLimiterFile,string footstepConfig,RCCategoryID rcCategoryID) 
-                : base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, 0xDD00,rcCategoryID)
+                : base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, HIDV3Device.DIRECT,rcCategoryID)
             {
                 QECommon.Feature.IFeature[] features = new QECommon.Feature.IFeature[]
                 {

@@ -113,7 +113,7 @@ namespace QEService
 
                     new QEService.Feature.MiscFeature.Heartbeat.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice,
-                        null, 0xDD00),
+                        null, HIDV3Device.DIRECT),
                     factoryReset,
                     m_AirohaExRenderEqFeature,
 
@@ -190,7 +190,7 @@ namespace QEService
 
         public class Q650Product: ProductQ650Base
         {
-            public Q650Product(USB_PRODUCT_BASE_INFO baseInfo, string hx3DEQFile, string aeLimiterFile, string footstepConfig, RCCategoryID rcCategoryID): base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, 0xDD00, rcCategoryID)
+            public Q650Product(USB_PRODUCT_BASE_INFO baseInfo, string hx3DEQFile, string aeLimiterFile, string footstepConfig, RCCategoryID rcCategoryID): base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, HIDV3Device.DIRECT, rcCategoryID)
             {
                 var systemPowerWakupFeature = new SystemPowerWakupMonitor(m_BaseInfo.Service, m_HID);
 
@@ -221,7 +221,7 @@ namespace QEService
         public class Q650UACProduct : ProductQ650Base
         {
             public Q650UACProduct(USB_PRODUCT_BASE_INFO baseInfo, string hx3DEQFile, string aeLimiterFile, string footstepConfig, RCCategoryID rcCategoryID)
-                : base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, 0xDD00, rcCategoryID)
+                : base(baseInfo, hx3DEQFile, aeLimiterFile, footstepConfig, HIDV3Device.DIRECT, rcCategoryID)
             {
                 IFeature[] _ =
                 [

@@ -92,7 +92,7 @@ namespace QEService
                     new QEService.Feature.MiscFeature.FullFirmwareVersion.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.MiscFeature.Bluetooth.HIDV3(m_IPC, m_HID),
                     new QEService.Feature.MiscFeature.Heartbeat.HIDV3(m_IPC, m_HID),
-                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice, null, 0xDD00),
+                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, m_RCDevice, null, HIDV3Device.DIRECT),
                     new QEService.Feature.SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
                     audioSignalDetect,
                     new QEService.Feature.SpatialSoundFeature.AudioSignalDetect.Refresh(m_IPC, audioSignalDetect.Execute),

@@ -102,7 +102,7 @@ namespace QEService
                     new FirmwareVersion.HIDV3(m_IPC, m_HID, rcDevice),
                     new FullFirmwareVersion.HIDV3(m_IPC, m_HID),
                     new Bluetooth.HIDV3(m_IPC, m_HID),
-                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, rcDevice, null, 0xDD00),
+                    new QEService.Feature.HIDV3SerialNumberFeature.Service(m_IPC, m_HID, rcDevice, null, HIDV3Device.DIRECT),
                     new QEService.Feature.HIDV3GestureControlFeature(m_IPC, m_HID, m_Profile, m_MessageOwner, GESTURE_CONTROL_TYPE_LIST, DEFAULT_GESTURE_VALUE),
                     new SpatialSoundFeature.CalibrationMode.HIDV3(m_IPC, m_HID, OnCalibrationStateChanged),
                     audioSignalDetect,

@@ -126,7 +126,7 @@ internal class HIDV3HeartbeatFeature
 {
 	private const int HEARTBEAT_INTERVAL = 1000;
 
-	public void Register(ServiceIPC ipc, HIDV3Device device, ushort identifier = 0xDD00)
+	public void Register(ServiceIPC ipc, HIDV3Device device, ushort identifier = HIDV3Device.DIRECT)
 	{
 		m_HeartbreatTimer.Interval = HEARTBEAT_INTERVAL;
 		m_HeartbreatTimer.Elapsed += OnHeartbeatTimeout;

@@ -77,7 +77,7 @@ namespace QEService.Feature
             {
                 m_DongleStateFeature.Register(ipc);
 
-                m_HIDV3DongleStateProp.Register(hid, 0xDD00, 0x0000, this.OnDongleStateChanged);
+                m_HIDV3DongleStateProp.Register(hid, HIDV3Device.DIRECT, 0x0000, this.OnDongleStateChanged);
             }
 
             public void Unregister(ServiceIPC ipc, HIDV3Device hid)

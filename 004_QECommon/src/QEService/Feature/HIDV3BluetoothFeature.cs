@@ -30,9 +30,9 @@ internal class HIDV3BluetoothFeature : BluetoothFeature
             Register(serviceIPC);
 
             m_HIDV3BTConnectionStatusProp.Register(serviceIPC, serviceHID,
-                                                   OnBluetoothStateChanged, default, identifier: 0xDD00, 0);
+                                                   OnBluetoothStateChanged, default, identifier: HIDV3Device.DIRECT, 0);
             m_HIDV3HostNamePairedToBTTDeviceProp.Register(serviceIPC, serviceHID,
-                                                          OnBluetoothDeviceNameChanged, new HIDV3_FEATURE_RAW_DATA(""), identifier: 0xDD00);
+                                                          OnBluetoothDeviceNameChanged, new HIDV3_FEATURE_RAW_DATA(""), identifier: HIDV3Device.DIRECT);
           
             m_pListener = pListener;
         }

@@ -61,13 +61,13 @@ namespace QEService.Feature
             // IFeature
             public bool Register()
             {
-                m_HIDV3LightingInfo2QueryProp.Register(m_HID, null, 0xDD00, false, (byte)0);
-                m_HIDV3LightingInfo2Prop.Register(m_HID, null, 0xDD00, true, (byte)0, OnDeviceLighting2InfoChanged, null, null);
+                m_HIDV3LightingInfo2QueryProp.Register(m_HID, null, HIDV3Device.DIRECT, false, (byte)0);
+                m_HIDV3LightingInfo2Prop.Register(m_HID, null, HIDV3Device.DIRECT, true, (byte)0, OnDeviceLighting2InfoChanged, null, null);
 
                 m_LightingOnProf.Register(m_Profile, (byte)0, OnProfileLightingOnChanged, false, m_MessageOwner, true);
                 m_LightingOnProp.Register(m_IPC, null, OnIPCLightingStateChanged, (byte)0);
 
-                m_HIDV3LightingStateProp.Register(m_IPC, m_HID, null, null, default(HIDV3_STATE), 0xDD00, false, 0, OnDeviceLightingStateChanged, null, null);
+                m_HIDV3LightingStateProp.Register(m_IPC, m_HID, null, null, default(HIDV3_STATE), HIDV3Device.DIRECT, false, 0, OnDeviceLightingStateChanged, null, null);
 
                 m_Lighting2DataListProf.Register(m_Profile, (LIGHTING2_DATA[])m_DefaultLighting2Data.Clone(), OnProfileLighting2DataList, true, m_MessageOwner, true);
                 m_Lighting2DataListProp.Register(m_IPC, null);

@@ -19,7 +19,7 @@ namespace QEService.Feature
             private Action<string>? m_pSNChanged;
             private ushort m_Identifier;
 
-            public Service(ServiceIPC ipc, HIDV3Device hid, RCDevice rcDevice, Action<string>? pSNChanged = null, ushort identifier = 0xDD00)
+            public Service(ServiceIPC ipc, HIDV3Device hid, RCDevice rcDevice, Action<string>? pSNChanged = null, ushort identifier = HIDV3Device.DIRECT)
             {
                 m_IPC = ipc;
                 m_HID = hid;

@@ -625,7 +625,7 @@ namespace QEService.Feature
                     m_HeartbreatTimer.Interval = HEARTBEAT_INTERVAL;
                     m_HeartbreatTimer.Elapsed += OnHeartbeatTimeout;
 
-                    m_HIDV3DynamicSurroundHeartbeatProp.Register(m_IPC, m_HID, 0xDD00, 10);
+                    m_HIDV3DynamicSurroundHeartbeatProp.Register(m_IPC, m_HID, HIDV3Device.DIRECT, 10);
                     return true;
                 }
 

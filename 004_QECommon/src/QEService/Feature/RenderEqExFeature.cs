@@ -55,10 +55,10 @@ namespace QEService.Feature
             {
                 m_pOnSetEQPresetSelectionChanged = m_pOnEQPresetSelectionChanged;
                 m_RenderEqPresetFeature.Register(m_Ipc, m_Profile, m_MessageOwner, m_DefaultEqPresets, in m_CurrentPreset, SetEqToDevice, OnPresetsChanged, OnCurrentPresetChanged);
-                m_HIDV3EQInfoQueryProp.Register(m_Ipc, m_HID, null, 0xDD00, false, 0);
-                m_HIDV3EQInfoProp.Register(m_Ipc, m_HID, null, 0xDD00, true, 0, OnDeviceEQInfo, null, null);
-                m_HIDV3DesignEQRawDataProp.Register(m_Ipc, m_HID, null, new QECommon.HIDV3_FEATURE_RAW_DATA(Array.Empty<byte>()), 0xDD00, 0, OnDeviceDesignEQData, null, null);
-                m_HIDV3EQCurveProp.Register(m_Ipc, m_HID, null, 0xDD00, false, 0);
+                m_HIDV3EQInfoQueryProp.Register(m_Ipc, m_HID, null, QECommon.HIDV3Device.DIRECT, false, 0);
+                m_HIDV3EQInfoProp.Register(m_Ipc, m_HID, null, QECommon.HIDV3Device.DIRECT, true, 0, OnDeviceEQInfo, null, null);
+                m_HIDV3DesignEQRawDataProp.Register(m_Ipc, m_HID, null, new QECommon.HIDV3_FEATURE_RAW_DATA(Array.Empty<byte>()), QECommon.HIDV3Device.DIRECT, 0, OnDeviceDesignEQData, null, null);
+                m_HIDV3EQCurveProp.Register(m_Ipc, m_HID, null, QECommon.HIDV3Device.DIRECT, false, 0);
                 OnFeatureRegister();
                 return true;
             }
