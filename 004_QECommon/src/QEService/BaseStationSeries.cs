@@ -222,7 +222,7 @@ internal class BaseStationSeries
             base.OnRegister();
             m_Manager.BindProduct(ProxyProductType, new()
             {
-                HardwareIDList = [new(0xECB, PRODUCT_ID)],
+                HardwareIDList = [new(VENDOR_ID, PRODUCT_ID)],
                 ChipGroupType = ChipGroupType.CHIP_PROXY,
                 eProcessorType = ProcessorType.PROCESSOR_NEW,
                 EncodeType = BinaryEncodeType.ENCODE_NONE,
@@ -239,7 +239,7 @@ internal class BaseStationSeries
         public override void OnUnregister()
         {
             base.OnUnregister();
-            m_Manager.UnbindProduct(ProxyProductType, 0xECB, PRODUCT_ID);
+            m_Manager.UnbindProduct(ProxyProductType, VENDOR_ID, PRODUCT_ID);
         }
 
         protected new class Product(USB_PRODUCT_BASE_INFO baseInfo) : Q950SeriesBase.Product(baseInfo)
@@ -267,7 +267,7 @@ internal class BaseStationSeries
             base.OnRegister();
             m_Manager.BindProduct(ProxyProductType, new()
             {
-                HardwareIDList = [new(0xECB, PRODUCT_ID)],
+                HardwareIDList = [new(VENDOR_ID, PRODUCT_ID)],
                 ChipGroupType = ChipGroupType.CHIP_PROXY,
                 eProcessorType = ProcessorType.PROCESSOR_NEW,
                 EncodeType = BinaryEncodeType.ENCODE_NONE,
@@ -284,7 +284,7 @@ internal class BaseStationSeries
         public override void OnUnregister()
         {
             base.OnUnregister();
-            m_Manager.UnbindProduct(ProxyProductType, 0xECB, PRODUCT_ID);
+            m_Manager.UnbindProduct(ProxyProductType, VENDOR_ID, PRODUCT_ID);
         }
 
         protected new class Product(USB_PRODUCT_BASE_INFO baseInfo) : Q950SeriesBase.Product(baseInfo)
