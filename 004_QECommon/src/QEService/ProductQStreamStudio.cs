@@ -236,8 +236,7 @@ namespace QEService
                         {
                             m_BaseInfo.ProductManager.UpdateStatus(FOTAState.FOTA_UPDATING_MCU, VENDOR_ID, PRODUCT_ID, PRODUCT_NAME);
                         }
-                        float value1_ = (byte)value.eErrorCode;
-                        m_BaseInfo.ProductManager.UpdateMCUFOTAProgress(value1_);
+                        m_BaseInfo.ProductManager.UpdateMCUFOTAProgress((byte)value.eErrorCode);
                         break;
                     case FirmwareStatusCode.UPDATE_FAILED:
                         m_BaseInfo.ProductManager.UpdateStatus(FOTAState.FOTA_ERROR);
@@ -245,8 +244,7 @@ namespace QEService
                     case FirmwareStatusCode.UPDATE_DONE:
                         if (m_BaseInfo.ProductManager.GetFOTAState() == FOTAState.FOTA_UPDATING_MCU)
                         {
-                            float value1 = (float)FOTA_MCU_TOTAL_PROGRESS;
-                            m_BaseInfo.ProductManager.UpdateMCUFOTAProgress(value1);
+                            m_BaseInfo.ProductManager.UpdateMCUFOTAProgress(FOTA_MCU_TOTAL_PROGRESS);
                             m_BaseInfo.ProductManager.UpdateStatus(FOTAState.FOTA_UPDATE_MCU_FINISHED);
                             RefreshHIDCommand();
                         }
