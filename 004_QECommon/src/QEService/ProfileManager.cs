@@ -1063,35 +1063,35 @@ namespace QEService {
             localPresetDataList = [.. localPresetDataList.Where( preset => !removedProfileNames.Contains( preset.Name ) )];
             List< PROFILE_PRESET_DATA > newPresetList = new List< PROFILE_PRESET_DATA >( localPresetDataList );
             foreach( var profile in result  ) {
-                var data2 = BuildFromRemote( profile, profile.ID, false, false );
+                var remotePreset = BuildFromRemote( profile, profile.ID, false, false );
                 int lastLocalProfileIndex = newPresetList.FindLastIndex( preset => preset.Id == profile.ID );
                 if( lastLocalProfileIndex == -1 ) {
-                    newPresetList.Add( data2 );
+                    newPresetList.Add( remotePreset );
                     continue;
                 }
                 if( ProfilePreset.SYSTEM_PRESET_NAMES.Contains( profile.NameInfo.Value ) ) {
                     if( newPresetList[ lastLocalProfileIndex ].IsSystem == true ) {
-                        if( newPresetList[ lastLocalProfileIndex ].LastTimestamp < data2.LastTimestamp ) {
-                            newPresetList.Add( data2 );
+                        if( newPresetList[ lastLocalProfileIndex ].LastTimestamp < remotePreset.LastTimestamp ) {
+                            newPresetList.Add( remotePreset );
                         }
                         continue;
                     }
                     else {
-                        data2.IsModify = newPresetList[ lastLocalProfileIndex ].IsModify;
-                        newPresetList[ lastLocalProfileIndex ] = data2;
+                        remotePreset.IsModify = newPresetList[ lastLocalProfileIndex ].IsModify;
+                        newPresetList[ lastLocalProfileIndex ] = remotePreset;
                         continue;
                     }
                 }
                 if( newPresetList[ lastLocalProfileIndex ].IsModify == false ) {
-                    newPresetList[ lastLocalProfileIndex ] = data2;
+                    newPresetList[ lastLocalProfileIndex ] = remotePreset;
                 }
                 else {
                     var index2 = newPresetList.FindLastIndex( preset => preset.Id == profile.ID );
                     if( index2 == -1 || index2 == lastLocalProfileIndex ) {
-                        newPresetList[ lastLocalProfileIndex ] = data2;
+                        newPresetList[ lastLocalProfileIndex ] = remotePreset;
                     }
                     else {
-                        newPresetList.Add( data2 );
+                        newPresetList.Add( remotePreset );
                     }
                 }
             }

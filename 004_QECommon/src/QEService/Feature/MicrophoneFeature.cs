@@ -1277,8 +1277,8 @@ namespace QEService.Feature
           bool bActive = value == 0;
           var soundAction = value < 0 ? BSFeatureSwitch.PREVIOUS : BSFeatureSwitch.NEXT;
           HIDV3_STATUS_LEVEL level = bActive ? m_ProfileProperty.Get() : IsDelayRunning() ? m_DelayActionValue : m_ProfileProperty.Get();
-          SidetoneLevel value2 = HIDV3_STATUS_LEVEL.ConvertToAppSidetone( level );
-          switch( value2 )
+          SidetoneLevel sidetone = HIDV3_STATUS_LEVEL.ConvertToAppSidetone( level );
+          switch( sidetone )
           {
             case SidetoneLevel.OFF:
               {
@@ -1286,12 +1286,12 @@ namespace QEService.Feature
                 {
                   if( bActive )
                   {
-                    value2 = SidetoneLevel.HIGH;
+                    sidetone = SidetoneLevel.HIGH;
                   }
                 }
                 else if( soundAction == BSFeatureSwitch.NEXT )
                 {
-                  value2 = SidetoneLevel.LOW;
+                  sidetone = SidetoneLevel.LOW;
                 }
                 break;
               }
@@ -1299,11 +1299,11 @@ namespace QEService.Feature
               {
                 if( soundAction == BSFeatureSwitch.PREVIOUS )
                 {
-                  value2 = SidetoneLevel.OFF;
+                  sidetone = SidetoneLevel.OFF;
                 }
                 else if( soundAction == BSFeatureSwitch.NEXT )
                 {
-                  value2 = SidetoneLevel.MEDIUM;
+                  sidetone = SidetoneLevel.MEDIUM;
                 }
                 break;
               }
@@ -1311,11 +1311,11 @@ namespace QEService.Feature
               {
                 if( soundAction == BSFeatureSwitch.PREVIOUS )
                 {
-                  value2 = SidetoneLevel.LOW;
+                  sidetone = SidetoneLevel.LOW;
                 }
                 else if( soundAction == BSFeatureSwitch.NEXT )
                 {
-                  value2 = SidetoneLevel.HIGH;
+                  sidetone = SidetoneLevel.HIGH;
                 }
                 break;
               }
@@ -1323,22 +1323,22 @@ namespace QEService.Feature
               {
                 if( soundAction == BSFeatureSwitch.PREVIOUS )
                 {
-                  value2 = SidetoneLevel.MEDIUM;
+                  sidetone = SidetoneLevel.MEDIUM;
                 }
                 else if( soundAction == BSFeatureSwitch.NEXT )
                 {
                   if( bActive )
                   {
-                    value2 = SidetoneLevel.OFF;
+                    sidetone = SidetoneLevel.OFF;
                   }
                 }
                 break;
               }
           }
-          HIDV3_STATUS_LEVEL status2 = HIDV3_STATUS_LEVEL.ValidatorSideTone( value2 );
+          HIDV3_STATUS_LEVEL sidetoneStatus = HIDV3_STATUS_LEVEL.ValidatorSideTone( sidetone );
           if( bActive )
           {
-            if( status2.Enable )
+            if( sidetoneStatus.Enable )
             {
               m_MicTestRunningProp.Notify( 0 );
               if( m_bMute || m_bASCEnabled )
@@ -1347,12 +1347,12 @@ namespace QEService.Feature
                 AssociationChanged?.Invoke( false );
               }
             }
-            m_PropertyService.Set( status2 );
+            m_PropertyService.Set( sidetoneStatus );
           }
           else
           {
-            m_DelayActionValue = status2;
-            OnValueChanged( status2 );
+            m_DelayActionValue = sidetoneStatus;
+            OnValueChanged( sidetoneStatus );
             ResetDelayAction();
           }
         }
