@@ -472,8 +472,8 @@ namespace QECommon.Feature
             {
                 QE.Verify(m_pIPC != null);
                 QE.Verify(sourceName != null);
-                var thiz = new PRESET_COPY<_ValueType> { SourceName = sourceName, Data = data };
-                m_CopyPresetProp.Set(m_pIPC, in thiz);
+                var copy = new PRESET_COPY<_ValueType> { SourceName = sourceName, Data = data };
+                m_CopyPresetProp.Set(m_pIPC, in copy);
             }
 
             public void RemovePreset(in string name)
