@@ -1248,9 +1248,9 @@ namespace QEService
                 return false;
             }
 
-            QECommon.CARD_INFO[] array = (QECommon.CARD_INFO[])defaultValue.Value;
-            QECommon.CARD_INFO[] array2 = (QECommon.CARD_INFO[])value.Value;
-            if (array.Length != array2.Length)
+            QECommon.CARD_INFO[] defaultCards = (QECommon.CARD_INFO[])defaultValue.Value;
+            QECommon.CARD_INFO[] cards = (QECommon.CARD_INFO[])value.Value;
+            if (defaultCards.Length != cards.Length)
             {
                 return false;
             }

@@ -583,11 +583,11 @@ namespace QEService
 
                 public void StopCalibration()
                 {
-                    QECommon.CALIBRATION_MODE val = default( QECommon.CALIBRATION_MODE );
-                    QECommon.CalibrationMode val2 = QECommon.CalibrationMode.OFF;
-                    val.Set(in val2);
-                    QECommon.HID_UNMANAGED_MSG<QECommon.CALIBRATION_MODE> val3 = new QECommon.HID_UNMANAGED_MSG<QECommon.CALIBRATION_MODE>(111, in val);
-                    if ( !m_HID.SendFeatureReport( (uint)System.Runtime.InteropServices.Marshal.SizeOf<QECommon.HID_UNMANAGED_MSG<QECommon.CALIBRATION_MODE>>( val3 ), in val3.Header ) )
+                    QECommon.CALIBRATION_MODE mode = default( QECommon.CALIBRATION_MODE );
+                    QECommon.CalibrationMode off = QECommon.CalibrationMode.OFF;
+                    mode.Set(in off);
+                    QECommon.HID_UNMANAGED_MSG<QECommon.CALIBRATION_MODE> message = new QECommon.HID_UNMANAGED_MSG<QECommon.CALIBRATION_MODE>(111, in mode);
+                    if ( !m_HID.SendFeatureReport( (uint)System.Runtime.InteropServices.Marshal.SizeOf<QECommon.HID_UNMANAGED_MSG<QECommon.CALIBRATION_MODE>>( message ), in message.Header ) )
                     {
                         QEDebug.Log.Warning( "[HIDV1] [Set    ] 0x6F00 failed." );
                     }

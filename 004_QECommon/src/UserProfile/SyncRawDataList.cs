@@ -120,12 +120,12 @@ namespace UserProfile
                 sortData.Sort((left, right) => left.GetLastUpdateTime().CompareTo(
                     right.GetLastUpdateTime()));
 
-                List<T> sysData = mergedDataList.Where(
+                List<T> customData = mergedDataList.Where(
                     data => !config.SystemNameToIDList.ContainsKey(data.GetName())).ToList();
-                if (sysData.Count > config.LimitCustomCount)
+                if (customData.Count > config.LimitCustomCount)
                 {
                     HashSet<string> removedList = sortData
-                        .Take(sysData.Count - config.LimitCustomCount)
+                        .Take(customData.Count - config.LimitCustomCount)
                         .Select(item => item.GetID()).ToHashSet();
                     mergedDataList = [.. mergedDataList.Where(data => !removedList.Contains(
                         data.GetID()))];
