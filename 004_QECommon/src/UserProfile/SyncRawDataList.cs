@@ -120,12 +120,10 @@ namespace UserProfile
                 sortData.Sort((left, right) => left.GetLastUpdateTime().CompareTo(
                     right.GetLastUpdateTime()));
 
-                List<T> customData = mergedDataList.Where(
-                    data => !config.SystemNameToIDList.ContainsKey(data.GetName())).ToList();
-                if (customData.Count > config.LimitCustomCount)
+                if (sortData.Count > config.LimitCustomCount)
                 {
                     HashSet<string> removedList = sortData
-                        .Take(customData.Count - config.LimitCustomCount)
+                        .Take(sortData.Count - config.LimitCustomCount)
                         .Select(item => item.GetID()).ToHashSet();
                     mergedDataList = [.. mergedDataList.Where(data => !removedList.Contains(
                         data.GetID()))];
