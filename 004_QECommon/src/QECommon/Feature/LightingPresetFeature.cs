@@ -331,7 +331,11 @@ namespace QECommon.Feature
 				var last = presets.Last();
 				// 更新current傳送出去後才會有該局部更新效果,此時parameters.value已經包含新值, 須在update parameters前呼叫
 				// 但listener內有用到current parameters才放在最後通知，否則會查不到該值
-				var current = presets.Any( p => p.Name == m_CurrentProf.Get().Name ) ? m_CurrentProf.Get() : new STRING( last.Name );
+				var current = m_CurrentProf.Get();
+				if( !presets.Any( p => p.Name == current.Name ) )
+				{
+					current = new STRING( last.Name );
+				}
 				m_CurrentProf.Set( in current ); // trigger current EQ notify 
 				m_CurrentPresetProp.UpdateBuffer( in current );
 
