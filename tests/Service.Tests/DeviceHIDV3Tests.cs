@@ -66,6 +66,7 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
         // two copies of a preset; renaming the one not chosen renames that one and leaves the choice
         string s = Guid.NewGuid().ToString("N")[..6], kept = "K" + s, old = "O" + s, renamed = "R" + s;
         var presetsProp = new RenderEqPresetsProp.Client();
+        var currentProp = new RenderEqCurrentPresetProp.Client();
         EQUALIZER_PRESET_DATA[] presets = [];
         Assert.True(ServiceFixture.WaitFor(() => presetsProp.GetSync(b, ref presets, 500) && presets.Length > 0));
         foreach (var name in new[] { kept, old })
@@ -77,19 +78,19 @@ public sealed class DeviceHIDV3Tests(ServiceFixture service)
         }
         new RenderEqSwitchPresetProp.Client().Set(b, new STRING(kept));
         STRING current = default;
-        Assert.True(ServiceFixture.WaitFor(() => new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500) && current.Name == kept));
+        Assert.True(ServiceFixture.WaitFor(() => currentProp.GetSync(b, ref current, 500) && current.Name == kept));
         new RenderEqRenamePresetProp.Client().Set(b, new PRESET_RENAME { SourceName = old, DestName = renamed });
         Assert.True(ServiceFixture.WaitFor(() => presetsProp.GetSync(b, ref presets, 500) && presets.Any(p => p.Name == renamed)), "the preset was not renamed");
         Assert.Equal([kept, renamed], presets.Select(p => p.Name).Where(n => n.EndsWith(s)).Order());
-        Assert.True(new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500));
+        Assert.True(currentProp.GetSync(b, ref current, 500));
         Assert.Equal(kept, current.Name);
 
         // removing a preset not chosen leaves the choice
         new RenderEqSwitchPresetProp.Client().Set(b, new STRING(EqDefaultPresets.BASS_BOOST));
-        Assert.True(ServiceFixture.WaitFor(() => new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500) && current.Name == EqDefaultPresets.BASS_BOOST));
+        Assert.True(ServiceFixture.WaitFor(() => currentProp.GetSync(b, ref current, 500) && current.Name == EqDefaultPresets.BASS_BOOST));
         new RenderEqRemovePresetProp.Client().Set(b, new STRING(renamed));
         Assert.True(ServiceFixture.WaitFor(() => presetsProp.GetSync(b, ref presets, 500) && !presets.Any(p => p.Name == renamed)), "the preset was not removed");
-        Assert.True(new RenderEqCurrentPresetProp.Client().GetSync(b, ref current, 500));
+        Assert.True(currentProp.GetSync(b, ref current, 500));
         Assert.Equal(EqDefaultPresets.BASS_BOOST, current.Name);
 
         service.RemoveDevice("/dev/hid-q850");
