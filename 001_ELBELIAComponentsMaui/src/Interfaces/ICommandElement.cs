@@ -13,7 +13,7 @@ namespace ELBELIA.Components.Maui.Interfaces
         public ICommand Command { get; set; }
 
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ICommandElement), null);
-        public ICommand CommandParameter { get; set; }
+        public object CommandParameter { get; set; }
         
         #endregion
     }
