@@ -50,6 +50,8 @@ public sealed class JobsAppTests(ServiceFixture service)
             // Two valid ones: each task folder, with the Result.txt of its cmd.exe run (the stand-in beside the tests), is zipped and removed.
             ServiceFixture.SetEnvironment("PATH", AppContext.BaseDirectory + ":" + Environment.GetEnvironmentVariable("PATH"));
             string guid = Guid.NewGuid().ToString();
+            // A name that is no single folder name is refused too: no folder is made below the feedback folder.
+            feedback.Set(app, new FEEDBACK { Guid = guid, Name = "sub/name", Path = feedbackFolder });
             string[] names = ["first", "second"];
             foreach (string name in names)
             {

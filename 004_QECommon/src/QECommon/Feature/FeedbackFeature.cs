@@ -96,9 +96,10 @@ namespace QECommon.Feature
             {
                 string taskPath = feedback.Path;
 
-                string taskFolder = Path.Combine(taskPath, DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + feedback.Guid + "_" + feedback.Name);
+                string taskName = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + feedback.Guid + "_" + feedback.Name;
+                string taskFolder = Path.Combine(taskPath, taskName);
                 string resultPath = Path.Combine(taskFolder, "Result.txt");
-                if (taskFolder.IndexOfAny(new[] { '"', '%' }) >= 0)
+                if (taskFolder.IndexOfAny(new[] { '"', '%' }) >= 0 || Path.GetFileName(taskName) != taskName)
                 {
                     QEDebug.Log.Error("Run feedback Task " + feedback.Guid + " failed! Invalid task folder.");
                     taskDoneEvent.Set();
