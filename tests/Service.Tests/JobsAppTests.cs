@@ -49,6 +49,12 @@ public sealed class JobsAppTests(ServiceFixture service)
 
             // Two valid ones: each task folder, with the Result.txt of its cmd.exe run (the stand-in beside the tests), is zipped and removed.
             ServiceFixture.SetEnvironment("PATH", AppContext.BaseDirectory + ":" + Environment.GetEnvironmentVariable("PATH"));
+            // A name so long that its zip's name is too long for the file system: the zip fails, and the service goes on.
+            string failedFolder = Directory.CreateDirectory(Path.Combine(service.Folder, "feedback-failed")).FullName;
+            feedback.Set(app, new FEEDBACK { Guid = Guid.NewGuid().ToString(), Name = new string('n', 201), Path = failedFolder });
+            Assert.True(ServiceFixture.WaitFor(() => Directory.GetFiles(failedFolder, "Result.txt", SearchOption.AllDirectories).Length == 1));
+            Thread.Sleep(500);
+
             string guid = Guid.NewGuid().ToString();
             // A name that is no single folder name is refused too: no folder is made below the feedback folder.
             feedback.Set(app, new FEEDBACK { Guid = guid, Name = "sub/name", Path = feedbackFolder });

@@ -82,7 +82,15 @@ namespace QECommon.Feature
                 {
                     new Thread(() =>
                     {
-                        RunTask(in feedbackClone, taskDoneEvent);
+                        try
+                        {
+                            RunTask(in feedbackClone, taskDoneEvent);
+                        }
+                        catch (System.Exception e)
+                        {
+                            QEDebug.Log.Error("Run feedback Task " + feedbackClone.Guid + " failed! " + e.Message);
+                            taskDoneEvent.Set();
+                        }
                     }).Start();
                 }
                 catch (System.Exception e)
