@@ -43,7 +43,7 @@ namespace QEACCOUNT
             public string businessErrorMsg;
         }
 
-        public delegate void CloudResponseDelegate<TRsp>(string api, CLOUD_RES cloudRes, TRsp res);
+        public delegate void CloudResponseDelegate<TRsp>(string api, ref CLOUD_RES cloudRes, TRsp res);
 
 
         public struct CHECK_ACCOUNT_EXISTENCE_RES
@@ -132,13 +132,13 @@ namespace QEACCOUNT
             QE.Verify(!string.IsNullOrWhiteSpace(request.Customer.FirstName));
             QE.Verify(!string.IsNullOrWhiteSpace(request.Customer.LastName));
 
-            return await SendCloudRequest<REGISTER_CUSTOMER_RES>(HttpMethod.Post, "customers", request, null, (api, cloudRes, res) =>
+            return await SendCloudRequest<REGISTER_CUSTOMER_RES>(HttpMethod.Post, "customers", request, null, (api, ref cloudRes, res) =>
             {
                 if (cloudRes.bSuccess)
                 {
                     if(string.IsNullOrWhiteSpace(res.CustomerId))
                     {
-                        ResponseParserError(api, cloudRes, res);
+                        ResponseParserError(api, ref cloudRes, res);
                     }
                 }
             });
@@ -165,7 +165,7 @@ namespace QEACCOUNT
             QE.Verify(!string.IsNullOrWhiteSpace(inAccount));
             QE.Verify(!string.IsNullOrWhiteSpace(inPassword));
             var request = new LoginRequest(inAccount, inPassword);
-            return await SendCloudRequest<LOGIN_TOKEN_RES>(HttpMethod.Post, "auth/login", request, null, (api, cloudRet, res) =>
+            return await SendCloudRequest<LOGIN_TOKEN_RES>(HttpMethod.Post, "auth/login", request, null, (api, ref cloudRet, res) =>
             {
                 if (cloudRet.bSuccess)
                 {
@@ -173,7 +173,7 @@ namespace QEACCOUNT
                         string.IsNullOrWhiteSpace(res.RefreshToken) ||
                         string.IsNullOrWhiteSpace(res.CustomerId))
                     {
-                        ResponseParserError(api, cloudRet, res);
+                        ResponseParserError(api, ref cloudRet, res);
                     }
                 }
             });
@@ -202,7 +202,7 @@ namespace QEACCOUNT
             QE.Verify(!string.IsNullOrWhiteSpace(refreshToken));
 
             var request = new RefreshTokenRequest(refreshToken);
-            return await SendCloudRequest<REFRESH_TOKEN_RES>(HttpMethod.Post, "auth/refresh-access-token", request, null, (api, cloudRes, res) =>
+            return await SendCloudRequest<REFRESH_TOKEN_RES>(HttpMethod.Post, "auth/refresh-access-token", request, null, (api, ref cloudRes, res) =>
             {
                 if (cloudRes.bSuccess)
                 {
@@ -210,7 +210,7 @@ namespace QEACCOUNT
                         string.IsNullOrWhiteSpace(res.RefreshToken)
                         )
                     {
-                        ResponseParserError(api, cloudRes, res);
+                        ResponseParserError(api, ref cloudRes, res);
                     }
                 }
             });
@@ -286,14 +286,14 @@ namespace QEACCOUNT
 
             string strApi = $"customers/{customerId}";
 
-            return await SendCloudRequest<GET_CUSTOMERINFO_RES>(HttpMethod.Get, strApi, null, headers, (api, cloudRes, res) =>
+            return await SendCloudRequest<GET_CUSTOMERINFO_RES>(HttpMethod.Get, strApi, null, headers, (api, ref cloudRes, res) =>
             {
                 if (cloudRes.bSuccess)
                 {
                     if (string.IsNullOrWhiteSpace(res.Email) ||
                         string.IsNullOrWhiteSpace(res.CustomerId))
                     {
-                        ResponseParserError(api, cloudRes, res);
+                        ResponseParserError(api, ref cloudRes, res);
                     }
                 }
             });
@@ -341,7 +341,7 @@ namespace QEACCOUNT
         public async Task<(CLOUD_RES, CHECK_ACCOUNT_SUPPORTED_RES)> CheckAccountSupported()
         {
             var (cloudRes, json) = await SendCloudRequest<JsonElement>(HttpMethod.Get, "feature-flags", null, null,
-                (api, cloudRes, json) =>
+                (api, ref cloudRes, json) =>
                 {
                     if (!cloudRes.bSuccess)
                     {
@@ -397,7 +397,7 @@ namespace QEACCOUNT
             return m_PlainApiKey;
         }
 
-        protected static void ResponseParserError(string api, CLOUD_RES cloudRes, object response, string errorMsg = null)
+        protected static void ResponseParserError(string api, ref CLOUD_RES cloudRes, object response, string errorMsg = null)
         {
             QE.Verify(cloudRes.bSuccess);
             QE.Verify(response != null);
@@ -426,7 +426,7 @@ namespace QEACCOUNT
                     res = JsonSerializer.Deserialize<TRsp>(retJsonContent);
                     if (resDelegate != null && res != null)
                     {
-                        resDelegate(api, cloudRes, res);
+                        resDelegate(api, ref cloudRes, res);
                     }
                 }
                 catch (JsonException ex)
