@@ -82,7 +82,15 @@ namespace QECommon.Feature
                 {
                     new Thread(() =>
                     {
-                        RunTask(in feedbackClone, taskDoneEvent);
+                        try
+                        {
+                            RunTask(in feedbackClone, taskDoneEvent);
+                        }
+                        catch (System.Exception e)
+                        {
+                            QEDebug.Log.Error("Run feedback Task " + feedbackClone.Guid + " failed! " + e.Message);
+                            taskDoneEvent.Set();
+                        }
                     }).Start();
                 }
                 catch (System.Exception e)
@@ -96,9 +104,10 @@ namespace QECommon.Feature
             {
                 string taskPath = feedback.Path;
 
-                string taskFolder = Path.Combine(taskPath, DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + feedback.Guid + "_" + feedback.Name);
+                string taskName = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + feedback.Guid + "_" + feedback.Name;
+                string taskFolder = Path.Combine(taskPath, taskName);
                 string resultPath = Path.Combine(taskFolder, "Result.txt");
-                if (taskFolder.IndexOfAny(new[] { '"', '%' }) >= 0)
+                if (taskFolder.IndexOfAny(new[] { '"', '%' }) >= 0 || Path.GetFileName(taskName) != taskName)
                 {
                     QEDebug.Log.Error("Run feedback Task " + feedback.Guid + " failed! Invalid task folder.");
                     taskDoneEvent.Set();
