@@ -710,14 +710,6 @@ namespace QESUI
 
 				public int CompareTo( STATE_LISTEN_ITEM other )
 				{
-					if ( TargetStateID < other.TargetStateID )
-					{
-						return -1;
-					}
-					if ( TargetStateID > other.TargetStateID )
-					{
-						return 1;
-					}
 					if ( hTarget > other.hTarget )
 					{
 						return 1;
@@ -725,6 +717,14 @@ namespace QESUI
 					if ( hTarget < other.hTarget )
 					{
 						return -1;
+					}
+					if ( TargetStateID < other.TargetStateID )
+					{
+						return -1;
+					}
+					if ( TargetStateID > other.TargetStateID )
+					{
+						return 1;
 					}
 					return 0;
 				}
