@@ -3,10 +3,11 @@ using Xunit;
 
 namespace QuantumControl.Tests;
 
-// Two classes of the tests' own on the UI state engine: the probe's construct state binds two items, each on
-// both states of the item.
+// Two classes of the tests' own on the UI state engine: the probe's construct state puts the probe's own
+// graph on a locator and binds two items, each on both states of the item.
 public sealed class SProbe : SUIClass<SProbe>
 {
+    public static SUILocator? s_Locator;
     public static SIdle? s_Idle;
 
     public sealed class SIdle : SUIConstructState<SIdle, EmptyParam>
@@ -15,6 +16,8 @@ public sealed class SProbe : SUIClass<SProbe>
 
         protected override bool OnEnter(in EmptyParam? pParam)
         {
+            s_Locator = AddLocator();
+            s_Locator!.Resource = Class.GetGraphResource();
             m_First = AddObject<SProbeItem>();
             Bind(m_First!);
             Bind(AddObject<SProbeItem>()!);
@@ -57,6 +60,16 @@ public sealed class StateEngineTests
             engine.Stop();
             engine.Destroy();
         }
+    }
+
+    [Fact]
+    public void ALocatorGivesBackTheGraphSetOnIt()
+    {
+        Run(engine =>
+        {
+            Assert.True(engine.Start(10, SUIClass<SProbe>.ID.GetID()));
+            Assert.Equal(engine.GetRootObject<SProbe>().GetGraphResource().m_hResource, SProbe.s_Locator!.Resource.m_hResource);
+        });
     }
 
     [Fact]

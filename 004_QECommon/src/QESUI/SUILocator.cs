@@ -224,7 +224,9 @@ namespace QESUI
                 {
                     return null;
                 }
-                return ClassConvert.IntPtrToClass<SUIGraphRes>( hResource );
+                var resource = new SUIGraphRes();
+                resource.Attach( hResource );
+                return resource;
             }
             set
             {
