@@ -103,7 +103,9 @@ namespace QESUI
                     return null;
                 }
 
-                return QECommon.ClassConvert.IntPtrToClass<SUIGraphRes>( hSUIGraphRes ); ;
+                var resource = new SUIGraphRes();
+                resource.Attach( hSUIGraphRes );
+                return resource;
             }
         }
 
