@@ -187,7 +187,9 @@ namespace QESUI
                 return null;
             }
 
-            return QECommon.ClassConvert.IntPtrToClass<SUIGraphRes>( hResource );
+            var resource = new SUIGraphRes();
+            resource.Attach( hResource );
+            return resource;
         } set {
             QE.Verify( m_hPlacer != HVIEW.Zero );
 
@@ -360,7 +362,9 @@ namespace QESUI
                 return null;
             }
 
-            return QECommon.ClassConvert.IntPtrToClass<SUIGraphRes>( hResource );
+            var resource = new SUIGraphRes();
+            resource.Attach( hResource );
+            return resource;
         } set {
             QE.Verify( m_hPlacer != HPATHVIEW.Zero );
 
