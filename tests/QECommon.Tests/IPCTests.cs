@@ -118,6 +118,36 @@ namespace QECommon.Tests
             prop.Unregister(service.IPC);
         }
 
+        private sealed class ByteListener : IPropListened<AutoPowerOffProp, byte>
+        {
+            public readonly BlockingQueue<byte> Values = new BlockingQueue<byte>();
+
+            public void OnChanged(in byte value) => Values.Add(value);
+        }
+
+        [Fact]
+        public void ValueSetByOneClientReachesTheOtherSubscribedClient()
+        {
+            var prop = new AutoPowerOffProp.Service();
+            using var service = new ServiceSide(ipc => prop.Register(ipc));
+            using var setter = new ClientSide(service.Port);
+            using var other = new ClientSide(service.Port);
+            var setterProp = new AutoPowerOffProp.Client();
+            var subscribed = new AutoPowerOffProp.Client();
+            var listener = new ByteListener();
+
+            Assert.True(subscribed.Subscribe(other.IPC, listener));
+            Assert.Equal(0, listener.Values.Take());   // the current value answers the subscription
+            byte read = 0;
+            Assert.True(setterProp.GetSync(setter.IPC, ref read, 5000));
+            setterProp.Set(setter.IPC, 30);
+
+            Assert.Equal(30, listener.Values.Take());
+            Assert.Equal(30, subscribed.Get());
+            subscribed.Unsubscribe(other.IPC);
+            prop.Unregister(service.IPC);
+        }
+
         [Fact]
         public void AsyncChannelAnswersOnItsProcessorOnceItRuns()
         {

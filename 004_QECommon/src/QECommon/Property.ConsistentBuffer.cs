@@ -573,8 +573,7 @@ namespace QECommon
                 {
                     if (msgID == m_SetMsgID)
                     {
-                        m_Value = GetData(msgBuf);
-                        m_pListener?.Invoke(m_Value);
+                        Set(GetData(msgBuf));
                         m_pClientListener?.Invoke(m_Value);
                         m_pSetter?.Invoke(m_Value);
                         return;

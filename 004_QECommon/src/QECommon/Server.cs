@@ -256,8 +256,7 @@ namespace QECommon
                     }
                     else if (msgID == m_SetMsgID)
                     {
-                        m_ValueList = GetListData(msgBuf);
-                        m_pListener?.Invoke(m_ValueList);
+                        Set(GetListData(msgBuf));
                         m_pClientListener?.Invoke(m_ValueList);
                     }
                     else if (msgID == m_SubscribeMsgID)
