@@ -106,6 +106,33 @@ public class PropsHIDV3Tests
     }
 
     [Fact]
+    public void HIDV1SettingSetByTheServiceIsKeptForItsClients()
+    {
+        string list = Path.Combine(Directory.CreateTempSubdirectory("props").FullName, "devices.txt");
+        File.WriteAllText(list, "hid 0x0ECB 0x2069 /dev/hid-props-v1 usagepage=0xFF13 usage=1 v1=CF:D0\n");
+        Assert.Equal(0, setenv("QE_DEVICE_LIST", list, 1));
+
+        var device = new HIDV1Device();
+        Assert.True(device.OpenSync("/dev/hid-props-v1"));
+        var ipc = new ServiceIPC();
+        var prop = new DeviceColorIDProp.Service();
+        prop.Register(ipc, device);
+        prop.Enable();
+        try
+        {
+            prop.Set(new DEVICE_COLOR_ID { eValue = ColorID.RED });
+            Assert.Equal(ColorID.RED, prop.Get().eValue);
+            Assert.Equal(ColorID.RED, prop.DirectGet(default).eValue);   // the device holds it too
+        }
+        finally
+        {
+            prop.Disable();
+            prop.Unregister(ipc);
+            device.CloseSync();
+        }
+    }
+
+    [Fact]
     public void ClientGetAsksTheDeviceForItsValue()
     {
         string list = Path.Combine(Directory.CreateTempSubdirectory("props").FullName, "devices.txt");

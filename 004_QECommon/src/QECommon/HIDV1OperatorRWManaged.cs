@@ -35,7 +35,7 @@ namespace QECommon {
 				m_FuncLocalW = new FuncLocalW<_ValueType,_Property>.Local();
 				m_FuncClientBuffer.BindSet(new SetResp<_ValueType>(m_FuncHIDV1Set.Set));
 				m_FuncServiceRefresh.BindSet(new SetResp<_ValueType>(m_FuncClientBuffer.Set));
-				m_FuncLocalW.BindSet(new SetResp<_ValueType>(m_FuncHIDV1Set.Set));
+				m_FuncLocalW.BindSet(new SetResp<_ValueType>(FuncLocalWSet));
 				m_FuncServiceRefresh.BindGet(new GetResp<_ValueType>(m_FuncHIDV1Get.Get));
 				m_FuncClientBuffer.BindGet(new GetResp<_ValueType>(m_FuncHIDV1Get.Get));
 			}
@@ -76,6 +76,10 @@ namespace QECommon {
 			public void Refresh() {m_FuncServiceRefresh.Refresh();}
 			[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 			public void Set(in _ValueType value) {m_FuncLocalW.Set(in value);}
+			protected void FuncLocalWSet(in _ValueType value) {
+				m_FuncHIDV1Set.Set(in value);
+				m_FuncClientBuffer.Set(in value);
+			}
 		}
 	}
 }
