@@ -72,6 +72,25 @@ public class PropsHIDV3Tests
     }
 
     [Fact]
+    public void EqualizerInfoIsReadFromItsRawFeatureData()
+    {
+        var info = new HIDV3_EQ_INFO { Name = "Bass"u8.ToArray(), BandInfo = [new(100, 6, 0.7f, 1), new(8000, -3, 1, 1)] };
+        info.Head.BandCount = 2;
+        var bytes = new byte[info.GetLength()];
+        var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+        nint p = handle.AddrOfPinnedObject(), start = p;
+        info.MarshalValue(ref p);
+
+        var read = new HIDV3_FEATURE_RAW_DATA(bytes).ToManaged<HIDV3_EQ_INFO>();
+        var bands = default(HIDV3_EQ_INFO).UnmarshalValue(ref start).BandInfo;   // no length: the bands
+        handle.Free();
+
+        Assert.Equal("Bass", System.Text.Encoding.UTF8.GetString(read.Name));
+        Assert.Equal([6f, -3f], read.BandInfo.Select(b => b.BandGain));
+        Assert.Equal([100f, 8000f], bands.Select(b => b.Frequency));
+    }
+
+    [Fact]
     public void PropertyReadsAndWritesTheFeatureOfTheDevice()
     {
         string list = Path.Combine(Directory.CreateTempSubdirectory("props").FullName, "devices.txt");

@@ -190,7 +190,7 @@ namespace QECommon
 
         public readonly HIDV3_EQ_INFO UnmarshalValue(ref nint p)
         {
-            return UnmarshalValue(ref p, 0);
+            return UnmarshalValue(ref p, HIDV3_EQ_INFO_HEAD_LEN + (HIDV3_EQ_BAND_INFO_LEN * Marshal.PtrToStructure<HIDV3_EQ_INFO_HEAD>(p).BandCount));
         }
     };
 
@@ -306,7 +306,7 @@ namespace QECommon
             try
             {
                 nint pointer = Marshal.UnsafeAddrOfPinnedArrayElement(Data, 0);
-                pValue = pValue.UnmarshalValue(ref pointer);
+                pValue = pValue.UnmarshalValue(ref pointer, Data.Length);
             }
             finally
             {
