@@ -172,4 +172,43 @@ public sealed class JobsProfileTests(ServiceFixture service)
         Assert.True(failed.TryTake(out error, 5000));
         Assert.Equal(ProfileSwitchError.PROFILE_INVALID_ID, error);
     }
+
+    [Fact]
+    public void SwitchFinishesWhenAnOfflineProductsProfileCannotBeOpened()
+    {
+        var pService = typeof(ServiceFixture).GetField("m_Service", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(service)!;
+        var manager = (ProfileManager)typeof(QEService.Service).GetField("m_ProfileManager", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(pService)!;
+        var active = (System.Collections.IDictionary)typeof(ProfileManager).GetField("m_ActivatedProfileList", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(manager)!;
+        object listLock = typeof(ProfileManager).GetField("m_ProfileListLock", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(manager)!;
+        using var client = new ProfileClient(service);
+        string name = "F" + Guid.NewGuid().ToString("N")[..6];
+        new ProfileAddPresetProp.Client().Set(client.IPC, new USER_PROFILE_CREATION_PRESET { Name = name });
+        Assert.True(ServiceFixture.WaitFor(() => client.Names().Contains(name)));
+        AddAuxHeadset();
+        service.RemoveDevice("jobs-aux-1");
+        Assert.True(ServiceFixture.WaitFor(() => { lock (listLock) { return !active.Contains("qaux"); } }, 10000), "the wired headset's profile stayed active");
+
+        // the offline headset's settings file cannot be opened (a folder stands in its place)
+        string dat = ProfileManager.GetDatProfilePath("qaux");
+        File.Move(dat, dat + ".kept");
+        Directory.CreateDirectory(dat);
+        try
+        {
+            var finished = new System.Collections.Concurrent.BlockingCollection<string>();
+            var callbacks = new ProfileSwitchCallbacks
+            {
+                OnProfileSwitchStarted = (in PROFILE_SWITCH_STATUS _) => { },
+                OnProfileSwitchFinished = (in PROFILE_SWITCH_STATUS status) => finished.Add(status.ProfileName),
+                OnProfileSwitchFailed = (in PROFILE_SWITCH_FAIL _) => { }
+            };
+            Assert.True(manager.TrySwitchPresetAsync(new PROFILE_SWITCH_INFO(client.Presets().Single(p => p.Name == name).Id, callbacks)));
+            Assert.True(finished.TryTake(out var switched, 10000), "the switch never finished");
+            Assert.Equal(name, switched);
+        }
+        finally
+        {
+            Directory.Delete(dat);
+            File.Move(dat + ".kept", dat);
+        }
+    }
 }

@@ -411,10 +411,11 @@ namespace QEService {
                             var device = new DeviceProfile( productName );
                             if( !device.Start( pDatPath, false ) ) {
                                 Log.Warning( "[UserProfile] start failed, Path=" + pDatPath );
-                                continue;
                             }
-                            SwitchProfile( device, productName, destName, false );
-                            device.Stop();
+                            else {
+                                SwitchProfile( device, productName, destName, false );
+                                device.Stop();
+                            }
                         }
                         RefreshProfileDataChange( productName, destName,
                             pProductName => {
