@@ -571,7 +571,7 @@ namespace QEService
 
             try
             {
-                OnlyPushProfile(new RemoteProfileInfo());
+                OnlyPushProfile(JsonSerializer.Deserialize<RemoteProfileInfo>(File.ReadAllText(filePath.Name)));
             }
             catch (Exception ex)
             {
