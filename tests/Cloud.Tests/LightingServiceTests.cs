@@ -25,6 +25,7 @@ namespace Cloud.Tests
             await app.StartAsync();
             var discovered = new ConcurrentQueue<PRODUCT_INFO>();
             var acks = new ConcurrentQueue<MANAGED_COMMAND_ACK<PRODUCT_INFO>>();
+            var disconnected = new ConcurrentQueue<MANAGED_COMMAND_ACK<PRODUCT_INFO>>();
             var callbacks = new ProductManagement.LIGHTING_PRODUCT_CLIENT_CALLBACKS
             {
                 OnProductOnline = (in PRODUCT_INFO _) => { },
@@ -36,7 +37,7 @@ namespace Cloud.Tests
                 OnAddConnectedDevice = (in PRODUCT_INFO _) => { },
                 OnDeleteConnectedDevice = (in PRODUCT_INFO _) => { },
                 OnConnectDeviceAck = (in MANAGED_COMMAND_ACK<PRODUCT_INFO> ack) => acks.Enqueue(ack),
-                OnDisconnectDeviceAck = (in MANAGED_COMMAND_ACK<PRODUCT_INFO> _) => { },
+                OnDisconnectDeviceAck = (in MANAGED_COMMAND_ACK<PRODUCT_INFO> ack) => disconnected.Enqueue(ack),
             };
             var client = new QEIPC.Client();
             Assert.True(client.Create(server.ServicePort(), "light-test", "test"));
@@ -75,6 +76,20 @@ namespace Cloud.Tests
                 new NanoleafSwitchPresetProp.Client().Set(productIPC, new STRING(preset.ID));
                 Assert.True(CloudServerFixture.WaitFor(() => light.Displayed != null));
                 Assert.NotEmpty(light.Displayed["palette"].AsArray());
+
+                // disconnected, and its profile still names the light's host (as a pairing that ended late leaves it): a connect pairs again
+                lighting.DisconnectDevice(product);
+                Assert.True(CloudServerFixture.WaitFor(() => !disconnected.IsEmpty));
+                var stored = new QEService.DeviceProfile();
+                var apiInfo = new NanoleafAPIInfoProf();
+                apiInfo.Register(stored, new NANOLEAF_DEVICE_API_INFO());
+                Assert.True(stored.Start(Path.Combine(CloudServerFixture.ServiceDataFolder, "GameCentricLighting", product.ID, "product.json")));
+                apiInfo.Set(new NANOLEAF_DEVICE_API_INFO { Host = "127.0.0.1", Port = new Uri(app.Urls.First()).Port, AuthToken = "earlier" });
+                stored.Stop();
+                apiInfo.Unregister();
+                lighting.ConnectDevice(product);
+                Assert.True(CloudServerFixture.WaitFor(() => acks.Count == 2));
+                Assert.Equal((int)MANAGED_COMMAND_ACK_CODE.OK, acks.Last().ErrorCode);
             }
             finally
             {

@@ -248,9 +248,10 @@ namespace QEService.Feature.Nanoleaf
                     return device;
 
                 QEDebug.Log.Warning( $"[Nanoleaf] Create product fail, Not found {m_ProductInfo.ID}" );
+                return null;
             }
 
-            return null;
+            return m_Manager.GetOrAddDevice( GetAPIInfo().Host );
         }
 
         protected NanoleafDeviceInfo GetOrAddDevice()
