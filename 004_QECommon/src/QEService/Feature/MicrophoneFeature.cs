@@ -2051,7 +2051,7 @@ namespace QEService.Feature
           m_MessageOwner = messageOwner;
           m_RCDevice = rcDevice;
           m_CaptureSessionFeature = captureSessionFeature;
-          m_DefaultValue = defaultValue;
+          m_DefaultValue = defaultValue / DEFAULT_SCALE;
           m_SyncVolume = pListener;
           m_bMonitorSystemMute = bMonitorSystemMute;
           m_Association = onResetGainCallback;
