@@ -52,6 +52,15 @@ public sealed class RemoteControlDeviceTests(ServiceFixture service) : IPropList
     }
 
     [Fact]
+    public void DeviceInfoForThePhoneTakesTheSignalStrength()
+    {
+        var device = new QEService.Feature.RCDevice(9, null);
+        device.DeviceInformation.SignalStrength = new QEService.Feature.RCDevice.DeviceInfo.IntValue(null) { Value = 3 };
+        device.DeviceInfoJson.Invalidate(device);
+        Assert.Equal(3, device.DeviceInfoJson.content.signal_strength);
+    }
+
+    [Fact]
     public void PhoneSeesTheProductReadsItAndMutesItsMicrophone()
     {
         var client = service.Connect();

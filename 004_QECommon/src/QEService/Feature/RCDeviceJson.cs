@@ -56,6 +56,7 @@ namespace QEService.Feature
 				friendly_name = deviceInfo.FriendlyName?.Value;
 				color = deviceInfo.Color?.Value;
 				connect_type = deviceInfo.ConnectType?.Value;
+				signal_strength = deviceInfo.SignalStrength?.Value;
 				game_chat_balance = deviceInfo.GameChatBalance?.Value;
 				// 可选属性
 				if( deviceInfo.VolumeInfo != null )
