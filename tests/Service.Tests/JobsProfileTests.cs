@@ -54,6 +54,12 @@ public sealed class JobsProfileTests(ServiceFixture service)
         return item.Value is System.Text.Json.JsonElement e ? e.GetProperty("Name").GetString() : item.Value?.ToString();
     }
 
+    private ProfileManager Manager()
+    {
+        var pService = typeof(ServiceFixture).GetField("m_Service", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(service)!;
+        return (ProfileManager)typeof(QEService.Service).GetField("m_ProfileManager", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(pService)!;
+    }
+
     private void AddAuxHeadset()
     {
         if (!File.Exists(ProfileManager.GetDatProfilePath("qaux")))
@@ -141,8 +147,7 @@ public sealed class JobsProfileTests(ServiceFixture service)
     [Fact]
     public void TrySwitchPresetAsyncSwitchesByIdAndRefusesWhatItCannot()
     {
-        var pService = typeof(ServiceFixture).GetField("m_Service", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(service)!;
-        var manager = (ProfileManager)typeof(QEService.Service).GetField("m_ProfileManager", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(pService)!;
+        var manager = Manager();
         using var client = new ProfileClient(service);
         string name = "S" + Guid.NewGuid().ToString("N")[..6];
         new ProfileAddPresetProp.Client().Set(client.IPC, new USER_PROFILE_CREATION_PRESET { Name = name });
@@ -176,8 +181,7 @@ public sealed class JobsProfileTests(ServiceFixture service)
     [Fact]
     public void SwitchFinishesWhenAnOfflineProductsProfileCannotBeOpened()
     {
-        var pService = typeof(ServiceFixture).GetField("m_Service", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(service)!;
-        var manager = (ProfileManager)typeof(QEService.Service).GetField("m_ProfileManager", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(pService)!;
+        var manager = Manager();
         var active = (System.Collections.IDictionary)typeof(ProfileManager).GetField("m_ActivatedProfileList", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(manager)!;
         object listLock = typeof(ProfileManager).GetField("m_ProfileListLock", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(manager)!;
         using var client = new ProfileClient(service);
